@@ -1,0 +1,13 @@
+namespace PlatinumView
+{
+    /// <summary>
+    /// Both fields start at zero until assigned.
+    /// </summary>
+    public class CalibUnits
+    {
+        public int inches;
+        public int centimeters;
+
+        public CalibUnits() { }
+    }
+}

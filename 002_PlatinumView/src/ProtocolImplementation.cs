@@ -1,0 +1,362 @@
+using System;
+using System.Timers;
+using System.Runtime.Remoting.Messaging;
+using System.Windows.Controls;
+using System.Windows;
+
+namespace PlatinumView
+{
+    public partial class ProtocolImplementation
+    {
+		#region enums
+		/// <summary>
+		/// Upper bound on queued items, fixed when compiled. The type is ushort, so any count
+		/// compared with it should stay non-negative.
+		/// </summary>
+		private const ushort maxQueueSize = 8;
+		private bool waitingForTableAvailability = false;
+		/// <summary>
+		/// Set when a joystick moves before prep is pressed, so the movement can be handled once
+		/// prep arrives.
+		/// </summary>
+		private bool moveWhenPrepPressed;	// used when joystick are moved before prep has been pressed
+		private bool inCalibrationMode = false;
+		private bool muteJogPackets = false;
+		private ushort calibratedAxis = 0;
+		private int irisValue = 0;
+		private bool forbidPrep = false;
+		private bool forbidGraphy = false;
+		private bool blockAllXRaysDuringAlignement = false;
+		private CassetteInformation currentCassetteInfos;
+		private TomographyInformation currentTomographyInfos;
+		/// <summary>
+		/// Remembers the move-pressed state last sent, so the same state is not reported twice in a
+		/// row.
+		/// </summary>
+		private bool lastMovePressedStatusSent = false;
+		private bool compressionUpUIPressed = false;
+		/// <summary>
+		/// The compression up and down UI flags are tracked separately, so both can be true at the
+		/// same time.
+		/// </summary>
+		private bool compressionDownUIPressed = false;
+
+		/// <summary>
+		/// Implicit numbering, so WaitForChange is 0 and is also the default.
+		/// </summary>
+		public enum BeContinuousOrFixedDelay
+		{
+			WaitForChange,
+			WaitFixedDelay
+		};
+		public enum EventType
+		{
+			LowYLimitReached,
+			HighYLimitReached
+		};
+		public enum CalibrationType
+		{
+			CalibrationPosition,
+			CalibrationRampsSpeeds
+		};
+		public enum RoundArcResetType
+		{
+			RoundArcResetTypeCollision,
+			RoundArcResetTypeStandBy
+		};
+		public enum CollimatorAxis
+		{
+			AllowXrayAxis,
+			LsfAxis,
+			LsdAxis,
+			RotationAxis,
+			FilterAxis
+		};
+		/// <summary>
+		/// The underlying type is int with implicit numbering, so Video is 0 and CardioGating is 1.
+		/// </summary>
+		public enum CarmVideoMode : int
+		{
+			Video,
+			CardioGating
+		};
+		public enum TrajectorsMode
+		{
+			TrajectoryModeSample,
+			TrajectoryModeHomogene,
+			TrajectoryModeMinDose,
+			TrajectoryModeMinDoseFleur,
+			TrajectoryModeFree
+		};
+		/// <summary>
+		/// Numbering is explicit from 0 in this enum and the ones below. Reordering members changes
+		/// the integer each name casts to, so any stored or exchanged value would then map to a
+		/// different name.
+		/// </summary>
+		public enum CollimatorMode : int
+		{
+			NormalMode = 0,
+			SpeedLightMode,
+			RightMovementMode,
+			settingModeStatus
+		};
+		/// <summary>
+		/// On is 0, Off is 1 and Blink is 2. A default(CollimatorValues) therefore reads as On, not
+		/// Off.
+		/// </summary>
+		public enum CollimatorValues : int
+		{
+			CollimatorModeValueOn = 0,
+			CollimatorModeValueOff,
+			CollimatorModeValueBlink
+		};
+		/// <summary>
+		/// The neutral filter is 2, not 0, so a default value selects Mode1.
+		/// </summary>
+		public enum CollimatorFilter : int
+		{
+			CollimatorFilterMode1 = 0,
+			CollimatorFilterMode2,
+			CollimatorFilterModeNeutral
+		};
+		/// <summary>
+		/// Ten members, from 0 (HiQ) to 9 (MammoCu). A cast integer outside 0 to 9 still compiles
+		/// but matches no name.
+		/// </summary>
+		public enum TrajectorsFilter : int
+		{
+			FilterModeHiQ = 0,
+			FilterModeHiDose,
+			FilterModeNeuroHiQ,
+			FilterModeNeuroHiDose,
+			FilterModeCardioHiQStd,
+			FilterModeCardioHiDoseStd,
+			FilterModeCardioHiQPO,
+			FilterModeCardioHiDosePO,
+			FilterModeMammoStd,
+			FilterModeMammoCu
+		};
+		public enum TrajectorsTarget : int
+		{
+			TargetW = 0,
+			TargetMo,
+			TargetRh,
+			TargetAg,
+			TargetAl
+		};
+		public enum TrajectorsThickness : int
+		{
+			Thickness02 = 0,
+			Thickness03,
+			Thickness04
+		};
+		/// <summary>
+		/// Off is 0, so an unset value means the grid is off.
+		/// </summary>
+		public enum TrajectorsGrid : int
+		{
+			GridOff = 0,
+			GridOn
+		};
+
+		public enum TrajectorsControlScope : int
+		{
+			ScopyB = 0,
+			ScopyC
+		};
+
+        /// <summary>
+        /// Off is 0, so an unset value means SFD is off.
+        /// </summary>
+        public enum TrajectorsSFD : int
+        {
+            SFDOff = 0,
+            SFDOn
+        }
+
+		#endregion
+
+		#region Delegates and Events definition
+
+		/// <summary>
+		/// Events are raised only when they have subscribers. Handlers run on whichever thread
+		/// raises them, which may not be the UI thread.
+		/// </summary>
+		public event TableAvailableHandler TableAvailable;
+		public event TableWaitingHandler TableWaiting;
+		public event AckReceivedHandler AckReceived;
+		public event APRSentToTableHandler APRSentToTable;
+		public event TableAPRLoadedHandler TableAPRLoaded;
+		public event ImageFlipChangedEventHandler ImageFlipChangedEvent;
+		public event GetPositionsReceivedHandler GetPositionsReceivedEvent;
+		public event ADCValuesReceivedEventHandler ADCValuesReceivedEvent;
+		public event GetCollimatorPositionsReceivedHandler GetCollimatorPositionsReceivedEvent;
+		public event CollimatorModeReceivedEventHandler CollimatorModeReceivedEvent;
+		public event CollimatorKeyReceivedEventHandler CollimatorKeyReceivedEvent;
+		public event CollimatorFilterReceivedEventHandler CollimatorFilterReceivedEvent;
+		public event CollimatorLightEventHandler CollimatorLightEvent;
+		public event PositionReachedHandler PositionReached;
+		public event RADPressedHandler RADPressed;
+		public event MicroPressedHandler MicroPressed;
+		public event LIHPressedHandler LIHPressed;
+		public event TableAlignmentEventHandler TableAlignmentEvent;
+		public event EmergencyButtonEventHandler EmergencyButtonEvent;
+		public event ServiceKeyHandler ServiceKey;
+		public event TableErrorHandler TableError;
+		public event NackReceivedHandler NackReceived;
+		public event TableWarningHandler TableWarning;
+		public event TableRampsSpeedsCalibrationReceivedHandler TableRampsSpeedsCalibrationReceived;
+		public event TablePositionsCalibrationReceivedHandler TablePositionsCalibrationReceived;
+		public event PrepPressedHandler PrepPressed;
+		public event ScopyPressedHandler ScopyPressed;
+		public event DeviceInfoReceivedHandler DeviceInfoReceived;
+		public event MovementsInhibitedHandler MovementsInhibited;
+		public event TableInformationProcessedHandler TableInformationProcessed;
+		public event ConsoleInformationReceivedHandler ConsoleInformationReceived;
+		public event JoysticksReleasedHandler JoysticksReleased;
+		public event GridStatusHandler GridStatus;
+		public event TomographyCancelledHandler TomographyCancelled;
+		public event DirectModeInputEventHandler DirectModeInput;
+		public event TableIsSleepingHandler TableIsSleeping;
+		public event CassetteInformationReceivedHandler CassetteInformationReceived;
+		public event TableManualCommandsReceivedHandler TableManualCommandsReceived;
+		public event TomographyInformationReceivedHandler TomographyInformationReceived;
+		public event AnswerReceivedHandler AnswerReceived;
+		public event GetPositionReceivedHandler GetPositionReceived;
+		public event MoverStatusChangedHandler MoverStatusChanged;
+		public event MoverImagerChangedHandler MoverImagerChanged;
+		public event TomosFileCreatedHandler TomosFileCreated;
+
+
+		/// <summary>
+		/// The parameter name of this delegate matches TableWaitingHandler, even though they are
+		/// used for different events.
+		/// </summary>
+		public delegate void TableAvailableHandler(bool theTableIsAvailable);
+		public delegate void TableWaitingHandler(bool theTableIsAvailable);
+		public delegate void ConsoleInformationReceivedHandler(TableStatusInformations PlatineProInformations);
+		public delegate void JoysticksReleasedHandler();
+		public delegate void GridStatusHandler(bool isGridStatus);
+		public delegate void TomographyCancelledHandler();
+		public delegate void AckReceivedHandler(byte ackNumber, byte apr, byte packetType);
+		public delegate void APRSentToTableHandler();
+		public delegate void TableAPRLoadedHandler();
+		public delegate void ImageFlipChangedEventHandler(bool enabled, bool horizontalFlipEnabled, bool verticalFlipEnabled);
+		public delegate void GetPositionsReceivedHandler(ushort axis, bool LowLimitReached, bool HighLimitReached, double currentPosition, double speed);
+		public delegate void ADCValuesReceivedEventHandler(ushort ADCChannel, ushort ADCValue, UInt64 resistor, UInt64 resistorc);
+		public delegate void GetCollimatorPositionsReceivedHandler(double LSF, double LSD, double Rotation, double Filter);
+		public delegate void CollimatorModeReceivedEventHandler(byte speedLightMode, byte cameraMotorControl, byte cradleLightOutput);
+		public delegate void CollimatorKeyReceivedEventHandler(byte key);
+		public delegate void CollimatorFilterReceivedEventHandler(byte filter);
+		public delegate void CollimatorLightEventHandler(byte collimatorLight);
+		public delegate void PositionReachedHandler(byte MotorCode, byte MotorPosition);
+		public delegate void RADPressedHandler();
+		public delegate void MicroPressedHandler();
+		public delegate void LIHPressedHandler();
+		public delegate void TableAlignmentEventHandler(TableDirection direction);
+		public delegate void EmergencyButtonEventHandler(Enabling emergencyButtonEnabledState);
+		public delegate void ServiceKeyHandler(Enabling serviceKeyState);
+		public delegate void TableErrorHandler();
+		public delegate void NackReceivedHandler(byte numError, byte ackNumber, byte apr, byte packetType);
+		public delegate void TableWarningHandler(byte numWarn, byte ackNumber, byte apr, byte packetType, bool stopCycleNeeded);
+		public delegate void TableRampsSpeedsCalibrationReceivedHandler(byte packetCount);
+		public delegate void TablePositionsCalibrationReceivedHandler(byte packetCount);
+		public delegate void PrepPressedHandler();
+		public delegate void ScopyPressedHandler();
+		public delegate void DeviceInfoReceivedHandler();
+		public delegate void MovementsInhibitedHandler();
+		public delegate void TableInformationProcessedHandler();
+		public delegate void DirectModeInputEventHandler();
+		public delegate void TableIsSleepingHandler();
+		public delegate void CassetteInformationReceivedHandler(CassetteInformation currentCassetteInfos);
+		public delegate void TableManualCommandsReceivedHandler(TableManualCommands currentTableManualCommands);
+		public delegate void TomographyInformationReceivedHandler(TomographyInformation currentTomographyInfos);
+		public delegate void AnswerReceivedHandler(TableTalking tableTalking);
+		public delegate void GetPositionReceivedHandler(byte codeAnswer, double filter);
+		public delegate void MoverStatusChangedHandler(TableControllerObject.MoverStatus status, bool stopPressed, bool warningUp);
+		public delegate void MoverImagerChangedHandler(TableControllerObject.MoverImager moverImager);
+		public delegate void TomosFileCreatedHandler(TomographyControllerObject.SectionGeometry sectionGeometry, double upperPlatePosition, double isoCenter, System.Windows.Rect displayBoundingBox);
+		#endregion
+
+        /// <summary>
+        /// One static slot shared by every caller in the process. Whatever is stored here outlives
+        /// any single protocol session.
+        /// </summary>
+        private static ProtocolImplementation theInstance;
+
+        /// <summary>
+        /// Public command slots run on move press and release. Null means there is nothing to run.
+        /// </summary>
+        public Command toDoWhenMovePressed = null;
+        public Command toDoWhenMoveReleased = null;
+
+        /// <summary>
+        /// Holds the last laser state reported, kept as a raw byte rather than a bool.
+        /// </summary>
+        private byte lighted; // Last saved status of laser (On/Off)
+        /// <summary>
+        /// While set, light status reports are meant to be skipped until the reported value differs
+        /// from the stored one.
+        /// </summary>
+        private bool ignoreNextLightStatusUntilChanged;
+
+		/// <summary>
+		/// Read from application settings once, when each instance is constructed. Later changes to
+		/// that setting do not reach an instance that already exists.
+		/// </summary>
+		public int lockXRays = Settings.Default.FlagNoLock1000Frames;
+        private int nbAckTimerEnded = 0;
+        private bool blockScopy = false;
+
+		/// <summary>
+		/// Last jog packet kept here so it can be compared with or resent after the next one.
+		/// </summary>
+		private CommandsPosition myLastJogPacket;
+		private TouchScreenTableCommands myLastTouchControls;
+		/// <summary>
+		/// Timer that drives the acknowledgement wait. The expiry count is kept separately in
+		/// nbAckTimerEnded.
+		/// </summary>
+		private PlatinumTimer myAckTimer;
+		private bool watchdogProcedureStarted = false;
+		private bool hasToSimulateRelease = false;
+		/// <summary>
+		/// Bytes kept ready to send if the acknowledgement timer runs out. Null until something is
+		/// assigned.
+		/// </summary>
+		private byte[] toSendIfTimerFails;
+		private bool prepAndRadMustBePressed;
+        private bool tableSleeps = false;
+
+        public bool moveSimulated = false;
+        private bool moveReleasedSimulated = false;
+
+        /// <summary>
+        /// Current-state flags for each control are kept apart from the prepLastPressed and
+        /// radLastPressed flags below. Pressed versus last-pressed pairs let an edge be found
+        /// rather than a held state.
+        /// </summary>
+        private bool isMovePressed = false;
+        /// <summary>
+        /// Public and writable from outside, so the value can change without going through this
+        /// class.
+        /// </summary>
+        public bool isPrepPressed = false;
+        private bool prepLastPressed = false;
+        private bool isRadPressed = false;
+        private bool radLastPressed = false;
+        private bool isMicroPressed = false;
+        /// <summary>
+        /// Public like isPrepPressed, so other code can set it directly.
+        /// </summary>
+        public bool isScopyPressed = false;
+        private bool isLIHPressed = false;
+        private bool isCenterPanelPressed = false;
+        private bool isCenterTiltingPressed = false;
+        private bool isCenterTubePressed = false;
+        private bool isCollimatorLightPressed = false;
+
+        // Used for Iris value saving to database when released 
+        private int myLastIrisValue = 0;
+    }
+}

@@ -1,0 +1,783 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceProcess;
+using System.Windows.Forms;
+using ilaUnitLib;
+using System.Net.Cache;
+using PlatinumSharedClasses;
+
+namespace PlatinumView
+{
+    /// <summary>
+    /// Classe Singleton
+    /// </summary>
+    public partial class TableService
+    {
+        /// <summary>
+        /// Switches to direct mode right away. It does nothing unless the table is aligned. Every
+        /// exit reports to asg: the exam ID on success, null on cancel.
+        /// </summary>
+        public void loadDirectModeContextImmediatly(ImagerExamID w)
+        {
+            if (Convert.ToBoolean(isTableAligned))
+            {
+                resetMoveCommands();
+                Queue<PlatinumProcess.Execute> myProcessCommands = new Queue<PlatinumProcess.Execute>();
+
+                //Starting
+                myProcessCommands.Enqueue(() =>
+                {
+                    isLoadingWorkstation = true;
+
+                    myContextLoadingProcess.resetPossibleAnswers();
+                    myContextLoadingProcess.addPossibleAnswer((int)Sender.Table); //Shortcut
+                    myContextLoadingProcess.addPossibleAnswer((int)Sender.Arm);   //Process canceled
+                    setMoverStatus(4); //MOVING
+                });
+
+                //Wait for alignment complete
+                myProcessCommands.Enqueue(() =>
+                {
+                    // An Arm answer here means the loading was cancelled. Otherwise it realigns
+                    // Row2 and waits for the direct mode confirmation.
+                    if (myContextLoadingProcess.getAnswer((int)Sender.Arm)) //Process canceled
+                    {
+                        //eventhandler process canceled
+                        if (asg != null)
+                        {
+                            asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                        }
+
+                        myContextLoadingProcess.endOfProcess();
+                    }
+                    else
+                    {
+                        myContextLoadingProcess.resetPossibleAnswers();
+                        myContextLoadingProcess.addPossibleAnswer((int)Sender.Arm); // Process canceled
+                        myContextLoadingProcess.addPossibleAnswer((int)Sender.PlugControlReplay); // Direct Mode Loading
+                        myProtocol.setAxisAlignment((int)ilaUnitLib.Axis.Row2);
+                    }
+                });
+
+                //Switch To Direct Mode
+                myProcessCommands.Enqueue(() =>
+                {
+                    if (myContextLoadingProcess.getAnswer((int)Sender.PlugControlReplay))
+                    {
+                        if (asg != null)
+                        {
+                            asg(this, new ObjectEventArgs<ImagerExamID>(w));
+                        }
+                    }
+                    else if (myContextLoadingProcess.getAnswer((int)Sender.Arm)
+                        && asg != null)
+                    {
+                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                    }
+                    myContextLoadingProcess.endOfProcess();
+                });
+
+                // The end handler clears the loading flag. On cancellation it also reports null,
+                // so asg may be raised twice on one cancel.
+                myContextLoadingProcess.executeCompositeCommands(myProcessCommands, "loadDirectModeContextImmediatly (Table)", endProcess:
+                new PlatinumProcess.BoolExecute((cancelled) =>
+                {
+                    isLoadingWorkstation = false;
+
+                    if (cancelled
+                        && asg != null)
+                    {
+                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                    }
+                }));
+            }
+        }
+
+        public void loadWorkstation(WorkstationID w)
+        {
+            loadContext(new ImagerExamID(w, 0), false);
+        }
+
+        public void loadContext(ImagerExamID w)
+        {
+            loadContext(w, true, null, null, false, null);
+        }
+
+        public void loadUrologyContext(ImagerExamID w, string urologyPresetID)
+        {
+            loadContext(w, true, null, null, false, urologyPresetID);
+        }
+
+        /// <summary>
+        /// Builds the exam ID from the current workstation, table mode and imager, then marks the
+        /// load so that a failed preset start raises the restore event. Conversion errors are
+        /// logged and the load is not started.
+        /// </summary>
+        public void loadUROPreset(bool leftColumnPosition, bool seatedPreset)
+        {
+            try
+            {
+                WorkstationID ws = new WorkstationID(Convert.ToInt32(myCorrespondanceTables.lastSystemParameters.Workstation), Convert.ToInt32(getCurrentTableMode()));
+                ImagerExamID iw = new ImagerExamID(ws, Convert.ToInt32(currentImagerType));
+                loadContext(iw, true, seatedPreset, leftColumnPosition, true);
+            }
+            catch(Exception eee)
+            {
+                myLogs.addLogEntry("Unable to load URO preset - " + PlatinumTools.getEntireExceptionMessage(eee), (int)Importance.High);
+            }
+        }
+
+        /// <summary>
+        /// Urology needs aligned axes and a tilt of exactly 0.
+        /// </summary>
+        private bool isInUrologyCompatiblePosition()
+        {
+            return areAxisAligned()
+                && myLastTablePositions.tilting.axisPosition == 0;
+        }
+
+        /// <summary>
+        /// A preset qualifies only if it is not direct mode and holds an explicit tilt of 0. A null
+        /// tilt is rejected.
+        /// </summary>
+        private static bool isUrologyCompatiblePreset(TableConfiguration tc)
+        {
+            return !tc.directMode 
+                && tc.tiltingValue != null
+                && tc.tiltingValue == 0;
+        }
+
+        /// <summary>
+        /// Reports failure to listeners with a null exam ID, then closes the loading process. Every
+        /// failed path goes through here, so listeners always get a result.
+        /// </summary>
+        private void contextLoadingFailure()
+        {
+            //The loading fails but the IT needs to be reactivated
+            if (asg != null)
+            {
+                asg(this, new ObjectEventArgs<ImagerExamID>(null));
+            }
+
+            myContextLoadingProcess.endOfProcess();
+        }
+
+        /// <summary>
+        /// Builds and runs the context loading queue. It only runs when the alignment state is
+        /// known (isTableAligned not null). Otherwise the listeners get a null exam ID at once.
+        /// Each queued step runs on the next answer the process accepts, so every step registers
+        /// the answers the following step will test.
+        /// </summary>
+        private void loadContext(ImagerExamID w, bool loadImager = true, bool? uroSeated = null, bool? uroLeft = null, bool restoreIfUROPresetExecutionFails = false, string urologyPresetID = null)
+        {
+            if (isTableAligned != null)
+            {
+                Queue<PlatinumProcess.Execute> myProcessCommands = new Queue<PlatinumProcess.Execute>();
+
+                // Table mode 5 is urology. It replaces the alignment step with a preset move and a
+                // URO exam start. The workstation, imager and end steps after this branch are
+                // shared by all modes.
+                if (w.tableMode == 5) //UROLOGY
+                {
+                    ushort uroDefaultPreset = 0;
+                    bool seated = false;
+                    bool left = false;
+
+                    // An explicit seated/left choice is used only when both values are given. If
+                    // either is null, both come from the default settings, so the two never mix
+                    // sources.
+                    if (uroSeated != null && uroLeft != null)
+                    {
+                        seated = Convert.ToBoolean(uroSeated);
+                        left = Convert.ToBoolean(uroLeft);
+                    }
+                    else
+                    {
+                        seated = Convert.ToBoolean(myApp.settings.DefaultUROSeated);
+                        left = Convert.ToBoolean(myApp.settings.DefaultUROLeft);
+                    }
+
+                    // An explicit preset ID takes priority over the seated/left preset settings.
+                    // Convert.ToUInt16 throws if the ID is not numeric or outside 0 to 65535.
+                    if (!string.IsNullOrEmpty(urologyPresetID))
+                    {
+                        uroDefaultPreset = Convert.ToUInt16(urologyPresetID);
+                    }
+                    else
+                    {
+
+                    if (left && seated)
+                    {
+                        uroDefaultPreset = Convert.ToUInt16(myApp.settings.UROSeatedLeftPreset);
+                    }
+                    else if (left && !seated)
+                    {
+                        uroDefaultPreset = Convert.ToUInt16(myApp.settings.UROStandingLeftPreset);
+                    }
+                    else if (!left && seated)
+                    {
+                        uroDefaultPreset = Convert.ToUInt16(myApp.settings.UROSeatedRightPreset);
+                    }
+                    else if (!left && !seated)
+                    {
+                        uroDefaultPreset = Convert.ToUInt16(myApp.settings.UROStandingRightPreset);
+                    }
+                    }
+
+                    myProcessCommands.Enqueue(() =>
+                    {
+                        //Starting
+                        isLoadingWorkstation = true;
+                        // Presets are looked up by ID as a string. A missing preset, or one that
+                        // is not urology-compatible, ends the load with a failure and the ET165
+                        // message.
+                        TableConfiguration tableConfig = myConn.getTableAPRByID(uroDefaultPreset.ToString());
+
+                        if (tableConfig == null)
+                        {
+                            contextLoadingFailure();
+                            
+                            if (arh != null)
+                            {
+                                arh(this, new StringEventArgs("ET165 : " + myApp.myLanguageSettings.traductions.wrongUROPreset));
+                            }
+                        }
+                        else
+                        {
+                            if (!isUrologyCompatiblePreset(tableConfig))
+                            {
+                                contextLoadingFailure();
+                                
+                                if (arh != null)
+                                {
+                                    arh(this, new StringEventArgs("ET165: " + myApp.myLanguageSettings.traductions.wrongUROPreset));
+                                }
+                            }
+                            else
+                            {
+                                // When the table already stands at the preset, no move is sent and
+                                // the queue advances directly.
+                                if (!isAlreadyInPosition(tableConfig))
+                                {
+                                    //Reset responses
+                                    myContextLoadingProcess.resetPossibleAnswers();
+
+                                    //Table APR TÃ´
+                                    HashSet<AxisPositions> myPositionsSet = PlatinumTools.getPositionHashset(tableConfig);
+                                    // The preset move runs as an inner process attached to
+                                    // myContextLoadingProcess. The outer queue goes on only after
+                                    // that inner process ends.
+                                    PlatinumProcess myProcessInner = new PlatinumProcess(false);
+
+                                    Queue<PlatinumProcess.Execute> aprCommands = getAPRProcess(myPositionsSet.ToArray(), tableConfig.colfilter, null, 0, myProcessInner, false);
+
+                                    myProcessManager.executeInnerProcess
+                                    (
+                                        aprCommands,
+                                        myProcessInner,
+                                        "loadContext inner process getAPRProcess URO (TableService)",
+                                        myContextLoadingProcess, false,
+                                        endOfInnerProcess: myProcessInner.getEndProcess()
+                                    );
+                                }
+                                else
+                                {
+                                    myContextLoadingProcess.next();
+                                }
+                            }
+                        }
+                    });
+
+                    //Checking context
+                    myProcessCommands.Enqueue(() =>
+                    {
+                        // Checked after the preset move, because the move may not reach a tilt of
+                        // 0 with axes aligned.
+                        if (isInUrologyCompatiblePosition())
+                        {
+                            // The rotation point is read as an unsigned setting and negated for
+                            // the left column. Example: a setting of 300 gives -300 mm on the left
+                            // and 300 mm on the right.
+                            int rotationPoint = Convert.ToUInt16(myApp.settings.URORotationPoint);
+
+                            if (left)
+                            {
+                                rotationPoint = -rotationPoint;
+                            }
+
+                            UnitValue rpUV = new UnitValue(rotationPoint, Units.Instance.mm);
+                            ushort tiltingSpeed = Convert.ToUInt16(myApp.settings.UROTiltingSpeed);
+                            myContextLoadingProcess.resetPossibleAnswers();
+                            myContextLoadingProcess.addPossibleAnswer((int)Sender.UROExamStarted);
+                            myContextLoadingProcess.addPossibleAnswer((int)Sender.Arm);
+                            myContextLoadingProcess.addPossibleAnswer((int)Sender.PlugControl);
+                            // If none of the registered answers comes back within 3000 (same unit
+                            // as startProcessTimeout), the timeout moves the process on. The next
+                            // step then fails unless UROExamStarted arrived.
+                            myContextLoadingProcess.startProcessTimeout(3000);
+                            startUROExam(tiltingSpeed, rpUV);
+                        }
+                        else
+                        {
+                            //The URO preset was not fit for a context - eventhandler
+                            if (arh != null)
+                            {
+                                arh(this, new StringEventArgs("ET164 : " + myApp.myLanguageSettings.traductions.notInUrologyPosition));
+                            }
+
+                            contextLoadingFailure();
+
+                            //The URO preset could not even be executed
+                            if (restoreIfUROPresetExecutionFails
+                                && ast != null)
+                            {
+                                ast(this, new EventArgs());
+                            }
+                        }
+                    });
+
+                    //Wait for table position
+                    myProcessCommands.Enqueue(() =>
+                    {
+                        // The timer is reset first so the 3000 timeout set in the step before
+                        // cannot fire during this step.
+                        myContextLoadingProcess.resetProcessTimer();
+
+                        if (myContextLoadingProcess.getAnswer((int)Sender.UROExamStarted))
+                        {
+                            myContextLoadingProcess.next();
+                        }
+                        else
+                        {
+                            contextLoadingFailure();
+                            
+                            //Urology Preset incompatible with calibration - eventhandler
+                            if (arh != null)
+                            {
+                                arh(this, new StringEventArgs("ET165 : " + myApp.myLanguageSettings.traductions.wrongUROPreset));
+                            }
+                        }
+                    });
+                }
+                else
+                {
+                    //Starting
+                    myProcessCommands.Enqueue(() =>
+                    {
+                        isLoadingWorkstation = true;
+
+                        //Load Direct Mode
+                        if (w.tableMode == 1 && Convert.ToBoolean(isTableAligned))
+                        {
+                            PlatinumProcess myProcessInner = new PlatinumProcess(false);
+                            Queue<PlatinumProcess.Execute> innerCommands = new Queue<PlatinumProcess.Execute>();
+
+                            //Switch direct mode
+                            innerCommands.Enqueue(() =>
+                            {
+                                myProcessInner.resetPossibleAnswers();
+                                myProcessInner.addPossibleAnswer((int)Sender.LoadingCancelled);    // Process canceled
+                                myProcessInner.addPossibleAnswer((int)Sender.Arm);                 // Machine not allowed to move
+                                myProcessInner.addPossibleAnswer((int)Sender.PlugControlReplay);   // Direct Mode Loading
+
+                                if (ash != null)
+                                {
+                                    ash(this, new EventArgs());
+                                }
+                            });
+
+                            //Wait for alignment complete
+                            innerCommands.Enqueue(() =>
+                            {
+                                // The answers are tested in priority order: cancellation, then arm
+                                // refusal, then direct mode confirmation. Only the confirmation
+                                // ends the inner process as not cancelled.
+                                if (myProcessInner.getAnswer((int)Sender.LoadingCancelled))             // Process canceled
+                                {
+                                    //eventhandler process canceled
+                                    if (asn != null)
+                                    {
+                                        asn(this, new EventArgs());
+                                    }
+
+                                    myProcessInner.endOfProcess(true);
+                                }
+                                else if (myProcessInner.getAnswer((int)Sender.Arm))                     // Machine not allowed to move
+                                {
+                                    if (asg != null)
+                                    {
+                                        //eventhandler machine not allowed to move
+                                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                                    }
+
+                                    myProcessInner.endOfProcess(true);
+                                }
+                                else if (myProcessInner.getAnswer((int)Sender.PlugControlReplay))       // Direct Mode Loading
+                                {
+                                    myProcessInner.endOfProcess(false);
+                                }
+                            });
+
+                            // Clears the loading flag when the inner direct-mode process ends,
+                            // whatever the outcome.
+                            myProcessInner.nextProcessEnd = (cancelled) =>
+                            {
+                                isLoadingWorkstation = false;
+                            };
+
+                            myProcessManager.executeInnerProcess(
+                                innerCommands,
+                                myProcessInner,
+                                "loadContext inner process - switch direct mode (TableService)",
+                                myContextLoadingProcess, false,
+                                endOfInnerProcess: myProcessInner.getEndProcess()
+                            );
+                        }
+                        //Load Other Mode - from direct mode
+                        else if (w.tableMode != 1 && !Convert.ToBoolean(isTableAligned) && w.tableMode != 4)
+                        {
+                            //Alignment needed
+                            PlatinumProcess myProcessInner = new PlatinumProcess(false);
+                            Queue<PlatinumProcess.Execute> innerCommands = new Queue<PlatinumProcess.Execute>();
+                            innerCommands = getAlignmentProcess(false, loadImager, myProcessInner);
+
+                            myProcessManager.executeInnerProcess(
+                                innerCommands,
+                                myProcessInner,
+                                "loadContext inner process - alignment (TableService)",
+                                myContextLoadingProcess, false,
+                                endOfInnerProcess: myProcessInner.getEndProcess()
+                            );
+                        }
+                        else
+                        {
+                            myContextLoadingProcess.next();
+                        }
+                    });
+                }
+
+                //Set Platinum Workstation
+                myProcessCommands.Enqueue(() =>
+                {
+                    myContextLoadingProcess.resetProcessTimer();
+
+                    // loadImager false keeps the current imager (cassette) and reloads only the
+                    // panel context. That needs a known current imager type, or the load fails.
+                    if (loadImager)
+                    {
+                        //Loading standard context including cassette
+                        processWorkstationMode(w.tableMode, w.myImager);
+                    }
+                    else if (currentImagerType != null)
+                    {
+                        //Loading Panel Context only - keeping cassette
+                        processWorkstationMode(w.tableMode, Convert.ToUInt16(currentImagerType));
+                    }
+                    else
+                    {
+                        contextLoadingFailure();
+                    }
+                });
+
+                //cassette check or panel check
+                myProcessCommands.Enqueue(() =>
+                {
+                    // An Arm answer at any of these stages cancels the load. Otherwise the next
+                    // step waits for ImagerLoaded.
+                    if (myContextLoadingProcess.getAnswer((int)Sender.Arm))
+                    {
+                        contextLoadingFailure();
+                    }
+                    else
+                    {
+                        myContextLoadingProcess.resetPossibleAnswers();
+                        myContextLoadingProcess.addPossibleAnswer((int)Sender.Arm);                             // Process canceled
+                        myContextLoadingProcess.addPossibleAnswer((int)Sender.ImagerLoaded);                    // Workstation loaded
+                    }
+                });
+
+                //End of Process
+                myProcessCommands.Enqueue(() =>
+                {
+                    if (myContextLoadingProcess.getAnswer((int)Sender.Arm))     //Process canceled
+                    {
+                        contextLoadingFailure();
+                    }
+                    else
+                    {
+                        //eventhandler clÃ´ture chargement contexte
+                        if (asg != null)
+                        {
+                            asg(this, new ObjectEventArgs<ImagerExamID>(w));
+                        }
+                        myContextLoadingProcess.endOfProcess();
+                    }
+                });
+
+                // The end handler always clears isLoadingWorkstation. On cancellation it reports a
+                // null exam ID, so listeners can re-enable the UI.
+                myContextLoadingProcess.executeCompositeCommands(myProcessCommands, "loadContext (Table)", endProcess:
+                new PlatinumProcess.BoolExecute((cancelled) =>
+                {
+                    isLoadingWorkstation = false;
+                    if (cancelled
+                    && asg != null)
+                    {
+                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                    }
+                }));
+            }
+            else
+            {
+                //eventhandler not aligned report
+                if (asg != null)
+                {
+                    asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The checks are made in priority order and only the first reason is shown. A wrong
+        /// cassette format outranks stitching/tomo locks, which outrank the missing-context rule.
+        /// SuperAdmin skips only the missing-context rule.
+        /// </summary>
+        private void updatePrepForbidden()
+        {
+            if (!cassetteFormatOk)
+            {
+                myProtocol.forbidPrepPress(true, "WT108 : " + myApp.myLanguageSettings.traductions.stitchingCassetteFormatError);
+            }
+            else if (forbidPrepStitching || forbidPrepTomo)
+            {
+                myProtocol.forbidPrepPress(true, myApp.myLanguageSettings.traductions.prepForbiddenStitchTomo);
+            }
+            else if (!contextLoaded
+                && myApp.currentUserIdentification != (int)Identification.SuperAdmin)
+            {
+                myProtocol.forbidPrepPress(true, myApp.myLanguageSettings.traductions.prepForbiddenContextNotLoaded);
+            }
+            else
+            {
+                myProtocol.forbidPrepPress(false, "");
+            }
+        }
+
+        /// <summary>
+        /// SuperAdmin may use fluoroscopy without a loaded context, but never while the X-ray lock
+        /// is on.
+        /// </summary>
+        private void updateScopyForbidden()
+        {
+            if (!contextLoaded
+                && myApp.currentUserIdentification != (int)Identification.SuperAdmin)
+            {
+                myProtocol.forbidScopyPress(true, myApp.myLanguageSettings.traductions.prepForbiddenContextNotLoaded);
+            }
+            else if (XRaysLockEnabled)
+            {
+                myProtocol.forbidScopyPress(true, "WT103 : " + myApp.myLanguageSettings.traductions.forbiddenXRays);
+            }
+            else
+            {
+                myProtocol.forbidScopyPress(false, "");
+            }
+        }
+
+        public void loggedAs()
+        {
+            updatePrepForbidden();
+        }
+
+        public void stitchingCassetteExposuresAllowed(bool allowed)
+        {
+            cassetteFormatOk = allowed;
+            updatePrepForbidden();
+        }
+
+        /// <summary>
+        /// Context state affects both preparation and fluoroscopy, so both are recomputed.
+        /// </summary>
+        public void contextSuccesfullyLoaded(bool ok)
+        {
+            contextLoaded = ok;
+            updatePrepForbidden();
+            updateScopyForbidden();
+        }
+
+        public void allowStitchingPreparations(bool allow)
+        {
+            forbidExamsPrepPressStitching(!allow);
+        }
+
+        public void allowExposures(bool allow)
+        {
+            myProtocol.forbidGraphyPress(!allow);
+        }
+
+        public void forbidExamsPrepPressStitching(bool forbid)
+        {
+            forbidPrepStitching = forbid;
+            updatePrepForbidden();
+        }
+
+        public void forbidExamsPrepPressTomo(bool forbid)
+        {
+            forbidPrepTomo = forbid;
+            updatePrepForbidden();
+        }
+        /// <summary>
+        /// Row2 is set to 0 degrees. Row1 moves only if the column is outside the flat panel
+        /// calibration range, and then only to the nearest limit, in mm.
+        /// </summary>
+        public void setVerticalAlignment()
+        {
+            HashSet<AxisPositions> myCommands = new HashSet<AxisPositions>();
+            myCommands.Add(new AxisPositions(0, Units.Instance.degrees, (ushort)Axis.Row2));
+            if (PlatinumTools.ConvertToUnit(myLastTablePositions.Column, Units.Instance.mm) > PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.maxPosition, Units.Instance.mm))
+            {
+                myCommands.Add(new AxisPositions(PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.maxPosition, Units.Instance.mm), Units.Instance.mm, (ushort)Axis.Row1));
+            }
+            else if (PlatinumTools.ConvertToUnit(myLastTablePositions.Column, Units.Instance.mm) < PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.minPosition, Units.Instance.mm))
+            {
+                myCommands.Add(new AxisPositions(PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.minPosition, Units.Instance.mm), Units.Instance.mm, (ushort)Axis.Row1));
+            }
+            
+            setTableAPR(myCommands.ToArray(), null, null, null, null);
+        }
+
+        /// <summary>
+        /// The given column position is sent as is, with no calibration check.
+        /// </summary>
+        public void setVerticalAlignment(AxisPositions column)
+        {
+            HashSet<AxisPositions> myCommands = new HashSet<AxisPositions>();
+            myCommands.Add(new AxisPositions(0, Units.Instance.degrees, (ushort)Axis.Row2));
+            myCommands.Add(new AxisPositions(column.axisPosition, column.unit, (ushort)Axis.Row1));
+            
+            setTableAPR(myCommands.ToArray(), null, null, null, null);
+        }
+
+        /// <summary>
+        /// Registers the answer that confirms the chosen mode, plus Arm for cancellation, then asks
+        /// the protocol for the matching status. An unknown mode registers only Arm and sends
+        /// nothing.
+        /// </summary>
+        private void processWorkstationMode(int mode, int imager)
+        {
+            myContextLoadingProcess.resetPossibleAnswers();
+            myContextLoadingProcess.addPossibleAnswer((int)Sender.Arm);                             // Process canceled
+            switch (mode)
+            {
+                case (int)TableMode.Prep:
+                    myContextLoadingProcess.addPossibleAnswer((int)Sender.Table);                   // Workstation loaded
+                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Standard, imager);
+                    break;
+                case (int)TableMode.DirectMode:
+                    myContextLoadingProcess.addPossibleAnswer((int)Sender.Table);                   // Workstation loaded
+                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Standard, imager);
+                    break;
+                case (int)TableMode.Scopy:
+                    myContextLoadingProcess.addPossibleAnswer((int)Sender.ScopyLoaded);             // Workstation loaded
+                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Scopy, imager);
+                    break;
+                case (int)TableMode.ScopyVascular:
+                    myContextLoadingProcess.addPossibleAnswer((int)Sender.ScopyVascularLoaded);     // Workstation loaded
+                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.ScopyVascular, imager);
+                    break;
+                case (int)TableMode.Vertical:
+                    myContextLoadingProcess.addPossibleAnswer((int)Sender.VerticalLoaded);          // Workstation loaded
+                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Vertical, imager);
+                    break;
+                case (int)TableMode.Urology:
+                    myContextLoadingProcess.addPossibleAnswer((int)Sender.UrologyLoaded);           // Workstation loaded
+                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Urology, imager);
+                    break;
+                case (int)TableMode.Tomo:
+                    myContextLoadingProcess.addPossibleAnswer((int)Sender.TomoLoaded);              // Workstation loaded
+                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Tomo, imager);
+                    break;
+                default:
+                    break;
+            }
+        }
+        private void setTablePosition(AxisPositions[] set)
+        {
+            try
+            {
+                // A single command for IHMhCode 16 with position 0 is dropped without being sent.
+                // An empty array is never sent either. Failures are logged, not rethrown, so the
+                // caller never sees them.
+                if (!((set.Count() == 1) && set.ElementAt(0).IHMhCode == 16 && set.ElementAt(0).axisPosition == 0))
+                {
+                    if (set.Count() > 0)
+                    {
+                        myProtocol.setTablePosition(set);
+                    }
+                }
+            }
+            catch (Exception t)
+            {
+                myLogs.addLogEntry("TableService setTablePosition - " + PlatinumTools.getEntireExceptionMessage(t), (int)Importance.High);
+            }
+        }
+
+        /// <summary>
+        /// Clamps an axis position to the calibration range. Each value is divided by its own
+        /// unit's multiply factor before comparing, so the three values may carry different units.
+        /// A value inside the range comes back unchanged, in its own unit.
+        /// </summary>
+        private static double checkTableCalibrationValue(UnitValue axis, UnitValue axisMinCalibration, UnitValue axisMaxCalibration)
+        {
+            // Returns the limit that was crossed, scaled into the unit of axis. Example: axis in
+            // mm, max 1.2 in a unit with factor 1, mm factor 1000: 1.2 * (1000 / 1) = 1200 mm. The
+            // min branch below scales with the max limit's factor, not the min limit's, so both
+            // limits are expected to share one unit.
+            if (axis.axisPosition / axis.unit.myMultiplyFactor > axisMaxCalibration.axisPosition / axisMaxCalibration.unit.myMultiplyFactor)
+            {
+                return axisMaxCalibration.axisPosition * (axis.unit.myMultiplyFactor / axisMaxCalibration.unit.myMultiplyFactor);
+            }
+            else if (axis.axisPosition / axis.unit.myMultiplyFactor < axisMinCalibration.axisPosition / axisMinCalibration.unit.myMultiplyFactor)
+            {
+                return axisMinCalibration.axisPosition * (axis.unit.myMultiplyFactor / axisMaxCalibration.unit.myMultiplyFactor);
+            }
+            return axis.axisPosition;
+        }
+
+        /// <summary>
+        /// Classifies a requested position against the calibration limits: 1 means above the
+        /// maximum, 2 means below the minimum, 3 means within range (limits included). Any null
+        /// argument throws instead of returning a code.
+        /// </summary>
+        private static int isPossibleToSetPosition(UnitValue axis, UnitValue axisMinCalibration, UnitValue axisMaxCalibration)
+        {
+            if (axis == null
+                || axisMinCalibration == null
+                || axisMaxCalibration == null)
+            {
+                throw new Exception("isPossibleToSetPosition null value!");
+            }
+            else if (axis.axisPosition / axis.unit.myMultiplyFactor > axisMaxCalibration.axisPosition / axisMaxCalibration.unit.myMultiplyFactor)
+            {
+                return 1;
+            }
+            else if (axis.axisPosition / axis.unit.myMultiplyFactor < axisMinCalibration.axisPosition / axisMinCalibration.unit.myMultiplyFactor)
+            {
+                return 2;
+            }
+            return 3;
+        }
+
+        /// <summary>
+        /// Runs the position sequence on the socket process manager, which is separate from context
+        /// loading, so it can run outside a context load.
+        /// </summary>
+        public void setAPR(AxisPositions[] set, int? collimatorFilter, int sender, bool? gridIsNeeded, bool withWorkspaceCorrection)
+        {
+            Queue<PlatinumProcess.Execute> myCommands = getAPRProcess(set, collimatorFilter, gridIsNeeded, sender, mySocketProcessManager, withWorkspaceCorrection);
+
+            mySocketProcessManager.executeCompositeCommands(myCommands, "setAPR (Table)", mySocketProcessManager.getEndProcess());
+        }
+    }
+}

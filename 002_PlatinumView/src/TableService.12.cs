@@ -1,0 +1,1143 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Threading;
+using System.Net.Sockets;
+using System.Collections.Concurrent;
+using System.Windows.Controls;
+using PlatinumProcess;
+using System.Xml.Serialization;
+
+using myPackage = PlatinumInformations;
+using MenuPackage = PlatinumInformations;
+using System.Windows.Forms;
+using System.Windows.Forms.Integration;
+using WaveLibMixer;
+using System.Management;
+using NAudio.Wave;
+using NAudio.Wave.SampleProviders;
+using NAudio.Dsp;
+using NAudio.CoreAudioApi;
+
+namespace PlatinumView
+{
+    public partial class TableService
+    {
+        #region Table startup
+
+        /// <summary>
+        /// Builds the steps that move the table to a stored position and appends them to cmd. Each
+        /// step runs when the process gets one of the answers the step before registered, so every
+        /// step ends by registering answers, calling next(), or ending the process. A step that
+        /// returns without doing any of these leaves the process waiting until its timeout or
+        /// cancellation. sender decides which workstation gets the result in the last step: 1
+        /// reports to the BELVEVEX side, 3 to the WS side, and 0 is what setTableAPR passes.
+        /// </summary>
+        Queue<Execute> completeSetPositionProcess(Queue<Execute> cmd, PlatinumProtocol.AxisPositions[] prepo, int sender, PlatinumProcess.PlatinumProcess toUse, bool withWorkspaceCorrection)
+        {
+            // Holds the outcome code checked by the last steps. 24 means the position was reached,
+            // 25 means NOK, and 36 means mover status error. The start value 15 matches neither
+            // branch of the result step, so that step does not advance unless one of the three
+            // codes was set.
+            int lastResult = 15;
+            currentSetPositionProcess = toUse;
+
+            cmd.Enqueue(new Execute(() =>
+            {
+                toUse.resetProcessTimer();
+                isLoadingTableAPR = true;
+
+                if (ApplyTableAPREnded != null)
+                    ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(true));
+
+                toUse.resetPossibleAnswers();
+                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_3);
+                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_4);
+                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_5);
+                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_6);
+
+                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_8);
+                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7);
+                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_11);
+                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_10);
+
+                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.SERVER_ABORT);
+
+                askForMoverStatus();
+
+                toUse.startProcessTimeout(6000);
+            }));
+
+            cmd.Enqueue(new Execute(() =>
+            {
+                toUse.resetProcessTimer();
+
+                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.SERVER_ABORT))
+                {
+                    myLogs.addLogEntry("Could not load APR because of missing refresh info", LogLevel.Error);
+
+                    if (ApplyTableAPREnded != null)
+                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+
+                    setPositionError(sender, false, withWorkspaceCorrection, toUse);
+                    return;
+                }
+
+                // Cleared before each run so that a value left by an earlier run cannot cause a
+                // mode restore in this one.
+                statusToRestoreIfAPRCanceled = null;
+                // Chooses which mode to put back if the move is cancelled. Any status outside the
+                // listed modes goes back to Normal. PEMaintenance maps to Cassette, not to itself.
+                // SpecialExam and PatientMode-style modes keep their own value, except
+                // SpecialExam, which leaves the field null, and a null field means the cancel path
+                // resets the special exam instead.
+                if (currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.PatientMode
+                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.Maintenance
+                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.PEPatientMode
+                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.PEMaintenance
+                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.SpecialExam)
+                {
+                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.Normal;
+                }
+                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Maintenance)
+                {
+                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.Maintenance;
+                }
+                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PatientMode)
+                {
+                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.PatientMode;
+                }
+                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PEPatientMode)
+                {
+                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.PEPatientMode;
+                }
+                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PEMaintenance)
+                {
+                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.Cassette;
+                }
+
+                toUse.resetPossibleAnswers();
+                // The move needs the mover in Cassette. From Cassette it is first switched to
+                // Normal, and the next step answers MOVER_STATUS_4 by switching to Cassette again.
+                // That round trip seems to be what re-enters the mode cleanly. SpecialExam skips
+                // the switch entirely.
+                if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Cassette)
+                {
+                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_4);
+                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+
+                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
+                }
+                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.SpecialExam)
+                {
+                    toUse.next();
+                }
+                else
+                {
+                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7);
+                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+
+                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Cassette);
+                }
+            }));
+
+            cmd.Enqueue(new Execute(() =>
+            {
+                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    myLogs.addLogEntry("Impossble to change mover status - APR process", LogLevel.Error);
+
+                    if (ApplyTableAPREnded != null)
+                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+
+                    setPositionError(sender, false, withWorkspaceCorrection, toUse);
+                    return;
+                }
+
+                // MOVER_STATUS_PENDING is not registered in this step, so this branch only fires
+                // if the process reports it by some other route.
+                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_PENDING))
+                {
+                    toUse.next();
+                    return;
+                }
+
+                // This is the second half of the Cassette round trip. Registered answers are kept,
+                // so the next step still sees NOK as well as MOVER_STATUS_7.
+                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_4))
+                {
+                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7);
+                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+
+                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Cassette);
+                    return;
+                }
+
+                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7))
+                    toUse.next();
+            }));
+
+            cmd.Enqueue(new Execute(() =>
+            {
+                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    myLogs.addLogEntry("Impossible to change mover status - APR process", LogLevel.Error);
+
+                    if (ApplyTableAPREnded != null)
+                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+
+                    setPositionError(sender, false, withWorkspaceCorrection, toUse);
+                    return;
+                }
+                toUse.resetPossibleAnswers();
+                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.JOYSTICK_NO_MOVEMENT_ALLOWED);
+                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.SERVER_ABORT);
+                toUse.startProcessTimeout(5000);
+
+                // The release is simulated before the position is sent. The next step clears it
+                // again, so each move starts from a released state.
+                myProtocol.simulateMoveReleased(true);
+                setTablePosition(prepo);
+            }));
+
+            cmd.Enqueue(new Execute(() =>
+            {
+                toUse.resetProcessTimer();
+                myProtocol.simulateMoveReleased(false);
+
+                if (ApplyTableAPREnded != null)
+                    ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+
+                // If the move is rejected, the saved mode is restored first. That restore's answer
+                // then re-enters the following step, which does not see PENDING and so ends the
+                // process in error. Without a saved mode, the process ends here with an error.
+                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.SERVER_ABORT) || toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    if (statusToRestoreIfAPRCanceled != null)
+                    {
+                        // Appropriate mode cancel
+                        ushort toRestore = Convert.ToUInt16(statusToRestoreIfAPRCanceled);
+                        toUse.resetPossibleAnswers();
+                        toUse.addPossibleAnswer(TableTools.getMoverStatusAnswer(toRestore));
+                        toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                        setMoverStatus(toRestore);
+                        statusToRestoreIfAPRCanceled = null;
+                        return;
+                    }
+
+                    // Cancel the process
+                    setPositionError(sender, false, withWorkspaceCorrection, toUse);
+                    return;
+                }
+
+                toUse.next();
+            }));
+
+            cmd.Enqueue(new Execute(() =>
+            {
+                // MOVER_STATUS_PENDING signals that the table is waiting for a move press. In the
+                // NOT_INITIALIZED test state the press is simulated. Otherwise the UI is asked to
+                // show the press request, but only when askForMovePress is set.
+                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_PENDING))
+                {
+                    myProtocol.resetMoveCommands();
+                    toUse.resetPossibleAnswers();
+                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITION_REACHED);
+                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_ERROR);
+
+                    if (myAPRTestStatus == APRTestStatus.NOT_INITIALIZED)
+                    {
+                        myProtocol.simulateMovePressed();
+                    }
+                    else if (ApplyTableAPRAskingForMovePress != null && askForMovePress)
+                       ApplyTableAPRAskingForMovePress(this, new PlatinumInformations.BoolEventArgs(true), false);
+                    return;
+                }
+
+                setPositionError(sender, false, withWorkspaceCorrection, toUse);
+            }));
+
+            cmd.Enqueue(new Execute(() =>
+            {
+                if(ApplyTableAPRAskingForMovePress != null && askForMovePress)
+                    ApplyTableAPRAskingForMovePress(this, new PlatinumInformations.BoolEventArgs(false), false);
+
+                // On a mover error with no saved mode, the step waits for the ACK of
+                // resetSpecialExam. That ACK re-enters the next step, which has no ACK branch.
+                // lastResult is 36 either way.
+                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_ERROR))
+                {
+                    lastResult = 36;
+
+                    if (statusToRestoreIfAPRCanceled == null)
+                    {
+                        toUse.resetPossibleAnswers();
+                        toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                        myProtocol.resetSpecialExam();
+                        return;
+                    }
+
+                    toUse.next();
+                    return;
+                }
+
+                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    lastResult = 25;
+                    toUse.next();
+                    return;
+                }
+
+                lastResult = 24;
+                toUse.next();
+            }));
+
+            cmd.Enqueue(new Execute(() =>
+            {
+                // If the user is still physically pressing move, the step waits for APR_FORBIDDEN
+                // instead of advancing. A simulated press is cleared right away.
+                if (isMovePressed && !myProtocol.moveSimulated)
+                {
+                    toUse.resetPossibleAnswers();
+                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.APR_FORBIDDEN);
+                }
+                else
+                {
+                    resetMoveCommands();
+                    toUse.next();
+                }
+            }));
+
+            cmd.Enqueue(new Execute(() =>
+            {
+                // The mode put aside for the move is restored. The field is cleared so that
+                // nextProcessEnd does not restore it a second time.
+                if (statusToRestoreIfAPRCanceled != null)
+                {
+                    ushort toRestore = Convert.ToUInt16(statusToRestoreIfAPRCanceled);
+                    toUse.resetPossibleAnswers();
+                    toUse.addPossibleAnswer(TableTools.getMoverStatusAnswer(toRestore));
+                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    setMoverStatus(toRestore);
+                    statusToRestoreIfAPRCanceled = null;
+                    return;
+                }
+
+                toUse.next();
+            }));
+
+            // The table positions are reread after the move, so the stored positions match the
+            // table before the result is reported.
+            cmd.Enqueue(new Execute(() =>
+            {
+                toUse.resetPossibleAnswers();
+                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITIONS);
+                askForTablePositions();
+            }));
+
+            cmd.Enqueue(new Execute(() =>
+            {
+                toUse.resetPossibleAnswers();
+                // Failures found during the move are reported only now, after the mode has been
+                // restored and positions refreshed. Any other value of lastResult, including the
+                // start value 15, stalls the step.
+                if (lastResult == 25 || lastResult == 36)
+                {
+                    setPositionError(sender, false, withWorkspaceCorrection, toUse);
+                    return;
+                }
+
+                if (lastResult == 24)
+                {
+                    // With workspace correction, the step waits for OAC_LOADING_DONE instead of
+                    // advancing itself.
+                    if (withWorkspaceCorrection)
+                        toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.OAC_LOADING_DONE);
+
+                    if (ApplyTableAPRFinished != null)
+                        ApplyTableAPRFinished(this, new PlatinumInformations.BoolEventArgs(true));
+                    if (!withWorkspaceCorrection)
+                        toUse.next();
+                }
+            }));
+            cmd.Enqueue(new Execute(() =>
+            {
+                toUse.resetPossibleAnswers();
+                // A pending stitching request from BELVEVEX is answered here even when sender is not 1,
+                // and the flag is cleared so that it is answered only once.
+                if (sender == 1 || BELVEVEXWaitsForStitchingPositionLoaded)
+                {
+                    BELVEVEXWaitsForStitchingPositionLoaded = false;
+                    if (isAllowedToInitiateBELVEVEXPacket() && (myBELVEVEXProtocol != null))
+                        myBELVEVEXProtocol.sendSetPositionResult(true);
+                }
+                else if (sender == 3 && isAllowedToInitiateWSPacket() && myRennotoProtocol != null)
+                    myRennotoProtocol.sendSetPositionResult(false);
+                // APR_SUCCESS is pushed to myProcessManager so that any process waiting on the APR
+                // can continue.
+                myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.APR_SUCCESS);
+                toUse.endOfProcess(false);
+            }));
+
+            // Runs when the process ends. On cancel it undoes every side effect the steps may have
+            // left: the move press, the UI prompt, and the mode change. It then reports the error
+            // with the cancelled flag set.
+            toUse.nextProcessEnd = new BoolExecute((cancelled) =>
+            {
+                isLoadingTableAPR = false;
+                if (cancelled)
+                {
+                    if (ApplyTableAPREnded != null)
+                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                    myProtocol.resetMoveCommands();
+                    myProtocol.simulateMoveReleased(false);
+                    if (ApplyTableAPRAskingForMovePress != null)
+                        ApplyTableAPRAskingForMovePress(this, new PlatinumInformations.BoolEventArgs(false), false);
+
+                    // No saved mode means the move started from SpecialExam, or the mode was
+                    // already restored, so the special exam is reset instead.
+                    if(statusToRestoreIfAPRCanceled == null)
+                        myProtocol.resetSpecialExam();
+                    else
+                    {
+                        ushort toRestore = Convert.ToUInt16(statusToRestoreIfAPRCanceled);
+                        setMoverStatus(toRestore);
+                    }
+
+                    setPositionError(sender, true, withWorkspaceCorrection, toUse);
+                }
+
+                // Always cleared so that a later run never restores a stale mode.
+                statusToRestoreIfAPRCanceled = null;
+            });
+
+            return cmd;
+        }
+
+        #region ICP events
+ 
+        public void setGridPosition(ushort action)
+        {
+
+            try
+            {
+                myProtocol.setGridPosition(action);
+            }
+            catch (Exception ex)
+            {
+                myLogs.addLogEntry("TableService setGridPosition - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+            }
+        }
+
+        public void setDynamicAnticollision(bool active)
+        {
+
+            try
+            {
+                myProtocol.setDynamicAnticollision(active);
+            }
+            catch (Exception ex)
+            {
+                myLogs.addLogEntry("TableService setDynamicAnticollision - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+            }
+        }
+
+        public void centerPanel(bool move)
+        {
+
+            try
+            {
+                myProtocol.centerPanel(move);
+            }
+            catch (Exception ex)
+            {
+                myLogs.addLogEntry("TableService centerPanel - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+            }
+        }
+
+        public void setTouchScreenCommands(PlatinumProtocol.TouchScreenTableCommands pos)
+        {
+
+            try
+            {
+                myProtocol.setTouchScreenCommands(pos);
+            }
+            catch (Exception ex)
+            {
+                myLogs.addLogEntry("TableService setTouchScreenCommands - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+            }
+        }
+
+        /// <summary>
+        /// Joystick jogs are forwarded to the table only while the APR test is in AUTOLEARN.
+        /// Otherwise they are ignored.
+        /// </summary>
+        public void setCommandsPositionEvent(object sender, PlatinumInformations.CommandsPositionEventArgs pos)
+        {
+            if (myAPRTestStatus == APRTestStatus.AUTOLEARN)
+            {
+                PlatinumProtocol.CommandsPosition myPos = pos.myParam;
+
+                try
+                {
+                    myProtocol.sendJogMovementsPacket(myPos);
+                }
+                catch (Exception ex)
+                {
+                    myLogs.addLogEntry("TableService joystick setCommandsPositionEvent callback - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                }
+            }
+        }
+
+        #endregion
+
+        #endregion 
+
+        #region connexion
+
+        /// <summary> 
+        /// Manages socket communication closing.
+        /// </summary>
+        public void socketConnexionFailed(bool inError)
+        {
+
+            // Both flags are set. Process communications reopen only when the startup sequence
+            // finishes.
+            areCommunicationsClosed = true;
+            areProcessCommunicationsClosed = true;
+
+            // The APR test is stopped only in the NOT_INITIALIZED state, the same state in which
+            // move presses are simulated.
+            if (myAPRTestStatus == APRTestStatus.NOT_INITIALIZED)
+                stopAPRTest();
+
+            resetMoveCommands();
+            isLoadingTableAPR = false;
+
+            if (sockClosed != null) 
+                sockClosed(this, new PlatinumInformations.BoolEventArgs(inError));
+
+            updateDRXGeneratorStatus();
+            // Pressed states are cleared so that no exposure or scopy request stays latched across
+            // a lost connection.
+            scopyPressedChanged(false, false);
+            prepPressedChanged(false, false);
+            // SOCKET_CLOSED is pushed so that waiting processes can stop instead of hanging until
+            // their timeout.
+            myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.SOCKET_CLOSED);
+        }
+
+        /// <summary> 
+        /// Manages BELVEVEX socket communication closing.
+        /// </summary>
+        /// 
+        public void BELVEVEXSocketConnexionFailed(bool inError)
+        {
+            areBELVEVEXCommunicationsClosed = true;
+
+            if (BELVEVEXConnexionFailed != null) BELVEVEXConnexionFailed(this, new PlatinumInformations.BoolEventArgs(inError));
+        }
+
+        /// <summary>
+        /// Manages socket communication opening.
+        /// </summary>
+        public void socketConnexionOpening()
+        {
+            // A connection that is still opening is treated as closed until socketConnexionOpened
+            // runs.
+            areCommunicationsClosed = true;
+            areProcessCommunicationsClosed = true;
+
+            if (connexionOpening != null) connexionOpening(this, EventArgs.Empty);
+
+            updateDRXGeneratorStatus();
+        }
+
+        /// <summary>
+        /// Manages BELVEVEX socket communication opening.
+        /// </summary>
+        public void BELVEVEXSocketConnexionOpening()
+        {
+            areBELVEVEXCommunicationsClosed = true;
+
+            if (BELVEVEXConnexionOpening != null) BELVEVEXConnexionOpening(this, EventArgs.Empty);
+        }
+
+        private void WSHardwareCommunicationChanged(object sender, PlatinumInformations.BoolEventArgs e)
+        {
+            areRennotoHardwareCommunicationsEstablished = e.myParam;
+
+            if (e.myParam == false)
+            {
+                areRennotoCommunicationsClosed = true;
+                Console.WriteLine("WS process communication closed");
+                // A WS link loss raises the BELVEVEX opening event, not a WS one.
+                if (BELVEVEXConnexionOpening != null) BELVEVEXConnexionOpening(this, EventArgs.Empty);
+            }
+        }
+        /// <summary>
+        /// Manages socket communication opened.
+        /// </summary>
+        public void socketConnexionOpened()
+        {
+
+            // Communications are marked open before the startup commands run, because those
+            // commands send over the socket. Process communications stay closed until the last
+            // startup step.
+            myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.SOCKET_OPENED);
+            areCommunicationsClosed = false;
+            mySocketProcessManager.executeCompositeCommands(startupCommands, "sendStartupCommands (Table)", (cancelled) => isSendingStartupSequence = false);
+        }
+
+        /// <summary>
+        /// Manages BELVEVEX socket communication opened.
+        /// </summary>
+        public void BELVEVEXSocketConnexionOpened()
+        {
+            areBELVEVEXCommunicationsClosed = false;
+
+            if (BELVEVEXConnexionOpened != null) BELVEVEXConnexionOpened(this, EventArgs.Empty);
+        }
+        #endregion
+
+        #region Commands building
+
+        /// <summary>
+        /// Collimator filter, image flip and grid settings are queued only when their values are
+        /// given. Flip needs both axes. When filterTableAPR rejects the set, only the queued
+        /// settings run and the process then ends without moving.
+        /// </summary>
+        public void setTableAPR(PlatinumProtocol.AxisPositions[] set, bool? horizontalFlip, bool? verticalFlip, int? collimatorFilter, bool? gridNeeded, bool withWorkspaceCorrection)
+        {
+            Queue<Execute> commandQueue;
+
+            commandQueue = new Queue<Execute>();
+            if (collimatorFilter != null)
+                commandQueue.Enqueue(() => {
+                    mySocketProcessManager.resetPossibleAnswers();
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                    setCollimatorFilter(Convert.ToInt32(collimatorFilter)); });
+            if (horizontalFlip != null && verticalFlip != null)
+                commandQueue.Enqueue(() => {
+                    mySocketProcessManager.resetPossibleAnswers();
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                    myProtocol.setImageFlip(Convert.ToBoolean(horizontalFlip), Convert.ToBoolean(verticalFlip)); });
+            addGridParkPreset(gridNeeded, mySocketProcessManager, ref commandQueue);
+
+            if (filterTableAPR(ref set))
+                commandQueue = completeSetPositionProcess(commandQueue, set, 0, mySocketProcessManager, withWorkspaceCorrection);
+            else commandQueue.Enqueue(() => mySocketProcessManager.endOfProcess());
+
+            
+            // The count is always at least 1 here, because both branches above enqueue a step.
+            if (commandQueue.Count() > 0)
+            {
+                mySocketProcessManager.executeCompositeCommands(commandQueue, "setTableAPR (Table)", mySocketProcessManager.getEndProcess());
+            }
+            
+        }
+
+        #endregion
+
+        #region Socket procedures
+
+        /// <summary>
+        /// Used by every startup step on NOK or failure. It ends the process and closes the socket,
+        /// so startup is never left half done.
+        /// </summary>
+        private void moverCommunicationEstablishmentFailed()
+        {
+            isSendingStartupSequence = false;
+            myLogs.addLogEntry("Unable to complete table startup sequence, closing communications now...", LogLevel.Error);
+            mySocketProcessManager.endOfProcess();
+            myProtocol.closeCommunications();
+        }
+
+        #region Startup
+
+        /// <summary>
+        /// Builds the startup handshake. Each step checks the previous answer for NOK, then
+        /// registers the answers it expects with a 3000 ms timeout and sends one request. The order
+        /// matters: calibration first, then mover status, mode changes and settings, then
+        /// subscribing to events last.
+        /// </summary>
+        private void buildStartupCommands()
+        {
+
+            startupCommands = new Queue<Execute>();
+
+            startupCommands.Enqueue(new Execute(() => 
+            { 
+                isSendingStartupSequence = true;
+                mySocketProcessManager.resetPossibleAnswers();
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_CALIBRATION_PARAMETERS_1);
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.startProcessTimeout(3000);
+
+                myProtocol.askForCalibrationParametersPositions1(); 
+            }));
+
+            startupCommands.Enqueue(new Execute(() => 
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                // All four calibration requests expect TABLE_CALIBRATION_PARAMETERS_1 as the
+                // answer ID.
+                mySocketProcessManager.resetPossibleAnswers();
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_CALIBRATION_PARAMETERS_1);
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.startProcessTimeout(3000);
+
+                myProtocol.askForCalibrationParametersPositions2(); 
+            }));
+
+            startupCommands.Enqueue(new Execute(() => 
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                mySocketProcessManager.resetPossibleAnswers();
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_CALIBRATION_PARAMETERS_1);
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.startProcessTimeout(3000);
+                myProtocol.askForCalibrationParametersRampsAndSpeeds1(); 
+            }));
+
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                mySocketProcessManager.resetPossibleAnswers();
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_CALIBRATION_PARAMETERS_1);
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.startProcessTimeout(3000);
+                myProtocol.askForCalibrationParametersRampsAndSpeeds2(); 
+            }));
+
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                mySocketProcessManager.resetPossibleAnswers();
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_START);
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.startProcessTimeout(3000);
+
+                myProtocol.AskForMoverStatus();
+            }));
+
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                // Axes are marked uncalibrated until the calibration data just received is used.
+                myProtocol.unsetCalibratedAxis();
+
+                // initialMoverStatus is expected to come from the status answer of the step
+                // before. A table found in Cassette, PatientMode or SpecialExam is switched back
+                // to Normal.
+                if (initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Cassette
+                    || initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PatientMode
+                    || initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.SpecialExam)
+                {
+                    mySocketProcessManager.resetPossibleAnswers();
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.startProcessTimeout(3000);
+                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
+                }
+                else
+                    mySocketProcessManager.next();
+            }));
+
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                // A table in Repair has its axis limits expanded. Only that path produces an ACK,
+                // and the next step reacts to it by setting Normal.
+                if (initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Repair)
+                {
+                    mySocketProcessManager.resetPossibleAnswers();
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.startProcessTimeout(3000);
+                    myProtocol.ExpandRepairAllAxisLimits(1);
+                }
+                else
+                    mySocketProcessManager.next();
+            }));
+
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                // ACK here also comes from the Normal switch in the step two before, which then
+                // sets Normal a second time.
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.ACK))
+                {
+                    mySocketProcessManager.resetPossibleAnswers();
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.startProcessTimeout(3000);
+                    
+                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
+                }
+                else
+                    mySocketProcessManager.next();
+            }));
+
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+                mySocketProcessManager.resetPossibleAnswers();
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.startProcessTimeout(3000);
+                setDynamicAnticollision(Convert.ToBoolean(myApp.settings.TableAnticol));
+            }));
+
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+                mySocketProcessManager.resetPossibleAnswers();
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.startProcessTimeout(3000);
+                int flipMode = Convert.ToInt32(myApp.settings.flipMode);
+
+                bool horizontal = false;
+                bool vertical = false;
+
+                // flipMode 0 flips both axes, 1 flips only horizontal, 2 flips only vertical, and
+                // any other value flips neither.
+                if (flipMode == 0 || flipMode == 1)
+                    horizontal = true;
+                
+                if (flipMode == 0 || flipMode == 2)
+                    vertical = true;
+
+                myProtocol.setImageFlip(horizontal, vertical);
+            }));
+
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                // A null default still sends a filter. Convert.ToInt32 of null is 0, so null sends
+                // 0 while an explicit 0 sends nothing.
+                if (myApp.settings.defaultCollimatorFilter == null || myApp.settings.defaultCollimatorFilter != 0)
+                {
+                    mySocketProcessManager.resetPossibleAnswers();
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.startProcessTimeout(3000);
+                    setCollimatorFilter(Convert.ToInt32(myApp.settings.defaultCollimatorFilter));
+
+                }
+                else mySocketProcessManager.next();
+            }));
+
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                mySocketProcessManager.resetPossibleAnswers();
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITIONS);
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.startProcessTimeout(3000);
+                askForStartupInformations();
+            }));
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                mySocketProcessManager.resetPossibleAnswers();
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.DEVICE_INFORMATION);
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.startProcessTimeout(3000);
+                askForDeviceInformationPacket();
+            }));
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                mySocketProcessManager.resetPossibleAnswers();
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.startProcessTimeout(3000);
+
+                sendTrackingForbidden();
+            }));
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                // The SFD and cassette autoeject setting applies only to the IMAGING_TABLE machine
+                // type. Other types skip this step.
+                if(Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.IMAGING_TABLE)
+                {
+                    mySocketProcessManager.resetPossibleAnswers();
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.startProcessTimeout(3000);
+
+                    bool eject = Convert.ToBoolean(myApp.settings.CassetteAutoeject);
+
+                    sendSFDInformation(eject);
+                }
+                else mySocketProcessManager.next();
+            }));
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.IMAGING_TABLE)
+                {
+                    mySocketProcessManager.resetPossibleAnswers();
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.CASSETE_INFORMATION);
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.startProcessTimeout(3000);
+                    askForCassetteInformation();
+                }
+                else if(Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.SPOT)
+                {
+                    mySocketProcessManager.resetPossibleAnswers();
+                    // SPOT reuses the CASSETE_INFORMATION answer ID for its detector request.
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.CASSETE_INFORMATION);
+                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.startProcessTimeout(3000);
+                    askForDetectorInformation();
+                }
+                else mySocketProcessManager.next();
+            }));
+            startupCommands.Enqueue(new Execute(() => 
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                mySocketProcessManager.resetPossibleAnswers();
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.EVENT_SUBSCRIPTION_CONFIRMATION);
+                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.startProcessTimeout(3000);
+                // The subscription is sent last, so events start only once the table is fully set
+                // up. TableRefresh is passed as the refresh setting.
+                myProtocol.subscribeToPlatinumEvents(true, Convert.ToUInt16(myApp.settings.TableRefresh));
+            }));
+
+            startupCommands.Enqueue(new Execute(() =>
+            {
+                mySocketProcessManager.resetProcessTimer();
+
+                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                {
+                    moverCommunicationEstablishmentFailed();
+                    return;
+                }
+
+                // Process communications are marked open and connexionOpened is raised only after
+                // every startup step has succeeded.
+                mySocketProcessManager.endOfProcess();
+                isSendingStartupSequence = false;
+                areProcessCommunicationsClosed = false;
+
+                if (connexionOpened != null) connexionOpened(this, EventArgs.Empty);
+
+                updateDRXGeneratorStatus();
+            }));
+        }
+
+        #endregion
+
+        #endregion
+
+        #region Callback events
+
+        private void tablePositionReached(object sender, EventArgs ca)
+        {
+            myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITION_REACHED);
+            if (setTableAPRFinished != null) setTableAPRFinished(this, EventArgs.Empty);
+        }
+
+        public void simulateMovePressed()
+        {
+            myProtocol.simulateMovePressed();
+            return;
+        }
+
+        #endregion
+
+        #region Ask for msg procedures
+
+        public void askForCassetteInformation()
+        {
+            myProtocol.askForCassetteInformation();
+        }
+
+        public void askForDetectorInformation()
+        {
+            myProtocol.askForDetectorInformation();
+        }
+
+        public void askForMoverStatus()
+        {
+            myProtocol.AskForMoverStatus();
+        }
+
+        #endregion
+
+        void askForTablePositions()
+        {
+            myProtocol.askForTablePositions();
+        }
+
+        public void askForStartupInformations()
+        {
+            myProtocol.askForStartupInformations();
+        }
+
+        public void detectorSupportOrientationChanged(int orientation, bool getAnswer)
+        {
+            // An orientation that has not changed raises nothing. The first report, with a null
+            // orientation, always raises. The getAnswer parameter is not used.
+            if (myDetectorInformation.orientation == null || (myDetectorInformation.orientation != orientation ))
+            {
+                myDetectorInformation.orientation = orientation;
+                if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.HORIZONTAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
+                else if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.VERTICAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
+
+                if (DetectorOrientationChanged != null) DetectorOrientationChanged(this, new PlatinumInformations.IntEventArgs(orientation));
+            }
+
+        }
+
+        public void startUROExam(ushort speed, PlatinumProtocol.UnitValue centerPosition)
+        {
+            try
+            {
+                myProtocol.startUROExam(speed, centerPosition);
+            }
+            catch (Exception ex)
+            {
+                myLogs.addLogEntry("TableService startUROExam - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+            }
+        }
+
+        void graphyExposureEnded(object sender, EventArgs e)
+        {
+            if(isAllowedToInitiateWSPacket() && myRennotoProtocol != null)
+            {
+                //Radio
+                RadioSettingsUpdates currentRadioParam = CorrespondanceTables.Instance.lastRadioParameters;
+
+                DAPSettingsUpdates currentDAPParam = CorrespondanceTables.Instance.lastDAPParameters;
+
+                PlatinumProtocol.DoseValue dapValue;
+                // With no DAP recorded, a zero dose is sent so that the exposure report still goes
+                // out.
+                if (currentDAPParam == null || currentDAPParam.DapLastExposure == null)
+                    dapValue = new PlatinumProtocol.DoseValue(PlatinumProtocol.Units.Instance.uGy, PlatinumProtocol.Units.Instance.s, PlatinumProtocol.Units.Instance.m2, 0.0);
+                else dapValue = currentDAPParam.DapLastExposure;
+
+                myRennotoProtocol.sendLastExposureParameters(currentRadioParam.kVp, currentRadioParam.mA, currentRadioParam.mAs,currentRadioParam.ms, dapValue);
+            }
+        }
+    }
+}
