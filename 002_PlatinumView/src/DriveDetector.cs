@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Management;
+using System.Runtime.InteropServices;
+using System.Windows.Interop;
 
 namespace PlatinumView
 {
@@ -22,6 +24,30 @@ namespace PlatinumView
 
         private ManagementEventWatcher insertWatcher;
         private ManagementEventWatcher removeWatcher;
+
+        private const int WM_DEVICECHANGE = 0x0219;
+        private const int DBT_DEVICEARRIVAL = 0x8000;
+        private const int DBT_DEVICEREMOVECOMPLETE = 0x8004;
+        private const int DBT_DEVTYP_DEVICEINTERFACE = 5;
+        private const int DEVICE_NOTIFY_WINDOW_HANDLE = 0;
+        private const int DEVICE_NOTIFY_ALL_INTERFACE_CLASSES = 4;
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct DEV_BROADCAST_DEVICEINTERFACE
+        {
+            public int dbcc_size;
+            public int dbcc_devicetype;
+            public int dbcc_reserved;
+            public Guid dbcc_classguid;
+            public short dbcc_name;
+        }
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern IntPtr RegisterDeviceNotification(IntPtr hRecipient, IntPtr notificationFilter, int flags);
+
+        // last camera state told to the subscribers, so the WMI watchers and the window messages
+        // announce one plug or unplug once
+        private bool? cameraConnected = null;
 
         private static DriveDetector theInstance;
         private App myApp = ((App)System.Windows.Application.Current);
@@ -103,9 +129,9 @@ namespace PlatinumView
                 ManagementBaseObject mo = (ManagementBaseObject)e.NewEvent["TargetInstance"];
                 // A substring test: any hub whose DeviceID contains the configured camera ID
                 // counts as the camera.
-                if (mo["DeviceID"].ToString().Contains(myApp.settings.CameraWindowsID)  && USBCameraConnected!=null)
+                if (mo["DeviceID"].ToString().Contains(myApp.settings.CameraWindowsID))
                 {
-                    USBCameraConnected(this, new ObjectEventArgs<ManagementBaseObject>(mo));
+                    cameraStateChanged(true, mo);
                 }
             }
             catch (Exception ex)
@@ -124,15 +150,74 @@ namespace PlatinumView
             try
             {
                 ManagementBaseObject mo = (ManagementBaseObject)e.NewEvent["TargetInstance"];
-                if (mo["DeviceID"].ToString().Contains(myApp.settings.CameraWindowsID)  && USBCameraDisconnected!=null)
+                if (mo["DeviceID"].ToString().Contains(myApp.settings.CameraWindowsID))
                 {
-                    USBCameraDisconnected(this, new ObjectEventArgs<ManagementBaseObject>(mo));
+                    cameraStateChanged(false, mo);
                 }
             }
             catch (Exception ex)
             {
                 myLogs.addLogEntry("Unable to fire USB device removal - " + PlatinumTools.getEntireExceptionMessage(ex), 1);
             }
+        }
+
+        /// <summary>
+        /// Raise USBCameraConnected / USBCameraDisconnected once for a change of the camera state
+        /// </summary>
+        private void cameraStateChanged(bool connected, ManagementBaseObject mo)
+        {
+            lock (locker)
+            {
+                if (cameraConnected == connected)
+                    return;
+                cameraConnected = connected;
+            }
+            if (connected && USBCameraConnected != null)
+                USBCameraConnected(this, new ObjectEventArgs<ManagementBaseObject>(mo));
+            else if (!connected && USBCameraDisconnected != null)
+                USBCameraDisconnected(this, new ObjectEventArgs<ManagementBaseObject>(mo));
+        }
+
+        /// <summary>
+        /// Ask Windows to send every device interface arrival / removal to the main window, and
+        /// check the camera on each of them (the WMI watchers only poll every two seconds)
+        /// </summary>
+        /// <param name="source">the main window's handle source</param>
+        public void registerForDeviceChange(HwndSource source)
+        {
+            if (source == null)
+                return;
+            try
+            {
+                DEV_BROADCAST_DEVICEINTERFACE filter = new DEV_BROADCAST_DEVICEINTERFACE();
+                filter.dbcc_size = Marshal.SizeOf(filter);
+                filter.dbcc_devicetype = DBT_DEVTYP_DEVICEINTERFACE;
+                IntPtr buffer = Marshal.AllocHGlobal(filter.dbcc_size);
+                Marshal.StructureToPtr(filter, buffer, false);
+                RegisterDeviceNotification(source.Handle, buffer, DEVICE_NOTIFY_WINDOW_HANDLE | DEVICE_NOTIFY_ALL_INTERFACE_CLASSES);
+                Marshal.FreeHGlobal(buffer);
+                source.AddHook(deviceChangeHook);
+            }
+            catch (Exception ex)
+            {
+                myLogs.addLogEntry("Unable to register for device changes - " + PlatinumTools.getEntireExceptionMessage(ex), 1);
+            }
+        }
+
+        private IntPtr deviceChangeHook(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            if (msg == WM_DEVICECHANGE && (wParam.ToInt32() == DBT_DEVICEARRIVAL || wParam.ToInt32() == DBT_DEVICEREMOVECOMPLETE))
+            {
+                try
+                {
+                    cameraStateChanged(isUSBCameraConnected(), null);
+                }
+                catch (Exception ex)
+                {
+                    myLogs.addLogEntry("Unable to check USB camera after a device change - " + PlatinumTools.getEntireExceptionMessage(ex), 1);
+                }
+            }
+            return IntPtr.Zero;
         }
 
         /// <summary>

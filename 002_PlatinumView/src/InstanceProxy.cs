@@ -14,8 +14,9 @@ namespace PlatinumView
         public static string[] CommandLineArgs { get; internal set; }
         /// <summary>
         /// Both values are stored in static properties and overwrite whatever was stored before.
+        /// An instance method, so a later instance can call it through the remoting proxy.
         /// </summary>
-        public static void SetCommandLineArgs(bool isFirstInstance, string[] commandLineArgs)
+        public void SetCommandLineArgs(bool isFirstInstance, string[] commandLineArgs)
         {
             IsFirstInstance = isFirstInstance;
             CommandLineArgs = commandLineArgs;

@@ -818,7 +818,7 @@ namespace PlatinumView
                 }
                 catch (Exception ex)
                 {
-                    addLogEntry("Unable to save generator trace file : " + PlatinumTools.getEntireExceptionMessage(ex), (int)LogsOutputWindow.eventType.ERROR);
+                    addLogEntry("Unable to save generator trace file : " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                     numberOfCorruptedGeneratorFiles++;
                 }
                 #endregion
@@ -851,7 +851,7 @@ namespace PlatinumView
                 }
                 catch (Exception ex)
                 {
-                    addLogEntry("Unable to save table trace file : " + PlatinumTools.getEntireExceptionMessage(ex), (int)LogsOutputWindow.eventType.ERROR);
+                    addLogEntry("Unable to save table trace file : " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                     numberOfCorruptedTableFiles++;
                 }
                 #endregion
@@ -1015,12 +1015,12 @@ namespace PlatinumView
                         }
                         if (!found)
                         {
-                            addLogEntry("Could not load DB script file to save query!", (int)LogsOutputWindow.eventType.ERROR);
+                            addLogEntry("Could not load DB script file to save query!", EventTypes.error);
                         }
                     }
                     catch (Exception ex)
                     {
-                        addLogEntry("Could not load DB script file to save query! - " + PlatinumTools.getEntireExceptionMessage(ex), (int)LogsOutputWindow.eventType.ERROR);
+                        addLogEntry("Could not load DB script file to save query! - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                     }
                 }
 
@@ -1054,7 +1054,7 @@ namespace PlatinumView
                 }
                 catch (Exception ex)
                 {
-                    addLogEntry("Unable to save joysticks trace file : " + PlatinumTools.getEntireExceptionMessage(ex), (int)LogsOutputWindow.eventType.ERROR);
+                    addLogEntry("Unable to save joysticks trace file : " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                     numberOfCorruptedJoysticksFiles++;
                 }
                 #endregion
@@ -1112,7 +1112,7 @@ namespace PlatinumView
                 }
                 catch (Exception ex)
                 {
-                    addLogEntry("Unable to save UI calls trace file : " + PlatinumTools.getEntireExceptionMessage(ex), (int)LogsOutputWindow.eventType.ERROR);
+                    addLogEntry("Unable to save UI calls trace file : " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                     numberOfCorruptedUIFiles++;
                 }
                 #endregion
@@ -1145,7 +1145,7 @@ namespace PlatinumView
                 }
                 catch (Exception ex)
                 {
-                    addLogEntry("Unable to save Multiconsole trace file : " + PlatinumTools.getEntireExceptionMessage(ex), (int)LogsOutputWindow.eventType.ERROR);
+                    addLogEntry("Unable to save Multiconsole trace file : " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                     numberOfCorruptedMulticonsoleFiles++;
                 }
                 #endregion
@@ -1178,7 +1178,7 @@ namespace PlatinumView
                 }
                 catch (Exception ex)
                 {
-                    addLogEntry("Unable to save workstation trace file : " + PlatinumTools.getEntireExceptionMessage(ex), (int)LogsOutputWindow.eventType.ERROR);
+                    addLogEntry("Unable to save workstation trace file : " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                     numberOfCorruptedWorkstationFiles++;
                 }
                 #endregion
@@ -1551,17 +1551,17 @@ namespace PlatinumView
         private static string getEventTypeName(int eventType)
         {
             string toReturn = "";
-            if (eventType == (int)LogsOutputWindow.eventType.ERROR)
+            if (eventType == EventTypes.error)
                 toReturn = "error";
-            else if (eventType == (int)LogsOutputWindow.eventType.RAD)
+            else if (eventType == EventTypes.rad)
                 toReturn = "rad";
-            else if (eventType == (int)LogsOutputWindow.eventType.SCOPY)
+            else if (eventType == EventTypes.scopy)
                 toReturn = "scopy";
-            else if (eventType == (int)LogsOutputWindow.eventType.ANGIO)
+            else if (eventType == EventTypes.angiography)
                 toReturn = "angiography";
-            else if (eventType == (int)LogsOutputWindow.eventType.INFORMATION)
+            else if (eventType == EventTypes.information)
                 toReturn = "Information";
-            else if (eventType == (int)LogsOutputWindow.eventType.TOMO)
+            else if (eventType == EventTypes.tomography)
                 toReturn = "tomography";
             else
                 toReturn = "unknown";
@@ -1612,7 +1612,7 @@ namespace PlatinumView
                     if (mySocketQueue.Count > 500)
                     {
                         overloadedTrace = true;
-                        addLogEntry("Table communications tracing is too slow - it will be disabled now", (int)LogsOutputWindow.eventType.INFORMATION);
+                        addLogEntry("Table communications tracing is too slow - it will be disabled now", EventTypes.information);
                     }
                 }
             }
@@ -1634,7 +1634,7 @@ namespace PlatinumView
                     if (myUIQueue.Count > 500)
                     {
                         overloadedUITrace = true;
-                        addLogEntry("UI tracing is too slow - it will be disabled now", (int)LogsOutputWindow.eventType.INFORMATION);
+                        addLogEntry("UI tracing is too slow - it will be disabled now", EventTypes.information);
                     }
                 }
             }
@@ -1656,7 +1656,7 @@ namespace PlatinumView
                     if (myMulticonsoleQueue.Count > 500)
                     {
                         overloadedMulticonsoleTrace = true;
-                        addLogEntry("Multiconsole tracing is too slow - it will be disabled now", (int)LogsOutputWindow.eventType.INFORMATION);
+                        addLogEntry("Multiconsole tracing is too slow - it will be disabled now", EventTypes.information);
                     }
                 }
             }
@@ -1678,7 +1678,7 @@ namespace PlatinumView
                     if (myWorkstationQueue.Count > 500)
                     {
                         overloadedWorkstationTrace = true;
-                        addLogEntry("Workstation tracing is too slow - it will be disabled now", (int)LogsOutputWindow.eventType.INFORMATION);
+                        addLogEntry("Workstation tracing is too slow - it will be disabled now", EventTypes.information);
                     }
                 }
             }
@@ -1715,7 +1715,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                addLogEntry("Unable to delete protocolTestResult file - " + PlatinumTools.getEntireExceptionMessage(ex), (int)LogsOutputWindow.eventType.ERROR);
+                addLogEntry("Unable to delete protocolTestResult file - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -1798,7 +1798,7 @@ namespace PlatinumView
                     if (myGeneratorQueue.Count > 500)
                     {
                         overloadedGeneratorTrace = true;
-                        addLogEntry("Generator communications tracing is too slow - it will be disabled now", (int)LogsOutputWindow.eventType.INFORMATION);
+                        addLogEntry("Generator communications tracing is too slow - it will be disabled now", EventTypes.information);
                     }
                 }
             }
@@ -1820,7 +1820,7 @@ namespace PlatinumView
                     if (myJoysticksQueue.Count > 500)
                     {
                         overloadedJoysticksTrace = true;
-                        addLogEntry("Joysticks communications tracing is too slow - it will be disabled now", (int)LogsOutputWindow.eventType.INFORMATION);
+                        addLogEntry("Joysticks communications tracing is too slow - it will be disabled now", EventTypes.information);
                     }
                 }
             }

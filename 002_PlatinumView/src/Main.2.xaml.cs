@@ -1,7 +1,6 @@
 using System.Windows.Threading;
 using System.Windows.Controls;
 using System.ServiceModel;
-using AxisCorrespondance;
 using System.Windows;
 using System.Linq;
 using System;

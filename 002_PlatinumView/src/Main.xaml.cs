@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Forms.Integration;
 using System.ComponentModel;
 using System.ServiceModel;
-using FBWF_Class;
 
 namespace PlatinumView
 {

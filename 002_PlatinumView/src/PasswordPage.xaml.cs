@@ -47,7 +47,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("Password page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(e), LoggingLevel.Critical);
+                myLogs.addLogEntry("Password page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 

@@ -224,7 +224,7 @@ namespace PlatinumView
             {
                 // This check runs outside the lock. The previous run's end callback is told it was
                 // cancelled before its queue is replaced below.
-                myLogs.addLogEntry("Process collision detected : " + currentSourceFunctionName + " process was cancelled by " + sourceFunctionName, (int)Logs.level.error);
+                myLogs.addLogEntry("Process collision detected : " + currentSourceFunctionName + " process was cancelled by " + sourceFunctionName, EventTypes.error);
                 if (whenProcessEnds != null) {
                     whenProcessEnds(true);
                     // Cleared after the call so a run's end callback fires at most once.
@@ -527,7 +527,7 @@ namespace PlatinumView
             {
                 // A failing step is logged and swallowed. The step is already dequeued, and the
                 // process stays active waiting for answers.
-                myLogs.addLogEntry("Unable to execute fonction in the process - " + PlatinumTools.getEntireExceptionMessage(e), (int)Logs.level.informations);
+                myLogs.addLogEntry("Unable to execute fonction in the process - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.information);
             }
         }
 
@@ -566,7 +566,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                Logs.Instance.addLogEntry("Unable to dispose (PlatinumProcess) - "  + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.level.informations);
+                Logs.Instance.addLogEntry("Unable to dispose (PlatinumProcess) - "  + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.information);
             }
         }
 

@@ -12,7 +12,6 @@ using System.Threading;
 using System.Net.Mail;
 using System.Windows.Threading;
 using MathNet.Numerics.LinearAlgebra.Double;
-using MathNet.Numerics.LinearAlgebra.Generic;
 using System.Reflection;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -22,11 +21,9 @@ using System.Net;
 using System.Linq;
 using System.Management;
 using PlatinumView;
-using PlatinumIDs;
 using System.Diagnostics;
 using System.Windows.Media;
 using System.Windows.Media.TextFormatting;
-using PVCommon;
 
 namespace PlatinumView
 {
@@ -2012,7 +2009,7 @@ namespace PlatinumView
                 WorkstationsImagerPair wip = new WorkstationsImagerPair(
                     new Workstation(icon,
                         new WorkstationID(Convert.ToInt32(gene), Convert.ToInt32(tablemode)),
-                        PlatinumModes.getResource(Convert.ToInt32(tablemode))), imagers);
+                        PlatinumIDs.PlatinumModes.getResource(Convert.ToInt32(tablemode))), imagers);
                 
                 ret.Add(wip);
             }

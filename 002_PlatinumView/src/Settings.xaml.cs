@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using PlatinumView.ServiceGenerator;
 using System.Collections.Generic;
 using System.Management;
 using System.ComponentModel;
@@ -11,10 +10,7 @@ using MathNet.Numerics.LinearAlgebra;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.ServiceModel;
-using PlatinumView.ServiceBase;
-using PlatinumView.ServiceHashing;
 using System.IO.Compression;
-using PFTP;
 using Microsoft.Win32;
 using System.Runtime.CompilerServices;
 

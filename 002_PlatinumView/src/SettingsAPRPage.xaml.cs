@@ -224,7 +224,7 @@ namespace PlatinumView
             {
                 // Any failure above is logged and swallowed, so the page may show with combo boxes
                 // only partly filled.
-                myLogs.addLogEntry("SettingsAPRPage cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(exception), (int)LogLevel.ERROR);
+                myLogs.addLogEntry("SettingsAPRPage cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(exception), EventTypes.error);
             }
         }
 

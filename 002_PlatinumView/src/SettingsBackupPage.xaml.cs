@@ -195,7 +195,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("Special exams Settings page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(e), (int)LogLevel.ERROR);
+                myLogs.addLogEntry("Special exams Settings page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 

@@ -5,7 +5,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Input;
 using System.Windows.Data;
 using System.ComponentModel;
-using PlatinumTools;
 
 namespace PlatinumView
 {
@@ -56,7 +55,7 @@ namespace PlatinumView
             {
                 // Logged at level 1. If the failure comes before the rule is added, the stitching
                 // field keeps only the plain type conversion check.
-                myLogs.addLogEntry("Special exams Settings page cannot initialize! - " + PlatinumTools.PlatinumTools.getEntireExceptionMessage(e), 1);
+                myLogs.addLogEntry("Special exams Settings page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(e), 1);
 
             }
         }
@@ -85,7 +84,7 @@ namespace PlatinumView
         /// </summary>
         public void clearAllBindings()
         {
-            PlatinumTools.PlatinumTools.clearAllBindings(this.mainPanel);
+            PlatinumTools.clearAllBindings(this.mainPanel);
         }
 
 

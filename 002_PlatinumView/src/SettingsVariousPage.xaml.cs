@@ -78,7 +78,7 @@ namespace PlatinumView
             {
                 // Logged at error level with the message built by
                 // PlatinumTools.getEntireExceptionMessage.
-                this.myLogs.addLogEntry("SettingsVariousPage cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(ex), (int)INFORMATION_LEVEL.ERROR);
+                this.myLogs.addLogEntry("SettingsVariousPage cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 

@@ -55,7 +55,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                this.myLogs.addLogEntry("Unable to initialize SleepingConsolePage - " + PlatinumTools.getEntireExceptionMessage(ex), (int)INFORMATION_LEVEL.ERROR);
+                this.myLogs.addLogEntry("Unable to initialize SleepingConsolePage - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
         private void widgetsDependance_Settings(object sender, EventArgs e)
@@ -99,7 +99,7 @@ namespace PlatinumView
                 switch (e.myParam.serviceMethodID)
                 {
                     case 0:
-                        this.myLogs.addLogEntry("Unable to open distantConsole proxy - " + PlatinumTools.getEntireExceptionMessage(e.myParam.e), (int)INFORMATION_LEVEL.ERROR);
+                        this.myLogs.addLogEntry("Unable to open distantConsole proxy - " + PlatinumTools.getEntireExceptionMessage(e.myParam.e), EventTypes.error);
                         if (this.DisplayLoading != null)
                             this.DisplayLoading(this, new BoolEventArgs(false));
                         setTextBlockContent(errorLabel, "ET101 : " + this.myApp.myLanguageSettings.traductions.distantConsoleCommunicationError);
@@ -172,7 +172,7 @@ namespace PlatinumView
             {
                 // Reached only when no wake arrived within ten seconds of the first success since
                 // the last stop.
-                this.myLogs.addLogEntry("distantConsole answer timeout", (int)INFORMATION_LEVEL.WARNING);
+                this.myLogs.addLogEntry("distantConsole answer timeout", EventTypes.error);
                 if (this.DisplayLoading != null)
                     this.DisplayLoading(this, new BoolEventArgs(false));
                 setTextBlockContent(this.errorLabel, "ET102 : " + this.myApp.myLanguageSettings.traductions.distantConsoleTimeoutError);

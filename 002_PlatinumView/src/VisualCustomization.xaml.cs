@@ -275,7 +275,7 @@ namespace PlatinumView {
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("VisualCustomization page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.logEventType.Error);
+                myLogs.addLogEntry("VisualCustomization page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -343,7 +343,7 @@ namespace PlatinumView {
             }
             catch (DBException ex)
             {
-                myLogs.addLogEntry("Unable to display visual elements - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.logEventType.Error);
+                myLogs.addLogEntry("Unable to display visual elements - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 

@@ -8,7 +8,6 @@ using System.Drawing;
 using System.IO;
 using System.Resources;
 using System.Windows.Threading;
-using IdentityManagement;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using System.Windows.Input;
@@ -185,7 +184,7 @@ namespace PlatinumView
             // cannot happen in the constructor.
             base.OnSourceInitialized(e);
             HwndSource source = PresentationSource.FromVisual(this) as HwndSource;
-            USBDetector.Instance.registerForDeviceChange(source);
+            DriveDetector.Instance.registerForDeviceChange(source);
         }
 
 
@@ -222,7 +221,7 @@ namespace PlatinumView
 
         private void tryKillPostgresInstances()
         {
-            myLogs.addLogEntry("Trying to kill postgres processes...", (int)Logs.type.VARIABLE);
+            myLogs.addLogEntry("Trying to kill postgres processes...", EventTypes.information);
             System.Diagnostics.Process[] procs = System.Diagnostics.Process.GetProcesses();
             foreach (System.Diagnostics.Process proc in procs)
             {
@@ -233,7 +232,7 @@ namespace PlatinumView
                         proc.Kill();
                         proc.WaitForExit(6000);
 
-                        myLogs.addLogEntry("A postgres process was killed at application startup!", (int)Logs.type.IMPORTANT);
+                        myLogs.addLogEntry("A postgres process was killed at application startup!", EventTypes.error);
                     }
                     catch (Exception) { }
                 }
@@ -254,7 +253,7 @@ namespace PlatinumView
         {
             if (myApp.isDatabaseFound())
             {
-                myLogs.addLogEntry("ET111 : " + myApp.myLanguageSettings.traductions.tableError111, (int)Logs.type.IMPORTANT);
+                myLogs.addLogEntry("ET111 : " + myApp.myLanguageSettings.traductions.tableError111, EventTypes.error);
                 ErrorWindow popup = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET111 : " + myApp.myLanguageSettings.traductions.tableError111, "PlatinumView encountered a problem", PopupWindow.WIDTH_AUTO);
 
                 popup.ResultAvailable += delegate(Object win, IntEventArgs result)
@@ -335,7 +334,7 @@ namespace PlatinumView
         {
             PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, (Refresh)(() =>
             {
-                myLogs.addLogEntry("Display changed! Detected connected screens : " + System.Windows.Forms.Screen.AllScreens.Count(), (int)Logs.type.VARIABLE);
+                myLogs.addLogEntry("Display changed! Detected connected screens : " + System.Windows.Forms.Screen.AllScreens.Count(), EventTypes.information);
                 // Moves an existing collimator window only; it is never created here.
                 if (Convert.ToBoolean(myApp.settings.CollimatorDisplaysSecondScreen) && System.Windows.Forms.Screen.AllScreens.Count() >= 2 && this.collimatorWindow != null)
                 {
@@ -693,7 +692,7 @@ namespace PlatinumView
                     }
                     catch (Exception ex)
                     {
-                        myLogs.addLogEntry("Unable to reach postgres distant windows service - Unable to start software! - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.type.IMPORTANT);
+                        myLogs.addLogEntry("Unable to reach postgres distant windows service - Unable to start software! - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                     }
 
                     System.Threading.Thread.Sleep(3000);
@@ -703,7 +702,7 @@ namespace PlatinumView
 
                 if (!connectionSucceed)
                 {
-                    myLogs.addLogEntry("ET85 : " + myApp.myLanguageSettings.traductions.tableError85, (int)Logs.type.IMPORTANT);
+                    myLogs.addLogEntry("ET85 : " + myApp.myLanguageSettings.traductions.tableError85, EventTypes.error);
                     ErrorWindow popup = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET85 : " + myApp.myLanguageSettings.traductions.tableError85, "PlatinumView encountered an error", PopupWindow.WIDTH_AUTO);
 
                     popup.ResultAvailable += delegate(Object win, IntEventArgs result)
@@ -750,7 +749,7 @@ namespace PlatinumView
                         }
                         catch (Exception ex)
                         {
-                            myLogs.addLogEntry("Unable to change CF writting cache setting - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.type.IMPORTANT);
+                            myLogs.addLogEntry("Unable to change CF writting cache setting - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                         }
 
                         info.FileName = "enableWriteFilter.cmd";
@@ -768,13 +767,13 @@ namespace PlatinumView
                         }
                         catch (Exception ex)
                         {
-                            myLogs.addLogEntry("Could not restart console after filter update - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.type.IMPORTANT);
+                            myLogs.addLogEntry("Could not restart console after filter update - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                         }
                     };
                 }
                 catch (Exception ex)
                 {
-                    myLogs.addLogEntry("Could not modify console filter status - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.type.IMPORTANT);
+                    myLogs.addLogEntry("Could not modify console filter status - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 }
             }));
         }
@@ -854,7 +853,7 @@ namespace PlatinumView
                                 // path.
                                 if (svc.Status != ServiceControllerStatus.Running)
                                 {
-                                    myLogs.addLogEntry("ET86 : " + myApp.myLanguageSettings.traductions.tableError86, (int)Logs.type.IMPORTANT);
+                                    myLogs.addLogEntry("ET86 : " + myApp.myLanguageSettings.traductions.tableError86, EventTypes.error);
 
                                     PopupWindowsManager.Instance.displayWindow(sgbdWorking);
                                     svc.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 0, 20));
@@ -865,7 +864,7 @@ namespace PlatinumView
                         catch (System.ServiceProcess.TimeoutException)
                         {
                             PopupWindowsManager.Instance.tryClosePopup(sgbdWorking);
-                            myLogs.addLogEntry("ET87 : " + myApp.myLanguageSettings.traductions.tableError87 + "Postgres service failed to start", (int)Logs.type.IMPORTANT);
+                            myLogs.addLogEntry("ET87 : " + myApp.myLanguageSettings.traductions.tableError87 + "Postgres service failed to start", EventTypes.error);
 
                             ErrorWindow sgbdProblem = new ErrorWindow(ErrorWindow.PopupType.TYPE_UNCLOSABLE, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET87 : " + myApp.myLanguageSettings.traductions.tableError87, "PlatinumView encountered an error", PopupWindow.WIDTH_LARGE);
                             PopupWindowsManager.Instance.displayWindow(sgbdProblem);
@@ -882,7 +881,7 @@ namespace PlatinumView
                                 if (File.Exists(pidFile))
                                 {
                                     PlatinumTools.deleteFile(pidFile);
-                                    myLogs.addLogEntry("PID file deleted!", (int)Logs.type.IMPORTANT);
+                                    myLogs.addLogEntry("PID file deleted!", EventTypes.error);
                                 }
 
                                 // Stray postgres or pg_ctl processes can hold the cluster files or
@@ -903,7 +902,7 @@ namespace PlatinumView
                             }
                             catch (Exception ex)
                             {
-								myLogs.addLogEntry("PlatinumView failed to load database - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.type.IMPORTANT);
+								myLogs.addLogEntry("PlatinumView failed to load database - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                                 PopupWindowsManager.Instance.tryClosePopup(sgbdProblem);
                                 string backupPath = myApp.rootDirectory + @"\databaseBackup";
                                 string originalDataPath = myApp.rootDirectory + @"\pgsql\" + myApp.settings.DatabaseClusterDirectory;
@@ -916,7 +915,7 @@ namespace PlatinumView
                                 // aside before being replaced.
                                 if (Directory.Exists(backupPath) && Directory.Exists(originalDataPath))
                                 {
-                                    myLogs.addLogEntry("ET88 : " + myApp.myLanguageSettings.traductions.tableError88, (int)Logs.type.IMPORTANT);
+                                    myLogs.addLogEntry("ET88 : " + myApp.myLanguageSettings.traductions.tableError88, EventTypes.error);
                                     ErrorWindow restore = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK_CANCEL, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET88 : " + myApp.myLanguageSettings.traductions.tableError88, "Database restore", PopupWindow.WIDTH_AUTO);
                                     restore.ResultAvailable += delegate(Object pop, IntEventArgs result)
                                     {
@@ -924,7 +923,7 @@ namespace PlatinumView
                                         {
                                             try
                                             {
-                                                myLogs.addLogEntry("SGBD Failure : restoring from cluster backup...", (int)Logs.type.IMPORTANT);
+                                                myLogs.addLogEntry("SGBD Failure : restoring from cluster backup...", EventTypes.error);
                                                 stopPostgresService();
                                                 using (ServiceController restoreSvc = new ServiceController(myApp.settings.DatabaseServiceName))
                                                 {
@@ -967,7 +966,7 @@ namespace PlatinumView
                                                         // continues with it.
                                                         try
                                                         {
-                                                            myLogs.addLogEntry("SGBD cluster succesfully restored! Restoring from scripts now...", (int)Logs.type.IMPORTANT);
+                                                            myLogs.addLogEntry("SGBD cluster succesfully restored! Restoring from scripts now...", EventTypes.error);
                                                             PlatinumDataConnection restoreConnection = DatabaseManager.Instance.getDatabaseConnection(false);
                                                             try
                                                             {
@@ -990,7 +989,7 @@ namespace PlatinumView
                                             }
                                             catch (Exception ex2)
                                             {
-                                                myLogs.addLogEntry("Could not restore postgres database : " + PlatinumTools.getEntireExceptionMessage(ex2), (int)Logs.type.IMPORTANT);
+                                                myLogs.addLogEntry("Could not restore postgres database : " + PlatinumTools.getEntireExceptionMessage(ex2), EventTypes.error);
                                                 // Any failure during copy or restart ends in the
                                                 // no-database state rather than retrying.
                                                 databaseFailure();
@@ -1013,7 +1012,7 @@ namespace PlatinumView
                         catch (Exception ex)
                         {
                             // In case postgres service is not existing
-                            myLogs.addLogEntry("ET89 : " + myApp.myLanguageSettings.traductions.tableError89 + " - Could not find postgres service : " + myApp.settings.DatabaseServiceName + " - Starting without database now", (int)Logs.type.IMPORTANT);
+                            myLogs.addLogEntry("ET89 : " + myApp.myLanguageSettings.traductions.tableError89 + " - Could not find postgres service : " + myApp.settings.DatabaseServiceName + " - Starting without database now", EventTypes.error);
 
                             ErrorWindow noSGBD = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET89 : " + myApp.myLanguageSettings.traductions.tableError89, "PlatinumView encountered an error", PopupWindow.WIDTH_AUTO);
 
@@ -1049,7 +1048,7 @@ namespace PlatinumView
                                 }
                                 catch (Exception ex)
                                 {
-                                    myLogs.addLogEntry("Unable to check database is up-to-date - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.type.IMPORTANT);
+                                    myLogs.addLogEntry("Unable to check database is up-to-date - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                                     databaseFailure();
                                 }
                             }
