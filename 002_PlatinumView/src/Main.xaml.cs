@@ -7,6 +7,8 @@ using System.Windows.Media.Animation;
 using System.Windows.Forms.Integration;
 using System.ComponentModel;
 using System.ServiceModel;
+using System.Linq;
+using System.Windows.Threading;
 
 namespace PlatinumView
 {
@@ -39,6 +41,21 @@ namespace PlatinumView
         private SleepingConsolePage mySleepingConsolePage;
         private UrologyPage myUrologyPage;
         ErrorWindow warningErrorWindow, errorErrorWindow;
+        private App myApp = (App)Application.Current;
+        private Logs myLogs = Logs.Instance;
+        private TableService myTableManager = TableService.Instance;
+        private GeneratorService myGeneratorManager = GeneratorService.Instance;
+        private CorrespondanceTables myCorrespondanceTables = CorrespondanceTables.Instance;
+        private PlatinumProcess myMainProcess = new PlatinumProcess(true);
+        private bool totalMute = false;
+
+        /// <summary>
+        /// What the exam frame shows, as getStatus reports it: the other console's service and the
+        /// table service refuse workstation presets while this console sleeps, and the other
+        /// console may not take over while a stitching runs.
+        /// </summary>
+        private const int APR_SELECTION_DISPLAYED = 0, STITCHING_DISPLAYED = 1, TOMOGRAPHY_DISPLAYED = 2, UROLOGY_DISPLAYED = 3, SLEEPING_DISPLAYED = 6;
+        private int currentStatus = APR_SELECTION_DISPLAYED;
 
         public event MainInitializedHandler MainInitialized;
         public event WorkstationLoadedHandler WorkstationLoaded;
@@ -320,5 +337,443 @@ namespace PlatinumView
             get { return (HashSet<string>)GetValue(MsMasVisibilityProperty); }
             set { SetValue(MsMasVisibilityProperty, value); }
         }
+
+        #region dependency properties
+        public static readonly DependencyProperty generatorReadyProperty = DependencyProperty.Register("generatorReady", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty openedPopupProperty = DependencyProperty.Register("openedPopup", typeof(string), typeof(Main));
+        public static readonly DependencyProperty enableDetectorMovementsProperty = DependencyProperty.Register("enableDetectorMovements", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty forbidCassetteEjectionProperty = DependencyProperty.Register("forbidCassetteEjection", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty enableCollimatorModeChangeProperty = DependencyProperty.Register("enableCollimatorModeChange", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty tableAutoKeyCollimatorModeProperty = DependencyProperty.Register("tableAutoKeyCollimatorMode", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty isScopyActiveProperty = DependencyProperty.Register("isScopyActive", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty detectorPresentProperty = DependencyProperty.Register("detectorPresent", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty directModeEmergencyProperty = DependencyProperty.Register("directModeEmergency", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty cassettePresentProperty = DependencyProperty.Register("cassettePresent", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty currentCassetteCutProperty = DependencyProperty.Register("currentCassetteCut", typeof(UInt16), typeof(Main));
+        public static readonly DependencyProperty selectedNbCutsProperty = DependencyProperty.Register("selectedNbCuts", typeof(UInt16), typeof(Main));
+        public static readonly DependencyProperty myImagerTypeProperty = DependencyProperty.Register("myImagerType", typeof(Nullable<int>), typeof(Main));
+        public static readonly DependencyProperty lockScopyXRProperty = DependencyProperty.Register("lockScopyXR", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty BELVEVEX_MAGLockedProperty = DependencyProperty.Register("BELVEVEX_MAGLocked", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty graphyXRProperty = DependencyProperty.Register("graphyXR", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty tableReadyProperty = DependencyProperty.Register("tableReady", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty isDAPEnabledProperty = DependencyProperty.Register("isDAPEnabled", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty IrisEnabledProperty = DependencyProperty.Register("IrisEnabled", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty APRFrameStatusProperty = DependencyProperty.Register("APRFrameStatus", typeof(int), typeof(Main));
+        public static readonly DependencyProperty PPSAvailabilityProperty = DependencyProperty.Register("PPSAvailability", typeof(HashSet<string>), typeof(Main));
+        public static readonly DependencyProperty MasAvailabilityProperty = DependencyProperty.Register("MasAvailability", typeof(HashSet<string>), typeof(Main));
+        public static readonly DependencyProperty FKvAvailabilityProperty = DependencyProperty.Register("FKvAvailability", typeof(HashSet<string>), typeof(Main));
+        public static readonly DependencyProperty MaAvailabilityProperty = DependencyProperty.Register("MaAvailability", typeof(HashSet<string>), typeof(Main));
+        public static readonly DependencyProperty FMaAvailabilityProperty = DependencyProperty.Register("FMaAvailability", typeof(HashSet<string>), typeof(Main));
+        public static readonly DependencyProperty ABSCurveAvailabilityProperty = DependencyProperty.Register("ABSCurveAvailability", typeof(HashSet<string>), typeof(Main));
+        public static readonly DependencyProperty MsAvailabilityProperty = DependencyProperty.Register("MsAvailability", typeof(HashSet<string>), typeof(Main));
+        public static readonly DependencyProperty OdAvailabilityProperty = DependencyProperty.Register("OdAvailability", typeof(HashSet<string>), typeof(Main));
+        public static readonly DependencyProperty OdVisibilityProperty = DependencyProperty.Register("OdVisibility", typeof(HashSet<string>), typeof(Main));
+        public static readonly DependencyProperty MaVisibilityProperty = DependencyProperty.Register("MaVisibility", typeof(HashSet<string>), typeof(Main));
+        public static readonly DependencyProperty MsMasVisibilityProperty = DependencyProperty.Register("MsMasVisibility", typeof(HashSet<string>), typeof(Main));
+        #endregion
+
+        #region constructor
+        /// <summary>
+        /// Builds the page and joins it to the services. The exam pages that ask the main window
+        /// for this page are built once the constructor has returned, then MainInitialized is
+        /// raised.
+        /// </summary>
+        public Main(Window1 mainWindow)
+        {
+            try
+            {
+                if (mainWindow == null)
+                    throw new Exception("The Main page can't find the main window");
+                myMainWindow = mainWindow;
+
+                InitializeComponent();
+
+                // Nothing restricts the values until the generator reports what it accepts.
+                PPSAvailability = new HashSet<string>();
+                MasAvailability = new HashSet<string>();
+                FKvAvailability = new HashSet<string>();
+                MaAvailability = new HashSet<string>();
+                FMaAvailability = new HashSet<string>();
+                ABSCurveAvailability = new HashSet<string>();
+                MsAvailability = new HashSet<string>();
+                OdAvailability = new HashSet<string>();
+                OdVisibility = new HashSet<string>();
+                MaVisibility = new HashSet<string>();
+                MsMasVisibility = new HashSet<string>();
+                myWidgetsVisibility = new AvailabilityParameters();
+
+                distantConsole = OtherConsoleManager.Instance;
+                myComPage = mainWindow.getComPage();
+
+                myAPRSelectionPage = new APRSelectionPage();
+                myAPRSelectionPage.RestoreAPR += aprRestoreQuery;
+                myAPRSelectionPage.RestoreTableAPR += tableAPRRestoreQuery;
+                myAPRSelectionPage.RestoreTomographyAPR += tomographyAPRRestoreQuery;
+                myAPRSelectionPage.RestoreUrologyAPR += urologyAPRRestoreQuery;
+                myAPRSelectionPage.StartStitchingAPRExam += stitchingAPRRestoreQuery;
+                myAPRSelectionPage.popupOpens += popupOpened;
+                myAPRSelectionPage.popupCloses += popupClosed;
+
+                myApp.DatabaseFound += widgetsDependance_BDDContent;
+                myApp.DatabaseContentChanged += widgetsDependance_BDDContent;
+                myCorrespondanceTables.SelectablesUpdated += widgetsDependance_BDDContent;
+                myCorrespondanceTables.APRLoaded += generatorAPRLoaded;
+                myTableManager.SocketConnexionEstablished += socketConnexionEstablished;
+                myTableManager.SocketConnexionFailed += socketConnexionFailed;
+                myTableManager.ContextLoadedEvent += contextIsLoaded;
+                myTableManager.WorkstationLoadingCancelled += workstationLoadingCancelled;
+                myTableManager.RestoreCMTAPR += workstationTableAPRQuery;
+                myTableManager.RestoreWSAPR += workstationTableAPRQuery;
+                myTableManager.UnableDownloadingMetadata += metadataDownloadFailed;
+                myGeneratorManager.GeneratorHardwareCommunicationsEstablished += generatorHardwareCommunicationsEstablished;
+                myGeneratorManager.GeneratorHardwareCommunicationsFailed += generatorHardwareCommunicationsFailed;
+                distantConsole.IsSleeping += consoleSleeping;
+
+                ipCamera = new RTSPPlayer(cameraDisplayArea, videoZoomed);
+
+                examFrame.Navigate(myAPRSelectionPage);
+
+                // Queued: Window1 keeps this page (getInterface) only once the constructor returns.
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Refresh(endOfInitialization));
+            }
+            catch (Exception ex)
+            {
+                myLogs.addLogEntry("Main page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
+            }
+        }
+
+        private void endOfInitialization()
+        {
+            try
+            {
+                myTomographyPage = new TomographyForm();
+                myTomographyPage.RestoreAPR += aprRestoreQuery;
+                myTomographyPage.RestoreTomographyAPR += tomographyAPRRestoreQuery;
+                myUrologyPage = new UrologyPage();
+                myUrologyPage.RestoreAPR += aprRestoreQuery;
+                myUrologyPage.RestoreUrologyAPR += urologyAPRRestoreQuery;
+                myStitchingPage = new StitchingPage2(myMainWindow);
+                myStitchingPage.StartStitchingAPRExam += stitchingAPRRestoreQuery;
+                mySleepingConsolePage = new SleepingConsolePage(myMainWindow);
+
+                synchrone_BDDContent();
+            }
+            catch (Exception ex)
+            {
+                myLogs.addLogEntry("Main page exam pages cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
+            }
+
+            if (MainInitialized != null)
+            {
+                MainInitialized(this, new EventArgs());
+            }
+        }
+        #endregion
+
+        #region exam pages
+        private void showExamPage(Page page, int status)
+        {
+            currentStatus = status;
+            examFrame.Navigate(page);
+        }
+
+        private void aprRestoreQuery(object sender, ObjectEventArgs<GeneratorAPR> e)
+        {
+            restoreAPR(e.myParam);
+        }
+
+        private void tableAPRRestoreQuery(object sender, ObjectEventArgs<TableConfiguration> e)
+        {
+            restoreTableAPR(e.myParam);
+        }
+
+        private void tomographyAPRRestoreQuery(object sender, ObjectEventArgs<Protocol> e)
+        {
+            showExamPage(myTomographyPage, TOMOGRAPHY_DISPLAYED);
+            myTomographyPage.loadTomographyProtocol(e.myParam);
+        }
+
+        private void urologyAPRRestoreQuery(object sender, ObjectEventArgs<Protocol> e)
+        {
+            showExamPage(myUrologyPage, UROLOGY_DISPLAYED);
+            myUrologyPage.loadUrologyProtocol(e.myParam);
+        }
+
+        private void stitchingAPRRestoreQuery(object sender, ObjectEventArgs<Procedure> e)
+        {
+            showExamPage(myStitchingPage, STITCHING_DISPLAYED);
+            myStitchingPage.loadStitchingAPR(e.myParam);
+        }
+
+        private void popupOpened(object sender, RoutedEventArgs e)
+        {
+            openedPopup = (sender as FrameworkElement) != null ? ((FrameworkElement)sender).Name : "";
+        }
+
+        private void popupClosed(object sender, RoutedEventArgs e)
+        {
+            openedPopup = "";
+        }
+
+        private void consoleSleeping(object sender, BoolEventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                if (e.myParam)
+                    showExamPage(mySleepingConsolePage, SLEEPING_DISPLAYED);
+                else
+                    showExamPage(myAPRSelectionPage, APR_SELECTION_DISPLAYED);
+            }));
+        }
+        #endregion
+
+        #region workstation and detector selection
+        private void widgetsDependance_BDDContent(object sender, EventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(synchrone_BDDContent));
+        }
+
+        /// <summary>
+        /// Lists the detectors of the database, then the selectable workstations of the selected
+        /// detector.
+        /// </summary>
+        private void synchrone_BDDContent()
+        {
+            if (!myApp.isDatabaseFound() || !myCorrespondanceTables.isComplete())
+                return;
+            PlatinumDataConnection myConn = DatabaseManager.Instance.getDatabaseConnection(false);
+            try
+            {
+                detectorSelector.connectToDB(PlatinumIDs.PlatinumImagers.getDBResources(myConn.getImagers()));
+                if (detectorSelector.Selection != null)
+                {
+                    Workstations workstations = myConn.getWorkstationsByImager(Convert.ToInt32(detectorSelector.Selection.myId), false);
+                    workstationSelector.connectToDB(workstations, myCorrespondanceTables.getSelectableWS(workstations));
+                }
+            }
+            catch (Exception ex)
+            {
+                myLogs.addLogEntry("Unable to handle BDD update (main page) - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
+            }
+            finally
+            {
+                DatabaseManager.Instance.closeDatabaseConnection(myConn);
+            }
+        }
+
+        private void detectorSelectionChanged(object sender, RoutedEventArgs e)
+        {
+            synchrone_BDDContent();
+        }
+
+        /// <summary>
+        /// Loads the context of the selected workstation and detector on the table.
+        /// </summary>
+        private void workstationSelectionChanged(object sender, RoutedEventArgs e)
+        {
+            if (workstationSelector.Selection == null || detectorSelector.Selection == null)
+                return;
+            PlatinumDataConnection myConn = DatabaseManager.Instance.getDatabaseConnection(false);
+            try
+            {
+                ImagerExamID selected = new ImagerExamID(workstationSelector.Selection.myId, Convert.ToInt32(detectorSelector.Selection.myId));
+                tryLoadingUniqueContext(myConn.getContextByID(selected));
+            }
+            catch (Exception ex)
+            {
+                myLogs.addLogEntry("Unable to load the selected workstation - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
+            }
+            finally
+            {
+                DatabaseManager.Instance.closeDatabaseConnection(myConn);
+            }
+        }
+
+        /// <summary>
+        /// Asks the table to load the context when it exists and its workstation can be selected.
+        /// Returns the context asked for, or null when nothing was asked.
+        /// </summary>
+        public ImagerExamContext tryLoadingUniqueContext(ImagerExamContext uniqueContext)
+        {
+            if (uniqueContext == null || !WorkstationID.Contains(myCorrespondanceTables.getWorkstationsSelectables(), uniqueContext.myID))
+                return null;
+            myTableManager.loadContext(uniqueContext.myID);
+            return uniqueContext;
+        }
+        #endregion
+
+        #region services events
+        private void contextIsLoaded(object sender, ObjectEventArgs<ImagerExamID> e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                if (e.myParam != null)
+                {
+                    myMainProcess.newAnswerReceived(5, true);
+                    if (WorkstationLoaded != null)
+                        WorkstationLoaded(this, new EventArgs());
+                }
+                else
+                {
+                    myMainProcess.newAnswerReceived(58, true);
+                }
+            }));
+        }
+
+        private void workstationLoadingCancelled(object sender, EventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { myMainProcess.newAnswerReceived(35, true); }));
+        }
+
+        private void generatorAPRLoaded(object sender, BoolEventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { myMainProcess.newAnswerReceived(e.myParam ? 33 : 34, true); }));
+        }
+
+        /// <summary>
+        /// A workstation asks for a table position: it is applied as a table APR.
+        /// </summary>
+        private void workstationTableAPRQuery(object sender, ObjectEventArgs<TableConfiguration> e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { restoreTableAPR(e.myParam); }));
+        }
+
+        private void workstationTableAPRQuery(object sender, ObjectEventArgs<CMTAPR> e)
+        {
+            if (e.myParam.apr != null)
+                PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { restoreTableAPR(e.myParam.apr, e.myParam.gridIsNeeded); }));
+        }
+
+        /// <summary>
+        /// The tomosynthesis metadata could not be downloaded: the operator retries or cancels.
+        /// </summary>
+        private void metadataDownloadFailed(object sender, StringEventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                ErrorWindow retry = new ErrorWindow(2, 0, e.myParam, myApp.myLanguageSettings.traductions.tomographyRunning, 0);
+                retry.ResultAvailable += (win, result) =>
+                {
+                    if (result.myParam == 2)
+                        myTableManager.HMIRetriesMetadataDownload();
+                    else
+                        myTableManager.HMICancelsTomosynthesis();
+                };
+                PopupWindowsManager.Instance.displayWindow(retry);
+            }));
+        }
+
+        private void socketConnexionEstablished(object sender, EventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { tableReady = true; }));
+        }
+
+        private void socketConnexionFailed(object sender, EventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { tableReady = false; }));
+        }
+
+        private void generatorHardwareCommunicationsEstablished(object sender, EventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { generatorReady = true; }));
+        }
+
+        private void generatorHardwareCommunicationsFailed(object sender, BoolEventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { generatorReady = false; }));
+        }
+        #endregion
+
+        #region members other pages call
+        public void restoreTableAPR(TableConfiguration toRestore)
+        {
+            restoreTableAPR(toRestore, null);
+        }
+
+        private void restoreTableAPR(TableConfiguration toRestore, bool? gridIsNeeded)
+        {
+            myTableManager.setTableAPR(PlatinumTools.getPositionHashset(toRestore).ToArray(), null, null, toRestore.colfilter, gridIsNeeded, false);
+        }
+
+        public int getStatus()
+        {
+            return currentStatus;
+        }
+
+        public bool isStitchingRunning()
+        {
+            return myStitchingPage != null && myStitchingPage.isStitchingRunning;
+        }
+
+        public bool canInterruptTomography()
+        {
+            return myTomographyPage == null || myTomographyPage.canCancelImmediatly();
+        }
+
+        public AvailabilityParameters getWidgetsVisibility()
+        {
+            myWidgetsVisibility.OdAvailability = OdAvailability;
+            myWidgetsVisibility.MaAvailability = MaAvailability;
+            myWidgetsVisibility.MsAvailability = MsAvailability;
+            myWidgetsVisibility.MasAvailability = MasAvailability;
+            myWidgetsVisibility.FMaAvailability = FMaAvailability;
+            myWidgetsVisibility.FKvAvailability = FKvAvailability;
+            myWidgetsVisibility.PPSAvailability = PPSAvailability;
+            myWidgetsVisibility.ABSCurveAvailability = ABSCurveAvailability;
+            myWidgetsVisibility.OdVisibility = OdVisibility;
+            myWidgetsVisibility.MaVisibility = MaVisibility;
+            myWidgetsVisibility.MsMasVisibility = MsMasVisibility;
+            return myWidgetsVisibility;
+        }
+
+        public Axis getAxis()
+        {
+            return TableService.getAxis();
+        }
+
+        /// <summary>
+        /// While a stitching runs, the workstation and the detector cannot be changed.
+        /// </summary>
+        public void setStitchingRestrictions(bool restricted)
+        {
+            workstationSelector.IsEnabled = !restricted;
+            detectorSelector.IsEnabled = !restricted;
+        }
+
+        /// <summary>
+        /// Silences (or gives back) every sound of the console.
+        /// </summary>
+        public void setTotalMute(bool mute)
+        {
+            totalMute = mute;
+            System.Windows.Controls.MediaElement player = myApp.getMediaPlayer();
+            if (player != null)
+                player.IsMuted = mute;
+        }
+
+        public DatabaseInformation getDatabaseInformation()
+        {
+            DatabaseInformation info = new DatabaseInformation();
+            info.neededVersion = PlatinumDataConnection.getDatabaseNeededVersion();
+            if (myApp.isDatabaseFound())
+            {
+                PlatinumDataConnection myConn = DatabaseManager.Instance.getDatabaseConnection(false);
+                try
+                {
+                    info.currentVersion = myConn.getDatabaseVersion() + "";
+                }
+                finally
+                {
+                    DatabaseManager.Instance.closeDatabaseConnection(myConn);
+                }
+            }
+            return info;
+        }
+
+        public string getThreadsID()
+        {
+            return "Main (UI) thread ID : " + this.Dispatcher.Thread.ManagedThreadId;
+        }
+        #endregion
     }
 }

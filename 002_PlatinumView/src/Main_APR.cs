@@ -13,11 +13,11 @@ namespace PlatinumView
         {
             if (APRFrameStatusCopy != 1 || tableReady == false)
             {
-                APRSelectionPage.setModeSelectionEnabled(false);
+                myAPRSelectionPage.setModeSelectionEnabled(false);
             }
             else
             {
-                APRSelectionPage.setModeSelectionEnabled(true);
+                myAPRSelectionPage.setModeSelectionEnabled(true);
             }
         }
     }
