@@ -26,7 +26,7 @@ namespace ConsoleService
             binding.OpenTimeout = new TimeSpan(0, 0, 6);
             binding.SendTimeout = new TimeSpan(0, 0, 3);
             binding.ReceiveTimeout = new TimeSpan(0, 0, 6);
-            binding.TransferMode = TransferMode.Streamed;
+            binding.TransferMode = TransferMode.Buffered;
 
             NetTcpSecurity security = new NetTcpSecurity();
             security.Mode = SecurityMode.None;
@@ -128,7 +128,7 @@ namespace ConsoleService
             {
                 if (myDistantService == null)
                 {
-                    EndpointAddress endPoint = new EndpointAddress("net.tcp://" + Tools.getDistantConsoleIP() + ":" + Tools.getDistantConsolePort() + "/ConsoleService");
+                    EndpointAddress endPoint = new EndpointAddress("net.tcp://" + Tools.getDistantConsoleIP() + ":" + Tools.getDistantConsolePort() + "/ConsoleService/");
                     pipeFactory = new ChannelFactory<IConsoleService>(getServiceBinding(), endPoint);
                     myDistantService = pipeFactory.CreateChannel();
                 }
