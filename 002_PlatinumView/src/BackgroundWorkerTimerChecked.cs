@@ -69,6 +69,12 @@ namespace PlatinumView
 
         public void start(Object arg)
         {
+            // A start that timed out left the cancellation set for its late thread; once the
+            // worker is free again, a new start runs its work.
+            if (!myBackgroundWorker.IsBusy)
+            {
+                cancellationQuery = false;
+            }
             if (arg == null)
             {
                 myBackgroundWorker.RunWorkerAsync();

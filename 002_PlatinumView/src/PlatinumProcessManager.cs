@@ -100,8 +100,8 @@ namespace PlatinumView
                 hash = new HashSet<PlatinumProcess>(this);
 
             // The first pass ends only leaf processes, so parents are stopped through their
-            // children. The second pass goes over the live set without the lock, and ending a
-            // child removes entries during that loop.
+            // children. The second pass goes over a copy of what is left, since ending a child
+            // removes it from this set.
             foreach (PlatinumProcess process in hash)
             {
                 if (!process.isNode)
@@ -110,7 +110,9 @@ namespace PlatinumView
                 }
             }
 
-            foreach (PlatinumProcess process in this)
+            lock (myProcesses)
+                hash = new HashSet<PlatinumProcess>(this);
+            foreach (PlatinumProcess process in hash)
             {
                 process.endOfProcess(true, cancelEachProcess);
             }
@@ -139,7 +141,9 @@ namespace PlatinumView
                 }
             }
 
-            foreach (PlatinumProcess process in this)
+            lock (myProcesses)
+                hash = new HashSet<PlatinumProcess>(this);
+            foreach (PlatinumProcess process in hash)
             {
                 if (!exceptions.Contains(process))
                     process.endOfProcess(true, cancelEachProcess);

@@ -1293,11 +1293,11 @@ namespace PlatinumView
             TomosAcquisition a = new TomosAcquisition(longDetectorSize, transDetectorSize);
             try
             {
-                line = line.Replace('.', ',');
+                // The metadata file writes decimals with a dot, whatever the console's culture.
                 string[] values = line.Split('\t');
-                a.columnPosition = Convert.ToDouble(values.ElementAt(0));
-                a.tubeIncidence = Convert.ToDouble(values.ElementAt(1));
-                a.setDetectorPosition(Convert.ToDouble(values.ElementAt(2)));
+                a.columnPosition = Convert.ToDouble(values.ElementAt(0), CultureInfo.InvariantCulture);
+                a.tubeIncidence = Convert.ToDouble(values.ElementAt(1), CultureInfo.InvariantCulture);
+                a.setDetectorPosition(Convert.ToDouble(values.ElementAt(2), CultureInfo.InvariantCulture));
                 a.focalPosition = PlatinumTools.ConvertToUnit(TableService.Instance.getCurrentTablePositions().focal, Units.Instance.mm);
                 a.mAs = CorrespondanceTables.Instance.lastRadioParameters.mAs;
                 a.id = nb;
