@@ -20,6 +20,37 @@ namespace PlatinumView
         //0 -> attention icon   1-> unableToStart Icon    2 -> info Icon
 
         //kindOfPopup 4 and 6 -> non modal popup
+        public static class Buttons
+        {
+            public const int Cancel = 1;
+            public const int YesNo = 2;
+            public const int OK = 3;
+            public const int None = 4;
+        }
+
+        public static class Icons
+        {
+            public const int Attention = 0;
+            public const int UnableToStart = 1;
+            public const int Info = 2;
+        }
+
+        public static class PopupKinds
+        {
+            public const int NonModal = 4;
+            public const int Modal = 5;
+        }
+
+        // Codes sent by ResultAvailable (see display())
+        public static class Results
+        {
+            public const int OK = 1;
+            public const int Yes = 2;
+            public const int No = 3;
+            public const int Cancel = 4;
+            public const int NotDisplayed = 5;
+        }
+
         public int buttons;
         public int icon;
         public int popupKind;
