@@ -871,6 +871,14 @@ namespace PlatinumView
             public const int normal = 3;
         }
 
+        // Levels of App.currentUserIdentification (App.loggedAs)
+        public static class UserIdentification
+        {
+            public const int OPERATOR = 0;
+            public const int TECHNICIAN = 1;
+            public const int DEVELOPER = 2;
+        }
+
         public static class ViewPositions
         {
             public const string anteriorPosterior = "AP";
