@@ -305,7 +305,7 @@ namespace PlatinumView
             {// or emergency files
                 // The emergency path includes stitching and takes the first pair that matches all
                 // three parts of the id.
-                ObservableCollection<WorkstationsImagerPair> allCombinations = getWorkstationsImagerPairs(true);
+                WorkstationsImagerPairs allCombinations = getWorkstationsImagerPairs(true);
 
                 foreach (WorkstationsImagerPair workstationImager in allCombinations)
                 {
