@@ -81,6 +81,10 @@ namespace PlatinumView
         /// Constructor (True : next command (answer) can be executed using the current Dispatcher thread) 
         /// </summary>
         /// <param name="useUIThread"></param>
+        public PlatinumProcess() : this(false)
+        {
+        }
+
         public PlatinumProcess(bool useUIThread)
         {
             if (useUIThread)

@@ -73,6 +73,11 @@ namespace PlatinumView
                 throw new System.Exception("Unable to run an inner process that is already on the list!");
         }
 
+        public void newAnswerReceived(int answer)
+        {
+            newAnswerReceived(answer, true, false);
+        }
+
         public void newAnswerReceived(int answer, bool checkNextStep)
         {
             newAnswerReceived(answer, checkNextStep, false);
