@@ -33,7 +33,7 @@ namespace PlatinumView
     /// <summary>
     /// Various tools for Platinumview
     /// </summary>
-    public class PlatinumTools
+    public partial class PlatinumTools
     {
         /// <summary>
         /// Axis identifiers used by the table hardware

@@ -52,17 +52,17 @@ namespace PlatinumView
                     ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(true));
 
                 toUse.resetPossibleAnswers();
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_3);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_4);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_5);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_6);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_3);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_4);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_5);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_6);
 
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_8);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_11);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_10);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_8);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_7);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_11);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_10);
 
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.SERVER_ABORT);
+                toUse.addPossibleAnswer((int)msgID.SERVER_ABORT);
 
                 askForMoverStatus();
 
@@ -73,7 +73,7 @@ namespace PlatinumView
             {
                 toUse.resetProcessTimer();
 
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.SERVER_ABORT))
+                if (toUse.getAnswer((int)msgID.SERVER_ABORT))
                 {
                     myLogs.addLogEntry("Could not load APR because of missing refresh info", LogLevel.Error);
 
@@ -124,8 +124,8 @@ namespace PlatinumView
                 // the switch entirely.
                 if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Cassette)
                 {
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_4);
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_4);
+                    toUse.addPossibleAnswer((int)msgID.NOK);
 
                     setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
                 }
@@ -135,8 +135,8 @@ namespace PlatinumView
                 }
                 else
                 {
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7);
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_7);
+                    toUse.addPossibleAnswer((int)msgID.NOK);
 
                     setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Cassette);
                 }
@@ -144,7 +144,7 @@ namespace PlatinumView
 
             cmd.Enqueue(new Execute(() =>
             {
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (toUse.getAnswer((int)msgID.NOK))
                 {
                     myLogs.addLogEntry("Impossble to change mover status - APR process", LogLevel.Error);
 
@@ -157,7 +157,7 @@ namespace PlatinumView
 
                 // MOVER_STATUS_PENDING is not registered in this step, so this branch only fires
                 // if the process reports it by some other route.
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_PENDING))
+                if (toUse.getAnswer((int)msgID.MOVER_STATUS_PENDING))
                 {
                     toUse.next();
                     return;
@@ -165,22 +165,22 @@ namespace PlatinumView
 
                 // This is the second half of the Cassette round trip. Registered answers are kept,
                 // so the next step still sees NOK as well as MOVER_STATUS_7.
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_4))
+                if (toUse.getAnswer((int)msgID.MOVER_STATUS_4))
                 {
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7);
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_7);
+                    toUse.addPossibleAnswer((int)msgID.NOK);
 
                     setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Cassette);
                     return;
                 }
 
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7))
+                if (toUse.getAnswer((int)msgID.MOVER_STATUS_7))
                     toUse.next();
             }));
 
             cmd.Enqueue(new Execute(() =>
             {
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (toUse.getAnswer((int)msgID.NOK))
                 {
                     myLogs.addLogEntry("Impossible to change mover status - APR process", LogLevel.Error);
 
@@ -191,9 +191,9 @@ namespace PlatinumView
                     return;
                 }
                 toUse.resetPossibleAnswers();
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.JOYSTICK_NO_MOVEMENT_ALLOWED);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.SERVER_ABORT);
+                toUse.addPossibleAnswer((int)msgID.NOK);
+                toUse.addPossibleAnswer((int)msgID.JOYSTICK_NO_MOVEMENT_ALLOWED);
+                toUse.addPossibleAnswer((int)msgID.SERVER_ABORT);
                 toUse.startProcessTimeout(5000);
 
                 // The release is simulated before the position is sent. The next step clears it
@@ -213,7 +213,7 @@ namespace PlatinumView
                 // If the move is rejected, the saved mode is restored first. That restore's answer
                 // then re-enters the following step, which does not see PENDING and so ends the
                 // process in error. Without a saved mode, the process ends here with an error.
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.SERVER_ABORT) || toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (toUse.getAnswer((int)msgID.SERVER_ABORT) || toUse.getAnswer((int)msgID.NOK))
                 {
                     if (statusToRestoreIfAPRCanceled != null)
                     {
@@ -221,7 +221,7 @@ namespace PlatinumView
                         ushort toRestore = Convert.ToUInt16(statusToRestoreIfAPRCanceled);
                         toUse.resetPossibleAnswers();
                         toUse.addPossibleAnswer(TableTools.getMoverStatusAnswer(toRestore));
-                        toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                        toUse.addPossibleAnswer((int)msgID.NOK);
                         setMoverStatus(toRestore);
                         statusToRestoreIfAPRCanceled = null;
                         return;
@@ -240,13 +240,13 @@ namespace PlatinumView
                 // MOVER_STATUS_PENDING signals that the table is waiting for a move press. In the
                 // NOT_INITIALIZED test state the press is simulated. Otherwise the UI is asked to
                 // show the press request, but only when askForMovePress is set.
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_PENDING))
+                if (toUse.getAnswer((int)msgID.MOVER_STATUS_PENDING))
                 {
                     myProtocol.resetMoveCommands();
                     toUse.resetPossibleAnswers();
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITION_REACHED);
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_ERROR);
+                    toUse.addPossibleAnswer((int)msgID.TABLE_POSITION_REACHED);
+                    toUse.addPossibleAnswer((int)msgID.NOK);
+                    toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_ERROR);
 
                     if (myAPRTestStatus == APRTestStatus.NOT_INITIALIZED)
                     {
@@ -268,14 +268,14 @@ namespace PlatinumView
                 // On a mover error with no saved mode, the step waits for the ACK of
                 // resetSpecialExam. That ACK re-enters the next step, which has no ACK branch.
                 // lastResult is 36 either way.
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_ERROR))
+                if (toUse.getAnswer((int)msgID.MOVER_STATUS_ERROR))
                 {
                     lastResult = 36;
 
                     if (statusToRestoreIfAPRCanceled == null)
                     {
                         toUse.resetPossibleAnswers();
-                        toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                        toUse.addPossibleAnswer((int)msgID.ACK);
                         myProtocol.resetSpecialExam();
                         return;
                     }
@@ -284,7 +284,7 @@ namespace PlatinumView
                     return;
                 }
 
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (toUse.getAnswer((int)msgID.NOK))
                 {
                     lastResult = 25;
                     toUse.next();
@@ -302,7 +302,7 @@ namespace PlatinumView
                 if (isMovePressed && !myProtocol.moveSimulated)
                 {
                     toUse.resetPossibleAnswers();
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.APR_FORBIDDEN);
+                    toUse.addPossibleAnswer((int)msgID.APR_FORBIDDEN);
                 }
                 else
                 {
@@ -320,7 +320,7 @@ namespace PlatinumView
                     ushort toRestore = Convert.ToUInt16(statusToRestoreIfAPRCanceled);
                     toUse.resetPossibleAnswers();
                     toUse.addPossibleAnswer(TableTools.getMoverStatusAnswer(toRestore));
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    toUse.addPossibleAnswer((int)msgID.NOK);
                     setMoverStatus(toRestore);
                     statusToRestoreIfAPRCanceled = null;
                     return;
@@ -334,7 +334,7 @@ namespace PlatinumView
             cmd.Enqueue(new Execute(() =>
             {
                 toUse.resetPossibleAnswers();
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITIONS);
+                toUse.addPossibleAnswer((int)msgID.TABLE_POSITIONS);
                 askForTablePositions();
             }));
 
@@ -355,7 +355,7 @@ namespace PlatinumView
                     // With workspace correction, the step waits for OAC_LOADING_DONE instead of
                     // advancing itself.
                     if (withWorkspaceCorrection)
-                        toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.OAC_LOADING_DONE);
+                        toUse.addPossibleAnswer((int)msgID.OAC_LOADING_DONE);
 
                     if (ApplyTableAPRFinished != null)
                         ApplyTableAPRFinished(this, new PlatinumInformations.BoolEventArgs(true));
@@ -378,7 +378,7 @@ namespace PlatinumView
                     myRennotoProtocol.sendSetPositionResult(false);
                 // APR_SUCCESS is pushed to myProcessManager so that any process waiting on the APR
                 // can continue.
-                myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.APR_SUCCESS);
+                myProcessManager.newAnswerReceived((int)msgID.APR_SUCCESS);
                 toUse.endOfProcess(false);
             }));
 
@@ -527,7 +527,7 @@ namespace PlatinumView
             prepPressedChanged(false, false);
             // SOCKET_CLOSED is pushed so that waiting processes can stop instead of hanging until
             // their timeout.
-            myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.SOCKET_CLOSED);
+            myProcessManager.newAnswerReceived((int)msgID.SOCKET_CLOSED);
         }
 
         /// <summary> 
@@ -587,7 +587,7 @@ namespace PlatinumView
             // Communications are marked open before the startup commands run, because those
             // commands send over the socket. Process communications stay closed until the last
             // startup step.
-            myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.SOCKET_OPENED);
+            myProcessManager.newAnswerReceived((int)msgID.SOCKET_OPENED);
             areCommunicationsClosed = false;
             mySocketProcessManager.executeCompositeCommands(startupCommands, "sendStartupCommands (Table)", (cancelled) => isSendingStartupSequence = false);
         }
@@ -618,12 +618,12 @@ namespace PlatinumView
             if (collimatorFilter != null)
                 commandQueue.Enqueue(() => {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
                     setCollimatorFilter(Convert.ToInt32(collimatorFilter)); });
             if (horizontalFlip != null && verticalFlip != null)
                 commandQueue.Enqueue(() => {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
                     myProtocol.setImageFlip(Convert.ToBoolean(horizontalFlip), Convert.ToBoolean(verticalFlip)); });
             addGridParkPreset(gridNeeded, mySocketProcessManager, ref commandQueue);
 
@@ -673,8 +673,8 @@ namespace PlatinumView
             { 
                 isSendingStartupSequence = true;
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_CALIBRATION_PARAMETERS_1);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.TABLE_CALIBRATION_PARAMETERS_1);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
 
                 myProtocol.askForCalibrationParametersPositions1(); 
@@ -684,7 +684,7 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -693,8 +693,8 @@ namespace PlatinumView
                 // All four calibration requests expect TABLE_CALIBRATION_PARAMETERS_1 as the
                 // answer ID.
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_CALIBRATION_PARAMETERS_1);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.TABLE_CALIBRATION_PARAMETERS_1);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
 
                 myProtocol.askForCalibrationParametersPositions2(); 
@@ -704,15 +704,15 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_CALIBRATION_PARAMETERS_1);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.TABLE_CALIBRATION_PARAMETERS_1);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 myProtocol.askForCalibrationParametersRampsAndSpeeds1(); 
             }));
@@ -721,15 +721,15 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_CALIBRATION_PARAMETERS_1);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.TABLE_CALIBRATION_PARAMETERS_1);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 myProtocol.askForCalibrationParametersRampsAndSpeeds2(); 
             }));
@@ -738,15 +738,15 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_START);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.MOVER_STATUS_START);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
 
                 myProtocol.AskForMoverStatus();
@@ -756,7 +756,7 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -773,8 +773,8 @@ namespace PlatinumView
                     || initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.SpecialExam)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
                     setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
                 }
@@ -786,7 +786,7 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -797,8 +797,8 @@ namespace PlatinumView
                 if (initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Repair)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
                     myProtocol.ExpandRepairAllAxisLimits(1);
                 }
@@ -810,7 +810,7 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -818,11 +818,11 @@ namespace PlatinumView
 
                 // ACK here also comes from the Normal switch in the step two before, which then
                 // sets Normal a second time.
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.ACK))
+                if (mySocketProcessManager.getAnswer((int)msgID.ACK))
                 {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
                     
                     setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
@@ -835,14 +835,14 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 setDynamicAnticollision(Convert.ToBoolean(myApp.settings.TableAnticol));
             }));
@@ -851,14 +851,14 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 int flipMode = Convert.ToInt32(myApp.settings.flipMode);
 
@@ -880,7 +880,7 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -891,8 +891,8 @@ namespace PlatinumView
                 if (myApp.settings.defaultCollimatorFilter == null || myApp.settings.defaultCollimatorFilter != 0)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
                     setCollimatorFilter(Convert.ToInt32(myApp.settings.defaultCollimatorFilter));
 
@@ -904,15 +904,15 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITIONS);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.TABLE_POSITIONS);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 askForStartupInformations();
             }));
@@ -920,15 +920,15 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.DEVICE_INFORMATION);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.DEVICE_INFORMATION);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 askForDeviceInformationPacket();
             }));
@@ -936,15 +936,15 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
 
                 sendTrackingForbidden();
@@ -953,7 +953,7 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -964,8 +964,8 @@ namespace PlatinumView
                 if(Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.IMAGING_TABLE)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
 
                     bool eject = Convert.ToBoolean(myApp.settings.CassetteAutoeject);
@@ -978,7 +978,7 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -987,8 +987,8 @@ namespace PlatinumView
                 if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.IMAGING_TABLE)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.CASSETE_INFORMATION);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.CASSETE_INFORMATION);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
                     askForCassetteInformation();
                 }
@@ -996,8 +996,8 @@ namespace PlatinumView
                 {
                     mySocketProcessManager.resetPossibleAnswers();
                     // SPOT reuses the CASSETE_INFORMATION answer ID for its detector request.
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.CASSETE_INFORMATION);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.CASSETE_INFORMATION);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
                     askForDetectorInformation();
                 }
@@ -1007,15 +1007,15 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.EVENT_SUBSCRIPTION_CONFIRMATION);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.EVENT_SUBSCRIPTION_CONFIRMATION);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 // The subscription is sent last, so events start only once the table is fully set
                 // up. TableRefresh is passed as the refresh setting.
@@ -1026,7 +1026,7 @@ namespace PlatinumView
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -1052,7 +1052,7 @@ namespace PlatinumView
 
         private void tablePositionReached(object sender, EventArgs ca)
         {
-            myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITION_REACHED);
+            myProcessManager.newAnswerReceived((int)msgID.TABLE_POSITION_REACHED);
             if (setTableAPRFinished != null) setTableAPRFinished(this, EventArgs.Empty);
         }
 
@@ -1100,8 +1100,8 @@ namespace PlatinumView
             if (myDetectorInformation.orientation == null || (myDetectorInformation.orientation != orientation ))
             {
                 myDetectorInformation.orientation = orientation;
-                if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.HORIZONTAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
-                else if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.VERTICAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
+                if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.HORIZONTAL)) myProcessManager.newAnswerReceived((int)msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
+                else if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.VERTICAL)) myProcessManager.newAnswerReceived((int)msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
 
                 if (DetectorOrientationChanged != null) DetectorOrientationChanged(this, new PlatinumInformations.IntEventArgs(orientation));
             }

@@ -1,0 +1,55 @@
+namespace PlatinumView
+{
+    // Answer codes posted to PlatinumProcess.newAnswerReceived and waited for with addPossibleAnswer /
+    // getAnswer. One process may wait for codes of several tables at once, so the values must not
+    // overlap; 12 is what a process timeout posts.
+
+    /// <summary>
+    /// Answers of the stitching page's processes coming from the table (23, 24 and 25 as in
+    /// TomosTests: acknowledge, APR loaded, APR failed).
+    /// </summary>
+    public static class TableAnswers
+    {
+        public const int ACKNOWLEDGE = 23;
+        public const int STITCHING_APR_SUCCEEDED = 24;
+        public const int STITCHING_APR_FAILED = 25;
+        public const int STITCHING_INCORRECT_COLLIMATOR = 201;
+        public const int STITCHING_RTC_BEGINS = 202;
+        public const int STITCHING_USER_VALIDATION = 203;
+        public const int STITCHING_PALLIER_MANUALLY_SELECTED = 204;
+    }
+
+    /// <summary>
+    /// Answers of the stitching page's processes coming from the generator (57: X-rays ended, as in
+    /// TomosTests).
+    /// </summary>
+    public static class GeneratorAnswers
+    {
+        public const int STITCHING_XB_ENDED = 57;
+        public const int STITCHING_APR_SUCCESS = 205;
+        public const int STITCHING_APR_FAILED = 206;
+    }
+
+    public partial class PlatinumTools
+    {
+        /// <summary>
+        /// Answers TableService posts for the mover's messages (the numbers its other processes
+        /// wait for: 23 command ack, 12 error or timeout, 7 calibration parameters, 61 collimator
+        /// filter, 87/88 cassette in/out, 16 alignment, 29 tomography done).
+        /// </summary>
+        public static class ProtocolMessages
+        {
+            public const byte COMMAND_ACK = 23;
+            public const byte COMMAND_ERROR = 12;
+            public const byte RECORD_TABLE_RAMPS_SPEEDS = 7;
+            public const byte COLLIMATOR_FILTER = 61;
+            public const byte CASSETTE_INSERTED = 87;
+            public const byte CASSETTE_REMOVED = 88;
+            public const byte TABLE_ALIGNMENT = 16;
+            public const byte TOMOGRAPHY_FINISHED = 29;
+            // No process of the tree waits for these two
+            public const byte RESET_ERROR = 207;
+            public const byte GET_POSITION = 208;
+        }
+    }
+}

@@ -1,0 +1,68 @@
+namespace PlatinumView
+{
+    /// <summary>
+    /// Answers TableService's processes wait for (see ProcessAnswers.cs). A mover status answer is
+    /// the one TableService posts when the mover reports that status
+    /// (TableTools.getMoverStatusAnswer); the numbers of the statuses are those of
+    /// BELVEVEXProtocol.GetMoverStatus.
+    /// </summary>
+    public static class msgID
+    {
+        public const int ACK = 0;
+        public const int NOK = 12;
+        public const int TABLE_CALIBRATION_PARAMETERS_1 = 7;
+        public const int APR_SUCCESS = 11;
+        public const int DEVICE_INFORMATION = 14;
+        public const int SOCKET_OPENED = 18;
+        public const int SOCKET_CLOSED = 19;
+        public const int TABLE_POSITION_REACHED = 24;
+        public const int MOVER_STATUS_START = 26;
+        // Mover waiting for the move press (joystick), as TableService.9 waits for it
+        public const int MOVER_STATUS_PENDING = 30;
+        public const int TABLE_POSITIONS = 38;
+        // Detector support orientation 0 and 1 (TableService.5 waits 86 after 0, 85 after 1)
+        public const int DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL = 86;
+        public const int DETECTOR_SUPPORT_ORIENTATION_VERTICAL = 85;
+        public const int OAC_LOADING_DONE = 105;
+        // Nothing in the tree posts these yet
+        public const int SERVER_ABORT = 210;
+        public const int JOYSTICK_NO_MOVEMENT_ALLOWED = 211;
+        public const int APR_FORBIDDEN = 212;
+        public const int CASSETE_INFORMATION = 213;
+        public const int EVENT_SUBSCRIPTION_CONFIRMATION = 214;
+
+        public static readonly int MOVER_STATUS_ERROR = TableTools.getMoverStatusAnswer(BELVEVEXProtocol.GetMoverStatus.MoVerErrorStatus);
+        public static readonly int MOVER_STATUS_3 = TableTools.getMoverStatusAnswer(3);
+        public static readonly int MOVER_STATUS_4 = TableTools.getMoverStatusAnswer(4);
+        public static readonly int MOVER_STATUS_5 = TableTools.getMoverStatusAnswer(5);
+        public static readonly int MOVER_STATUS_6 = TableTools.getMoverStatusAnswer(6);
+        public static readonly int MOVER_STATUS_7 = TableTools.getMoverStatusAnswer(7);
+        public static readonly int MOVER_STATUS_8 = TableTools.getMoverStatusAnswer(8);
+        public static readonly int MOVER_STATUS_10 = TableTools.getMoverStatusAnswer(10);
+        public static readonly int MOVER_STATUS_11 = TableTools.getMoverStatusAnswer(11);
+    }
+
+    /// <summary>
+    /// Answers of the context loading processes (TableService.10). The "Loaded" answers are the
+    /// mover status answers of the status each table mode asks for (as TableService.isInThisMode
+    /// pairs them).
+    /// </summary>
+    public static class Sender
+    {
+        // Nack or error of the table
+        public const int Arm = 1;
+        public const int LoadingCancelled = 4;
+        public const int ImagerLoaded = 67;
+        // Nothing in the tree posts these yet
+        public const int PlugControl = 215;
+        public const int PlugControlReplay = 216;
+        public const int UROExamStarted = 217;
+
+        public static readonly int Table = TableTools.getMoverStatusAnswer(BELVEVEXProtocol.GetMoverStatus.MoVerRadioStatus);
+        public static readonly int ScopyLoaded = TableTools.getMoverStatusAnswer(BELVEVEXProtocol.GetMoverStatus.MoVerStitchingStatus);
+        public static readonly int ScopyVascularLoaded = TableTools.getMoverStatusAnswer(BELVEVEXProtocol.GetMoverStatus.MoVerTomoStatus);
+        public static readonly int VerticalLoaded = TableTools.getMoverStatusAnswer(BELVEVEXProtocol.GetMoverStatus.MoVerSuspensionStatus);
+        public static readonly int UrologyLoaded = TableTools.getMoverStatusAnswer(BELVEVEXProtocol.GetMoverStatus.URO);
+        public static readonly int TomoLoaded = TableTools.getMoverStatusAnswer(BELVEVEXProtocol.GetMoverStatus.MoVerTomosynthesisStatus);
+    }
+}
