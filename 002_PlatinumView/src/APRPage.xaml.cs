@@ -846,11 +846,11 @@ namespace PlatinumView
                 // If the displayed size is incomplete, Yes switches anyway and drops the on-screen
                 // edits for that size. Any other answer reselects the previous size and prepends a
                 // hint to the status text.
-                ErrorWindow win = new ErrorWindow(MSG_KEYS.MB_YES_NO_CANCEL,
-                MSG_KEYS.MBI_NONE, "Current patient type settings are not complete. Changing patient type will cancel each current patient type settings. Do you want to continue ?", "Current patient type settings", 5);
+                ErrorWindow win = new ErrorWindow(ErrorWindow.Buttons.YesNo,
+                ErrorWindow.Icons.Attention, "Current patient type settings are not complete. Changing patient type will cancel each current patient type settings. Do you want to continue ?", "Current patient type settings", 5);
                 win.ResultAvailable += delegate(Object p_win, IntEventArgs result)
                 {
-                    if (result.myParam == MSG_KEYS.MB_YES)
+                    if (result.myParam == ErrorWindow.Results.Yes)
                     {
                         displayPatient(newPatient);
                     }
@@ -1161,11 +1161,11 @@ namespace PlatinumView
             if (oldWS != null && oldWS.myID.geneID != args.myParam.geneID)
             {
                 // Requires user confirmation to switch to new workstation
-                ErrorWindow win = new ErrorWindow(MSG_KEYS.MB_YES_NO_CANCEL,
-                MSG_KEYS.MBI_NONE, "Changing to this protocol workstation will reset all your protocol settings. Do you want to continue?", "Workstation selection", 5);
+                ErrorWindow win = new ErrorWindow(ErrorWindow.Buttons.YesNo,
+                ErrorWindow.Icons.Attention, "Changing to this protocol workstation will reset all your protocol settings. Do you want to continue?", "Workstation selection", 5);
                 win.ResultAvailable += delegate(Object p_win, IntEventArgs result)
                 {
-                    if (result.myParam == MSG_KEYS.MB_YES)
+                    if (result.myParam == ErrorWindow.Results.Yes)
                     {
                         // Convert.ToByte throws OverflowException for a geneID above 255.
                         myCorrespondanceTables.workstationChangeQuery(Convert.ToByte(args.myParam.geneID));
@@ -1850,11 +1850,11 @@ namespace PlatinumView
                     {
                         message = "Some of these protocols are included in some procedures - " + message;
                     }
-                    ErrorWindow win = new ErrorWindow(MSG_KEYS.MB_YES_NO_CANCEL,
-                    MSG_KEYS.MBI_NONE, message, "Record modification", 5);
+                    ErrorWindow win = new ErrorWindow(ErrorWindow.Buttons.YesNo,
+                    ErrorWindow.Icons.Attention, message, "Record modification", 5);
                     win.ResultAvailable += delegate(Object p_win, IntEventArgs result)
                     {
-                        if (result.myParam == MSG_KEYS.MB_YES)
+                        if (result.myParam == ErrorWindow.Results.Yes)
                         {
                             try
                             {
@@ -1969,12 +1969,12 @@ namespace PlatinumView
             {
                 if (myGeneratorManager.isConnected())
                 {
-                    ErrorWindow win = new ErrorWindow(MSG_KEYS.MB_YES_NO_CANCEL,
-                    MSG_KEYS.MBI_NONE, "Please close all generator client software before running this test. Do you want to continue ?", "Protocols sanity test", 5);
+                    ErrorWindow win = new ErrorWindow(ErrorWindow.Buttons.YesNo,
+                    ErrorWindow.Icons.Attention, "Please close all generator client software before running this test. Do you want to continue ?", "Protocols sanity test", 5);
                     win.ResultAvailable += 
                         delegate(Object p_win, IntEventArgs result)
                     {
-                        if (result.myParam == MSG_KEYS.MB_YES)
+                        if (result.myParam == ErrorWindow.Results.Yes)
                         {
                             myLogs.addLogEntry("Running generator protocols test", Logs.LOG_VERBOSE_LEVEL.SYSTEM);
                             myProtocolsList = new LinkedList<TestAPR>();

@@ -365,9 +365,9 @@ namespace PlatinumView {
             Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | Administration | Control | defineGeneratorConfigurationButton_Click");
             // The test runs only after OK. The window is locked before the request and unlocked
             // when the AvailableWorkstations reply is handled.
-            ErrorWindow win = new ErrorWindow(2, (int)TabletopWarningCodeEnum.None, "Please close each generator client software now. Regular generator errors or warnings that may occur must also be fixed before running this test, otherwise results could be wrong. Continue?", "Warning", 5);
+            ErrorWindow win = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, "Please close each generator client software now. Regular generator errors or warnings that may occur must also be fixed before running this test, otherwise results could be wrong. Continue?", "Warning", ErrorWindow.PopupKinds.Modal);
             win.ResultAvailable += new ErrorWindow.ResultAvailableHandler((object winsender, IntEventArgs result) => {
-                if (result.myParam == (int)ErrorWindow.MessagePopupUserChoice.OK) {
+                if (result.myParam == ErrorWindow.Results.Yes) {
                     setTextBlockContent(restoreStatus, "Testing generator configuration, please wait...");
                     myMainWindow.IsEnabled = false;
                     Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | Administration | View | myMainWindow.IsEnabled = false");
@@ -464,9 +464,9 @@ namespace PlatinumView {
             if (hasToProtect) {
                 message = "Set readonly filter and restart the console?";
             }
-            ErrorWindow win = new ErrorWindow(2, (int)TabletopWarningCodeEnum.None, message, "Console readonly filter", 5);
+            ErrorWindow win = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, message, "Console readonly filter", ErrorWindow.PopupKinds.Modal);
             win.ResultAvailable += new ErrorWindow.ResultAvailableHandler((object winsender, IntEventArgs result) => {
-                if (result.myParam == (int)ErrorWindow.MessagePopupUserChoice.OK) {
+                if (result.myParam == ErrorWindow.Results.Yes) {
                     // This page never switches the filter itself. It only raises
                     // ChangeFilterStatus after the user confirms, so with no subscriber the
                     // confirmation has no effect. The indicator is not refreshed here either,

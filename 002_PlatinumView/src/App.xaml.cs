@@ -303,7 +303,7 @@ namespace PlatinumView
                 {
                     myLogs.addLogEntry("ET0 - Some settings files are corrupted, application cannot start - " + PlatinumTools.getEntireExceptionMessage(ex), (int)LogLvl.LOG_CRITICAL);
                 }
-                ErrorWindow errwin = new ErrorWindow((int)Images.IconExit.WARNING, (int)ErrorWindow.windowMode.WarningCritical, "ET0 - Some settings files are corrupted, application cannot start - Please contact technical service.", "PlatinumView is unable to run", (int)DialogButtons.OK);
+                ErrorWindow errwin = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, "ET0 - Some settings files are corrupted, application cannot start - Please contact technical service.", "PlatinumView is unable to run", ErrorWindow.PopupKinds.Modal);
                 // The application closes when the operator acknowledges this window, since no
                 // usable settings are loaded.
                 errwin.ResultAvailable += (win, result) =>
@@ -1040,11 +1040,11 @@ namespace PlatinumView
             // can occur before the language is loaded.
             if ((myLanguageSettings != null) && (myLanguageSettings.traductions.DiskFull != null))
             {
-                errwin = new ErrorWindow((int)Images.IconExit.WARNING, (int)ErrorWindow.windowMode.WarningCritical, "ET114 : " + myLanguageSettings.traductions.DiskFull, myLanguageSettings.traductions.UnableToRun, (int)DialogButtons.OK);
+                errwin = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, "ET114 : " + myLanguageSettings.traductions.DiskFull, myLanguageSettings.traductions.UnableToRun, ErrorWindow.PopupKinds.Modal);
             }
             else
             {
-                errwin = new ErrorWindow((int)Images.IconExit.WARNING, (int)ErrorWindow.windowMode.WarningCritical, "Hard disk drive is nearly full - Application won't run because more space is needed. Please contact technical service.", "PlatinumView is unable to run", (int)DialogButtons.OK);
+                errwin = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, "Hard disk drive is nearly full - Application won't run because more space is needed. Please contact technical service.", "PlatinumView is unable to run", ErrorWindow.PopupKinds.Modal);
             }
             // The application always closes after this message, because it cannot run without disk
             // space.
@@ -1071,11 +1071,11 @@ namespace PlatinumView
                 ErrorWindow errwin;
                 if ((myLanguageSettings != null) && (myLanguageSettings.traductions.IOError != null))
                 {
-                    errwin = new ErrorWindow((int)Images.IconExit.WARNING, (int)ErrorWindow.windowMode.WarningCritical, "ET113 : " + myLanguageSettings.traductions.IOError, myLanguageSettings.traductions.UnableToRun, (int)DialogButtons.OK);
+                    errwin = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, "ET113 : " + myLanguageSettings.traductions.IOError, myLanguageSettings.traductions.UnableToRun, ErrorWindow.PopupKinds.Modal);
                 }
                 else
                 {
-                    errwin = new ErrorWindow((int)Images.IconExit.WARNING, (int)ErrorWindow.windowMode.WarningCritical, "Write operation failed. Please contact technical service so he can check compact flash health.", "I/O operation failure", (int)DialogButtons.OK);
+                    errwin = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, "Write operation failed. Please contact technical service so he can check compact flash health.", "I/O operation failure", ErrorWindow.PopupKinds.Modal);
                 }
                 PopupWindowsManager.Instance.displayWindow(errwin);
             }));

@@ -146,14 +146,14 @@ namespace PlatinumView {
                 // the old backup in place and clears the status text.
                 if (Directory.Exists(backupTargetPath)) {
                     ErrorWindow myWindow = new ErrorWindow(
-                        (int)ErrorWindow.ErrorWindowParam.BUTTON_BOTH,
+                        ErrorWindow.Buttons.YesNo,
                         0,
                         "Backup has already been done. Overwrite? ",
                         "Warning",
-                        (int)ErrorWindow.ErrorType.TYPE_WARNING
+                        ErrorWindow.PopupKinds.Modal
                     );
                     myWindow.ResultAvailable += delegate(Object win, IntEventArgs result) {
-                        if (result.myParam == (int)ErrorWindow.ErrorWindowParam.BUTTOM_YES) {
+                        if (result.myParam == ErrorWindow.Results.Yes) {
                             PlatinumTools.deleteDirectoryRecursively(backupTargetPath);
                             this.eraseAndBackupCluster();
                         } else {
@@ -339,14 +339,14 @@ namespace PlatinumView {
             reinitWayColors();
             if (Convert.ToBoolean(restoreDBButton.IsChecked)) {
                 ErrorWindow errorWin = new ErrorWindow(
-                        (int)ErrorWindow.ErrorWindowParam.BUTTON_BOTH,
+                        ErrorWindow.Buttons.YesNo,
                         0,
                         "Restore database from script? Warning : current configuration will be erased. Before to proceed, please check no other client software is using database.",
                         "Warning",
-                        (int)ErrorWindow.ErrorType.TYPE_WARNING
+                        ErrorWindow.PopupKinds.Modal
                 );
                 errorWin.ResultAvailable += delegate(Object win, IntEventArgs result) {
-                    if (result.myParam == (int)ErrorWindow.ErrorWindowParam.BUTTOM_YES) {
+                    if (result.myParam == ErrorWindow.Results.Yes) {
                         restoreStatus.Text = "Please wait, restoring database...";
                         // The window is disabled only after confirmation and is enabled again by
                         // databaseRestored.
@@ -365,14 +365,14 @@ namespace PlatinumView {
                 PopupWindowsManager.Instance.displayWindow(errorWin);
             } else if (Convert.ToBoolean(restoreAndRecreateButton.IsChecked)) {
                 ErrorWindow errorWin = new ErrorWindow(
-                        (int)ErrorWindow.ErrorWindowParam.BUTTON_BOTH,
+                        ErrorWindow.Buttons.YesNo,
                         0,
                         "Restore database from script and recreate in the case of errors? Warning : current configuration will be erased. Before to proceed, please check no other client software is using database.",
                         "Warning",
-                        (int)ErrorWindow.ErrorType.TYPE_WARNING
+                        ErrorWindow.PopupKinds.Modal
                 );
                 errorWin.ResultAvailable += delegate(Object win, IntEventArgs result) {
-                    if (result.myParam == (int)ErrorWindow.ErrorWindowParam.BUTTOM_YES) {
+                    if (result.myParam == ErrorWindow.Results.Yes) {
                         restoreStatus.Text = "Please wait, restoring database...";
                         myMainWindow.IsEnabled = false;
                         using (BackgroundWorkerTimerChecked myRestoreWork = new BackgroundWorkerTimerChecked(

@@ -352,11 +352,11 @@ namespace PlatinumView
                     }
                     else
                     {
-                        ErrorWindow messageWindow = new ErrorWindow(ErrorWindow.typeOptions, ButtonDefinition.Cancel, myApp.myLanguageSettings.traductions.confirmSpecialExamCancellation,
-                                            myApp.myLanguageSettings.traductions.consoleActivationTitle, LoggingLevel.Warning);
+                        ErrorWindow messageWindow = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, myApp.myLanguageSettings.traductions.confirmSpecialExamCancellation,
+                                            myApp.myLanguageSettings.traductions.consoleActivationTitle, ErrorWindow.PopupKinds.Modal);
                         messageWindow.ResultAvailable += (win, result) =>
                         {
-                            if (result.myParam == 2)
+                            if (result.myParam == ErrorWindow.Results.Yes)
                                 OtherConsoleManager.Instance.sleep(true);
                             else if (SleepCancelled != null)
                                 SleepCancelled(this, new EventArgs());

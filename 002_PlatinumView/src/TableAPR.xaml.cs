@@ -1110,11 +1110,11 @@ namespace PlatinumView
                 {
                     // Deletion happens only in the confirmation callback, after the user presses
                     // OK.
-                    ErrorWindow popup = new ErrorWindow(ErrorWindow.Confirm, 0, "Are you sure that you want to delete these table APR?", "Table APR modification", Window1.GO_BIG_DISPLAY_TIMER);
+                    ErrorWindow popup = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, "Are you sure that you want to delete these table APR?", "Table APR modification", ErrorWindow.PopupKinds.Modal);
 
                     popup.ResultAvailable += delegate(Object win, IntEventArgs result)
                     {
-                        if (result.myParam == ErrorWindow.Ok)
+                        if (result.myParam == ErrorWindow.Results.Yes)
                         {
                             try
                             {
@@ -1366,11 +1366,11 @@ namespace PlatinumView
                         // Marking the event handled keeps the toggle checked. It is cleared below
                         // only if the user confirms; a cancel leaves the preset in direct mode.
                         e.Handled = true; //stop this event
-                        ErrorWindow popup = new ErrorWindow(ErrorWindow.Confirm, 0, "Setting this APR to tracking mode will erase all recorded axis. Do you want to continue?", "Protocol update", Window1.GO_BIG_DISPLAY_TIMER);
+                        ErrorWindow popup = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, "Setting this APR to tracking mode will erase all recorded axis. Do you want to continue?", "Protocol update", ErrorWindow.PopupKinds.Modal);
 
                         popup.ResultAvailable += delegate(Object win, IntEventArgs result)
                         {
-                            if (result.myParam == ErrorWindow.Ok)
+                            if (result.myParam == ErrorWindow.Results.Yes)
                             {
                                 //reinit graphically
                                 noAxisError.Visibility = Visibility.Visible;

@@ -1469,10 +1469,10 @@ namespace PlatinumView
 			// A cancel that cannot be immediate needs the technician's confirmation first.
 			if(!canCancelImmediatly())
 			{
-				ErrorWindow warning = new ErrorWindow(PlatinumIDs.PopupWindowTypes.CONFIRMATION_MESSAGE, PlatinumIDs.PopupWindowButtonTypes.NONE, myApp.myLanguageSettings.traductions.tomographyWorkstationChange, myApp.myLanguageSettings.traductions.tomographyRunning, PlatinumIDs.UserIdentification.TECHNICIAN);
+				ErrorWindow warning = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, myApp.myLanguageSettings.traductions.tomographyWorkstationChange, myApp.myLanguageSettings.traductions.tomographyRunning, ErrorWindow.PopupKinds.Modal);
 				warning.ResultAvailable += delegate(Object win, IntEventArgs result)
 				{
-					if(result.myParam == PlatinumIDs.PopupWindowResults.YES) 
+					if(result.myParam == ErrorWindow.Results.Yes) 
 					{
 						process = true; // if its possible to cancel it goes else the warning appears just before the new APR, which is not cool
 					}

@@ -133,7 +133,7 @@ namespace PlatinumView
                 // size back.
                 if(initialWidth != myApp.settings.resolutionWidth || initialHeight != myApp.settings.resolutionHeight)
                 {
-                    ErrorWindow resolution = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK_CANCEL, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "Keep this new resolution? (Without answer after 10s, previous resolution will be restored)", "Screen resolution changed", PopupWindow.WIDTH_AUTO);
+                    ErrorWindow resolution = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, "Keep this new resolution? (Without answer after 10s, previous resolution will be restored)", "Screen resolution changed", ErrorWindow.PopupKinds.Modal);
                     PlatinumTimer timer = new PlatinumTimer();
                     timer.Interval = 10000;
                     timer.AutoReset = false;
@@ -152,7 +152,7 @@ namespace PlatinumView
                                                       {
                                                           // Only a confirmed change becomes the new baseline
                                                           // for later comparisons.
-                                                          if (result.myParam == (int)ErrorWindow.PopupType.TYPE_OK_CANCEL)
+                                                          if (result.myParam == ErrorWindow.Results.Yes)
                                                           {
                                                               timer.Stop();
                                                               initialWidth = Convert.ToUInt16(myApp.settings.resolutionWidth);
@@ -255,7 +255,7 @@ namespace PlatinumView
             if (myApp.isDatabaseFound())
             {
                 myLogs.addLogEntry("ET111 : " + myApp.myLanguageSettings.traductions.tableError111, (int)Logs.type.IMPORTANT);
-                ErrorWindow popup = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET111 : " + myApp.myLanguageSettings.traductions.tableError111, "PlatinumView encountered a problem", PopupWindow.WIDTH_AUTO);
+                ErrorWindow popup = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.UnableToStart, "ET111 : " + myApp.myLanguageSettings.traductions.tableError111, "PlatinumView encountered a problem", ErrorWindow.PopupKinds.Modal);
 
                 popup.ResultAvailable += delegate(Object win, IntEventArgs result)
                 {
@@ -704,7 +704,7 @@ namespace PlatinumView
                 if (!connectionSucceed)
                 {
                     myLogs.addLogEntry("ET85 : " + myApp.myLanguageSettings.traductions.tableError85, (int)Logs.type.IMPORTANT);
-                    ErrorWindow popup = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET85 : " + myApp.myLanguageSettings.traductions.tableError85, "PlatinumView encountered an error", PopupWindow.WIDTH_AUTO);
+                    ErrorWindow popup = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.UnableToStart, "ET85 : " + myApp.myLanguageSettings.traductions.tableError85, "PlatinumView encountered an error", ErrorWindow.PopupKinds.Modal);
 
                     popup.ResultAvailable += delegate(Object win, IntEventArgs result)
                     {
@@ -787,11 +787,11 @@ namespace PlatinumView
                 string fbwfStatus = FBWF_Class.SJJEMS.FBWFAPI.FBWFStatus(null);
                 if (!fbwfStatus.Equals("11"))
                 {
-                    ErrorWindow sgbdStatus = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK_CANCEL, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET159 : " + myApp.myLanguageSettings.traductions.tableError159, myApp.myLanguageSettings.traductions.Information, PopupWindow.WIDTH_AUTO);
+                    ErrorWindow sgbdStatus = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Info, "ET159 : " + myApp.myLanguageSettings.traductions.tableError159, myApp.myLanguageSettings.traductions.Information, ErrorWindow.PopupKinds.Modal);
 
                     sgbdStatus.ResultAvailable += delegate(Object win, IntEventArgs result)
                     {
-                        if (result.myParam == (int)PopupLabeledIntResult.ResultType.OK_CHOICE)
+                        if (result.myParam == ErrorWindow.Results.Yes)
                         {
                             // Accepting enables the filter, which ends in a machine restart.
                             changeFilterStatus(this, new BoolEventArgs(true));
@@ -841,7 +841,7 @@ namespace PlatinumView
                     }
                     else
                     {
-                        ErrorWindow sgbdWorking = new ErrorWindow(ErrorWindow.PopupType.TYPE_UNCLOSABLE, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET86 : " + myApp.myLanguageSettings.traductions.tableError86, "PlatinumView is starting...", PopupWindow.WIDTH_LARGE);
+                        ErrorWindow sgbdWorking = new ErrorWindow(ErrorWindow.Buttons.None, ErrorWindow.Icons.Info, "ET86 : " + myApp.myLanguageSettings.traductions.tableError86, "PlatinumView is starting...", ErrorWindow.PopupKinds.NonModal);
 
                         try
                         {
@@ -867,7 +867,7 @@ namespace PlatinumView
                             PopupWindowsManager.Instance.tryClosePopup(sgbdWorking);
                             myLogs.addLogEntry("ET87 : " + myApp.myLanguageSettings.traductions.tableError87 + "Postgres service failed to start", (int)Logs.type.IMPORTANT);
 
-                            ErrorWindow sgbdProblem = new ErrorWindow(ErrorWindow.PopupType.TYPE_UNCLOSABLE, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET87 : " + myApp.myLanguageSettings.traductions.tableError87, "PlatinumView encountered an error", PopupWindow.WIDTH_LARGE);
+                            ErrorWindow sgbdProblem = new ErrorWindow(ErrorWindow.Buttons.None, ErrorWindow.Icons.UnableToStart, "ET87 : " + myApp.myLanguageSettings.traductions.tableError87, "PlatinumView encountered an error", ErrorWindow.PopupKinds.NonModal);
                             PopupWindowsManager.Instance.displayWindow(sgbdProblem);
 
 
@@ -917,10 +917,10 @@ namespace PlatinumView
                                 if (Directory.Exists(backupPath) && Directory.Exists(originalDataPath))
                                 {
                                     myLogs.addLogEntry("ET88 : " + myApp.myLanguageSettings.traductions.tableError88, (int)Logs.type.IMPORTANT);
-                                    ErrorWindow restore = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK_CANCEL, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET88 : " + myApp.myLanguageSettings.traductions.tableError88, "Database restore", PopupWindow.WIDTH_AUTO);
+                                    ErrorWindow restore = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, "ET88 : " + myApp.myLanguageSettings.traductions.tableError88, "Database restore", ErrorWindow.PopupKinds.Modal);
                                     restore.ResultAvailable += delegate(Object pop, IntEventArgs result)
                                     {
-                                        if (result.myParam == (int)PopupLabeledIntResult.ResultType.OK_CHOICE)
+                                        if (result.myParam == ErrorWindow.Results.Yes)
                                         {
                                             try
                                             {
@@ -1015,7 +1015,7 @@ namespace PlatinumView
                             // In case postgres service is not existing
                             myLogs.addLogEntry("ET89 : " + myApp.myLanguageSettings.traductions.tableError89 + " - Could not find postgres service : " + myApp.settings.DatabaseServiceName + " - Starting without database now", (int)Logs.type.IMPORTANT);
 
-                            ErrorWindow noSGBD = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET89 : " + myApp.myLanguageSettings.traductions.tableError89, "PlatinumView encountered an error", PopupWindow.WIDTH_AUTO);
+                            ErrorWindow noSGBD = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.UnableToStart, "ET89 : " + myApp.myLanguageSettings.traductions.tableError89, "PlatinumView encountered an error", ErrorWindow.PopupKinds.Modal);
 
                             noSGBD.ResultAvailable += delegate(Object win, IntEventArgs result)
                             {

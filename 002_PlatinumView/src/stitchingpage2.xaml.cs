@@ -877,11 +877,11 @@ namespace PlatinumView
         private void cancelButton_Click(object sender, RoutedEventArgs e)
         {
             Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | StitchingPage | Control | cancelButton_Click");
-            ErrorWindow confirm = new ErrorWindow((int)MessageType.CHOICE, (int)TypeInstruction.TABLE, myApp.myLanguageSettings.traductions.stitchingCancelValidation, myApp.myLanguageSettings.traductions.stitchingCancelValidationTitle, (int)LightsEnum.RED_LIGHT);
+            ErrorWindow confirm = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, myApp.myLanguageSettings.traductions.stitchingCancelValidation, myApp.myLanguageSettings.traductions.stitchingCancelValidationTitle, ErrorWindow.PopupKinds.Modal);
             confirm.ResultAvailable += new ErrorWindow.ResultAvailableHandler(
                 (object win, IntEventArgs result) =>
                 {
-                    if (result.myParam == (int)MessageOkCancel.OK)
+                    if (result.myParam == ErrorWindow.Results.Yes)
                     {
                         resetAll();
                     }
