@@ -39,7 +39,7 @@ namespace PlatinumView
         public string TomosProtocolRevision = "G";
         bool? databaseFound = null;
         public SoftwareRevisions systemRevisions = new SoftwareRevisions();
-        public int currentUserIdentification = (int)CaractFunctions.identification.RadioMaitre;
+        public int currentUserIdentification = PlatinumIDs.UserIdentification.OPERATOR;
         OtherConsoleManager distantConsole;
         public string rootDirectory = PlatinumTools.getCurrentDirectory();
         public VariousSettings settings;
@@ -284,7 +284,7 @@ namespace PlatinumView
                 {
                     if (s.Equals("debug"))
                     {
-                        currentUserIdentification = (int)CaractFunctions.identification.Technicien;
+                        currentUserIdentification = PlatinumIDs.UserIdentification.TECHNICIAN;
                     }
                 }
 

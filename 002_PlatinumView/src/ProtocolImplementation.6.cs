@@ -15,7 +15,7 @@ namespace PlatinumView
         private bool hasToShowCollimatorErrors()
         {
             bool result = true;
-            if (myInterface.currentMoverStatus == 3 || myApp.currentUserIdentification == UserTypes.Service)
+            if (myInterface.currentMoverStatus == 3 || myApp.currentUserIdentification == PlatinumIDs.UserIdentification.TECHNICIAN)
             {
                 result = false;
             }

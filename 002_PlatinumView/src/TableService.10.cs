@@ -554,7 +554,7 @@ namespace PlatinumView
                 myProtocol.forbidPrepPress(true, myApp.myLanguageSettings.traductions.prepForbiddenStitchTomo);
             }
             else if (!contextLoaded
-                && myApp.currentUserIdentification != (int)Identification.SuperAdmin)
+                && myApp.currentUserIdentification != PlatinumIDs.UserIdentification.DEVELOPER)
             {
                 myProtocol.forbidPrepPress(true, myApp.myLanguageSettings.traductions.prepForbiddenContextNotLoaded);
             }
@@ -571,7 +571,7 @@ namespace PlatinumView
         private void updateScopyForbidden()
         {
             if (!contextLoaded
-                && myApp.currentUserIdentification != (int)Identification.SuperAdmin)
+                && myApp.currentUserIdentification != PlatinumIDs.UserIdentification.DEVELOPER)
             {
                 myProtocol.forbidScopyPress(true, myApp.myLanguageSettings.traductions.prepForbiddenContextNotLoaded);
             }

@@ -651,8 +651,8 @@ namespace PlatinumView
 			// Radiologists and physicists in tomosynthesis mode also get the exam type choice.
 			// Other users in that mode get metal and thickness only. Ground mode hides all three.
 			// Any other mode leaves the visibility as it is.
-			if(myApp.currentUserIdentification == PlatinumIDs.UserIdentification.RADIOLOGIST || 
-			   myApp.currentUserIdentification == PlatinumIDs.UserIdentification.PHYSICIST) 
+			if(myApp.currentUserIdentification == PlatinumIDs.UserIdentification.OPERATOR || 
+			   myApp.currentUserIdentification == PlatinumIDs.UserIdentification.TECHNICIAN) 
 			{
 				if(myTableManager.getCurrentTableMode() == PlatinumIDs.TableModes.TOMOSYNTHESIS_MODE) 
 				{

@@ -100,7 +100,7 @@ namespace PlatinumView
         LayoutUpdated += new EventHandler(Window_LayoutUpdated);
 
         // Maintenance users also get the automated tests window.
-        if (myApp.currentUserIdentification == (byte)UserType.MAINTENANCE)
+        if (myApp.currentUserIdentification == PlatinumIDs.UserIdentification.TECHNICIAN)
         {
             AutomatedTests tests = new AutomatedTests();
             tests.Show();
