@@ -338,7 +338,7 @@ namespace PlatinumView
         private void platinumViewClosing(object sender, System.Windows.ExitEventArgs e)
         {
             // Stop watchers
-            USBDetector.Instance.stopWatchers();
+            DriveDetector.Instance.stopWatchers();
             
             // The log thread is stopped last, so entries written while the watchers stop can still
             // be flushed.
@@ -765,7 +765,7 @@ namespace PlatinumView
                     // Each skin branch must add the same keys as the removal list above. A skin
                     // value outside these three branches adds no skin-specific keys, and only the
                     // animation resources and bitmaps are then registered.
-                    if (settings.Skin == (ushort)Skins.Skin.ZALTERO)
+                    if (settings.Skin == PlatinumIDs.Skins.Gold)
                     {
                         platinumViewBitmapsDirectory = "ZALTERO_";
                         Application.Current.Resources.Add("AECButtonDynamic", CSHAECButtonStyle);
@@ -805,7 +805,7 @@ namespace PlatinumView
                             Application.Current.Resources.Add("variableGlassButton", ZALTEROSimpleGlassButtonStyle);
                         }
                     }
-                    else if (settings.Skin == (ushort)Skins.Skin.Platinium)
+                    else if (settings.Skin == PlatinumIDs.Skins.Original)
                     {
                         Application.Current.Resources.Add("AECButtonDynamic", AECButtonStyle);
                         Application.Current.Resources.Add("AECBackground", (System.Windows.Media.Color)converter.ConvertFrom("#FFd7ccf0"));
@@ -840,7 +840,7 @@ namespace PlatinumView
                             Application.Current.Resources.Add("variableGlassButton", SimpleGlassButtonStyle);
                         }
                     }
-                    else if (settings.Skin == (ushort)Skins.Skin.Orange)
+                    else if (settings.Skin == PlatinumIDs.Skins.Orange)
                     {
                         platinumViewBitmapsDirectory = "ZALTERO_";
                         Application.Current.Resources.Add("pastilleButtonDynamic", OrangePastilleButtonStyle);

@@ -129,7 +129,7 @@ namespace PlatinumView
                 }
                 askedToSend.Set();
             }
-            else if (Convert.ToUInt16(myApp.settings.multiconsoleMode) != 0 && OtherConsoleManager.Instance.OtherConsoleCommunicationsEstablished == global::Log4NetForPlatinumView.Interface.Match.ServiceConnexionType.TabletService)
+            else if (Convert.ToUInt16(myApp.settings.multiconsoleMode) != 0 && OtherConsoleManager.Instance.OtherConsoleCommunicationsEstablished == WorkstationTypes.BELVEVEX)
                 distantConsole.answerToBELVEVEX(msg);
         }
 
@@ -453,7 +453,7 @@ namespace PlatinumView
                         restartSocket();
                     }
                 }
-                else if (Convert.ToUInt16(myApp.settings.multiconsoleMode) != 0 && OtherConsoleManager.Instance.OtherConsoleCommunicationsEstablished == global::Log4NetForPlatinumView.Interface.Match.ServiceConnexionType.BELVEVEX)
+                else if (Convert.ToUInt16(myApp.settings.multiconsoleMode) != 0 && OtherConsoleManager.Instance.OtherConsoleCommunicationsEstablished == WorkstationTypes.BELVEVEX)
                     distantConsole.answerToBELVEVEX(msg);
             }
         }
@@ -494,7 +494,7 @@ namespace PlatinumView
                     distantConsole.BELVEVEXSends(original);
             }
             else if ((myInterface != null && myInterface.isTableActive()) && connexionEstablished ||
-                (Convert.ToUInt16(myApp.settings.multiconsoleMode) != 0 && myInterface != null && myInterface.isTableActive() && !connexionEstablished && OtherConsoleManager.Instance.OtherConsoleCommunicationsEstablished == global::Log4NetForPlatinumView.Interface.Match.ServiceConnexionType.TabletService))
+                (Convert.ToUInt16(myApp.settings.multiconsoleMode) != 0 && myInterface != null && myInterface.isTableActive() && !connexionEstablished && OtherConsoleManager.Instance.OtherConsoleCommunicationsEstablished == WorkstationTypes.BELVEVEX))
             {
                 switch (type)
                 {

@@ -471,7 +471,7 @@ namespace PlatinumView
         {
             // Subscriptions are stored only in the BELVEVEX multiconsole mode; in any other mode the
             // call is ignored.
-            if (myApp.settings.multiconsoleMode == (ushort)PlatinumViewMulticonsoleMode.BELVEVEX && myApp.settings.multiconsoleMode != null)
+            if (myApp.settings.multiconsoleMode == PlatinumIDs.MulticlientsModes.SlaveConsole && myApp.settings.multiconsoleMode != null)
             {
                 mySubscriptions = infos;
             }
@@ -498,7 +498,7 @@ namespace PlatinumView
                     // the move threshold in 0.1 mm (or 0.01 degree for tilting) units.
                     if (unscaled > 0)
                     {
-                        AxisPositions positionIndicated = new AxisPositions(Convert.ToDouble(unscaled), Units.Instance._01mm, Convert.ToUInt16(Translator.columnCrossID));
+                        AxisPositions positionIndicated = new AxisPositions(Convert.ToDouble(unscaled), Units.Instance._01mm, Convert.ToUInt16(BELVEVEXProtocol.IHMAxis.collimatorCross));
                         mySubscriptions.collimatorCross = positionIndicated;
                     }
                     else
@@ -510,7 +510,7 @@ namespace PlatinumView
                     int unscaled = data.GetField();
                     if (unscaled > 0)
                     {
-                        AxisPositions positionIndicated = new AxisPositions(Convert.ToDouble(unscaled), Units.Instance._01mm, Convert.ToUInt16(Translator.columnLongID));
+                        AxisPositions positionIndicated = new AxisPositions(Convert.ToDouble(unscaled), Units.Instance._01mm, Convert.ToUInt16(BELVEVEXProtocol.IHMAxis.collimatorLong));
                         mySubscriptions.collimatorLong = positionIndicated;
                     }
                     else
@@ -521,7 +521,7 @@ namespace PlatinumView
                     int unscaled = data.GetField();
                     if (unscaled > 0)
                     {
-                        AxisPositions positionIndicated = new AxisPositions(Convert.ToDouble(unscaled), Units.Instance._01degrees, Convert.ToUInt16(Translator.tiltingID));
+                        AxisPositions positionIndicated = new AxisPositions(Convert.ToDouble(unscaled), Units.Instance._01degrees, Convert.ToUInt16(BELVEVEXProtocol.IHMAxis.tilting));
                         mySubscriptions.tableTilting = positionIndicated;
                     }
                     else

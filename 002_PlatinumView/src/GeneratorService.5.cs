@@ -1209,7 +1209,7 @@ namespace PlatinumView
         /// </summary>
         private Boolean canAcknowledge()
         {
-            return (this.myApp.settings.multiconsoleMode != SystemParameters.SUPPORTCONSOLE)
+            return (this.myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.SlaveConsole)
                 && Convert.ToBoolean(myApp.settings.CanAcknowledgeGenerator);
         }
 

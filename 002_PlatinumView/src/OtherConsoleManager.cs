@@ -401,7 +401,7 @@ namespace PlatinumView
                                     if (state == (int)DistantConsoleMessagesCodes.yourConsoleIsActive)
                                     {
 
-                                        if (myApp.settings.multiconsoleMode != (ushort)multiconsoleOddnesses.inControl)
+                                        if (myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.MasterConsole)
                                         {
                                             if (MulticonsoleConfigurationProblem != null)
                                             {
@@ -417,7 +417,7 @@ namespace PlatinumView
                                     // when this console is also configured as inControl.
                                     if (state == (int)DistantConsoleMessagesCodes.otherConsoleActive)
                                     {
-                                        if (myApp.settings.multiconsoleMode == (ushort)multiconsoleOddnesses.inControl)
+                                        if (myApp.settings.multiconsoleMode == PlatinumIDs.MulticlientsModes.MasterConsole)
                                         {
                                             if (MulticonsoleConfigurationProblem != null)
                                             {
@@ -1186,20 +1186,20 @@ namespace PlatinumView
                 // a conflict.
                 int local = 0;
  
-                if (myApp.settings.workstationType == (ushort)Platinum.workstationType.VanGogh
+                if (myApp.settings.workstationType == WorkstationTypes.BELVEVEX
                     && TableService.Instance.isBELVEVEXHardwareConnectionInitiated())
                 {
-                    local = (int)Platinum.workstationType.VanGogh;
+                    local = WorkstationTypes.BELVEVEX;
                 }
-                else if (myApp.settings.workstationType == (ushort)Platinum.workstationType.Real_Time
+                else if (myApp.settings.workstationType == WorkstationTypes.Wandong
                     && TableService.Instance.isWSConnectionInitiated())
                 {
-                    local = (int)Platinum.workstationType.Real_Time;
+                    local = WorkstationTypes.Wandong;
                 }
 
                 // A conflict needs both sides on the same known type. Unkonwn_Type never triggers
                 // a conflict, even when both sides report it.
-                if (value == local && local != (int)Platinum.workstationType.Unkonwn_Type)
+                if (value == local && local != WorkstationTypes.None)
                 {
                     myLogs.addLogEntry("Both consoles seem to communicate with the same workstation! - Configuration/Dev problem?!", logEntry.criticity.warning);
  

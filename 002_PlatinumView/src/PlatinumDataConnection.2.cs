@@ -41,7 +41,7 @@ namespace PlatinumView
                     if (hasToCheckVersion)
                     {
                         //Only platinumLite computers don't have sql databases
-                        if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != (int)MULTICONSOLE_MODES.LITE)
+                        if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.SlaveConsole)
                         {
                             // The version is read before comparing, so myCurrentVersion reflects
                             // the database as it is now, not a cached value.

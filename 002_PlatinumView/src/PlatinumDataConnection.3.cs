@@ -77,7 +77,7 @@ namespace PlatinumView
 				throw new InvalidDBScriptException("Malformed database script file!");
 			}
 
-			if (myApp.settings.multiconsoleMode != (ushort)PlatinumModes.multiconsole.osr_rf)
+			if (myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.SlaveConsole)
 			{
 				try
 				{
@@ -176,7 +176,7 @@ namespace PlatinumView
 		/// <param name="testOnly">if this operation is only a test</param>
 		public void restoreDatabaseFromModifiedScript(bool withRecreationOption, bool testOnly)
 		{
-			if (myApp.settings.multiconsoleMode != (ushort)PlatinumModes.multiconsole.osr_rf)
+			if (myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.SlaveConsole)
 			{
 				if (!testOnly)
 					myLogs.addLogEntry("Running database update from modified script", (byte)PlatinumModes.log_states.sys_debug_state);
@@ -815,7 +815,7 @@ namespace PlatinumView
 		/// </summary>
 		private void restoreDatabaseToInitialRevision()
 		{
-			if (myApp.settings.multiconsoleMode != (ushort)PlatinumModes.multiconsole.osr_rf)
+			if (myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.SlaveConsole)
 			{
 				// A null status counts as available, as in getDatabaseVersion.
 				if (myApp.getDatabaseStatus() == null

@@ -155,7 +155,7 @@ namespace PlatinumView
         /// <param name="proto">The protocol to delete</param>
         public void deleteProtocol(APRProtocol proto)
         {
-            if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != (ushort)WorkStatus.slave)
+            if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.SlaveConsole)
             {
                 if ((myApp.getDatabaseStatus() == null) || Convert.ToBoolean(myApp.getDatabaseStatus()))
                 {
@@ -208,7 +208,7 @@ namespace PlatinumView
         /// <param name="commitRollback">Whether to perform transaction rollback or commit</param>
         private void deleteSettingsByProtocol(int id, bool commitRollback)
         {
-            if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != (ushort)WorkStatus.slave)
+            if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.SlaveConsole)
             {
                 // Make an array of the APRs id to delete their trad fields, before...
                 string query = "SELECT * FROM SETTING WHERE fk_idprotocol='" + id + "'";
@@ -267,7 +267,7 @@ namespace PlatinumView
         /// <exception cref="System.Exception">Generic exception, in case of incorrect datas format</exception>
         public void updateProtocol(APRProtocol proto)
         {
-            if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != (ushort)WorkStatus.slave)
+            if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.SlaveConsole)
             {
                 if ((myApp.getDatabaseStatus() == null) || Convert.ToBoolean(myApp.getDatabaseStatus()))
                 {
@@ -346,7 +346,7 @@ namespace PlatinumView
         /// <param name="useTransactions">If true transaction{commit, rollback} will be made, else you'll have to manage it by yourself</param>
         private void addProtocol(APRProtocol proto, bool useTransactions)
         {
-            if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != (ushort)WorkStatus.slave)
+            if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.SlaveConsole)
             {
                 if ((myApp.getDatabaseStatus() == null) || Convert.ToBoolean(myApp.getDatabaseStatus()))
                 {
@@ -425,7 +425,7 @@ namespace PlatinumView
         /// <param name="protocolID">The protocol's ID</param>
         private void fillSettings(APRProtocol protocol, int protocolID)
         {
-            if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != (ushort)WorkStatus.slave)
+            if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.SlaveConsole)
             {
                 int tmpAPRId = this.getNextSequenceValue("setting_sequence");
                 if (tmpAPRId != -1)

@@ -43,7 +43,7 @@ namespace PlatinumView
         private System.Windows.Forms.Panel myDisplayArea;
         private string myThreadID = "";
         private bool usbDisconnected = true;
-        private USBDetector myUSBDevices = USBDetector.Instance;
+        private DriveDetector myUSBDevices = DriveDetector.Instance;
         private bool isZoomed;
 
         public RTSPPlayer(System.Windows.Forms.Panel displayArea, bool zoomed)
@@ -51,8 +51,8 @@ namespace PlatinumView
             myApp.SettingsChanged += new App.SettingsChangedHandler(widgetsDependance_Settings);
             myApp.Exit += new ExitEventHandler(onApplicationShutdown);
 
-            myUSBDevices.USBCameraConnected += new USBDetector.USBCameraConnectedHandler(newUSBDeviceDetected);
-            myUSBDevices.USBCameraDisconnected += new USBDetector.USBCameraDisconnectedHandler(USBDeviceRemoved);
+            myUSBDevices.USBCameraConnected += new DriveDetector.USBCameraConnectedHandler(newUSBDeviceDetected);
+            myUSBDevices.USBCameraDisconnected += new DriveDetector.USBCameraDisconnectedHandler(USBDeviceRemoved);
 
             usbDisconnected = !myUSBDevices.isUSBCameraConnected();
 
@@ -393,7 +393,7 @@ namespace PlatinumView
                 }
 
                 // We use this ping exclusively in DYNAMIC mode
-                if (myApp.settings.CameraDisplayMode == (ushort)appCameraDisplayMode.DYNAMIC)
+                if (myApp.settings.CameraDisplayMode == PlatinumIDs.CameraDisplayModes.RTSP)
                 {
                     // The ping time is taken out of the 100 ms pass. A 30 ms ping leaves a 70 ms
                     // sleep, and a ping of 100 ms or more skips the sleep.
@@ -465,13 +465,13 @@ namespace PlatinumView
 
         private bool isCameraReachable()
         {
-            if (myApp.settings.CameraDisplayMode == (ushort)appCameraDisplayMode.DYNAMIC)
+            if (myApp.settings.CameraDisplayMode == PlatinumIDs.CameraDisplayModes.RTSP)
             {
                 // DYNAMIC mode depends on the ping result. USB mode needs a plugged camera, and
                 // any other mode is never reachable.
                 return ethernetCameraReachable;
             }
-            else if (myApp.settings.CameraDisplayMode == (ushort)appCameraDisplayMode.USB && !usbDisconnected)
+            else if (myApp.settings.CameraDisplayMode == PlatinumIDs.CameraDisplayModes.DirectShow && !usbDisconnected)
             {
                 return true;
             }
@@ -545,7 +545,7 @@ namespace PlatinumView
                 String sourceString = RTSP;
                 // For USB, the device, size, fps and chroma come from the --dshow-* instance
                 // arguments, so changing them needs a new instance.
-                if (myApp.settings.CameraDisplayMode == (ushort)appCameraDisplayMode.USB)
+                if (myApp.settings.CameraDisplayMode == PlatinumIDs.CameraDisplayModes.DirectShow)
                 {
                     sourceString = RTSP_Dshow;
                 }
@@ -674,7 +674,7 @@ namespace PlatinumView
             configArgs.Add("--no-osd");
             configArgs.Add("--video-on-top");
 
-            if (myApp.settings.CameraDisplayMode == (ushort)appCameraDisplayMode.USB)
+            if (myApp.settings.CameraDisplayMode == PlatinumIDs.CameraDisplayModes.DirectShow)
             {
                 configArgs.Add("--dshow-vdev=" + myApp.settings.CameraDirectShowID);
                 configArgs.Add("--dshow-size=" + Convert.ToUInt16(myApp.settings.CameraDirectShowResolutionWidth) + "x" + Convert.ToUInt16(myApp.settings.CameraDirectShowResolutionHeight));
@@ -687,7 +687,7 @@ namespace PlatinumView
                 configArgs.Add("--dshow-chroma=" + myApp.settings.CameraDirectShowChroma);
                 configArgs.Add("--dshow-aspect-ratio=4:3");
             }
-            else if (myApp.settings.CameraDisplayMode == (ushort)appCameraDisplayMode.DYNAMIC)
+            else if (myApp.settings.CameraDisplayMode == PlatinumIDs.CameraDisplayModes.RTSP)
             {
                 configArgs.Add("--network-caching=" + displayDelay);
             }
@@ -697,7 +697,7 @@ namespace PlatinumView
                 configArgs.Add("--no-overlay");
             }
 
-            if (rotation == (uint)appVideoRotation.UPSIDE_DOWN)
+            if (rotation == PlatinumIDs.CameraRotationModes.inverted)
             {
                 configArgs.Add("--video-filter=rotate");
                 configArgs.Add("--rotate-angle=180");
@@ -707,7 +707,7 @@ namespace PlatinumView
                     VideoDisplaysVertically(this, new BoolEventArgs(false));
                 }
             }
-            else if (rotation == (uint)appVideoRotation.RIGHT)
+            else if (rotation == PlatinumIDs.CameraRotationModes.plus90)
             {
                 configArgs.Add("--video-filter=transform:croppadd");
                 configArgs.Add("--transform-type=90");
@@ -720,7 +720,7 @@ namespace PlatinumView
                     VideoDisplaysVertically(this, new BoolEventArgs(true));
                 }
             }
-            else if (rotation == (uint)appVideoRotation.LEFT)
+            else if (rotation == PlatinumIDs.CameraRotationModes.minus90)
             {
                 configArgs.Add("--video-filter=transform:croppadd");
                 configArgs.Add("--transform-type=270");

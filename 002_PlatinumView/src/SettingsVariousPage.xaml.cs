@@ -50,10 +50,10 @@ namespace PlatinumView
 
                 //skinCombo
                 HashSet<PlatinumComboBoxItem<int>> mySkinItems = new HashSet<PlatinumComboBoxItem<int>>();
-                // Skin values are the SKIN enum cast to int, so the stored value follows the enum,
+                // Skin values are the PlatinumIDs.Skins codes, so the stored value follows them,
                 // not the list order.
-                mySkinItems.Add(new PlatinumComboBoxItem<int>() { AttachedObject = (int)SKIN.ORIGINAL, Content = "Original" });
-                mySkinItems.Add(new PlatinumComboBoxItem<int>() { AttachedObject = (int)SKIN.ORANGE, Content = "Orange" });
+                mySkinItems.Add(new PlatinumComboBoxItem<int>() { AttachedObject = PlatinumIDs.Skins.Original, Content = "Original" });
+                mySkinItems.Add(new PlatinumComboBoxItem<int>() { AttachedObject = PlatinumIDs.Skins.Orange, Content = "Orange" });
 
                 foreach (PlatinumComboBoxItem<int> item in mySkinItems)
                 {
@@ -63,9 +63,9 @@ namespace PlatinumView
 
                 //joystickCombo
                 HashSet<PlatinumComboBoxItem<int>> joystickItems = new HashSet<PlatinumComboBoxItem<int>>();
-                // As with skins, the stored value is the JOYSTICK_TYPE enum value cast to int.
-                joystickItems.Add(new PlatinumComboBoxItem<int>() { AttachedObject = (int)JOYSTICK_TYPE.STS, Content = "STS" });
-                joystickItems.Add(new PlatinumComboBoxItem<int>() { AttachedObject = (int)JOYSTICK_TYPE.E6F, Content = "E6F" });
+                // As with skins, the stored value is the PlatinumIDs.JoysticksBoards code.
+                joystickItems.Add(new PlatinumComboBoxItem<int>() { AttachedObject = PlatinumIDs.JoysticksBoards.Sintesy, Content = "STS" });
+                joystickItems.Add(new PlatinumComboBoxItem<int>() { AttachedObject = PlatinumIDs.JoysticksBoards.Rennoto, Content = "E6F" });
 
                 foreach (PlatinumComboBoxItem<int> item in joystickItems)
                 {

@@ -351,7 +351,7 @@ namespace PlatinumView
                 Console.WriteLine("Reconnecting automatically to WS, releasing the lock...");
                 // Only the RENNOTO workstation type reconnects by itself. Other types stay
                 // disconnected until connect is called again.
-                if (myApp.settings.workstationType == RennotoProtocol.RENNOTO_TYPE) // RENNOTO automatically restarts the WS after a disconnection
+                if (myApp.settings.workstationType == WorkstationTypes.Wandong) // RENNOTO automatically restarts the WS after a disconnection
                     connect();
             }
         }

@@ -185,7 +185,7 @@ namespace PlatinumView
             // cannot happen in the constructor.
             base.OnSourceInitialized(e);
             HwndSource source = PresentationSource.FromVisual(this) as HwndSource;
-            USBDetector.Instance.registerForDeviceChange(source);
+            DriveDetector.Instance.registerForDeviceChange(source);
         }
 
 
@@ -815,7 +815,7 @@ namespace PlatinumView
             string serviceName = myApp.settings.DatabaseServiceName;
 
             //Mode esclave : connexion au serveur maître
-            if (myApp.settings.multiconsoleMode == (ushort)Settings.MulticonsoleMode.TREATMENT_CONSOLE)
+            if (myApp.settings.multiconsoleMode == PlatinumIDs.MulticlientsModes.SlaveConsole)
             {
                 this.manager = DatabaseManager.Instance;
                 databaseSlaveConnection();
