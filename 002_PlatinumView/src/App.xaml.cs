@@ -39,7 +39,7 @@ namespace PlatinumView
         public string TomosProtocolRevision = "G";
         bool? databaseFound = null;
         public SoftwareRevisions systemRevisions = new SoftwareRevisions();
-        public int currentUserIdentification = (int)CaractFunctions.identification.RadioMaitre;
+        public int currentUserIdentification = PlatinumIDs.UserIdentification.OPERATOR;
         OtherConsoleManager distantConsole;
         public string rootDirectory = PlatinumTools.getCurrentDirectory();
         public VariousSettings settings;
@@ -286,7 +286,7 @@ namespace PlatinumView
                 {
                     if (s.Equals("debug"))
                     {
-                        currentUserIdentification = (int)CaractFunctions.identification.Technicien;
+                        currentUserIdentification = PlatinumIDs.UserIdentification.TECHNICIAN;
                     }
                 }
 
@@ -306,7 +306,7 @@ namespace PlatinumView
                     myLogs.addLogEntry("ET0 - Some settings files are corrupted, application cannot start - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 }
                 StartupUri = null;
-                ErrorWindow errwin = new ErrorWindow((int)Images.IconExit.WARNING, (int)ErrorWindow.windowMode.WarningCritical, "ET0 - Some settings files are corrupted, application cannot start - Please contact technical service.", "PlatinumView is unable to run", (int)DialogButtons.OK);
+                ErrorWindow errwin = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, "ET0 - Some settings files are corrupted, application cannot start - Please contact technical service.", "PlatinumView is unable to run", ErrorWindow.PopupKinds.Modal);
                 // The application closes when the operator acknowledges this window, since no
                 // usable settings are loaded.
                 errwin.ResultAvailable += (win, result) =>
@@ -768,7 +768,7 @@ namespace PlatinumView
                     // Each skin branch must add the same keys as the removal list above. A skin
                     // value outside these three branches adds no skin-specific keys, and only the
                     // animation resources and bitmaps are then registered.
-                    if (settings.Skin == (ushort)Skins.Skin.ZALTERO)
+                    if (settings.Skin == PlatinumIDs.Skins.Gold)
                     {
                         platinumViewBitmapsDirectory = "ZALTERO_";
                         Application.Current.Resources.Add("AECButtonDynamic", CSHAECButtonStyle);
@@ -808,7 +808,7 @@ namespace PlatinumView
                             Application.Current.Resources.Add("variableGlassButton", ZALTEROSimpleGlassButtonStyle);
                         }
                     }
-                    else if (settings.Skin == (ushort)Skins.Skin.Platinium)
+                    else if (settings.Skin == PlatinumIDs.Skins.Original)
                     {
                         Application.Current.Resources.Add("AECButtonDynamic", AECButtonStyle);
                         Application.Current.Resources.Add("AECBackground", (System.Windows.Media.Color)converter.ConvertFrom("#FFd7ccf0"));
@@ -843,7 +843,7 @@ namespace PlatinumView
                             Application.Current.Resources.Add("variableGlassButton", SimpleGlassButtonStyle);
                         }
                     }
-                    else if (settings.Skin == (ushort)Skins.Skin.Orange)
+                    else if (settings.Skin == PlatinumIDs.Skins.Orange)
                     {
                         platinumViewBitmapsDirectory = "ZALTERO_";
                         Application.Current.Resources.Add("pastilleButtonDynamic", OrangePastilleButtonStyle);
@@ -1043,11 +1043,11 @@ namespace PlatinumView
             // can occur before the language is loaded.
             if ((myLanguageSettings != null) && (myLanguageSettings.traductions.DiskFull != null))
             {
-                errwin = new ErrorWindow((int)Images.IconExit.WARNING, (int)ErrorWindow.windowMode.WarningCritical, "ET114 : " + myLanguageSettings.traductions.DiskFull, myLanguageSettings.traductions.UnableToRun, (int)DialogButtons.OK);
+                errwin = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, "ET114 : " + myLanguageSettings.traductions.DiskFull, myLanguageSettings.traductions.UnableToRun, ErrorWindow.PopupKinds.Modal);
             }
             else
             {
-                errwin = new ErrorWindow((int)Images.IconExit.WARNING, (int)ErrorWindow.windowMode.WarningCritical, "Hard disk drive is nearly full - Application won't run because more space is needed. Please contact technical service.", "PlatinumView is unable to run", (int)DialogButtons.OK);
+                errwin = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, "Hard disk drive is nearly full - Application won't run because more space is needed. Please contact technical service.", "PlatinumView is unable to run", ErrorWindow.PopupKinds.Modal);
             }
             // The application always closes after this message, because it cannot run without disk
             // space.
@@ -1074,11 +1074,11 @@ namespace PlatinumView
                 ErrorWindow errwin;
                 if ((myLanguageSettings != null) && (myLanguageSettings.traductions.IOError != null))
                 {
-                    errwin = new ErrorWindow((int)Images.IconExit.WARNING, (int)ErrorWindow.windowMode.WarningCritical, "ET113 : " + myLanguageSettings.traductions.IOError, myLanguageSettings.traductions.UnableToRun, (int)DialogButtons.OK);
+                    errwin = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, "ET113 : " + myLanguageSettings.traductions.IOError, myLanguageSettings.traductions.UnableToRun, ErrorWindow.PopupKinds.Modal);
                 }
                 else
                 {
-                    errwin = new ErrorWindow((int)Images.IconExit.WARNING, (int)ErrorWindow.windowMode.WarningCritical, "Write operation failed. Please contact technical service so he can check compact flash health.", "I/O operation failure", (int)DialogButtons.OK);
+                    errwin = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, "Write operation failed. Please contact technical service so he can check compact flash health.", "I/O operation failure", ErrorWindow.PopupKinds.Modal);
                 }
                 PopupWindowsManager.Instance.displayWindow(errwin);
             }));
