@@ -651,10 +651,10 @@ namespace PlatinumView
         {
             PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
             {
-                ErrorWindow retry = new ErrorWindow(2, 0, e.myParam, myApp.myLanguageSettings.traductions.tomographyRunning, 0);
+                ErrorWindow retry = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, e.myParam, myApp.myLanguageSettings.traductions.TomosynthesisGroupBox, ErrorWindow.PopupKinds.Modal);
                 retry.ResultAvailable += (win, result) =>
                 {
-                    if (result.myParam == 2)
+                    if (result.myParam == ErrorWindow.Results.Yes)
                         myTableManager.HMIRetriesMetadataDownload();
                     else
                         myTableManager.HMICancelsTomosynthesis();
