@@ -1,4 +1,3 @@
-using Protocol;
 using System;
 using System.Windows;
 using System.Net.Sockets;
@@ -30,8 +29,8 @@ namespace PlatinumView
                     int tempMode = currentData.GetField();
                     // The listener receives true when the field is 0 and false for any other
                     // value.
-                    if(anf!=null)
-                        anf(this, new BoolEventArgs(tempMode == 0), true);
+                    if(CollimatorModeReceivedEvent!=null)
+                        CollimatorModeReceivedEvent(this, new BoolEventArgs(tempMode == 0), true);
                 }
                 else if (currentData.GetHCode() == 2)
                 {
@@ -39,8 +38,8 @@ namespace PlatinumView
                     // This throws for any filter number outside 0 to 3, and the anh event is then
                     // not raised.
                     int hmiFilter = fromGetCollimatorFilterToIHM(tempFilter);
-                    if (anh != null)
-                        anh(this, new IntEventArgs(hmiFilter), true);
+                    if (CollimatorFilterReceivedEvent != null)
+                        CollimatorFilterReceivedEvent(this, new IntEventArgs(hmiFilter), true);
                 }
                 else
                 {                
@@ -51,8 +50,8 @@ namespace PlatinumView
                     // The event is raised inside the loop, once for each position item, and each
                     // time it carries the set as it stands so far. With three positions, listeners
                     // see sets of 1, 2 and then 3 items, all the same HashSet instance.
-                    if (ane != null)
-                        ane(this, new HashSetArgs<AxisPositions>(toSend), true);
+                    if (GetCollimatorPositionsReceivedEvent != null)
+                        GetCollimatorPositionsReceivedEvent(this, new HashSetArgs<AxisPositions>(toSend), true);
                 }
             }
         }

@@ -104,9 +104,9 @@ namespace PlatinumView
         {
             ErrorInformation errors = new ErrorInformation();
             errors.resettable = false;
-            if (this.TableErrorReceived != null)
+            if (this.TableError != null)
             {
-                this.TableErrorReceived(this, new ObjectEventArgs<ErrorInformation>(errors));
+                this.TableError(this, new ObjectEventArgs<ErrorInformation>(errors));
             }
         }
 
@@ -127,9 +127,9 @@ namespace PlatinumView
             ErrorInformation errors = new ErrorInformation();
             errors.errorMessage = "ET105 : " + this.myApp.myLanguageSettings.traductions.tableBusy;
             errors.resettable = false;
-            if (this.TableErrorReceived != null)
+            if (this.TableError != null)
             {
-                this.TableErrorReceived(this, new ObjectEventArgs<ErrorInformation>(errors));
+                this.TableError(this, new ObjectEventArgs<ErrorInformation>(errors));
             }
         }
 
@@ -604,9 +604,9 @@ namespace PlatinumView
                     ErrorInformation errors = new ErrorInformation();
                     errors.errorMessage = "ET97 : " + this.myApp.myLanguageSettings.traductions.tableNotResponding;
                     errors.resettable = false;
-                    if (this.TableErrorReceived != null)
+                    if (this.TableError != null)
                     {
-                        this.TableErrorReceived(this, new ObjectEventArgs<ErrorInformation>(errors));
+                        this.TableError(this, new ObjectEventArgs<ErrorInformation>(errors));
                     }
                 }
                 else
@@ -958,9 +958,9 @@ namespace PlatinumView
                     ImageFlips flips = new ImageFlips();
                     flips.horizontalInversion = horizontalInversion;
                     flips.verticalInversion = verticalInversion;
-                    if (this.ImageFlipChanged != null)
+                    if (this.ImageFlipChangedEvent != null)
                     {
-                        this.ImageFlipChanged(this, new ObjectEventArgs<ImageFlips>(flips), getAnswer);
+                        this.ImageFlipChangedEvent(this, new ObjectEventArgs<ImageFlips>(flips), getAnswer);
                     }
                 }
             }

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Management;
 using System.Timers;
-using PlatinumView.ModernUserInterfaceTools;
 using System.Windows.Resources;
 
 namespace PlatinumView
@@ -477,9 +476,9 @@ namespace PlatinumView
                 // filtered out above.
                 if (sendPacket(pack.getBytes(), (int)PacketTypes.SEND))
                 {
-                    if (amy != null)
+                    if (APRSentToTable != null)
                     {
-                        amy.Invoke(this, new ObjectEventArgs<AxisPositions[]>(set));
+                        APRSentToTable.Invoke(this, new ObjectEventArgs<AxisPositions[]>(set));
                     }
                 }
             }
@@ -554,9 +553,9 @@ namespace PlatinumView
             // Subscribers are notified only when sendPacket reports success.
             if (sendPacket(pack.getBytes(), (int)PacketTypes.SEND))
             {
-                if (amy != null)
+                if (APRSentToTable != null)
                 {
-                    amy.Invoke(this,new ObjectEventArgs<AxisPositions[]>(set));
+                    APRSentToTable.Invoke(this,new ObjectEventArgs<AxisPositions[]>(set));
                 }
             }
         }

@@ -494,38 +494,38 @@ namespace PlatinumView
 					if (myLastJogPacket.radPressed && !isRadPressed)
 					{
 						isRadPressed = true;
-                        if (radPressInvoked != null)
-                            radPressInvoked(this, new BoolEventArgs(isRadPressed));
+                        if (RADPressed != null)
+                            RADPressed(this, new BoolEventArgs(isRadPressed));
 					}
 					else if (!myLastJogPacket.radPressed && isRadPressed)
 					{
 						isRadPressed = false;
-                        if (radPressInvoked != null)
-                            radPressInvoked(this, new BoolEventArgs(isRadPressed));
+                        if (RADPressed != null)
+                            RADPressed(this, new BoolEventArgs(isRadPressed));
 					}
 					if (myLastJogPacket.microPressed && !isMicroPressed)
 					{
 						isMicroPressed = true;
-                        if (microPressInvoked != null)
-                            microPressInvoked(this, new BoolEventArgs(isMicroPressed));
+                        if (MicroPressed != null)
+                            MicroPressed(this, new BoolEventArgs(isMicroPressed));
 					}
 					else if (!myLastJogPacket.microPressed && isMicroPressed)
 					{
 						isMicroPressed = false;
-                        if (microPressInvoked != null)
-                            microPressInvoked(this, new BoolEventArgs(isMicroPressed));
+                        if (MicroPressed != null)
+                            MicroPressed(this, new BoolEventArgs(isMicroPressed));
 					}
 					if (myLastJogPacket.LIHPressed && !isLIHPressed)
 					{
 						isLIHPressed = true;
-                        if (LIHPressInvoked != null)
-                            LIHPressInvoked(this, new BoolEventArgs(isLIHPressed));
+                        if (LIHPressed != null)
+                            LIHPressed(this, new BoolEventArgs(isLIHPressed));
 					}
 					else if (!myLastJogPacket.LIHPressed && isLIHPressed)
 					{
 						isLIHPressed = false;
-                        if (LIHPressInvoked != null)
-                            LIHPressInvoked(this, new BoolEventArgs(isLIHPressed));
+                        if (LIHPressed != null)
+                            LIHPressed(this, new BoolEventArgs(isLIHPressed));
 					}
 
 					// Specific code for each joystick axes cases 
@@ -567,8 +567,8 @@ namespace PlatinumView
 					{
                         if (currentScopyPressed == 0)
                         {
-                            if (tableWarningInvoked != null)
-                                tableWarningInvoked(this, new StringEventArgs("WT103: " + myApp.myLanguageSettings.traductions.forbiddenXRaysDuringAlignment));
+                            if (TableWarning != null)
+                                TableWarning(this, new StringEventArgs("WT103: " + myApp.myLanguageSettings.traductions.forbiddenXRaysDuringAlignment));
                         }
 
 						currentScopyPressed = TableTools.ToInt(false);
@@ -577,8 +577,8 @@ namespace PlatinumView
 					{
 						if (currentScopyPressed == 0)
 						{
-							if (tableWarningInvoked != null)
-								tableWarningInvoked(this, new StringEventArgs(causeScopyForbidden));
+							if (TableWarning != null)
+								TableWarning(this, new StringEventArgs(causeScopyForbidden));
 						}
 
 						currentScopyPressed = TableTools.ToInt(false);
@@ -589,14 +589,14 @@ namespace PlatinumView
 					if (currentScopyPressed == 0 && !isScopyPressed)
 					{
 						isScopyPressed = true;
-                        if (scopyPressInvoked != null)
-                            scopyPressInvoked(this, new BoolEventArgs(isScopyPressed));
+                        if (ScopyPressed != null)
+                            ScopyPressed(this, new BoolEventArgs(isScopyPressed));
 					}
 					else if (currentScopyPressed != 0 && isScopyPressed)
 					{
 						isScopyPressed = false;
-                        if (scopyPressInvoked != null)
-                            scopyPressInvoked(this, new BoolEventArgs(isScopyPressed));
+                        if (ScopyPressed != null)
+                            ScopyPressed(this, new BoolEventArgs(isScopyPressed));
 					}
 										
 					if (prepAndRadMustBePressed)
@@ -605,8 +605,8 @@ namespace PlatinumView
                         // held in the previous packet.
                         if (!myLastJogPacket.radPressed && radLastPressed && prepLastPressed || !myLastJogPacket.prepPressed && radLastPressed && prepLastPressed)
 						{
-							if (tableWarningInvoked != null)
-								tableWarningInvoked(this, new StringEventArgs("WT87: " + myApp.myLanguageSettings.traductions.tableWarning87));
+							if (TableWarning != null)
+								TableWarning(this, new StringEventArgs("WT87: " + myApp.myLanguageSettings.traductions.tableWarning87));
 						}
 					}
 
@@ -626,8 +626,8 @@ namespace PlatinumView
 					{
                         if (currentPrepPressed == 0)
                         {
-                            if (tableWarningInvoked != null)
-                                tableWarningInvoked(this, new StringEventArgs("WT103: " + myApp.myLanguageSettings.traductions.forbiddenXRaysDuringAlignment));
+                            if (TableWarning != null)
+                                TableWarning(this, new StringEventArgs("WT103: " + myApp.myLanguageSettings.traductions.forbiddenXRaysDuringAlignment));
                         }
 
 						currentPrepPressed = TableTools.ToInt(false);
@@ -637,8 +637,8 @@ namespace PlatinumView
 					{
 						if (currentPrepPressed == 0 && !prepLastPressed && !moveWhenPrepPressed)
 						{
-							if (tableWarningInvoked != null)
-								tableWarningInvoked(this, new StringEventArgs(myApp.myLanguageSettings.traductions.tableWarning5 + causePrepForbidden));
+							if (TableWarning != null)
+								TableWarning(this, new StringEventArgs(myApp.myLanguageSettings.traductions.tableWarning5 + causePrepForbidden));
 						}
 
 						currentPrepPressed = TableTools.ToInt(false);
@@ -652,14 +652,14 @@ namespace PlatinumView
 					if (currentPrepPressed == 0 && !isPrepPressed)
 					{
 						isPrepPressed = true;
-                        if (prepPressInvoked != null)
-                            prepPressInvoked(this, new BoolEventArgs(isPrepPressed));
+                        if (PrepPressed != null)
+                            PrepPressed(this, new BoolEventArgs(isPrepPressed));
 					}
 					else if (currentPrepPressed != 0 && isPrepPressed)
 					{
 						isPrepPressed = false;
-                        if (prepPressInvoked != null)
-                            prepPressInvoked(this, new BoolEventArgs(isPrepPressed));
+                        if (PrepPressed != null)
+                            PrepPressed(this, new BoolEventArgs(isPrepPressed));
 					}
 
 					// Memorize previous buttons values to observe transitions.
@@ -1015,8 +1015,8 @@ namespace PlatinumView
 		/// </summary>
 		void tableIsNotAvailable()
 		{
-            if (tableNotAvailable != null)
-                tableNotAvailable(this, new EventArgs());
+            if (TableWaiting != null)
+                TableWaiting(this, new EventArgs());
 		}
 
 		/// <summary>
@@ -1042,8 +1042,8 @@ namespace PlatinumView
 				}
             }
 
-            if (tableNotAvailable != null)
-                tableNotAvailable(this, new EventArgs());
+            if (TableWaiting != null)
+                TableWaiting(this, new EventArgs());
 		}
 		
 		private static HashSet<AxisPositions> translateToAxisPositions(HashSet<Data> data, int type)
@@ -1137,16 +1137,16 @@ namespace PlatinumView
 
                 // Events are raised outside the lock so handlers can send new packets without
                 // deadlocking on atomicSendings.
-                if (tableUnlocked != null)
-                    tableUnlocked(this, new EventArgs());
+                if (TableAvailable != null)
+                    TableAvailable(this, new EventArgs());
 
 				if (isPositionsPacket)
-                    if (tableGotPositions != null)
-                        tableGotPositions(this, new ObjectEventArgs<AxisPositions[]>(receivedData.ToArray()));
+                    if (APRSentToTable != null)
+                        APRSentToTable(this, new ObjectEventArgs<AxisPositions[]>(receivedData.ToArray()));
 				
 				if (tableAvailablePlus)
-					if (tableDoesNotHaveData != null)
-						tableDoesNotHaveData(this, new System.EventArgs());
+					if (AnswerReceived != null)
+						AnswerReceived(this, new System.EventArgs());
 			}
 			catch (Exception exc)
 			{

@@ -193,9 +193,9 @@ namespace PlatinumView
                         result += "ET84: " + myApp.myLanguageSettings.traductions.tableError84;
                         // Copying the null test used at each raise keeps translation working when
                         // nothing is subscribed to aod.
-                        if (aod != null)
+                        if (TomographyCancelled != null)
                         {
-                            aod(null, new EventArgs());
+                            TomographyCancelled(null, new EventArgs());
                         }
                     }
 
@@ -661,18 +661,18 @@ namespace PlatinumView
                     if (errors[11].Equals('1'))
                     {
                         result += "ET72 : " + myApp.myLanguageSettings.traductions.tableError72;
-                        if (aod != null)
+                        if (TomographyCancelled != null)
                         {
-                            aod(null, new EventArgs());
+                            TomographyCancelled(null, new EventArgs());
                         }
                     }
 
                     if (errors[12].Equals('1'))
                     {
                         result += "ET76 : " + myApp.myLanguageSettings.traductions.tableError76;
-                        if (aod != null)
+                        if (TomographyCancelled != null)
                         {
-                            aod(null, new EventArgs());
+                            TomographyCancelled(null, new EventArgs());
                         }
                     }
 
@@ -754,18 +754,18 @@ namespace PlatinumView
         /// </summary>
         public void translateInputEvents(string bits)
         {
-            if (anp != null)
+            if (ServiceKey != null)
             {
                 // The extra true argument is passed on unchanged to every anp subscriber. The
                 // sender is this, while getErrors raises aod with a null sender.
-                anp(this, new BoolEventArgs(bits[1].Equals('0')), true);
+                ServiceKey(this, new BoolEventArgs(bits[1].Equals('0')), true);
             }
 
-            if (aoe != null)
+            if (DirectModeInputEvent != null)
             {
                 // The value is inverted in the same way as for anp: '0' at position 14 becomes
                 // true.
-                aoe(this, new BoolEventArgs(bits[14].Equals('0')), true);
+                DirectModeInputEvent(this, new BoolEventArgs(bits[14].Equals('0')), true);
             }
         }
 

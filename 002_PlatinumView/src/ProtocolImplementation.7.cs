@@ -42,8 +42,8 @@ namespace PlatinumView
                     if (data[5].Equals('1')) ans += lSets.traductions.tableWarning5;
                     // Bits 6 and 7 carry no text; their state, set or clear, is forwarded on every
                     // code 0 record so listeners always see the current value.
-                    if (anp != null) anp(null, new BoolEventArgs(data[6].Equals('1')), false);
-                    if (ano != null) ano(null, new BoolEventArgs(data[7].Equals('1')), false);
+                    if (ServiceKey != null) ServiceKey(null, new BoolEventArgs(data[6].Equals('1')), false);
+                    if (EmergencyButtonEvent != null) EmergencyButtonEvent(null, new BoolEventArgs(data[7].Equals('1')), false);
                     if (data[8].Equals('1')) ans += "WT7 : " + lSets.traductions.tableWarning7;
                     if (data[9].Equals('1')) ans += "WT8 : " + lSets.traductions.tableWarning8;
                     if (data[10].Equals('1')) ans += "WT9 : " + lSets.traductions.tableWarning9;
@@ -70,7 +70,7 @@ namespace PlatinumView
                         ans += "WT24 : " + lSets.traductions.tableWarning24;
                         // WT24 both adds text and raises aod, so listeners react even if the text
                         // is never shown.
-                        if (aod != null) aod(null, new EventArgs());
+                        if (TomographyCancelled != null) TomographyCancelled(null, new EventArgs());
                     }
                     if (data[5].Equals('1')) ans += "WT69 : " + lSets.traductions.tableWarning69;
                     if (data[4].Equals('1')) ans += "WT70 : " + lSets.traductions.tableWarning70;
@@ -78,18 +78,18 @@ namespace PlatinumView
                     // Bit 2 adds no text, only aod; because it sits under the data[2] check, aod
                     // may fire twice for one record when bits 6 and 2 are both set.
                     if (data[2].Equals('1'))
-                        if (aod != null) aod(null, new EventArgs());//this warning causes a shutdown on the table, so the tomography must be cancelled if its active
+                        if (TomographyCancelled != null) TomographyCancelled(null, new EventArgs());//this warning causes a shutdown on the table, so the tomography must be cancelled if its active
                     // This message is fixed English and is not taken from the translation table.
                     if (data[1].Equals('1')) ans += "The MoVer needs to use the CONFIG_SFD.dat default file - ";
                     // aoe receives the bit state on every code 1 record, true or false, so a
                     // cleared bit also clears the listener's state.
                     if (data[0].Equals('1'))
                     {
-                        if (aoe != null) aoe(null, new BoolEventArgs(true), false);
+                        if (DirectModeInputEvent != null) DirectModeInputEvent(null, new BoolEventArgs(true), false);
                     }
                     else
                     {
-                        if (aoe != null) aoe(null, new BoolEventArgs(false), false);
+                        if (DirectModeInputEvent != null) DirectModeInputEvent(null, new BoolEventArgs(false), false);
                     }
                     if (data[8].Equals('1')) ans += "WT126 : " + myApp.myLanguageSettings.traductions.tableWarning126;
                     if (data[9].Equals('1')) ans += "";
@@ -106,7 +106,7 @@ namespace PlatinumView
                     }
                     // aof is raised with this object as sender, unlike aoe and aod which pass
                     // null.
-                    if (aof != null) aof(this, new BoolEventArgs(tableSleeps));
+                    if (TableIsSleeping != null) TableIsSleeping(this, new BoolEventArgs(tableSleeps));
                     mySocketConnection.tableIsSleeping = tableSleeps;
                     // Labels and translation keys differ here (WT100 shows tableWarning105 and so
                     // on); changing either side alters what the operator sees for that bit.
@@ -202,14 +202,14 @@ namespace PlatinumView
                     if (data[3].Equals('1'))
                     {
                         ans += "WT66 : " + lSets.traductions.tableWarning66;
-                        if (aod != null) aod(null, new EventArgs()); //critical warning -->cancels tomography     
+                        if (TomographyCancelled != null) TomographyCancelled(null, new EventArgs()); //critical warning -->cancels tomography     
                     }
                     if (data[2].Equals('1')) ans += "WT67 : " + lSets.traductions.tableWarning67;
                     if (data[1].Equals('1')) ans += "";
                     if (data[0].Equals('1'))
                     {
                         ans += "WT68 : " + lSets.traductions.tableWarning68;
-                        if (aod != null) aod(null, new EventArgs()); //critical warning -->cancels tomography                        
+                        if (TomographyCancelled != null) TomographyCancelled(null, new EventArgs()); //critical warning -->cancels tomography                        
                     }
                     if (data[8].Equals('1')) ans += "";
                     if (data[9].Equals('1')) ans += "";
@@ -772,14 +772,14 @@ namespace PlatinumView
         /// sender; nothing happens when nobody is subscribed.
         /// </summary>
         private void ackReceived(object sender, EventArgs ca) {
-            if (amx != null) amx(this, new EventArgs());
+            if (AckReceived != null) AckReceived(this, new EventArgs());
         }
         private void nackReceived(object sender, EventArgs ca) {
-            if (anr != null) anr(this, new EventArgs());
+            if (NackReceived != null) NackReceived(this, new EventArgs());
         }
 
         private void joysticksWereReleased(object sender, EventArgs e) {
-            if (aob != null) aob(this, new EventArgs());
+            if (JoysticksReleased != null) JoysticksReleased(this, new EventArgs());
         }
     }
 }

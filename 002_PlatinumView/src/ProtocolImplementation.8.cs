@@ -20,9 +20,9 @@ namespace PlatinumView
             {
                 if (position.GetHCode() == (byte)HardwareTableEncoder.MOTOR_BY_ENCODER_RESET)
                 {
-                    if (aol != null)
+                    if (MoverStatusChanged != null)
                     {
-                        aol.Invoke(this, new IntEventArgs(position.GetField()), false);
+                        MoverStatusChanged.Invoke(this, new IntEventArgs(position.GetField()), false);
                     }
                 }
                 else if (position.GetHCode() == (byte)HardwareTableEncoder.EN_PROLONGATION || position.GetHCode() == (byte)HardwareTableEncoder.TILTED_ORIENTATION ||
@@ -48,14 +48,14 @@ namespace PlatinumView
             }
 
             // Both sets are published even when empty.
-            if (anb != null)
+            if (GetPositionsReceivedEvent != null)
             {
-                anb.Invoke(this, new HashSetArgs<AxisPositions>(axisPositions), false);
+                GetPositionsReceivedEvent.Invoke(this, new HashSetArgs<AxisPositions>(axisPositions), false);
             }
 
-            if (anc != null)
+            if (ADCValuesReceivedEvent != null)
             {
-                anc.Invoke(this, new HashSetArgs<AxisPositions>(encoderLatches));
+                ADCValuesReceivedEvent.Invoke(this, new HashSetArgs<AxisPositions>(encoderLatches));
             }
         }
 
@@ -91,9 +91,9 @@ namespace PlatinumView
                 {
                     moverStatus = datas.ElementAt(pos);
 
-                    if (aol != null)
+                    if (MoverStatusChanged != null)
                     {
-                        aol.Invoke(this, new IntEventArgs(moverStatus), false);
+                        MoverStatusChanged.Invoke(this, new IntEventArgs(moverStatus), false);
                     }
                 }
                 else if (action == (byte)GetStatus.GET_GRID_POSITION)
@@ -165,9 +165,9 @@ namespace PlatinumView
                     try
                     {
                         int collimatorFilter = fromGetCollimatorFilterToIHM(collimatorFilterFromHWToIHM);
-                        if (anh != null)
+                        if (CollimatorFilterReceivedEvent != null)
                         {
-                            anh.Invoke(this, new IntEventArgs(collimatorFilter), false);
+                            CollimatorFilterReceivedEvent.Invoke(this, new IntEventArgs(collimatorFilter), false);
                         }
                     }
                     catch (Exception)
@@ -204,9 +204,9 @@ namespace PlatinumView
 
                     // canLightCollimator is compared with null, so it is a nullable flag; no event
                     // goes out until a status has been seen at least once.
-                    if (canLightCollimator != null && ani != null)
+                    if (canLightCollimator != null && CollimatorLightEvent != null)
                     {
-                        ani.Invoke(this, new BoolEventArgs(lightedStatus == 1));
+                        CollimatorLightEvent.Invoke(this, new BoolEventArgs(lightedStatus == 1));
                     }
 
                 }
@@ -242,9 +242,9 @@ namespace PlatinumView
                         allerRetour = true;
                     }
 
-                    if (ann != null)
+                    if (TableAlignmentEvent != null)
                     {
-                        ann.Invoke(this, new BoolEventArgs(allerRetour), false);
+                        TableAlignmentEvent.Invoke(this, new BoolEventArgs(allerRetour), false);
                     }
                 }
                 else if (action == (byte)GetStatus.READ_TEST_AND_EDITION_BUTTONS)
@@ -262,23 +262,23 @@ namespace PlatinumView
                     byte testButton = Convert.ToByte(firstBits, 2);
                     byte editionButton = Convert.ToByte(lastBits, 2);
 
-                    if (anf != null)
+                    if (CollimatorModeReceivedEvent != null)
                     {
-                        anf.Invoke(this, new BoolEventArgs(editionButton == (byte)ButtonStatus.IS_DOWN), false);
+                        CollimatorModeReceivedEvent.Invoke(this, new BoolEventArgs(editionButton == (byte)ButtonStatus.IS_DOWN), false);
                     }
 
-                    if (ang != null)
+                    if (CollimatorKeyReceivedEvent != null)
                     {
-                        ang.Invoke(this, new BoolEventArgs(testButton == (byte)ButtonStatus.IS_DOWN));
+                        CollimatorKeyReceivedEvent.Invoke(this, new BoolEventArgs(testButton == (byte)ButtonStatus.IS_DOWN));
                     }
                 }
                 else if (action == (byte)GetStatus.GET_DETECTOR_POSITION)
                 {
                     byte position = datas.ElementAt(pos);
 
-                    if (aom != null)
+                    if (MoverImagerChanged != null)
                     {
-                        aom.Invoke(this, new IntEventArgs(position), false);
+                        MoverImagerChanged.Invoke(this, new IntEventArgs(position), false);
                     }
                 }
                 else if (action == (byte)GetStatus.STATUS_FORBIDDEN_TABLE_MOVEMENTS_1)
@@ -351,14 +351,14 @@ namespace PlatinumView
 
             // Events are raised once after the whole packet is parsed, so listeners see a complete
             // set even if some entries were absent; the sets may be empty.
-            if (ane != null)
+            if (GetCollimatorPositionsReceivedEvent != null)
             {
-                ane.Invoke(this, new HashSetArgs<AxisPositions>(encoderLatches), false);
+                GetCollimatorPositionsReceivedEvent.Invoke(this, new HashSetArgs<AxisPositions>(encoderLatches), false);
             }
 
-            if (anb != null)
+            if (GetPositionsReceivedEvent != null)
             {
-                anb.Invoke(this, new HashSetArgs<AxisPositions>(axisPositions), false);
+                GetPositionsReceivedEvent.Invoke(this, new HashSetArgs<AxisPositions>(axisPositions), false);
             }
 
             // The grid status is always sent, with the defaults when the packet held no grid
@@ -366,29 +366,29 @@ namespace PlatinumView
             GridStatus gridStatus = new GridStatus();
             gridStatus.position = gridPosition;
             gridStatus.type = gridType;
-            if (aoc != null)
+            if (GridStatus != null)
             {
-                aoc.Invoke(this, new ObjectEventArgs<GridStatus>(gridStatus));
+                GridStatus.Invoke(this, new ObjectEventArgs<GridStatus>(gridStatus));
             }
 
-            if (any != null)
+            if (MovementsInhibited != null)
             {
-                any.Invoke(this, new ObjectEventArgs<MovementsForbidden>(movementsForbidden));
+                MovementsInhibited.Invoke(this, new ObjectEventArgs<MovementsForbidden>(movementsForbidden));
             }
 
             // Raised last, after all other state events, to signal the end of this packet's
             // processing.
-            if (anz != null)
+            if (TableInformationProcessed != null)
             {
-                anz.Invoke(this, new EventArgs());
+                TableInformationProcessed.Invoke(this, new EventArgs());
             }
         }
 
         private void consoleInformationReceived(System.Object sender, HashSetArgs<BytesData> e)
         {
-            if (aoa != null)
+            if (ConsoleInformationReceived != null)
             {
-                aoa.Invoke(this, e);
+                ConsoleInformationReceived.Invoke(this, e);
             }
         }
 
@@ -444,16 +444,16 @@ namespace PlatinumView
             {
                 if (registeredData.GetHCode() == (byte)DynamicStatus.MOTOR_ENCODER_RESET)
                 {
-                    if (aol != null)
+                    if (MoverStatusChanged != null)
                     {
-                        aol.Invoke(this, new IntEventArgs(registeredData.GetField()), true);
+                        MoverStatusChanged.Invoke(this, new IntEventArgs(registeredData.GetField()), true);
                     }
                 }
                 else if (registeredData.GetHCode() == (byte)DynamicStatus.GRID_POSITION)
                 {
-                    if (aom != null)
+                    if (MoverImagerChanged != null)
                     {
-                        aom.Invoke(this, new IntEventArgs(registeredData.GetField()), true);
+                        MoverImagerChanged.Invoke(this, new IntEventArgs(registeredData.GetField()), true);
                     }
                 }
             }
@@ -475,9 +475,9 @@ namespace PlatinumView
                         uiaftCollimatorAligned = true;
                     }
 
-                    if (ann != null)
+                    if (TableAlignmentEvent != null)
                     {
-                        ann.Invoke(this, new BoolEventArgs(uiaftCollimatorAligned), true);
+                        TableAlignmentEvent.Invoke(this, new BoolEventArgs(uiaftCollimatorAligned), true);
                     }
                 }
                 else if (dataReceived.GetHCode() == (int)GetPositions.PAPS_STATUS)
@@ -490,9 +490,9 @@ namespace PlatinumView
                         buttonAPSPressed = true;
                     }
 
-                    if (ano != null)
+                    if (EmergencyButtonEvent != null)
                     {
-                        ano.Invoke(this, new BoolEventArgs(buttonAPSPressed), true);
+                        EmergencyButtonEvent.Invoke(this, new BoolEventArgs(buttonAPSPressed), true);
                     }
                 }
                 else if (dataReceived.GetHCode() == (int)GetPositions.INPUT_EVENTS)
@@ -513,32 +513,32 @@ namespace PlatinumView
             }
                         
             // Unlike the table state handler, an empty set is not published here.
-            if (anb != null && axisPositions.Count() > 0)
+            if (GetPositionsReceivedEvent != null && axisPositions.Count() > 0)
             {
-                anb.Invoke(this, new HashSetArgs<AxisPositions>(axisPositions), true);
+                GetPositionsReceivedEvent.Invoke(this, new HashSetArgs<AxisPositions>(axisPositions), true);
             }
 
             // Raised after all entries, even when the packet carried nothing usable.
-            if (aok != null)
+            if (GetPositionReceived != null)
             {
-                aok.Invoke(this, new EventArgs());
+                GetPositionReceived.Invoke(this, new EventArgs());
             }
         }
 
 
         private void currentCalibrationPositionsReceived(System.Object sender, HashSetArgs<Data> e)
         {
-            if (anu != null)
+            if (TablePositionsCalibrationReceived != null)
             {
-                anu.Invoke(this, e);
+                TablePositionsCalibrationReceived.Invoke(this, e);
             }
         }
 
         private void currentCalibrationSpeedsReceived(System.Object sender, HashSetArgs<Data> e)
         {
-            if (ant != null)
+            if (TableRampsSpeedsCalibrationReceived != null)
             {
-                ant.Invoke(this, e);
+                TableRampsSpeedsCalibrationReceived.Invoke(this, e);
             }
         }
 
@@ -560,9 +560,9 @@ namespace PlatinumView
                 ErrorInformation errorInformation = new ErrorInformation();
                 errorInformation.errorMessage = errMessage;
 
-                if (anq != null)
+                if (TableError != null)
                 {
-                    anq.Invoke(this, new ObjectEventArgs<ErrorInformation>(errorInformation));
+                    TableError.Invoke(this, new ObjectEventArgs<ErrorInformation>(errorInformation));
                 }
             }
         }
@@ -579,9 +579,9 @@ namespace PlatinumView
             }
 
             // An empty warning text raises nothing.
-            if (ans != null && !String.IsNullOrEmpty(warningMessage))
+            if (TableWarning != null && !String.IsNullOrEmpty(warningMessage))
             {
-                ans.Invoke(this, new StringEventArgs(warningMessage));
+                TableWarning.Invoke(this, new StringEventArgs(warningMessage));
             }
         }
 
@@ -650,14 +650,14 @@ namespace PlatinumView
                 ErrorInformation errorInformation = new ErrorInformation();
                 errorInformation.errorMessage = errorOutput;
 
-                if (anq != null)
+                if (TableError != null)
                 {
-                    anq.Invoke(this, new ObjectEventArgs<ErrorInformation>(errorInformation));
+                    TableError.Invoke(this, new ObjectEventArgs<ErrorInformation>(errorInformation));
                 }
             }
-            else if (!String.IsNullOrEmpty(warningOutput) && ans != null)
+            else if (!String.IsNullOrEmpty(warningOutput) && TableWarning != null)
             {
-                ans.Invoke(this, new StringEventArgs(warningOutput));
+                TableWarning.Invoke(this, new StringEventArgs(warningOutput));
             }
         }
     }

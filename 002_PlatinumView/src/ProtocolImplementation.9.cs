@@ -443,7 +443,7 @@ namespace PlatinumView {
                 info.resettable = false;
                 // The handler is checked for null so that an error arriving before anyone
                 // subscribes is dropped instead of throwing.
-                if (anq != null) anq(this, new ObjectEventArgs<ErrorInformation>(info));
+                if (TableError != null) TableError(this, new ObjectEventArgs<ErrorInformation>(info));
             }
         }
 
@@ -461,7 +461,7 @@ namespace PlatinumView {
         {
             // Forwards the notice with this object as sender and a fresh EventArgs, so subscribers
             // do not see the original sender or args.
-            if(anj != null) anj(this, new EventArgs());
+            if(PositionReached != null) PositionReached(this, new EventArgs());
         }
 
         #region Packets2Send

@@ -216,7 +216,7 @@ namespace PlatinumView
 		public event JoysticksReleasedHandler JoysticksReleased;
 		public event GridStatusHandler GridStatus;
 		public event TomographyCancelledHandler TomographyCancelled;
-		public event DirectModeInputEventHandler DirectModeInput;
+		public event DirectModeInputEventHandler DirectModeInputEvent;
 		public event TableIsSleepingHandler TableIsSleeping;
 		public event CassetteInformationReceivedHandler CassetteInformationReceived;
 		public event TableManualCommandsReceivedHandler TableManualCommandsReceived;
@@ -228,54 +228,6 @@ namespace PlatinumView
 		public event TomosFileCreatedHandler TomosFileCreated;
 
 
-		/// <summary>
-		/// The parameter name of this delegate matches TableWaitingHandler, even though they are
-		/// used for different events.
-		/// </summary>
-		public delegate void TableAvailableHandler(bool theTableIsAvailable);
-		public delegate void TableWaitingHandler(bool theTableIsAvailable);
-		public delegate void ConsoleInformationReceivedHandler(TableStatusInformations PlatineProInformations);
-		public delegate void JoysticksReleasedHandler();
-		public delegate void GridStatusHandler(bool isGridStatus);
-		public delegate void TomographyCancelledHandler();
-		public delegate void AckReceivedHandler(byte ackNumber, byte apr, byte packetType);
-		public delegate void APRSentToTableHandler();
-		public delegate void TableAPRLoadedHandler();
-		public delegate void ImageFlipChangedEventHandler(bool enabled, bool horizontalFlipEnabled, bool verticalFlipEnabled);
-		public delegate void GetPositionsReceivedHandler(ushort axis, bool LowLimitReached, bool HighLimitReached, double currentPosition, double speed);
-		public delegate void ADCValuesReceivedEventHandler(ushort ADCChannel, ushort ADCValue, UInt64 resistor, UInt64 resistorc);
-		public delegate void GetCollimatorPositionsReceivedHandler(double LSF, double LSD, double Rotation, double Filter);
-		public delegate void CollimatorModeReceivedEventHandler(byte speedLightMode, byte cameraMotorControl, byte cradleLightOutput);
-		public delegate void CollimatorKeyReceivedEventHandler(byte key);
-		public delegate void CollimatorFilterReceivedEventHandler(byte filter);
-		public delegate void CollimatorLightEventHandler(byte collimatorLight);
-		public delegate void PositionReachedHandler(byte MotorCode, byte MotorPosition);
-		public delegate void RADPressedHandler();
-		public delegate void MicroPressedHandler();
-		public delegate void LIHPressedHandler();
-		public delegate void TableAlignmentEventHandler(TableDirection direction);
-		public delegate void EmergencyButtonEventHandler(Enabling emergencyButtonEnabledState);
-		public delegate void ServiceKeyHandler(Enabling serviceKeyState);
-		public delegate void TableErrorHandler();
-		public delegate void NackReceivedHandler(byte numError, byte ackNumber, byte apr, byte packetType);
-		public delegate void TableWarningHandler(byte numWarn, byte ackNumber, byte apr, byte packetType, bool stopCycleNeeded);
-		public delegate void TableRampsSpeedsCalibrationReceivedHandler(byte packetCount);
-		public delegate void TablePositionsCalibrationReceivedHandler(byte packetCount);
-		public delegate void PrepPressedHandler();
-		public delegate void ScopyPressedHandler();
-		public delegate void DeviceInfoReceivedHandler();
-		public delegate void MovementsInhibitedHandler();
-		public delegate void TableInformationProcessedHandler();
-		public delegate void DirectModeInputEventHandler();
-		public delegate void TableIsSleepingHandler();
-		public delegate void CassetteInformationReceivedHandler(CassetteInformation currentCassetteInfos);
-		public delegate void TableManualCommandsReceivedHandler(TableManualCommands currentTableManualCommands);
-		public delegate void TomographyInformationReceivedHandler(TomographyInformation currentTomographyInfos);
-		public delegate void AnswerReceivedHandler(TableTalking tableTalking);
-		public delegate void GetPositionReceivedHandler(byte codeAnswer, double filter);
-		public delegate void MoverStatusChangedHandler(TableControllerObject.MoverStatus status, bool stopPressed, bool warningUp);
-		public delegate void MoverImagerChangedHandler(TableControllerObject.MoverImager moverImager);
-		public delegate void TomosFileCreatedHandler(TomographyControllerObject.SectionGeometry sectionGeometry, double upperPlatePosition, double isoCenter, System.Windows.Rect displayBoundingBox);
 		#endregion
 
         /// <summary>
@@ -300,11 +252,6 @@ namespace PlatinumView
         /// </summary>
         private bool ignoreNextLightStatusUntilChanged;
 
-		/// <summary>
-		/// Read from application settings once, when each instance is constructed. Later changes to
-		/// that setting do not reach an instance that already exists.
-		/// </summary>
-		public int lockXRays = Settings.Default.FlagNoLock1000Frames;
         private int nbAckTimerEnded = 0;
         private bool blockScopy = false;
 

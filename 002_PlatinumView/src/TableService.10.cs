@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceProcess;
 using System.Windows.Forms;
-using ilaUnitLib;
 using System.Net.Cache;
-using PlatinumSharedClasses;
 
 namespace PlatinumView
 {
@@ -44,9 +42,9 @@ namespace PlatinumView
                     if (myContextLoadingProcess.getAnswer((int)Sender.Arm)) //Process canceled
                     {
                         //eventhandler process canceled
-                        if (asg != null)
+                        if (ContextLoadedEvent != null)
                         {
-                            asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                            ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
                         }
 
                         myContextLoadingProcess.endOfProcess();
@@ -65,15 +63,15 @@ namespace PlatinumView
                 {
                     if (myContextLoadingProcess.getAnswer((int)Sender.PlugControlReplay))
                     {
-                        if (asg != null)
+                        if (ContextLoadedEvent != null)
                         {
-                            asg(this, new ObjectEventArgs<ImagerExamID>(w));
+                            ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(w));
                         }
                     }
                     else if (myContextLoadingProcess.getAnswer((int)Sender.Arm)
-                        && asg != null)
+                        && ContextLoadedEvent != null)
                     {
-                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                        ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
                     }
                     myContextLoadingProcess.endOfProcess();
                 });
@@ -86,9 +84,9 @@ namespace PlatinumView
                     isLoadingWorkstation = false;
 
                     if (cancelled
-                        && asg != null)
+                        && ContextLoadedEvent != null)
                     {
-                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                        ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
                     }
                 }));
             }
@@ -155,9 +153,9 @@ namespace PlatinumView
         private void contextLoadingFailure()
         {
             //The loading fails but the IT needs to be reactivated
-            if (asg != null)
+            if (ContextLoadedEvent != null)
             {
-                asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
             }
 
             myContextLoadingProcess.endOfProcess();
@@ -330,9 +328,9 @@ namespace PlatinumView
 
                             //The URO preset could not even be executed
                             if (restoreIfUROPresetExecutionFails
-                                && ast != null)
+                                && UROPresetFailed != null)
                             {
-                                ast(this, new EventArgs());
+                                UROPresetFailed(this, new EventArgs());
                             }
                         }
                     });
@@ -381,9 +379,9 @@ namespace PlatinumView
                                 myProcessInner.addPossibleAnswer((int)Sender.Arm);                 // Machine not allowed to move
                                 myProcessInner.addPossibleAnswer((int)Sender.PlugControlReplay);   // Direct Mode Loading
 
-                                if (ash != null)
+                                if (SwitchToDirectMode != null)
                                 {
-                                    ash(this, new EventArgs());
+                                    SwitchToDirectMode(this, new EventArgs());
                                 }
                             });
 
@@ -396,19 +394,19 @@ namespace PlatinumView
                                 if (myProcessInner.getAnswer((int)Sender.LoadingCancelled))             // Process canceled
                                 {
                                     //eventhandler process canceled
-                                    if (asn != null)
+                                    if (WorkstationLoadingCancelled != null)
                                     {
-                                        asn(this, new EventArgs());
+                                        WorkstationLoadingCancelled(this, new EventArgs());
                                     }
 
                                     myProcessInner.endOfProcess(true);
                                 }
                                 else if (myProcessInner.getAnswer((int)Sender.Arm))                     // Machine not allowed to move
                                 {
-                                    if (asg != null)
+                                    if (ContextLoadedEvent != null)
                                     {
                                         //eventhandler machine not allowed to move
-                                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                                        ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
                                     }
 
                                     myProcessInner.endOfProcess(true);
@@ -507,9 +505,9 @@ namespace PlatinumView
                     else
                     {
                         //eventhandler clÃ´ture chargement contexte
-                        if (asg != null)
+                        if (ContextLoadedEvent != null)
                         {
-                            asg(this, new ObjectEventArgs<ImagerExamID>(w));
+                            ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(w));
                         }
                         myContextLoadingProcess.endOfProcess();
                     }
@@ -522,18 +520,18 @@ namespace PlatinumView
                 {
                     isLoadingWorkstation = false;
                     if (cancelled
-                    && asg != null)
+                    && ContextLoadedEvent != null)
                     {
-                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                        ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
                     }
                 }));
             }
             else
             {
                 //eventhandler not aligned report
-                if (asg != null)
+                if (ContextLoadedEvent != null)
                 {
-                    asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                    ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
                 }
             }
         }

@@ -494,8 +494,8 @@ namespace PlatinumView
             // accepted.
             if (modify)
             {
-                if (reussite && ass != null)
-                    ass(this, new System.EventArgs());
+                if (reussite && TableAPRModified != null)
+                    TableAPRModified(this, new System.EventArgs());
             }
             return reussite;
         }
@@ -511,11 +511,11 @@ namespace PlatinumView
                     process.addPossibleAnswer(105);
                 if (cancelled)
                 {
-                    if (aso != null)
-                        aso(this, new System.EventArgs());
+                    if (TableAPRCancelled != null)
+                        TableAPRCancelled(this, new System.EventArgs());
                 }
-                else if (aqm != null)
-                    aqm(this, new BoolEventArgs(false));
+                else if (TableAPRSucceeded != null)
+                    TableAPRSucceeded(this, new BoolEventArgs(false));
                 if (!withWorkspaceCorrection)
                     process.next();
             });

@@ -6,14 +6,10 @@ using System.Windows.Threading;
 using System.Net.Sockets;
 using System.Collections.Concurrent;
 using System.Windows.Controls;
-using PlatinumProcess;
 using System.Xml.Serialization;
 
-using myPackage = PlatinumInformations;
-using MenuPackage = PlatinumInformations;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
-using WaveLibMixer;
 using System.Management;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
@@ -48,8 +44,8 @@ namespace PlatinumView
                 toUse.resetProcessTimer();
                 isLoadingTableAPR = true;
 
-                if (ApplyTableAPREnded != null)
-                    ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(true));
+                if (aqx != null)
+                    aqx(this, new PlatinumInformations.BoolEventArgs(true));
 
                 toUse.resetPossibleAnswers();
                 toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_3);
@@ -77,8 +73,8 @@ namespace PlatinumView
                 {
                     myLogs.addLogEntry("Could not load APR because of missing refresh info", LogLevel.Error);
 
-                    if (ApplyTableAPREnded != null)
-                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                    if (aqx != null)
+                        aqx(this, new PlatinumInformations.BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -148,8 +144,8 @@ namespace PlatinumView
                 {
                     myLogs.addLogEntry("Impossble to change mover status - APR process", LogLevel.Error);
 
-                    if (ApplyTableAPREnded != null)
-                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                    if (aqx != null)
+                        aqx(this, new PlatinumInformations.BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -184,8 +180,8 @@ namespace PlatinumView
                 {
                     myLogs.addLogEntry("Impossible to change mover status - APR process", LogLevel.Error);
 
-                    if (ApplyTableAPREnded != null)
-                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                    if (aqx != null)
+                        aqx(this, new PlatinumInformations.BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -207,8 +203,8 @@ namespace PlatinumView
                 toUse.resetProcessTimer();
                 myProtocol.simulateMoveReleased(false);
 
-                if (ApplyTableAPREnded != null)
-                    ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                if (aqx != null)
+                    aqx(this, new PlatinumInformations.BoolEventArgs(false));
 
                 // If the move is rejected, the saved mode is restored first. That restore's answer
                 // then re-enters the following step, which does not see PENDING and so ends the
@@ -252,8 +248,8 @@ namespace PlatinumView
                     {
                         myProtocol.simulateMovePressed();
                     }
-                    else if (ApplyTableAPRAskingForMovePress != null && askForMovePress)
-                       ApplyTableAPRAskingForMovePress(this, new PlatinumInformations.BoolEventArgs(true), false);
+                    else if (WaitingForMovePressed != null && askForMovePress)
+                       WaitingForMovePressed(this, new PlatinumInformations.BoolEventArgs(true), false);
                     return;
                 }
 
@@ -262,8 +258,8 @@ namespace PlatinumView
 
             cmd.Enqueue(new Execute(() =>
             {
-                if(ApplyTableAPRAskingForMovePress != null && askForMovePress)
-                    ApplyTableAPRAskingForMovePress(this, new PlatinumInformations.BoolEventArgs(false), false);
+                if(WaitingForMovePressed != null && askForMovePress)
+                    WaitingForMovePressed(this, new PlatinumInformations.BoolEventArgs(false), false);
 
                 // On a mover error with no saved mode, the step waits for the ACK of
                 // resetSpecialExam. That ACK re-enters the next step, which has no ACK branch.
@@ -357,8 +353,8 @@ namespace PlatinumView
                     if (withWorkspaceCorrection)
                         toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.OAC_LOADING_DONE);
 
-                    if (ApplyTableAPRFinished != null)
-                        ApplyTableAPRFinished(this, new PlatinumInformations.BoolEventArgs(true));
+                    if (TableAPRSucceeded != null)
+                        TableAPRSucceeded(this, new PlatinumInformations.BoolEventArgs(true));
                     if (!withWorkspaceCorrection)
                         toUse.next();
                 }
@@ -390,12 +386,12 @@ namespace PlatinumView
                 isLoadingTableAPR = false;
                 if (cancelled)
                 {
-                    if (ApplyTableAPREnded != null)
-                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                    if (aqx != null)
+                        aqx(this, new PlatinumInformations.BoolEventArgs(false));
                     myProtocol.resetMoveCommands();
                     myProtocol.simulateMoveReleased(false);
-                    if (ApplyTableAPRAskingForMovePress != null)
-                        ApplyTableAPRAskingForMovePress(this, new PlatinumInformations.BoolEventArgs(false), false);
+                    if (WaitingForMovePressed != null)
+                        WaitingForMovePressed(this, new PlatinumInformations.BoolEventArgs(false), false);
 
                     // No saved mode means the move started from SpecialExam, or the mode was
                     // already restored, so the special exam is reset instead.
@@ -517,8 +513,8 @@ namespace PlatinumView
             resetMoveCommands();
             isLoadingTableAPR = false;
 
-            if (sockClosed != null) 
-                sockClosed(this, new PlatinumInformations.BoolEventArgs(inError));
+            if (arb != null) 
+                arb(this, new PlatinumInformations.BoolEventArgs(inError));
 
             updateDRXGeneratorStatus();
             // Pressed states are cleared so that no exposure or scopy request stays latched across
@@ -538,7 +534,7 @@ namespace PlatinumView
         {
             areBELVEVEXCommunicationsClosed = true;
 
-            if (BELVEVEXConnexionFailed != null) BELVEVEXConnexionFailed(this, new PlatinumInformations.BoolEventArgs(inError));
+            if (arc != null) arc(this, new PlatinumInformations.BoolEventArgs(inError));
         }
 
         /// <summary>
@@ -551,7 +547,7 @@ namespace PlatinumView
             areCommunicationsClosed = true;
             areProcessCommunicationsClosed = true;
 
-            if (connexionOpening != null) connexionOpening(this, EventArgs.Empty);
+            if (arm != null) arm(this, EventArgs.Empty);
 
             updateDRXGeneratorStatus();
         }
@@ -563,7 +559,7 @@ namespace PlatinumView
         {
             areBELVEVEXCommunicationsClosed = true;
 
-            if (BELVEVEXConnexionOpening != null) BELVEVEXConnexionOpening(this, EventArgs.Empty);
+            if (arn != null) arn(this, EventArgs.Empty);
         }
 
         private void WSHardwareCommunicationChanged(object sender, PlatinumInformations.BoolEventArgs e)
@@ -575,7 +571,7 @@ namespace PlatinumView
                 areRennotoCommunicationsClosed = true;
                 Console.WriteLine("WS process communication closed");
                 // A WS link loss raises the BELVEVEX opening event, not a WS one.
-                if (BELVEVEXConnexionOpening != null) BELVEVEXConnexionOpening(this, EventArgs.Empty);
+                if (arn != null) arn(this, EventArgs.Empty);
             }
         }
         /// <summary>
@@ -599,7 +595,7 @@ namespace PlatinumView
         {
             areBELVEVEXCommunicationsClosed = false;
 
-            if (BELVEVEXConnexionOpened != null) BELVEVEXConnexionOpened(this, EventArgs.Empty);
+            if (are != null) are(this, EventArgs.Empty);
         }
         #endregion
 
@@ -1038,7 +1034,7 @@ namespace PlatinumView
                 isSendingStartupSequence = false;
                 areProcessCommunicationsClosed = false;
 
-                if (connexionOpened != null) connexionOpened(this, EventArgs.Empty);
+                if (ard != null) ard(this, EventArgs.Empty);
 
                 updateDRXGeneratorStatus();
             }));
@@ -1053,7 +1049,7 @@ namespace PlatinumView
         private void tablePositionReached(object sender, EventArgs ca)
         {
             myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITION_REACHED);
-            if (setTableAPRFinished != null) setTableAPRFinished(this, EventArgs.Empty);
+            if (aqs != null) aqs(this, EventArgs.Empty);
         }
 
         public void simulateMovePressed()
@@ -1103,7 +1099,7 @@ namespace PlatinumView
                 if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.HORIZONTAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
                 else if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.VERTICAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
 
-                if (DetectorOrientationChanged != null) DetectorOrientationChanged(this, new PlatinumInformations.IntEventArgs(orientation));
+                if (DetectorSupportOrientationChanged != null) DetectorSupportOrientationChanged(this, new PlatinumInformations.IntEventArgs(orientation));
             }
 
         }

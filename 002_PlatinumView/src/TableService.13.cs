@@ -118,9 +118,9 @@ namespace PlatinumView
             if (this.myDetectorInformation.presence == null || this.myDetectorInformation.presence != present)
             {
                 this.myDetectorInformation.presence = present;
-                if (aqa != null)
+                if (DetectorSupportPresenceChanged != null)
                 {
-                    aqa(this, new BoolEventArgs(present));
+                    DetectorSupportPresenceChanged(this, new BoolEventArgs(present));
                 }
             }
         }
@@ -141,9 +141,9 @@ namespace PlatinumView
                     myProcessManager.newAnswerReceived(90);
                 }
 
-                if (aqc != null)
+                if (DetectorSupportPositionChanged != null)
                 {
-                    aqc(this, new IntEventArgs(position));
+                    DetectorSupportPositionChanged(this, new IntEventArgs(position));
                 }
             }
         }
@@ -261,9 +261,9 @@ namespace PlatinumView
             if (inWaitingState)
             {
                 inWaitingState = false;
-                if (asc != null)
+                if (TableAnswered != null)
                 {
-                    asc(this, new BoolEventArgs(true));
+                    TableAnswered(this, new BoolEventArgs(true));
                 }
             }
         }
@@ -271,9 +271,9 @@ namespace PlatinumView
         private void ackReceived(Object sender, System.EventArgs ca)
         {
             myProcessManager.newAnswerReceived(23, false);
-            if (aqd != null)
+            if (TableAckReceived != null)
             {
-                aqd(this, new System.EventArgs());
+                TableAckReceived(this, new System.EventArgs());
             }
         }
 
@@ -470,9 +470,9 @@ namespace PlatinumView
                             mySocketProcessManager.addPossibleAnswer(6);
                             mySocketProcessManager.addPossibleAnswer(1);
                             mySocketProcessManager.addPossibleAnswer(4);
-                            if (asd != null)
+                            if (WaitingForMovePressed != null)
                             {
-                                asd(this, new BoolEventArgs(true), false);
+                                WaitingForMovePressed(this, new BoolEventArgs(true), false);
                             }
                         });
 
@@ -500,9 +500,9 @@ namespace PlatinumView
                             }
                             else if(mySocketProcessManager.getAnswer(1))
                             {
-                                if (asd != null)
+                                if (WaitingForMovePressed != null)
                                 {
-                                    asd(this, new BoolEventArgs(false), false);
+                                    WaitingForMovePressed(this, new BoolEventArgs(false), false);
                                 }
                                 // Answer 1 hides the prompt and waits only for 32. Unless 32
                                 // comes, the next step carries on toward exposure.
@@ -528,9 +528,9 @@ namespace PlatinumView
                                 mySocketProcessManager.addPossibleAnswer(4);
                                 mySocketProcessManager.addPossibleAnswer(77);
                                 forbidExamsPrepPressTomo(false);
-                                if (asd != null)
+                                if (WaitingForMovePressed != null)
                                 {
-                                    asd(this, new BoolEventArgs(false), false);
+                                    WaitingForMovePressed(this, new BoolEventArgs(false), false);
                                 }
                             }
                         });
@@ -565,9 +565,9 @@ namespace PlatinumView
                             forbidExamsPrepPressTomo(true);
                             if (currentMoverStatus == 10)
                             {
-                                if (asv != null)
+                                if (ProcessingTomosynthesis != null)
                                 {
-                                    asv(this, new EventArgs());
+                                    ProcessingTomosynthesis(this, new EventArgs());
                                 }
                                 mySocketProcessManager.addPossibleAnswer(76);
                                 mySocketProcessManager.addPossibleAnswer(12);
@@ -636,9 +636,9 @@ namespace PlatinumView
                             }
                             if (cancelled)
                             {
-                                if (asd != null)
+                                if (WaitingForMovePressed != null)
                                 {
-                                    asd(this, new BoolEventArgs(false), false);
+                                    WaitingForMovePressed(this, new BoolEventArgs(false), false);
                                 }
                                 myProtocol.resetSpecialExam();
                             }
@@ -669,9 +669,9 @@ namespace PlatinumView
 
         public void TESTS_displayMoveQuery(bool display)
         {
-            if (asd != null)
+            if (WaitingForMovePressed != null)
             {
-                asd(this, new BoolEventArgs(display), false);
+                WaitingForMovePressed(this, new BoolEventArgs(display), false);
             }
         }
 
@@ -700,9 +700,9 @@ namespace PlatinumView
 
         private void ADCReceived(object sender, HashSetArgs<AxisPositions> positions)
         {
-            if (aqk != null)
+            if (ADCValuesReceived != null)
             {
-                aqk(this, positions);
+                ADCValuesReceived(this, positions);
             }
         }
     }

@@ -337,10 +337,10 @@ namespace PlatinumView
             // imaging workstation still gets only real changes.
             if (hasChanged || forceSendPositions)
             {
-                if (aqj != null)
+                if (TableAxisMoved != null)
                 {
                     // Listeners get the set as received, not the rounded stored values.
-                    aqj(this, new HashSetArgs<AxisPositions>(lastPositions));
+                    TableAxisMoved(this, new HashSetArgs<AxisPositions>(lastPositions));
                 }
                 if (isBELVEVEXReachable())
                 {

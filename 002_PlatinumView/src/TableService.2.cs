@@ -163,78 +163,53 @@ namespace PlatinumView
         #endregion
         #region Events
 
-        public delegate void CassetteInformationReceivedHandler(bool isLoaded, bool hasLightField, bool isLargeCassette);
 		public event CassetteInformationReceivedHandler CassetteInformationReceived;
-		public delegate void TomographyInformationReceivedHandler(bool presence);
 		public event TomographyInformationReceivedHandler TomographyInformationReceived;
 		
-		public delegate void BELVEVEXStartsStitchingHandler();
 		public event BELVEVEXStartsStitchingHandler BELVEVEXStartsStitching;
 
-		public delegate void BELVEVEXAbortsStitchingHandler();
 		public event BELVEVEXAbortsStitchingHandler BELVEVEXAbortsStitching;
 
-		public delegate void BELVEVEXIsReadyForNextStitchingStepHandler();
 		public event BELVEVEXIsReadyForNextStitchingStepHandler BELVEVEXIsReadyForNextStitchingStep;
 
-		public delegate void TableAnsweredHandler(int receivedCommand, double? value1, double? value2, double? value3);
 		public event TableAnsweredHandler TableAnswered;
 
-		public delegate void WaitingForMovePressedHandler();
 		public event WaitingForMovePressedHandler WaitingForMovePressed;
 
-		public delegate void MovementsInhibitedHandler(int receivedCommand, double? value1, double? value2, double? value3);
 		public event MovementsInhibitedHandler MovementsInhibited;
 
-		public delegate void WorkstationInformationPacketReceivedHandler(bool isLoaded, bool lightStatus);
 		public event WorkstationInformationPacketReceivedHandler WorkstationInformationPacketReceived;
 
-		public delegate void ContextLoadedEventHandler();
 		public event ContextLoadedEventHandler ContextLoadedEvent;
 
-        public delegate void SwitchToDirectModeHandler();
         public event SwitchToDirectModeHandler SwitchToDirectMode;
 
-        public delegate void RestoreCMTAPRHandler();
         public event RestoreCMTAPRHandler RestoreCMTAPR;
 
-        public delegate void PrepPressedHandler();
         public event PrepPressedHandler PrepPressed;
 
-        public delegate void ScopyPressedHandler();
         public event ScopyPressedHandler ScopyPressed;
 
-        public delegate void JoysticksReleasedHandler();
         public event JoysticksReleasedHandler JoysticksReleased;
 
-        public delegate void APRTestStatusEventHandler();
         public event APRTestStatusEventHandler APRTestStatusEvent;
 
-        public delegate void WorkstationLoadingCancelledHandler();
         public event WorkstationLoadingCancelledHandler WorkstationLoadingCancelled;
 
-		public delegate void TableAPRCancelledHandler();
         public event TableAPRCancelledHandler TableAPRCancelled;
 
-		public delegate void UsesWirelessDetectorHandler();
         public event UsesWirelessDetectorHandler UsesWirelessDetector;
 
-        public delegate void NewPatientProcessedHandler();
         public event NewPatientProcessedHandler NewPatientProcessed;
 
-        public delegate void ProcessInterruptionHandler();
         public event ProcessInterruptionHandler ProcessInterruption;
 		
-		public delegate void TableAPRModifiedHandler();
         public event TableAPRModifiedHandler TableAPRModified;
 
-		public delegate void UROPresetFailedHandler();
         public event UROPresetFailedHandler UROPresetFailed;
 
-        public delegate void UnableDownloadingMetadataHandler();
         public event UnableDownloadingMetadataHandler UnableDownloadingMetadata;
 
-		public delegate void ProcessingTomosynthesisHandler();
         public event ProcessingTomosynthesisHandler ProcessingTomosynthesis;
 
         #endregion

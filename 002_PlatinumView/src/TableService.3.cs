@@ -329,9 +329,9 @@ public partial class TableService
     // content pass can already reach the workstation and table.
     widgetsDependance_BDDConnection(this, new EventArgs());
     // apy is raised only when it has subscribers, after everything above is wired.
-    if (apy != null)
+    if (ServiceSubscriptionOK != null)
     {
-      apy(this, new EventArgs());
+      ServiceSubscriptionOK(this, new EventArgs());
     }
   }
 

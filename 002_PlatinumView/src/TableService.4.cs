@@ -37,9 +37,9 @@ namespace PlatinumView
 
             // Status 0 is reported while a test runs and 1 once it has ended.
             myAPRTestStatus = 0;
-            if (asm != null)
+            if (APRTestStatusEvent != null)
             {
-                asm(this, new IntEventArgs(myAPRTestStatus));
+                APRTestStatusEvent(this, new IntEventArgs(myAPRTestStatus));
             }
 
             APRTestSleepTimer = new PlatinumTimer();
@@ -90,9 +90,9 @@ namespace PlatinumView
 		            myLogs.writeTrace("SLEEPING FOR " + sleepTime + "ms ======================================================================");
 		            myLogs.writeTrace("");
 
-                    if (aqf != null)
+                    if (TestAPRStatusMessage != null)
                     {
-                        aqf(this, new StringEventArgs("Sleeping for " + sleepTime + "ms..."));
+                        TestAPRStatusMessage(this, new StringEventArgs("Sleeping for " + sleepTime + "ms..."));
                     }
 
 		            //Timer process
@@ -175,9 +175,9 @@ namespace PlatinumView
 
 				                if (doInterruptTaskByGamePad)
                                 {
-                                    if (aqf != null)
+                                    if (TestAPRStatusMessage != null)
                                     {
-                                        aqf(this, new StringEventArgs("Sending table APR (joysticks interruption)..."));
+                                        TestAPRStatusMessage(this, new StringEventArgs("Sending table APR (joysticks interruption)..."));
                                     }
 
 					                myLogs.writeTrace("");
@@ -199,9 +199,9 @@ namespace PlatinumView
 				                }
 				                else
 				                {
-                                    if (aqf != null)
+                                    if (TestAPRStatusMessage != null)
                                     {
-                                        aqf(this, new StringEventArgs("Sending table APR (normal end)..."));
+                                        TestAPRStatusMessage(this, new StringEventArgs("Sending table APR (normal end)..."));
                                     }
 
 					                myLogs.writeTrace("");
@@ -223,9 +223,9 @@ namespace PlatinumView
 
 			                case 0: //Battery
                                 {
-                                    if (aqf != null)
+                                    if (TestAPRStatusMessage != null)
                                     {
-                                        aqf(this, new StringEventArgs("Sending manual commands for 3mn..."));
+                                        TestAPRStatusMessage(this, new StringEventArgs("Sending manual commands for 3mn..."));
                                     }
 
                                     myLogs.writeTrace("");
@@ -272,9 +272,9 @@ namespace PlatinumView
 				                myLogs.writeTrace("SLEEPING FOR " + realSleepTime + "ms ======================================================================");
 				                myLogs.writeTrace("");
 
-                                if (aqf != null)
+                                if (TestAPRStatusMessage != null)
                                 {
-                                    aqf(this, new StringEventArgs("Sleeping for " + realSleepTime + "ms..."));
+                                    TestAPRStatusMessage(this, new StringEventArgs("Sleeping for " + realSleepTime + "ms..."));
                                 }
 
 				                //Timer process
@@ -327,9 +327,9 @@ namespace PlatinumView
 
                     //Reset monkey test state
                     myAPRTestStatus = 1;
-                    if (asm != null)
+                    if (APRTestStatusEvent != null)
                     {
-                        asm(this, new IntEventArgs(myAPRTestStatus));
+                        APRTestStatusEvent(this, new IntEventArgs(myAPRTestStatus));
                     }
                 }
             );
@@ -351,9 +351,9 @@ namespace PlatinumView
             myLogs.writeTrace("");
 
             myAPRTestStatus = 0;
-            if (asm != null)
+            if (APRTestStatusEvent != null)
             {
-                asm(this, new IntEventArgs(myAPRTestStatus));
+                APRTestStatusEvent(this, new IntEventArgs(myAPRTestStatus));
             }
 
             //Begin 
@@ -419,9 +419,9 @@ namespace PlatinumView
                         // loaded and the tracking row is skipped for that tilt.
                         if (nextAPRTestAction == 3)
                         {
-                            if (aqf != null)
+                            if (TestAPRStatusMessage != null)
                             {
-                                aqf(this, new StringEventArgs("Loading initial tracking table preset..."));
+                                TestAPRStatusMessage(this, new StringEventArgs("Loading initial tracking table preset..."));
                             }
 
                             // Both tilts go through the same degree conversion so they are
@@ -433,9 +433,9 @@ namespace PlatinumView
                         }
                         else
                         {
-                            if (aqf != null)
+                            if (TestAPRStatusMessage != null)
                             {
-                                aqf(this, new StringEventArgs("Loading initial direct table preset..."));
+                                TestAPRStatusMessage(this, new StringEventArgs("Loading initial direct table preset..."));
                             }
 
                             nextAPRTestAction = 6; //Go directly to direct row
@@ -460,9 +460,9 @@ namespace PlatinumView
                         {
                             currentTilting.moveFirst();
 
-                            if (apz != null)
+                            if (AgeingTestCycleEnd != null)
                             {
-                                apz(this, new EventArgs());
+                                AgeingTestCycleEnd(this, new EventArgs());
                             }
                         }
 
@@ -501,9 +501,9 @@ namespace PlatinumView
                             // all three tilts have been covered. apz signals one complete loop.
                             if (ReferenceEquals(currentTilting.getCurrent(), currentTilting.First())) //Test loop finished
                             {
-                                if (apz != null)
+                                if (AgeingTestCycleEnd != null)
                                 {
-                                    apz(this, new EventArgs());
+                                    AgeingTestCycleEnd(this, new EventArgs());
                                 }
                             }
 
@@ -527,19 +527,19 @@ namespace PlatinumView
                 // Cleared even when the test ends by cancellation.
                 myApp.isProcessingSomething = false;
 
-                if (asm != null)
+                if (APRTestStatusEvent != null)
                 {
-                    asm(this, new IntEventArgs(myAPRTestStatus));
+                    APRTestStatusEvent(this, new IntEventArgs(myAPRTestStatus));
                 }
 
                 myLogs.writeTrace("");
                 myLogs.writeTrace("AGEING TEST ENDED ======================================================================");
                 myLogs.writeTrace("");
 
-                if (aqf != null)
+                if (TestAPRStatusMessage != null)
                 {
                     // An empty message is sent once the test has ended.
-                    aqf(this, new StringEventArgs(""));
+                    TestAPRStatusMessage(this, new StringEventArgs(""));
                 }
             });
         }
@@ -583,9 +583,9 @@ namespace PlatinumView
 
         private void newAssignedAction(object sender, ObjectEventArgs<ActionAssigned> e)
         {
-            if (aqg != null)
+            if (NewAssignedAction != null)
             {
-                aqg(this, e);
+                NewAssignedAction(this, e);
             }
         }
 

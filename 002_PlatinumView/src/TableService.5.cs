@@ -23,9 +23,9 @@ namespace PlatinumView
             switch (axis)
             {
                 case 0: //moving carriage axis
-                    if (aqf != null)
+                    if (TestAPRStatusMessage != null)
                     {
-                        aqf( this, new StringEventArgs( "Moving carriage axis..." ) );
+                        TestAPRStatusMessage( this, new StringEventArgs( "Moving carriage axis..." ) );
                     }
                     Console.WriteLine("Moving carriage axis...");
                     TableConfiguration betweenLimitsFlat = new TableConfiguration();
@@ -34,9 +34,9 @@ namespace PlatinumView
                     myQueue = getAxisLimitsMoveProcess(toUse, 96, 103, myApp.settings.ColumnControlAxis, myTableCalibration.flatPanelCalibration.minPosition, myTableCalibration.flatPanelCalibration.maxPosition, myLastTablePositions.flapPanel, Units.Instance.cm, betweenLimitsFlat);
                     break;
                 case 8: //moving column axis
-                    if (aqf != null)
+                    if (TestAPRStatusMessage != null)
                     {
-                        aqf( this, new StringEventArgs( "Moving column axis..." ) );
+                        TestAPRStatusMessage( this, new StringEventArgs( "Moving column axis..." ) );
                     }
                     Console.WriteLine("Moving column axis...");
                     TableConfiguration betweenLimitsColumn = new TableConfiguration();
@@ -50,9 +50,9 @@ namespace PlatinumView
                     // gets an empty queue for this axis.
                     if (myApp.settings.MachineType == 3)
                     {
-                        if (aqf != null)
+                        if (TestAPRStatusMessage != null)
                         {
-                            aqf( this, new StringEventArgs( "Moving detector support axis..." ) );
+                            TestAPRStatusMessage( this, new StringEventArgs( "Moving detector support axis..." ) );
                         }
                         Console.WriteLine("Moving detector axis...");
                         myQueue.Enqueue( delegate {
@@ -75,9 +75,9 @@ namespace PlatinumView
                     }
                     else if (myApp.settings.MachineType == 2)
                     {
-                        if (aqf != null)
+                        if (TestAPRStatusMessage != null)
                         {
-                            aqf( this, new StringEventArgs( "Moving cassette axis..." ) );
+                            TestAPRStatusMessage( this, new StringEventArgs( "Moving cassette axis..." ) );
                         }
                         Console.WriteLine("Moving cassette axis...");
                         myQueue.Enqueue( delegate {
@@ -104,9 +104,9 @@ namespace PlatinumView
                     // the queue just ends the process, so the caller still gets a normal end.
                     if (this.myLastTablePositions.tilting.axisPosition == 0)
                     {
-                        if (aqf != null)
+                        if (TestAPRStatusMessage != null)
                         {
-                            aqf( this, new StringEventArgs( "Moving compression axis..." ) );
+                            TestAPRStatusMessage( this, new StringEventArgs( "Moving compression axis..." ) );
                         }
                         Console.WriteLine("Moving compression axis...");
                         // Each press waits for answer 12 with its own timeout: 12 s for the first
@@ -162,9 +162,9 @@ namespace PlatinumView
                     }
                     break;
                 case 5: //moving detector rotation axis
-                    if (aqf != null)
+                    if (TestAPRStatusMessage != null)
                     {
-                        aqf( this, new StringEventArgs( "Moving detector rotation axis..." ) );
+                        TestAPRStatusMessage( this, new StringEventArgs( "Moving detector rotation axis..." ) );
                     }
                     Console.WriteLine("Moving detector rotate axis...");
                     myQueue.Enqueue( delegate {
@@ -186,9 +186,9 @@ namespace PlatinumView
                     };
                     break;
                 case 3: //moving focal axis
-                    if (aqf != null)
+                    if (TestAPRStatusMessage != null)
                     {
-                        aqf( this, new StringEventArgs( "Moving focal axis..." ) );
+                        TestAPRStatusMessage( this, new StringEventArgs( "Moving focal axis..." ) );
                     }
                     Console.WriteLine("Moving focal axis...");
                     TableConfiguration betweenLimitsFocal = new TableConfiguration();
@@ -198,9 +198,9 @@ namespace PlatinumView
                     myQueue = getAxisLimitsMoveProcess(toUse, 92, 99, myApp.settings.FocalControlAxis, myTableCalibration.sidCalibration.minPosition, myTableCalibration.sidCalibration.maxPosition, myLastTablePositions.focal, Units.Instance.cm, betweenLimitsFocal);
                     break;
                 case 4: //moving grid support axis
-                    if (aqf != null)
+                    if (TestAPRStatusMessage != null)
                     {
-                        aqf( this, new StringEventArgs( "Moving grid support axis..." ) );
+                        TestAPRStatusMessage( this, new StringEventArgs( "Moving grid support axis..." ) );
                     }
                     Console.WriteLine("Moving grid axis...");
                     // Each grid step accepts either of two answers, and the process timer is reset
@@ -242,9 +242,9 @@ namespace PlatinumView
                     // Like compression, the lifter is only swept with the table flat.
                     if (this.myLastTablePositions.tilting.axisPosition == 0)
                     {
-                        if (aqf != null)
+                        if (TestAPRStatusMessage != null)
                         {
-                            aqf( this, new StringEventArgs( "Moving lifter axis..." ) );
+                            TestAPRStatusMessage( this, new StringEventArgs( "Moving lifter axis..." ) );
                         }
                         Console.WriteLine("Moving lifter axis...");
                         TableConfiguration betweenLimitsLifter = new TableConfiguration();
@@ -264,9 +264,9 @@ namespace PlatinumView
                     }
                     break;
                 case 7: //moving tube axis
-                    if (aqf != null)
+                    if (TestAPRStatusMessage != null)
                     {
-                        aqf( this, new StringEventArgs( "Moving tube axis..." ) );
+                        TestAPRStatusMessage( this, new StringEventArgs( "Moving tube axis..." ) );
                     }
                     Console.WriteLine("Moving tube axis...");
                     TableConfiguration betweenLimitsTube = new TableConfiguration();
@@ -275,9 +275,9 @@ namespace PlatinumView
                     myQueue = getAxisLimitsMoveProcess(toUse, 97, 104, myApp.settings.TubeControlAxis, myTableCalibration.tubeCalibration.minPosition, myTableCalibration.tubeCalibration.maxPosition, myLastTablePositions.tube, Units.Instance.degrees, betweenLimitsTube);
                     break;
                 case 9: //moving longitudinale panel axis
-                    if (aqf != null)
+                    if (TestAPRStatusMessage != null)
                     {
-                        aqf( this, new StringEventArgs( "Moving longitudinal panel axis..." ) );
+                        TestAPRStatusMessage( this, new StringEventArgs( "Moving longitudinal panel axis..." ) );
                     }
                     Console.WriteLine("Moving long panel axis...");
                     TableConfiguration betweenLimitsLongPanel = new TableConfiguration();
@@ -287,9 +287,9 @@ namespace PlatinumView
                     break;
 
                 case 10: //moving transversal panel axis
-                    if (aqf != null)
+                    if (TestAPRStatusMessage != null)
                     {
-                        aqf( this, new StringEventArgs( "Moving transversal panel axis..." ) );
+                        TestAPRStatusMessage( this, new StringEventArgs( "Moving transversal panel axis..." ) );
                     }
                     Console.WriteLine("Moving trans axis...");
                     TableConfiguration betweenLimitsPanelIO = new TableConfiguration();
@@ -720,9 +720,9 @@ namespace PlatinumView
                     // The chosen context is put on the request object itself before it is
                     // forwarded, so handlers receive the context to load.
                     e.myParam.toLoad = existingStitchingContexts.First();
-                    if (this.arz != null)
+                    if (this.BELVEVEXStartsStitching != null)
                     {
-                        this.arz( this, e );
+                        this.BELVEVEXStartsStitching( this, e );
                     }
                     this.myBELVEVEXProtocol.sendAck();
                 }
@@ -752,9 +752,9 @@ namespace PlatinumView
                 {
                     if (canProcessBELVEVEXSpecialExams())
                     {
-                        if (this.asa != null)
+                        if (this.BELVEVEXAbortsStitching != null)
                         {
-                            this.asa( this, new ObjectEventArgs<ImagerExamContext>( existingTrackingContext.First() ) );
+                            this.BELVEVEXAbortsStitching( this, new ObjectEventArgs<ImagerExamContext>( existingTrackingContext.First() ) );
                         }
                         myBELVEVEXProtocol.sendAck();
                     }
@@ -795,9 +795,9 @@ namespace PlatinumView
 
         private void BELVEVEXReadyForNextStitchingStep(object sender, EventArgs e)
         {
-            if (this.asb != null)
+            if (this.BELVEVEXIsReadyForNextStitchingStep != null)
             {
-                this.asb( this, e );
+                this.BELVEVEXIsReadyForNextStitchingStep( this, e );
             }
         }
 

@@ -21,9 +21,9 @@ namespace PlatinumView
                 this.myProcessManager.endOfProcess(true, list);
                 this.forbidExamsPrepPressStitching(false);
                 this.stitchingCassetteExposuresAllowed(true);
-                if (this.asr != null)
+                if (this.ProcessInterruption != null)
                 {
-                    this.asr(this, new EventArgs());
+                    this.ProcessInterruption(this, new EventArgs());
                 }
             }
             catch (Exception exception)
@@ -81,9 +81,9 @@ namespace PlatinumView
         {
             this.myWorkstationRevisions.ProtocolRevision = e.myParam.ProtocolRevision;
             this.myWorkstationRevisions.WorkstationRevision = e.myParam.WorkstationRevision;
-            if (this.asf != null)
+            if (this.WorkstationInformationPacketReceived != null)
             {
-                this.asf(this, e);
+                this.WorkstationInformationPacketReceived(this, e);
             }
             this.myRennotoProtocol.sendRevisions();
         }
@@ -141,9 +141,9 @@ namespace PlatinumView
 
         private void newPatientProcessed(object sender, EventArgs e)
         {
-            if (this.asq != null)
+            if (this.NewPatientProcessed != null)
             {
-                this.asq(this, new EventArgs());
+                this.NewPatientProcessed(this, new EventArgs());
             }
         }
 
@@ -224,9 +224,9 @@ namespace PlatinumView
                         this.myRennotoProtocol.sendAcknowledge(0);
                         try
                         {
-                            if (this.aqi != null)
+                            if (this.RestoreWSProtocol != null)
                             {
-                                this.aqi(this, new ObjectEventArgs<RequiredProtocol>(argument));
+                                this.RestoreWSProtocol(this, new ObjectEventArgs<RequiredProtocol>(argument));
                             }
                             return;
                         }
@@ -286,11 +286,11 @@ namespace PlatinumView
                         {
                             this.myRennotoProtocol.sendSetPositionResult(new bool?(false), null);
                         }
-                        else if (this.aqh != null)
+                        else if (this.RestoreWSAPR != null)
                         {
                             // The number 3 is passed as the sender, and handlers receive it in
                             // place of this service.
-                            this.aqh(3, new ObjectEventArgs<TableConfiguration>(argument));
+                            this.RestoreWSAPR(3, new ObjectEventArgs<TableConfiguration>(argument));
                         }
                     }
                 }
@@ -487,18 +487,18 @@ namespace PlatinumView
             {
                 this.myBELVEVEXProtocol.setOverrideGetValues(null, null);
                 CMTAPR argument = new CMTAPR(this.lastCMTAPR, e.myParam);
-                if (this.asi != null)
+                if (this.RestoreCMTAPR != null)
                 {
-                    this.asi(this, new ObjectEventArgs<CMTAPR>(argument));
+                    this.RestoreCMTAPR(this, new ObjectEventArgs<CMTAPR>(argument));
                 }
                 this.lastCMTAPR = null;
             }
             else
             {
                 CMTAPR cmta = new CMTAPR(null, e.myParam);
-                if (this.asi != null)
+                if (this.RestoreCMTAPR != null)
                 {
-                    this.asi(this, new ObjectEventArgs<CMTAPR>(cmta));
+                    this.RestoreCMTAPR(this, new ObjectEventArgs<CMTAPR>(cmta));
                 }
             }
             this.myBELVEVEXProtocol.sendAck();
@@ -696,9 +696,9 @@ namespace PlatinumView
 
         public void askForWorkstationInformationPacket()
         {
-            if (this.asf != null)
+            if (this.WorkstationInformationPacketReceived != null)
             {
-                this.asf(this, new ObjectEventArgs<WorkstationRevisions>(this.myWorkstationRevisions));
+                this.WorkstationInformationPacketReceived(this, new ObjectEventArgs<WorkstationRevisions>(this.myWorkstationRevisions));
             }
         }
 
@@ -917,8 +917,8 @@ namespace PlatinumView
                         toUse.addPossibleAnswer(74);
                         Console.WriteLine(PlatinumTools.getEntireExceptionMessage(e));
                         this.myLogs.addLogEntry("Unable to download tomosynthesis metadata file using FTP - " + PlatinumTools.getEntireExceptionMessage(e), 1);
-                        if (this.asu != null)
-                            this.asu(this, new StringEventArgs("ET181 : " + this.myApp.myLanguageSettings.traductions.RetryMetadataDownload));
+                        if (this.UnableDownloadingMetadata != null)
+                            this.UnableDownloadingMetadata(this, new StringEventArgs("ET181 : " + this.myApp.myLanguageSettings.traductions.RetryMetadataDownload));
                     }
                 }
             });

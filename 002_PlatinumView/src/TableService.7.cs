@@ -4,7 +4,6 @@ namespace PlatinumView
 
     using NAudio.CoreAudioApi;
 
-    using WaveLibMixer;
 
     using Npgsql;
 
@@ -115,8 +114,8 @@ namespace PlatinumView
                         // Raises the ET183 alert with the translated retry prompt, so the operator
                         // can answer. With no subscriber, no prompt is shown, but the answers stay
                         // offered.
-                        if (asu != null)
-                            asu(this, new StringEventArgs(@"ET183 : " + myApp.myLanguageSettings.traductions.RetryMetadataUpload));
+                        if (UnableDownloadingMetadata != null)
+                            UnableDownloadingMetadata(this, new StringEventArgs(@"ET183 : " + myApp.myLanguageSettings.traductions.RetryMetadataUpload));
                     }
                 }
             }));
@@ -334,8 +333,8 @@ namespace PlatinumView
                 // Stores a copy built from the packet's value rather than the received object
                 // itself.
                 myForbiddenMovements = new MovementsForbidden(e.myParam);
-                if (ase != null)
-                    ase(this, e);
+                if (MovementsInhibited != null)
+                    MovementsInhibited(this, e);
             }
 
             // Answer 37 is sent for every packet, whether or not the movements changed, so a
@@ -357,8 +356,8 @@ namespace PlatinumView
                 // The flag is set before notifying, so a listener that triggers another
                 // waiting-state packet won't notify twice.
                 inWaitingState = true;
-                if (asc != null)
-                    asc(this, new BoolEventArgs(false));
+                if (TableAnswered != null)
+                    TableAnswered(this, new BoolEventArgs(false));
             }
         }
 
@@ -418,8 +417,8 @@ namespace PlatinumView
                 }
                 else
                 {
-                    if (aqe != null)
-                        aqe(this, new StringEventArgs(errorMessage));
+                    if (TestAPRErrorReceived != null)
+                        TestAPRErrorReceived(this, new StringEventArgs(errorMessage));
                     // Runs after the aqe listeners have been notified.
                     resetError();
                 }
@@ -437,8 +436,8 @@ namespace PlatinumView
         {
             // Listeners are notified before the process manager gets answer 52, so they handle the
             // detector change first.
-            if (asp != null)
-                asp(this, e);
+            if (UsesWirelessDetector != null)
+                UsesWirelessDetector(this, e);
 
             myProcessManager.newAnswerReceived(52, false);
         }

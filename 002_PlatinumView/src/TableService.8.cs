@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using PlatinumView.DRX;
 using System.Windows.Threading;
 using System.Timers;
 
@@ -263,9 +262,9 @@ namespace PlatinumView
             if (lightStatus != e.myParam)
             {
                 lightStatus = e.myParam;
-                if (aql != null)
+                if (CollimatorLightEvent != null)
                 {
-                    aql(this, e);
+                    CollimatorLightEvent(this, e);
                 }
             }
         }
@@ -320,9 +319,9 @@ namespace PlatinumView
                     myLastGeneratorInformation = new WSGeneratorInformation(Convert.ToDouble(previousExosureTime), Convert.ToByte(previousGeneratorStatus), lastPreparationButtonPressed);
                 }
 
-                if (asj != null)
+                if (PrepPressed != null)
                 {
-                    asj(this, new BoolEventArgs(pressed));
+                    PrepPressed(this, new BoolEventArgs(pressed));
                 }
             }
 
@@ -344,9 +343,9 @@ namespace PlatinumView
 
         private void joysticksWereReleased(object sender, EventArgs e)
         {
-            if (asl != null)
+            if (JoysticksReleased != null)
             {
-                asl(this, new EventArgs());
+                JoysticksReleased(this, new EventArgs());
             }
         }
 
@@ -377,9 +376,9 @@ namespace PlatinumView
             {
                 lastFluoroscopyButtonPressed = pressed;
 
-                if (ask != null)
+                if (ScopyPressed != null)
                 {
-                    ask(this, new BoolEventArgs(pressed));
+                    ScopyPressed(this, new BoolEventArgs(pressed));
                 }
 
                 if (myApp.settings.multiconsoleMode != 0 && !distantConsoleEvent)
@@ -452,9 +451,9 @@ namespace PlatinumView
                 myProcessManager.newAnswerReceived((byte)PlatinumTools.ProtocolMessages.CASSETTE_REMOVED, true);
             }
 
-            if (arx != null)
+            if (CassetteInformationReceived != null)
             {
-                arx(this, e);
+                CassetteInformationReceived(this, e);
             }
         }
 
@@ -469,9 +468,9 @@ namespace PlatinumView
                 myProcessManager.newAnswerReceived((byte)PlatinumTools.ProtocolMessages.TOMOGRAPHY_FINISHED, true);
             }
 
-            if (ary != null)
+            if (TomographyInformationReceived != null)
             {
-                ary(this, e);
+                TomographyInformationReceived(this, e);
             }
         }
 
@@ -831,9 +830,9 @@ namespace PlatinumView
                 if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ERROR))
                 {
                     myLogs.addLogEntry("Unable to set collimator ramp & speeds calibration", (uint)Logs.messagesState.CALIB_ERROR);
-                    if (aqq != null)
+                    if (CalibrationParametersSet != null)
                     {
-                        aqq(this, new BoolEventArgs(false));
+                        CalibrationParametersSet(this, new BoolEventArgs(false));
                     }
                     mySocketProcessManager.endOfProcess();
                     return;
@@ -857,14 +856,14 @@ namespace PlatinumView
                 if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ERROR))
                 {
                     myLogs.addLogEntry("Unable to set collimator offsets calibration", (uint)Logs.messagesState.CALIB_ERROR);
-                    if (aqq != null)
+                    if (CalibrationParametersSet != null)
                     {
-                        aqq(this, new BoolEventArgs(false));
+                        CalibrationParametersSet(this, new BoolEventArgs(false));
                     }
                 }
-                else if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ACK) && aqq != null)
+                else if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ACK) && CalibrationParametersSet != null)
                 {
-                    aqq(this, new BoolEventArgs(true));
+                    CalibrationParametersSet(this, new BoolEventArgs(true));
                 }
                 // The process is ended whatever the answer was.
                 mySocketProcessManager.endOfProcess();
@@ -872,9 +871,9 @@ namespace PlatinumView
 
             mySocketProcessManager.executeCompositeCommands(steps, "setCollimatorCalibrationOffsetSpeeds (Table)", new PlatinumProcess.BoolExecute((bool cancelled) =>
             {
-                if (cancelled && aqq != null)
+                if (cancelled && CalibrationParametersSet != null)
                 {
-                    aqq(this, new BoolEventArgs(false));
+                    CalibrationParametersSet(this, new BoolEventArgs(false));
                 }
             }));
         }
@@ -902,9 +901,9 @@ namespace PlatinumView
                 if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ERROR))
                 {
                     myLogs.addLogEntry("Unable to load collimator calibration", (uint)Logs.messagesState.CALIB_ERROR);
-                    if (aqq != null)
+                    if (CalibrationParametersSet != null)
                     {
-                        aqq(this, new BoolEventArgs(false));
+                        CalibrationParametersSet(this, new BoolEventArgs(false));
                     }
                     mySocketProcessManager.endOfProcess();
                     return;
@@ -914,9 +913,9 @@ namespace PlatinumView
                 // callback can finish it.
                 if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ACK))
                 {
-                    if (aqq != null)
+                    if (CalibrationParametersSet != null)
                     {
-                        aqq(this, new BoolEventArgs(true));
+                        CalibrationParametersSet(this, new BoolEventArgs(true));
                     }
                     mySocketProcessManager.endOfProcess();
                 }
@@ -924,9 +923,9 @@ namespace PlatinumView
 
             mySocketProcessManager.executeCompositeCommands(steps, "setCollimatorCalibrationOptions (Table)", new PlatinumProcess.BoolExecute((bool cancelled) =>
             {
-                if (cancelled && aqq != null)
+                if (cancelled && CalibrationParametersSet != null)
                 {
-                    aqq(this, new BoolEventArgs(false));
+                    CalibrationParametersSet(this, new BoolEventArgs(false));
                 }
             }));
         }

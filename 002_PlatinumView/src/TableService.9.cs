@@ -51,7 +51,7 @@ namespace PlatinumView
                     case 12: myProtocol.setVariousPositionsCalibration((VariousCalibration)calib); break;
                     case 15: myProtocol.setVariousPositionsCalibration2((VariousCalibration2)calib); break;
                     case 16: myProtocol.setLEDCalibration((LEDCalibration)calib); break;
-                    default: if (aqq != null) aqq(this, new BoolEventArgs(false)); mySocketProcessManager.endOfProcess(); break;
+                    default: if (CalibrationParametersSet != null) CalibrationParametersSet(this, new BoolEventArgs(false)); mySocketProcessManager.endOfProcess(); break;
                 }
             });
 
@@ -64,8 +64,8 @@ namespace PlatinumView
                 if (mySocketProcessManager.getAnswer(12))
                 {
                     myLogs.addLogEntry("Unable to load position calibration", Logs.LogLevel.ERROR);
-                    if (aqq != null)
-                        aqq(this, new BoolEventArgs(false));
+                    if (CalibrationParametersSet != null)
+                        CalibrationParametersSet(this, new BoolEventArgs(false));
                     mySocketProcessManager.endOfProcess();
                     return;
                 }
@@ -98,7 +98,7 @@ namespace PlatinumView
                         // The LED calibration has only one message, so this skips straight to the
                         // final step without waiting for an answer.
                         case 16: mySocketProcessManager.next(); break; //No ramps & speeds parameters for LEDs
-                        default: if (aqq != null) aqq(this, new BoolEventArgs(false)); mySocketProcessManager.endOfProcess(); break;
+                        default: if (CalibrationParametersSet != null) CalibrationParametersSet(this, new BoolEventArgs(false)); mySocketProcessManager.endOfProcess(); break;
                     }
                 }
             });
@@ -109,8 +109,8 @@ namespace PlatinumView
                 if (mySocketProcessManager.getAnswer(12))
                 {
                     myLogs.addLogEntry("Unable to load ramps & speeds calibration", Logs.LogLevel.ERROR);
-                    if (aqq != null)
-                        aqq(this, new BoolEventArgs(false));
+                    if (CalibrationParametersSet != null)
+                        CalibrationParametersSet(this, new BoolEventArgs(false));
                     mySocketProcessManager.endOfProcess();
                     return;
                 }
@@ -119,8 +119,8 @@ namespace PlatinumView
                 // possible answer in the previous step; it is treated as success alongside 23.
                 if (mySocketProcessManager.getAnswer(23) || mySocketProcessManager.getAnswer(15))
                 {
-                    if (aqq != null)
-                        aqq(this, new BoolEventArgs(true));
+                    if (CalibrationParametersSet != null)
+                        CalibrationParametersSet(this, new BoolEventArgs(true));
                     mySocketProcessManager.endOfProcess();
                 }
             });
@@ -130,8 +130,8 @@ namespace PlatinumView
             // reporting again here would raise the event twice.
             mySocketProcessManager.executeCompositeCommands(newProcesses, "setAxisCalibration (Table)", (cancelled) =>
             {
-                if (cancelled && aqq != null)
-                    aqq(this, new BoolEventArgs(false));
+                if (cancelled && CalibrationParametersSet != null)
+                    CalibrationParametersSet(this, new BoolEventArgs(false));
             });
         }
 
@@ -368,8 +368,8 @@ namespace PlatinumView
                         if (mySocketProcessManager.getAnswer(12))
                         {
                             myLogs.addLogEntry("Could not set in calibration status because of missing refresh info", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -397,8 +397,8 @@ namespace PlatinumView
                         if (mySocketProcessManager.getAnswer(12))
                         {
                             myLogs.addLogEntry("Impossible to change mover status - calibration process", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -409,8 +409,8 @@ namespace PlatinumView
                         if (mySocketProcessManager.getAnswer(30) || mySocketProcessManager.getAnswer(15))
                         {
                             //Changed status
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(true));
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(true));
 
                             //Get current table parameters
                             mySocketProcessManager.resetPossibleAnswers();
@@ -431,8 +431,8 @@ namespace PlatinumView
                         if (mySocketProcessManager.getAnswer(12))
                         {
                             myLogs.addLogEntry("Impossible to get calibration positions 1", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -451,8 +451,8 @@ namespace PlatinumView
                         if (mySocketProcessManager.getAnswer(12))
                         {
                             myLogs.addLogEntry("Impossible to get calibration positions 2", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -471,8 +471,8 @@ namespace PlatinumView
                         if (mySocketProcessManager.getAnswer(12))
                         {
                             myLogs.addLogEntry("Impossible to get calibration ramps and speeds 1", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -491,8 +491,8 @@ namespace PlatinumView
                         if (mySocketProcessManager.getAnswer(12))
                         {
                             myLogs.addLogEntry("Impossible to get calibration ramps and speeds 2", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -511,16 +511,16 @@ namespace PlatinumView
                         if (mySocketProcessManager.getAnswer(12))
                         {
                             myLogs.addLogEntry("Impossible to get console information (calibration)", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
 
                         // aqr carries the myTableCalibration object as filled by the answers to
                         // the reads above.
-                        if (aqr != null)
-                            aqr(this, new ObjectEventArgs<TableCalibration>(myTableCalibration));
+                        if (CurrentCalibrationParameters != null)
+                            CurrentCalibrationParameters(this, new ObjectEventArgs<TableCalibration>(myTableCalibration));
 
                         mySocketProcessManager.endOfProcess();
                     });
@@ -552,8 +552,8 @@ namespace PlatinumView
                         if (mySocketProcessManager.getAnswer(12))
                         {
                             myLogs.addLogEntry("Could not unset calibration status because of missing refresh info", Logs.LogLevel.ERROR);
-                            if (aqo != null)
-                                aqo(this, new BoolEventArgs(false));
+                            if (UnsetCalibrationMode != null)
+                                UnsetCalibrationMode(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -575,8 +575,8 @@ namespace PlatinumView
                         if (mySocketProcessManager.getAnswer(12))
                         {
                             myLogs.addLogEntry("Impossible to restore axis extension - unset calibration process", Logs.LogLevel.ERROR);
-                            if (aqo != null)
-                                aqo(this, new BoolEventArgs(false));
+                            if (UnsetCalibrationMode != null)
+                                UnsetCalibrationMode(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -608,13 +608,13 @@ namespace PlatinumView
                         if (mySocketProcessManager.getAnswer(12))
                         {
                             myLogs.addLogEntry("Impossible to restore mover status - unset calibration process", Logs.LogLevel.ERROR);
-                            if (aqo != null)
-                                aqo(this, new BoolEventArgs(false));
+                            if (UnsetCalibrationMode != null)
+                                UnsetCalibrationMode(this, new BoolEventArgs(false));
                         }
                         else
                         {
-                            if (aqo != null)
-                                aqo(this, new BoolEventArgs(true));
+                            if (UnsetCalibrationMode != null)
+                                UnsetCalibrationMode(this, new BoolEventArgs(true));
                         }
                         mySocketProcessManager.endOfProcess();
                     });
@@ -629,8 +629,8 @@ namespace PlatinumView
 
                     if (cancelled)
                     {
-                        if (aqo != null)
-                            aqo(this, new BoolEventArgs(false));
+                        if (UnsetCalibrationMode != null)
+                            UnsetCalibrationMode(this, new BoolEventArgs(false));
                     }
                 });
             }
@@ -754,8 +754,8 @@ namespace PlatinumView
                 myProtocol.toDoWhenMovePressed = delegate { myProtocol.setAxisAlignment(1); };
                 myProtocol.toDoWhenMoveReleased = delegate { myProtocol.releaseAllAlignments(); };
 
-                if (asd != null)
-                    asd(this, new BoolEventArgs(true), true);
+                if (WaitingForMovePressed != null)
+                    WaitingForMovePressed(this, new BoolEventArgs(true), true);
             });
 
             newProcesses.Enqueue(delegate
@@ -765,8 +765,8 @@ namespace PlatinumView
                 {
                     if (alignmentProcessOnly)
                     {
-                        if (aqp != null)
-                            aqp(this, new BoolEventArgs(true));
+                        if (AlignmentSucceeded != null)
+                            AlignmentSucceeded(this, new BoolEventArgs(true));
                         // On success in alignment-only mode, loading is finished; otherwise
                         // isLoadingWorkstation stays true and is passed on to the final step.
                         isLoadingWorkstation = false;
@@ -776,16 +776,16 @@ namespace PlatinumView
                 {
                     if (alignmentProcessOnly)
                     {
-                        if (aqp != null)
-                            aqp(this, new BoolEventArgs(false));
+                        if (AlignmentSucceeded != null)
+                            AlignmentSucceeded(this, new BoolEventArgs(false));
                     }
                     else if (toUse.getAnswer(4))
                     {
-                        if (asn != null)
-                            asn(this, new EventArgs());
+                        if (WorkstationLoadingCancelled != null)
+                            WorkstationLoadingCancelled(this, new EventArgs());
                     }
-                    else if (toUse.getAnswer(1) && asg != null)
-                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                    else if (toUse.getAnswer(1) && ContextLoadedEvent != null)
+                        ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
 
                     // With answer 4 the loading is reported cancelled through asn; with answer 1
                     // it is reported through asg with a null exam ID.
@@ -794,8 +794,8 @@ namespace PlatinumView
                 tableAligning = false;
                 myProtocol.tableIsAligning(tableAligning);
 
-                if (asd != null)
-                    asd(this, new BoolEventArgs(false), true);
+                if (WaitingForMovePressed != null)
+                    WaitingForMovePressed(this, new BoolEventArgs(false), true);
 
                 //Restore
                 resetMoveCommands();
@@ -824,21 +824,21 @@ namespace PlatinumView
 
                 if (cancelled)
                 {
-                    if (asd != null)
-                        asd(this, new BoolEventArgs(false), true);
+                    if (WaitingForMovePressed != null)
+                        WaitingForMovePressed(this, new BoolEventArgs(false), true);
 
                     myProtocol.releaseAllAlignments();
                     isLoadingWorkstation = false;
 
                     if (alignmentProcessOnly)
                     {
-                        if (aqp != null)
-                            aqp(this, new BoolEventArgs(false));
+                        if (AlignmentSucceeded != null)
+                            AlignmentSucceeded(this, new BoolEventArgs(false));
                     }
                     else
                     {
-                        if (asn != null)
-                            asn(this, new EventArgs());
+                        if (WorkstationLoadingCancelled != null)
+                            WorkstationLoadingCancelled(this, new EventArgs());
                     }
                 }
             };

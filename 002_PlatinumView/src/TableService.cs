@@ -1,14 +1,9 @@
 using System;
-using PlatinumView.TableServiceReference;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Windows;
-using PlatinumView.TomoReviewServiceReference;
-using PlatinumView.OtherConsoleServiceReference;
 using System.Net.NetworkInformation;
-using DrawingLibrary;
 using System.Windows.Threading;
-using PlatinumView.PlatinumWebViewer;
 
 namespace PlatinumView
 {

@@ -4,6 +4,37 @@ namespace PlatinumView
 
     public partial class TableService
     {
+        // Backing fields of the events below
+        private tablePositionReachedHandler aqs;
+        private tableAlignedHandler aqt;
+        private APRSentToTableHandler aqu;
+        private EmergencyButtonStateHandler aqv;
+        private ServiceKeyHandler aqw;
+        private LoadingAPRHandler aqx;
+        private DirectModeInputActivatedHandler aqy;
+        private radReleasedHandler aqz;
+        private MicroPressedHandler ara;
+        private socketConnexionFailedHandler arb;
+        private BELVEVEXSocketConnexionFailedHandler arc;
+        private socketConnexionEstablishedHandler ard;
+        private BELVEVEXSocketConnexionEstablishedHandler are;
+        private TableErrorHandler arf;
+        private UnresettableErrorHandler arh;
+        private TableWarningHandler ari;
+        private MoverStatusReceivedHandler arj;
+        private ImagerTypeReceivedHandler ark;
+        private InformationPacketReceivedHandler arl;
+        private SocketIsOpeningHandler arm;
+        private BELVEVEXSocketIsOpeningHandler arn;
+        private ImageFlipChangedHandler aro;
+        private CollimatorAutoModeHandler arp;
+        private CollimatorAutoKeyModeHandler arq;
+        private CollimatorFilterChangedHandler arr;
+        private MovePressedEventHandler ars;
+        private GridStatusEventHandler art;
+        private TomographyEndedHandler aru;
+        private TomographyExamStartedHandler arv;
+        private TomographyNewExamAvailableHandler arw;
         /// <summary>
         /// Lock-free accessor pattern, repeated for every event below: build a new invocation list
         /// from a snapshot, then publish it with an atomic compare-and-swap. Subscribers may attach
