@@ -18,16 +18,16 @@ namespace PlatinumView
             // Codes not listed here are dropped without notice.
             foreach (Data position in positions)
             {
-                if (position.GetHCode() == (byte)HardwareTableEncoder.MOTOR_BY_ENCODER_RESET)
+                if (position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.moverStatus)
                 {
                     if (MoverStatusChanged != null)
                     {
                         MoverStatusChanged.Invoke(this, new IntEventArgs(position.GetField()), false);
                     }
                 }
-                else if (position.GetHCode() == (byte)HardwareTableEncoder.EN_PROLONGATION || position.GetHCode() == (byte)HardwareTableEncoder.TILTED_ORIENTATION ||
-                    position.GetHCode() == (byte)HardwareTableEncoder.Z_RAW || position.GetHCode() == (byte)HardwareTableEncoder.TILT_RAW ||
-                    position.GetHCode() == (byte)HardwareTableEncoder.TILT_ANGLE || position.GetHCode() == (byte)HardwareTableEncoder.LIFTER_RAW)
+                else if (position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.longPanelPosition || position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.flatPanelPosition ||
+                    position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.columnPosition || position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.tiltingPosition ||
+                    position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.tubePosition || position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.lifterlPosition)
                 {
                     AxisPositions axisPosition = new AxisPositions(Convert.ToDouble(position.GetField()),
                         fromTableEncoderValuesToProtocolUnit(position.GetHCode()),
@@ -35,8 +35,8 @@ namespace PlatinumView
 
                     axisPositions.Add(axisPosition);
                 }
-                else if (position.GetHCode() == (byte)HardwareTableEncoder.COL_INCIDENCE_LATCH_POSITION || position.GetHCode() == (byte)HardwareTableEncoder.COL_EMISSION_LATCH_POSITION 
-                    || position.GetHCode() == (byte)HardwareTableEncoder.COL_LAT_LATCH_POSITION || position.GetHCode() == (byte)HardwareTableEncoder.COL_RADIAL_LATCH_POSITION)
+                else if (position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.focalEncoderValue || position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.transPanelEncoderValue 
+                    || position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.compressionForceEncoderValue || position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.compressionPositionEncoderValue)
                 {
                     // Latch positions carry no protocol unit, unlike the axis positions above.
                     AxisPositions encoderLatch = new AxisPositions(Convert.ToDouble(position.GetField()),
@@ -87,7 +87,7 @@ namespace PlatinumView
             {
                 byte action = datas.ElementAt(pos++);
 
-                if (action == (byte)GetStatus.GET_MOVER_STATUS)
+                if (action == (byte)BELVEVEXProtocol.TableState.GetMoverStatus)
                 {
                     moverStatus = datas.ElementAt(pos);
 
@@ -96,7 +96,7 @@ namespace PlatinumView
                         MoverStatusChanged.Invoke(this, new IntEventArgs(moverStatus), false);
                     }
                 }
-                else if (action == (byte)GetStatus.GET_GRID_POSITION)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetGridSupportPosition)
                 {
                     byte gridPos = datas.ElementAt(pos);
 
@@ -151,11 +151,11 @@ namespace PlatinumView
                             }
                     }
                 }
-                else if (action == (byte)GetStatus.GET_GRID_TYPE)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetGridType)
                 {
                     gridType = datas.ElementAt(pos);
                 }
-                else if (action == (byte)GetStatus.COLLIMATOR_FILTER)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetCollimatorFilter)
                 {
                     byte collimatorFilterFromHWToIHM = datas.ElementAt(pos);
 
@@ -174,7 +174,7 @@ namespace PlatinumView
                     {
                     }
                 }
-                else if (action == (byte)GetStatus.GET_CAN_LIGHT_COLLIMATOR)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetCollimatorLightState)
                 {
                     byte lightedStatus = datas.ElementAt(pos);
 
@@ -210,8 +210,8 @@ namespace PlatinumView
                     }
 
                 }
-                else if (action == (byte)GetStatus.READ_APE_PATIENT_SIZE || action == (byte)GetStatus.READ_APE_DISTANCE 
-                    || action == (byte)GetStatus.READ_APE_VALUE)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetCollimatorCrossPosition || action == (byte)BELVEVEXProtocol.TableState.GetCollimatorLongPosition 
+                    || action == (byte)BELVEVEXProtocol.TableState.GetCollimatorIrisPosition)
                 {
                     // Two-byte values consume an extra byte, so pos is bumped here and the loop's
                     // own increment then lands on the next action code. Forgetting this bump would
@@ -231,7 +231,7 @@ namespace PlatinumView
 
                     encoderLatches.Add(encoderLatch);
                 }
-                else if (action == (byte)GetStatus.UNLOAD_DISTANCE_OK)
+                else if (action == (byte)BELVEVEXProtocol.TableState.IsTrackingActivated)
                 {
                     // Only the value 1 sets the flag; any other value leaves allerRetour false,
                     // and the event is raised for every such entry.
@@ -247,7 +247,7 @@ namespace PlatinumView
                         TableAlignmentEvent.Invoke(this, new BoolEventArgs(allerRetour), false);
                     }
                 }
-                else if (action == (byte)GetStatus.READ_TEST_AND_EDITION_BUTTONS)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetCollimatorMode)
                 {
                     byte testDown = datas.ElementAt(pos);
 
@@ -272,7 +272,7 @@ namespace PlatinumView
                         CollimatorKeyReceivedEvent.Invoke(this, new BoolEventArgs(testButton == (byte)ButtonStatus.IS_DOWN));
                     }
                 }
-                else if (action == (byte)GetStatus.GET_DETECTOR_POSITION)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetImagerType)
                 {
                     byte position = datas.ElementAt(pos);
 
@@ -281,7 +281,7 @@ namespace PlatinumView
                         MoverImagerChanged.Invoke(this, new IntEventArgs(position), false);
                     }
                 }
-                else if (action == (byte)GetStatus.STATUS_FORBIDDEN_TABLE_MOVEMENTS_1)
+                else if (action == (byte)BELVEVEXProtocol.TableState.MovementsInhibition1)
                 {
                     byte movementsForbidden1FromHw = datas.ElementAt(pos);
 
@@ -303,7 +303,7 @@ namespace PlatinumView
                     movementsForbidden.tubeForbidden = movementsForbidden1Binary.ElementAt(2) == '1';
                     movementsForbidden.focalForbidden = movementsForbidden1Binary.ElementAt(1) == '1';
                 }
-                else if (action == (byte)GetStatus.STATUS_FORBIDDEN_TABLE_MOVEMENTS_2)
+                else if (action == (byte)BELVEVEXProtocol.TableState.MovementsInhibition2)
                 {
                     byte movementsForbidden2FromHw = datas.ElementAt(pos);
 
@@ -325,12 +325,12 @@ namespace PlatinumView
                     movementsForbidden.gridEjectForbidden = movementsForbidden2Binary.ElementAt(1) == '1';
                     movementsForbidden.cassetteEjectForbidden = movementsForbidden2Binary.ElementAt(0) == '1';
                 }
-                else if (action == (byte)GetStatus.COLLIMATOR_GIVEN_POSITION 
-                    || action == (byte)GetStatus.READ_POSITION_X_ENCODER || action == (byte)GetStatus.READ_POSITION_X_MOTOR 
-                    || action == (byte)GetStatus.READ_POSITION_T_1_BIS
-                    || action == (byte)GetStatus.READ_POSITION_T_2_BIS || action == (byte)GetStatus.READ_POSITION_T_3_BIS 
-                    || action == (byte)GetStatus.READ_POSITION_T_6_BIS || action == (byte)GetStatus.READ_POSITION_T_7_BIS 
-                    || action == (byte)GetStatus.READ_POSITION_T_8_BIS || action == (byte)GetStatus.READ_POSITION_T_9_BIS)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetCompressionForce 
+                    || action == (byte)BELVEVEXProtocol.TableState.GetLongitudinalPanelPosition || action == (byte)BELVEVEXProtocol.TableState.GetTransversalPanelPosition 
+                    || action == (byte)BELVEVEXProtocol.TableState.GetLifterPosition
+                    || action == (byte)BELVEVEXProtocol.TableState.GetTiltingPosition || action == (byte)BELVEVEXProtocol.TableState.GetColumnPosition 
+                    || action == (byte)BELVEVEXProtocol.TableState.GetFocalPosition || action == (byte)BELVEVEXProtocol.TableState.GetTubePosition 
+                    || action == (byte)BELVEVEXProtocol.TableState.GetSIDValue || action == (byte)BELVEVEXProtocol.TableState.GetFlatPanelPosition)
                 {
                     byte[] valueBytes = new byte[2];
 
@@ -398,18 +398,18 @@ namespace PlatinumView
 
             foreach (Data dataReceived in datasReceived)
             {
-                if (dataReceived.GetHCode() == (byte)DetectorSupport.ORIENTATION)
+                if (dataReceived.GetHCode() == (byte)BELVEVEXProtocol.getDetectorInformation.DetectorOrientation)
                 {
                     // getAnswer is forwarded unchanged so the interface can tell a reply to its
                     // own request from a spontaneous change.
                     myInterface.detectorSupportOrientationChanged(dataReceived.GetField(), getAnswer);
                 }
-                else if (dataReceived.GetHCode() == (byte)DetectorSupport.PRESENCE)
+                else if (dataReceived.GetHCode() == (byte)BELVEVEXProtocol.getDetectorInformation.DetectorPresence)
                 {
                     // Presence is true only for a field value of exactly 1.
                     myInterface.detectorPresenceChanged(dataReceived.GetField() == 1, getAnswer);
                 }
-                else if (dataReceived.GetHCode() == (byte)DetectorSupport.POSITION)
+                else if (dataReceived.GetHCode() == (byte)BELVEVEXProtocol.getDetectorInformation.DetectorSupportPosition)
                 {
                     myInterface.detectorSupportPositionChanged(dataReceived.GetField(), getAnswer);
                 }
@@ -422,18 +422,18 @@ namespace PlatinumView
         /// </summary>
         public void setDetectorOrientation(int orientation)
         {
-            SetPacket setPacket = new SetPacket((int)FunctionHardcode.SET_DETECTOR_SUPPORT, 1);
-            setPacket.Add(new Data((int)DetectorSupport.ORIENTATION, orientation));
+            SetPacket setPacket = new SetPacket((int)BELVEVEXProtocol.PacketTypes.setDetectorPosition, 1);
+            setPacket.Add(new Data((int)BELVEVEXProtocol.setDetectorInformation.DetectorOrientation, orientation));
 
-            sendPacket(setPacket.getBytes(), (byte)PacketType.SET);
+            sendPacket(setPacket.getBytes(), (byte)BELVEVEXProtocol.PacketTypes.Acknowledge);
         }
 
         public void setDetectorPosition(int position)
         {
-            SetPacket setPacket = new SetPacket((int)FunctionHardcode.SET_DETECTOR_SUPPORT, 1);
-            setPacket.Add(new Data((int)DetectorSupport.POSITION, position));
+            SetPacket setPacket = new SetPacket((int)BELVEVEXProtocol.PacketTypes.setDetectorPosition, 1);
+            setPacket.Add(new Data((int)BELVEVEXProtocol.setDetectorInformation.DetectorSupportPosition, position));
 
-            sendPacket(setPacket.getBytes(), (byte)PacketType.SET);
+            sendPacket(setPacket.getBytes(), (byte)BELVEVEXProtocol.PacketTypes.Acknowledge);
         }
 
         private void tableDynamicStatusChanged(System.Object sender, HashSetArgs<Data> e)
@@ -466,7 +466,7 @@ namespace PlatinumView
 
             foreach (Data dataReceived in datasReceived)
             {
-                if (dataReceived.GetHCode() == (int)GetPositions.UIAFT_CO_LIMITS_STATUS)
+                if (dataReceived.GetHCode() == (int)BELVEVEXProtocol.GetPosition.areAxisAligned)
                 {
                     int UIAFTCollimatorAlignedFromTable = dataReceived.GetField();
                     bool uiaftCollimatorAligned = false;
@@ -480,7 +480,7 @@ namespace PlatinumView
                         TableAlignmentEvent.Invoke(this, new BoolEventArgs(uiaftCollimatorAligned), true);
                     }
                 }
-                else if (dataReceived.GetHCode() == (int)GetPositions.PAPS_STATUS)
+                else if (dataReceived.GetHCode() == (int)BELVEVEXProtocol.GetPosition.isEmergencyButtonPressed)
                 {
                     int ButtonAPSFromTable = dataReceived.GetField();
                     bool buttonAPSPressed = false;
@@ -495,7 +495,7 @@ namespace PlatinumView
                         EmergencyButtonEvent.Invoke(this, new BoolEventArgs(buttonAPSPressed), true);
                     }
                 }
-                else if (dataReceived.GetHCode() == (int)GetPositions.INPUT_EVENTS)
+                else if (dataReceived.GetHCode() == (int)BELVEVEXProtocol.GetPosition.GetInputStatus)
                 {
                     // The field is split into 3 bytes and turned into one bit string before
                     // translation, so only its lower 24 bits take part.
@@ -610,7 +610,7 @@ namespace PlatinumView
                 byte action = datas.ElementAt(pos);
                 pos++;
 
-                if (action == (byte)GetKEBInfo.GET_SERIAL_NUMBER)
+                if (action == (byte)BELVEVEXProtocol.GetKEBInfoInfo.LifterTiltingLongPanel)
                 {
                     liftingDriveCode = datas.ElementAt(pos);
                     pos++;
@@ -620,7 +620,7 @@ namespace PlatinumView
 
                     ltDriveCode = datas.ElementAt(pos);
                 }
-                else if (action == (byte)GetKEBInfo.GET_WARNING_CODE)
+                else if (action == (byte)BELVEVEXProtocol.GetKEBInfoInfo.TubeColumnFlatPanel)
                 {
                     tubeDriveCode = datas.ElementAt(pos);
                     pos++;

@@ -30,7 +30,7 @@ namespace PlatinumView
         /// cancellation. sender decides which workstation gets the result in the last step: 1
         /// reports to the BELVEVEX side, 3 to the WS side, and 0 is what setTableAPR passes.
         /// </summary>
-        Queue<Execute> completeSetPositionProcess(Queue<Execute> cmd, PlatinumProtocol.AxisPositions[] prepo, int sender, PlatinumProcess.PlatinumProcess toUse, bool withWorkspaceCorrection)
+        Queue<PlatinumProcess.Execute> completeSetPositionProcess(Queue<PlatinumProcess.Execute> cmd, AxisPositions[] prepo, int sender, PlatinumProcess toUse, bool withWorkspaceCorrection)
         {
             // Holds the outcome code checked by the last steps. 24 means the position was reached,
             // 25 means NOK, and 36 means mover status error. The start value 15 matches neither
@@ -39,13 +39,13 @@ namespace PlatinumView
             int lastResult = 15;
             currentSetPositionProcess = toUse;
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetProcessTimer();
                 isLoadingTableAPR = true;
 
                 if (aqx != null)
-                    aqx(this, new PlatinumInformations.BoolEventArgs(true));
+                    aqx(this, new BoolEventArgs(true));
 
                 toUse.resetPossibleAnswers();
                 toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_3);
@@ -65,7 +65,7 @@ namespace PlatinumView
                 toUse.startProcessTimeout(6000);
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetProcessTimer();
 
@@ -74,7 +74,7 @@ namespace PlatinumView
                     myLogs.addLogEntry("Could not load APR because of missing refresh info", LogLevel.Error);
 
                     if (aqx != null)
-                        aqx(this, new PlatinumInformations.BoolEventArgs(false));
+                        aqx(this, new BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -138,14 +138,14 @@ namespace PlatinumView
                 }
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
                 {
                     myLogs.addLogEntry("Impossble to change mover status - APR process", LogLevel.Error);
 
                     if (aqx != null)
-                        aqx(this, new PlatinumInformations.BoolEventArgs(false));
+                        aqx(this, new BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -174,14 +174,14 @@ namespace PlatinumView
                     toUse.next();
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
                 {
                     myLogs.addLogEntry("Impossible to change mover status - APR process", LogLevel.Error);
 
                     if (aqx != null)
-                        aqx(this, new PlatinumInformations.BoolEventArgs(false));
+                        aqx(this, new BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -198,13 +198,13 @@ namespace PlatinumView
                 setTablePosition(prepo);
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetProcessTimer();
                 myProtocol.simulateMoveReleased(false);
 
                 if (aqx != null)
-                    aqx(this, new PlatinumInformations.BoolEventArgs(false));
+                    aqx(this, new BoolEventArgs(false));
 
                 // If the move is rejected, the saved mode is restored first. That restore's answer
                 // then re-enters the following step, which does not see PENDING and so ends the
@@ -231,7 +231,7 @@ namespace PlatinumView
                 toUse.next();
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 // MOVER_STATUS_PENDING signals that the table is waiting for a move press. In the
                 // NOT_INITIALIZED test state the press is simulated. Otherwise the UI is asked to
@@ -249,17 +249,17 @@ namespace PlatinumView
                         myProtocol.simulateMovePressed();
                     }
                     else if (WaitingForMovePressed != null && askForMovePress)
-                       WaitingForMovePressed(this, new PlatinumInformations.BoolEventArgs(true), false);
+                       WaitingForMovePressed(this, new BoolEventArgs(true), false);
                     return;
                 }
 
                 setPositionError(sender, false, withWorkspaceCorrection, toUse);
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 if(WaitingForMovePressed != null && askForMovePress)
-                    WaitingForMovePressed(this, new PlatinumInformations.BoolEventArgs(false), false);
+                    WaitingForMovePressed(this, new BoolEventArgs(false), false);
 
                 // On a mover error with no saved mode, the step waits for the ACK of
                 // resetSpecialExam. That ACK re-enters the next step, which has no ACK branch.
@@ -291,7 +291,7 @@ namespace PlatinumView
                 toUse.next();
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 // If the user is still physically pressing move, the step waits for APR_FORBIDDEN
                 // instead of advancing. A simulated press is cleared right away.
@@ -307,7 +307,7 @@ namespace PlatinumView
                 }
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 // The mode put aside for the move is restored. The field is cleared so that
                 // nextProcessEnd does not restore it a second time.
@@ -327,14 +327,14 @@ namespace PlatinumView
 
             // The table positions are reread after the move, so the stored positions match the
             // table before the result is reported.
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetPossibleAnswers();
                 toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITIONS);
                 askForTablePositions();
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetPossibleAnswers();
                 // Failures found during the move are reported only now, after the mode has been
@@ -354,12 +354,12 @@ namespace PlatinumView
                         toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.OAC_LOADING_DONE);
 
                     if (TableAPRSucceeded != null)
-                        TableAPRSucceeded(this, new PlatinumInformations.BoolEventArgs(true));
+                        TableAPRSucceeded(this, new BoolEventArgs(true));
                     if (!withWorkspaceCorrection)
                         toUse.next();
                 }
             }));
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetPossibleAnswers();
                 // A pending stitching request from BELVEVEX is answered here even when sender is not 1,
@@ -381,17 +381,17 @@ namespace PlatinumView
             // Runs when the process ends. On cancel it undoes every side effect the steps may have
             // left: the move press, the UI prompt, and the mode change. It then reports the error
             // with the cancelled flag set.
-            toUse.nextProcessEnd = new BoolExecute((cancelled) =>
+            toUse.nextProcessEnd = new PlatinumProcess.BoolExecute((cancelled) =>
             {
                 isLoadingTableAPR = false;
                 if (cancelled)
                 {
                     if (aqx != null)
-                        aqx(this, new PlatinumInformations.BoolEventArgs(false));
+                        aqx(this, new BoolEventArgs(false));
                     myProtocol.resetMoveCommands();
                     myProtocol.simulateMoveReleased(false);
                     if (WaitingForMovePressed != null)
-                        WaitingForMovePressed(this, new PlatinumInformations.BoolEventArgs(false), false);
+                        WaitingForMovePressed(this, new BoolEventArgs(false), false);
 
                     // No saved mode means the move started from SpecialExam, or the mode was
                     // already restored, so the special exam is reset instead.
@@ -454,7 +454,7 @@ namespace PlatinumView
             }
         }
 
-        public void setTouchScreenCommands(PlatinumProtocol.TouchScreenTableCommands pos)
+        public void setTouchScreenCommands(TouchScreenTableCommands pos)
         {
 
             try
@@ -471,11 +471,11 @@ namespace PlatinumView
         /// Joystick jogs are forwarded to the table only while the APR test is in AUTOLEARN.
         /// Otherwise they are ignored.
         /// </summary>
-        public void setCommandsPositionEvent(object sender, PlatinumInformations.CommandsPositionEventArgs pos)
+        public void setCommandsPositionEvent(object sender, CommandsPositionEventArgs pos)
         {
             if (myAPRTestStatus == APRTestStatus.AUTOLEARN)
             {
-                PlatinumProtocol.CommandsPosition myPos = pos.myParam;
+                CommandsPosition myPos = pos.myParam;
 
                 try
                 {
@@ -514,7 +514,7 @@ namespace PlatinumView
             isLoadingTableAPR = false;
 
             if (arb != null) 
-                arb(this, new PlatinumInformations.BoolEventArgs(inError));
+                arb(this, new BoolEventArgs(inError));
 
             updateDRXGeneratorStatus();
             // Pressed states are cleared so that no exposure or scopy request stays latched across
@@ -534,7 +534,7 @@ namespace PlatinumView
         {
             areBELVEVEXCommunicationsClosed = true;
 
-            if (arc != null) arc(this, new PlatinumInformations.BoolEventArgs(inError));
+            if (arc != null) arc(this, new BoolEventArgs(inError));
         }
 
         /// <summary>
@@ -562,7 +562,7 @@ namespace PlatinumView
             if (arn != null) arn(this, EventArgs.Empty);
         }
 
-        private void WSHardwareCommunicationChanged(object sender, PlatinumInformations.BoolEventArgs e)
+        private void WSHardwareCommunicationChanged(object sender, BoolEventArgs e)
         {
             areRennotoHardwareCommunicationsEstablished = e.myParam;
 
@@ -606,11 +606,11 @@ namespace PlatinumView
         /// given. Flip needs both axes. When filterTableAPR rejects the set, only the queued
         /// settings run and the process then ends without moving.
         /// </summary>
-        public void setTableAPR(PlatinumProtocol.AxisPositions[] set, bool? horizontalFlip, bool? verticalFlip, int? collimatorFilter, bool? gridNeeded, bool withWorkspaceCorrection)
+        public void setTableAPR(AxisPositions[] set, bool? horizontalFlip, bool? verticalFlip, int? collimatorFilter, bool? gridNeeded, bool withWorkspaceCorrection)
         {
-            Queue<Execute> commandQueue;
+            Queue<PlatinumProcess.Execute> commandQueue;
 
-            commandQueue = new Queue<Execute>();
+            commandQueue = new Queue<PlatinumProcess.Execute>();
             if (collimatorFilter != null)
                 commandQueue.Enqueue(() => {
                     mySocketProcessManager.resetPossibleAnswers();
@@ -663,9 +663,9 @@ namespace PlatinumView
         private void buildStartupCommands()
         {
 
-            startupCommands = new Queue<Execute>();
+            startupCommands = new Queue<PlatinumProcess.Execute>();
 
-            startupCommands.Enqueue(new Execute(() => 
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() => 
             { 
                 isSendingStartupSequence = true;
                 mySocketProcessManager.resetPossibleAnswers();
@@ -676,7 +676,7 @@ namespace PlatinumView
                 myProtocol.askForCalibrationParametersPositions1(); 
             }));
 
-            startupCommands.Enqueue(new Execute(() => 
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() => 
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -696,7 +696,7 @@ namespace PlatinumView
                 myProtocol.askForCalibrationParametersPositions2(); 
             }));
 
-            startupCommands.Enqueue(new Execute(() => 
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() => 
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -713,7 +713,7 @@ namespace PlatinumView
                 myProtocol.askForCalibrationParametersRampsAndSpeeds1(); 
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -730,7 +730,7 @@ namespace PlatinumView
                 myProtocol.askForCalibrationParametersRampsAndSpeeds2(); 
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -748,7 +748,7 @@ namespace PlatinumView
                 myProtocol.AskForMoverStatus();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -778,7 +778,7 @@ namespace PlatinumView
                     mySocketProcessManager.next();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -802,7 +802,7 @@ namespace PlatinumView
                     mySocketProcessManager.next();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -827,7 +827,7 @@ namespace PlatinumView
                     mySocketProcessManager.next();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -843,7 +843,7 @@ namespace PlatinumView
                 setDynamicAnticollision(Convert.ToBoolean(myApp.settings.TableAnticol));
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -872,7 +872,7 @@ namespace PlatinumView
                 myProtocol.setImageFlip(horizontal, vertical);
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -896,7 +896,7 @@ namespace PlatinumView
                 else mySocketProcessManager.next();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -912,7 +912,7 @@ namespace PlatinumView
                 mySocketProcessManager.startProcessTimeout(3000);
                 askForStartupInformations();
             }));
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -928,7 +928,7 @@ namespace PlatinumView
                 mySocketProcessManager.startProcessTimeout(3000);
                 askForDeviceInformationPacket();
             }));
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -945,7 +945,7 @@ namespace PlatinumView
 
                 sendTrackingForbidden();
             }));
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -970,7 +970,7 @@ namespace PlatinumView
                 }
                 else mySocketProcessManager.next();
             }));
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -999,7 +999,7 @@ namespace PlatinumView
                 }
                 else mySocketProcessManager.next();
             }));
-            startupCommands.Enqueue(new Execute(() => 
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() => 
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -1018,7 +1018,7 @@ namespace PlatinumView
                 myProtocol.subscribeToPlatinumEvents(true, Convert.ToUInt16(myApp.settings.TableRefresh));
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -1096,15 +1096,15 @@ namespace PlatinumView
             if (myDetectorInformation.orientation == null || (myDetectorInformation.orientation != orientation ))
             {
                 myDetectorInformation.orientation = orientation;
-                if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.HORIZONTAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
-                else if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.VERTICAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
+                if (myDetectorInformation.orientation == ((ushort)DetectorInformation.orientationValue.HORIZONTAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
+                else if (myDetectorInformation.orientation == ((ushort)DetectorInformation.orientationValue.VERTICAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
 
-                if (DetectorSupportOrientationChanged != null) DetectorSupportOrientationChanged(this, new PlatinumInformations.IntEventArgs(orientation));
+                if (DetectorSupportOrientationChanged != null) DetectorSupportOrientationChanged(this, new IntEventArgs(orientation));
             }
 
         }
 
-        public void startUROExam(ushort speed, PlatinumProtocol.UnitValue centerPosition)
+        public void startUROExam(ushort speed, UnitValue centerPosition)
         {
             try
             {
@@ -1125,11 +1125,11 @@ namespace PlatinumView
 
                 DAPSettingsUpdates currentDAPParam = CorrespondanceTables.Instance.lastDAPParameters;
 
-                PlatinumProtocol.DoseValue dapValue;
+                DoseValue dapValue;
                 // With no DAP recorded, a zero dose is sent so that the exposure report still goes
                 // out.
                 if (currentDAPParam == null || currentDAPParam.DapLastExposure == null)
-                    dapValue = new PlatinumProtocol.DoseValue(PlatinumProtocol.Units.Instance.uGy, PlatinumProtocol.Units.Instance.s, PlatinumProtocol.Units.Instance.m2, 0.0);
+                    dapValue = new DoseValue(Units.Instance.uGy, Units.Instance.s, Units.Instance.m2, 0.0);
                 else dapValue = currentDAPParam.DapLastExposure;
 
                 myRennotoProtocol.sendLastExposureParameters(currentRadioParam.kVp, currentRadioParam.mA, currentRadioParam.mAs,currentRadioParam.ms, dapValue);

@@ -35,19 +35,19 @@ namespace PlatinumView
                     switch (tableCalib.GetHCode())
                     {
                         // RECORD JOGS SPEEDS, WE KEEP VALUES IN 0.1 mm
-                        case (ushort)Hashtags.RECORD_COLUMN_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.ColumnAutomaticMaxSpeed:
                             // The raw field is kept in the device unit, tenths of a millimetre per
                             // second. For example, a field of 250 is stored as 250 in that unit,
                             // which is 25 mm/s.
                             myTableCalibration.columnCalibration.maxJogSpeedAuto = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
 
                             break;
-                        case (ushort)Hashtags.RECORD_COLUMN_MANUAL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.ColumnJoysticksMaxSpeed:
                             myTableCalibration.columnCalibration.maxJogSpeedManual = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
 
                             break;
 
-                        case (ushort)Hashtags.RECORD_SOLENOID_MAX_KEYBOARD_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.ColumnKeyboardMaxSpeed:
 
                             // Keyboard speed limits are stored as plain ushort with no unit
                             // attached. Convert.ToUInt16 throws OverflowException for values
@@ -55,174 +55,174 @@ namespace PlatinumView
                             myTableCalibration.columnCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.COLUMN_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.ColumnTimeAcceleration:
                             // Ramp times are in tenths of a second. For example, a field of 15
                             // means a 1.5 s acceleration.
                             myTableCalibration.columnCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.COLUMN_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.ColumnTimeDeceleration:
                             myTableCalibration.columnCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // TILTING
 
-                        case (ushort)Hashtags.RECORD_TILTING_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TiltingAutomaticMaxSpeed:
                             // Tilting speeds are angular, in tenths of a degree per second, unlike
                             // the column's linear unit.
                             myTableCalibration.tiltingCalibration.maxJogSpeedAuto = new UnitValue((double)tableCalib.GetField(), Units.Instance._01degPs);
 
                             break;
-                        case (ushort)Hashtags.RECORD_TILTING_MANUAL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TiltingJoysticksMaxSpeed:
                             myTableCalibration.tiltingCalibration.maxJogSpeedManual = new UnitValue((double)tableCalib.GetField(), Units.Instance._01degPs);
 
                             break;
 
-                        case (ushort)Hashtags.RECORD_TILTING_MAX_KEYBOARD_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TiltingKeyboardMaxSpeed:
                             myTableCalibration.tiltingCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.TILT_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TiltingTimeAcceleration:
                             myTableCalibration.tiltingCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.TILT_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TiltingTimeDeceleration:
                             myTableCalibration.tiltingCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // FLAT PANELS HF
 
-                        case (ushort)Hashtags.RECORD_PANELHF_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LongitudinalPanelAutomaticMaxSpeed:
                             myTableCalibration.panelHFCalibration.maxJogSpeedAuto = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
                             break;
-                        case (ushort)Hashtags.RECORD_PANELHF_MANUAL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LongitudinalPanelJoysticksMaxSpeed:
                             myTableCalibration.panelHFCalibration.maxJogSpeedManual = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
                             break;
 
-                        case (ushort)Hashtags.PANEL_HF_SPEED_LIMIT:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LongitudinalPanelKeyboardMaxSpeed:
                             myTableCalibration.panelHFCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.PANELHF_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LongitudinalPanelTimeAcceleration:
                             myTableCalibration.panelHFCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.PANELHF_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LongitudinalPanelTimeDeceleration:
                             myTableCalibration.panelHFCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // COMPRESSION
 
-                        case (ushort)Hashtags.RECORD_COMPRESSION_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.CompressionAccelerationTime:
                             myTableCalibration.compressionCalibration.CompressionAccelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.RECORD_COMPRESSION_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.CompressionDecelerationTime:
                             myTableCalibration.compressionCalibration.CompressionDecelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.COMPRESSION_MAX_DOWN_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.CompressionMaxDownSpeed:
                             myTableCalibration.compressionCalibration.CompressionMaxDownSpeed = Convert.ToUInt16(tableCalib.GetField());
                             break;
-                        case (ushort)Hashtags.COMPRESSION_MAX_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.CompressionMaxSpeed:
                             myTableCalibration.compressionCalibration.CompressionMaxSpeed = Convert.ToUInt16(tableCalib.GetField());
                             break;
-                        case (ushort)Hashtags.COMPRESSION_MAX_UP_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.CompressionMaxUpSpeed:
                             myTableCalibration.compressionCalibration.CompressionMaxUpSpeed = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
                         // FLAT PANEL
 
-                        case (ushort)Hashtags.RECORD_FLAT_PANEL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FlatPanelAutomaticMaxSpeed:
                             myTableCalibration.flatPanelCalibration.maxJogSpeedAuto = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
                             break;
-                        case (ushort)Hashtags.RECORD_FLAT_PANEL_MANUAL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FlatPanelJoysticksMaxSpeed:
                             myTableCalibration.flatPanelCalibration.maxJogSpeedManual = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
                             break;
-                        case (ushort)Hashtags.FLAT_PANEL_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FlatPanelTimeAcceleration:
                             myTableCalibration.flatPanelCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.FLAT_PANEL_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FlatPanelTimeDeceleration:
                             myTableCalibration.flatPanelCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // SID
 
-                        case (ushort)Hashtags.SID_MAX_KEYBOARD_SPEED_AUTO:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FocalKeyboardMaxSpeed:
                             myTableCalibration.sidCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
-                        case (ushort)Hashtags.SID_MAX_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FocalMaxSpeed:
                             myTableCalibration.sidCalibration.maxSpeed = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.SID_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FocalTimeAcceleration:
                             myTableCalibration.sidCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.SID_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FocalTimeDeceleration:
                             myTableCalibration.sidCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // TABLE LIFTER
 
-                        case (ushort)Hashtags.RECORD_LIFTER_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LifterAutomaticMaxSpeed:
                             myTableCalibration.lifterCalibration.maxJogSpeedAuto = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
                             break;
-                        case (ushort)Hashtags.RECORD_LIFTER_MANUAL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LifterJoysticksMaxSpeed:
                             myTableCalibration.lifterCalibration.maxJogSpeedManual = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
                             break;
 
-                        case (ushort)Hashtags.RECORD_LIFTER_MAX_KEYBOARD_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LifterKeyboardMaxSpeed:
                             myTableCalibration.lifterCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.LIFTER_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LifterTimeAcceleration:
                             myTableCalibration.lifterCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.LIFTER_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LifterTimeDeceleration:
                             myTableCalibration.lifterCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // PANELIO
-                        case (ushort)Hashtags.PANEL_IO_MAX_KEYBOARD_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TransversalPanelKeyboardMaxSpeed:
                             myTableCalibration.panelIOCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
-                        case (ushort)Hashtags.PANEL_IO_SPEED_LIMIT:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TransversalPanelMaxSpeed:
                             myTableCalibration.panelIOCalibration.maxSpeed = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.PANELIO_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TransversalPanelTimeAcceleration:
                             myTableCalibration.panelIOCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.PANELIO_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TransversalPanelTimeDeceleration:
                             myTableCalibration.panelIOCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // TUBE
 
-                        case (ushort)Hashtags.RECORD_TUBE_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TubeAutomaticMaxSpeed:
                             // The tube uses angular units like tilting, so 30 means 3 degrees per
                             // second.
                             myTableCalibration.tubeCalibration.maxJogSpeedAuto = new UnitValue((double)tableCalib.GetField(), Units.Instance._01degPs);
                             break;
-                        case (ushort)Hashtags.RECORD_TUBE_MANUAL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TubeJoysticksMaxSpeed:
                             myTableCalibration.tubeCalibration.maxJogSpeedManual = new UnitValue((double)tableCalib.GetField(), Units.Instance._01degPs);
                             break;
 
-                        case (ushort)Hashtags.RECORD_TUBE_MAX_KEYBOARD_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TubeKeyboardMaxSpeed:
                             myTableCalibration.tubeCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.TUBE_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TubeTimeAcceleration:
                             myTableCalibration.tubeCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.TUBE_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TubeTimeDeceleration:
                             myTableCalibration.tubeCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // SFD 
 
-                        case (ushort)Hashtags.GRID_OSCILLATION_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.GridOscillationSpeed:
                             myTableCalibration.SFDCalibration.GridOscillationSpeed = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
                         // Tomo advanced options
 
-                        case (ushort)Hashtags.RECORD_TOMO_RAMP_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TomoAccelerationTime:
                             // This is the only record in the batch kept in milliseconds rather
                             // than tenths.
                             myTableCalibration.variousCalibration.TomoRampSpeed = new UnitValue((double)tableCalib.GetField(), Units.Instance.ms);
