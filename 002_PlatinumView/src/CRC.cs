@@ -1,6 +1,14 @@
 namespace PlatinumView
 {
     /// <summary>
+    /// Start value of the CRC register (NonZero2 is the CCITT variant starting at 0x1D0F).
+    /// </summary>
+    public enum InitialCrcValue : ushort
+    {
+        NonZero2 = 0x1D0F
+    }
+
+    /// <summary>
     /// Table-driven CRC-16 with polynomial 0x1021, processed most significant bit first; each table
     /// entry is the remainder for one possible high byte.
     /// </summary>

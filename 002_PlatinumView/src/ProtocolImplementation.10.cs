@@ -35,7 +35,7 @@ namespace PlatinumView
                 else if (currentData.GetHCode() == 2)
                 {
                     int tempFilter = currentData.GetField();
-                    // This throws for any filter number outside 0 to 3, and the anh event is then
+                    // This throws for any filter number outside 0 to 3, and the CollimatorFilterReceivedEvent event is then
                     // not raised.
                     int hmiFilter = fromGetCollimatorFilterToIHM(tempFilter);
                     if (CollimatorFilterReceivedEvent != null)

@@ -158,10 +158,10 @@ namespace PlatinumView
         {
             if (this.myInterface != null)
             {
-                this.sendJogMovementsPacket(this.getEmptyJogsCommands());
+                this.sendJogMovementsPacket(ProtocolImplementation.getEmptyJogsCommands());
                 if (this.myInterface.isHardwareConnectionInitiated())
                 {
-                    this.sendPacket(this.getAxisReleasedPacket(), 128);
+                    this.sendPacket(ProtocolImplementation.getAxisReleasedPacket(), 128);
                 }
             }
         }
@@ -172,7 +172,7 @@ namespace PlatinumView
         /// </summary>
         public void resetError()
         {
-            Byte[] bytes = this.getAcknowledgePacket(1, 9);
+            Byte[] bytes = ProtocolImplementation.getAcknowledgePacket(1, 9);
             this.sendPacket(bytes, 128);
         }
 
@@ -181,7 +181,7 @@ namespace PlatinumView
         /// </summary>
         public void resetSpecialExam()
         {
-            Byte[] bytes = this.getAcknowledgePacket(1, 38);
+            Byte[] bytes = ProtocolImplementation.getAcknowledgePacket(1, 38);
             this.sendPacket(bytes, 128);
         }
 
@@ -696,7 +696,7 @@ namespace PlatinumView
             HashSet<int> types = new HashSet<int>();
             types.Add(128);
             types.Add(0);
-            this.sendPacket(this.getDeviceInformationPacket(), types);
+            this.sendPacket(ProtocolImplementation.getDeviceInformationPacket(), types);
         }
 
         public void askForErrorDetails()
@@ -704,7 +704,7 @@ namespace PlatinumView
             HashSet<int> types = new HashSet<int>();
             types.Add(128);
             types.Add(60);
-            this.sendPacket(this.getErrorInformationPacket(), types);
+            this.sendPacket(ProtocolImplementation.getErrorInformationPacket(), types);
         }
 
         /// <summary>
@@ -767,7 +767,7 @@ namespace PlatinumView
 
         public void releaseAllAlignments()
         {
-            this.sendPacket(this.getAxisReleasedPacket(), 128);
+            this.sendPacket(ProtocolImplementation.getAxisReleasedPacket(), 128);
         }
 
         /// <summary>
@@ -843,7 +843,7 @@ namespace PlatinumView
                 }
                 else
                 {
-                    this.sendJogMovementsPacket(this.getEmptyJogsCommands());
+                    this.sendJogMovementsPacket(ProtocolImplementation.getEmptyJogsCommands());
                 }
             }
         }

@@ -464,7 +464,7 @@ namespace PlatinumView
 
                 // The iris target is sent only when the iris axis is allowed and the machine type
                 // setting is HUMAN. Otherwise it is dropped silently.
-                if ((axis == (int)BELVEVEXProtocol.CollimatorCommands.SetCollimatorBladesIrisPosition) && !forbiddenAxis.Contains((int)BELVEVEXProtocol.JogMovements.JOGCollimatorIris) && Convert.ToUInt16(myApp.settings.MachineType) == (int)MachineTypes.HUMAN)
+                if ((axis == (int)BELVEVEXProtocol.CollimatorCommands.SetCollimatorBladesIrisPosition) && !forbiddenAxis.Contains((int)BELVEVEXProtocol.JogMovements.JOGCollimatorIris) && Convert.ToUInt16(myApp.settings.MachineType) == 2)
                 {
                     pack.Add(new Data(axis, writtenData));
                 }
@@ -530,7 +530,7 @@ namespace PlatinumView
         {
             // The X-ray mode entry defaults to PARKING, so every table position packet carries one
             // even when the set has no X-ray mode entry.
-            Data parkingPacket = new Data(BELVEVEXProtocol.SetPosition.TrackingEnabled, (int)XrayModePositions.PARKING);
+            Data parkingPacket = new Data(BELVEVEXProtocol.SetPosition.TrackingEnabled, 0);
             SetPacket pack = new SetPacket(BELVEVEXProtocol.PacketTypes.SetPosition, BELVEVEXProtocol.PacketTypesSize.SetPosition);
 
             foreach (AxisPositions p in set)
@@ -588,14 +588,14 @@ namespace PlatinumView
             // in it.
             switch (action)
             {
-                case (int)IHMOrders.EJECT:
+                case BELVEVEXProtocol.IHMAxis.gridExtract:
                     {
-                        pack.Add(new Data(0, (int)GridPosition.EJECT));
+                        pack.Add(new Data(BELVEVEXProtocol.SetGridPosition.uniqueHCode, BELVEVEXProtocol.SetGridPosition.dataValueExtract));
                         break;
                     }
-                case (int)IHMOrders.PARK:
+                case BELVEVEXProtocol.IHMAxis.gridInsert:
                     {
-                        pack.Add(new Data(0, (int)GridPosition.PARK));
+                        pack.Add(new Data(BELVEVEXProtocol.SetGridPosition.uniqueHCode, BELVEVEXProtocol.SetGridPosition.dataValueInsert));
                         break;
                     }
             }

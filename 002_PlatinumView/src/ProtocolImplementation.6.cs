@@ -43,7 +43,7 @@ namespace PlatinumView
             // result.
             if (errors.Count() != 24)
             {
-                myLogs.addLogEntry("Unable to translate table errors - " + errors, LogIndex.LOG_ERROR);
+                myLogs.addLogEntry("Unable to translate table errors - " + errors, EventTypes.error);
                 return "";
             }
 
@@ -182,8 +182,8 @@ namespace PlatinumView
 
                     break;
                 case 1:
-                    // Besides adding text, this flag raises aod, and it does so on every call
-                    // where the flag is set. Translating the same word twice therefore raises aod
+                    // Besides adding text, this flag raises TomographyCancelled, and it does so on every call
+                    // where the flag is set. Translating the same word twice therefore raises TomographyCancelled
                     // twice, and the raise happens before the message string is returned.
                     if (errors[0].Equals('1'))
                     {
@@ -192,7 +192,7 @@ namespace PlatinumView
                         // the result has to allow for that.
                         result += "ET84: " + myApp.myLanguageSettings.traductions.tableError84;
                         // Copying the null test used at each raise keeps translation working when
-                        // nothing is subscribed to aod.
+                        // nothing is subscribed to TomographyCancelled.
                         if (TomographyCancelled != null)
                         {
                             TomographyCancelled(null, new EventArgs());
@@ -655,7 +655,7 @@ namespace PlatinumView
                         result += "ET77 : " + myApp.myLanguageSettings.traductions.tableError77;
                     }
 
-                    // Both position 11 and position 12 raise aod. A word with both set raises it
+                    // Both position 11 and position 12 raise TomographyCancelled. A word with both set raises it
                     // twice in one call, once for each flag, so handlers must tolerate repeated
                     // raises.
                     if (errors[11].Equals('1'))
@@ -746,8 +746,8 @@ namespace PlatinumView
         }
 
         /// <summary>
-        /// Reports two inputs taken from a status string. Position 1 drives anp and position 14
-        /// drives aoe. A '0' at a position produces true in the BoolEventArgs, and any other
+        /// Reports two inputs taken from a status string. Position 1 drives ServiceKey and position 14
+        /// drives DirectModeInputEvent. A '0' at a position produces true in the BoolEventArgs, and any other
         /// character produces false. Unlike getErrors, this method does not check the length first:
         /// a string shorter than 15 characters throws IndexOutOfRangeException, and a null string
         /// throws NullReferenceException.
@@ -756,14 +756,14 @@ namespace PlatinumView
         {
             if (ServiceKey != null)
             {
-                // The extra true argument is passed on unchanged to every anp subscriber. The
-                // sender is this, while getErrors raises aod with a null sender.
+                // The extra true argument is passed on unchanged to every ServiceKey subscriber. The
+                // sender is this, while getErrors raises TomographyCancelled with a null sender.
                 ServiceKey(this, new BoolEventArgs(bits[1].Equals('0')), true);
             }
 
             if (DirectModeInputEvent != null)
             {
-                // The value is inverted in the same way as for anp: '0' at position 14 becomes
+                // The value is inverted in the same way as for ServiceKey: '0' at position 14 becomes
                 // true.
                 DirectModeInputEvent(this, new BoolEventArgs(bits[14].Equals('0')), true);
             }

@@ -61,27 +61,27 @@ namespace PlatinumView
                     if (data[22].Equals('1')) ans += "WT21 : " + lSets.traductions.tableWarning21;
                     if (data[23].Equals('1')) ans += "WT22 : " + lSets.traductions.tableWarning22;
                     break;
-                // Code 1 mixes text warnings with control bits: 6 and 2 raise aod, 0 drives aoe,
+                // Code 1 mixes text warnings with control bits: 6 and 2 raise TomographyCancelled, 0 drives DirectModeInputEvent,
                 // 11 drives the sleep state.
                 case 1:
                     if (data[7].Equals('1')) ans += "WT23 : " + lSets.traductions.tableWarning23;
                     if (data[6].Equals('1'))
                     {
                         ans += "WT24 : " + lSets.traductions.tableWarning24;
-                        // WT24 both adds text and raises aod, so listeners react even if the text
+                        // WT24 both adds text and raises TomographyCancelled, so listeners react even if the text
                         // is never shown.
                         if (TomographyCancelled != null) TomographyCancelled(null, new EventArgs());
                     }
                     if (data[5].Equals('1')) ans += "WT69 : " + lSets.traductions.tableWarning69;
                     if (data[4].Equals('1')) ans += "WT70 : " + lSets.traductions.tableWarning70;
                     if (data[3].Equals('1')) ans += "WT71 : " + lSets.traductions.tableWarning71;
-                    // Bit 2 adds no text, only aod; because it sits under the data[2] check, aod
+                    // Bit 2 adds no text, only TomographyCancelled; because it sits under the data[2] check, TomographyCancelled
                     // may fire twice for one record when bits 6 and 2 are both set.
                     if (data[2].Equals('1'))
                         if (TomographyCancelled != null) TomographyCancelled(null, new EventArgs());//this warning causes a shutdown on the table, so the tomography must be cancelled if its active
                     // This message is fixed English and is not taken from the translation table.
                     if (data[1].Equals('1')) ans += "The MoVer needs to use the CONFIG_SFD.dat default file - ";
-                    // aoe receives the bit state on every code 1 record, true or false, so a
+                    // DirectModeInputEvent receives the bit state on every code 1 record, true or false, so a
                     // cleared bit also clears the listener's state.
                     if (data[0].Equals('1'))
                     {
@@ -94,7 +94,7 @@ namespace PlatinumView
                     if (data[8].Equals('1')) ans += "WT126 : " + myApp.myLanguageSettings.traductions.tableWarning126;
                     if (data[9].Equals('1')) ans += "";
                     if (data[10].Equals('1')) ans += "WT106 : " + lSets.traductions.tableWarning106;
-                    // The sleep flag is rewritten on every code 1 record, then pushed both to aof
+                    // The sleep flag is rewritten on every code 1 record, then pushed both to TableIsSleeping
                     // listeners and to the socket connection, which keep the same value.
                     if (data[11].Equals('1'))
                     {
@@ -104,7 +104,7 @@ namespace PlatinumView
                     {
                         tableSleeps = false;
                     }
-                    // aof is raised with this object as sender, unlike aoe and aod which pass
+                    // TableIsSleeping is raised with this object as sender, unlike DirectModeInputEvent and TomographyCancelled which pass
                     // null.
                     if (TableIsSleeping != null) TableIsSleeping(this, new BoolEventArgs(tableSleeps));
                     mySocketConnection.tableIsSleeping = tableSleeps;
@@ -197,7 +197,7 @@ namespace PlatinumView
                     if (data[6].Equals('1')) ans += "";
                     if (data[5].Equals('1')) ans += "";
                     if (data[4].Equals('1')) ans += "WT93 : " + lSets.traductions.tableWarning93;
-                    // WT66 and WT68 add text and also raise aod; aod can fire twice for one record
+                    // WT66 and WT68 add text and also raise TomographyCancelled; TomographyCancelled can fire twice for one record
                     // if both are set.
                     if (data[3].Equals('1'))
                     {

@@ -442,14 +442,14 @@ namespace PlatinumView
 
             foreach (Data registeredData in dataFromTableDynamicStatus)
             {
-                if (registeredData.GetHCode() == (byte)DynamicStatus.MOTOR_ENCODER_RESET)
+                if (registeredData.GetHCode() == (byte)BELVEVEXProtocol.PlatinumStatus.MoVerStatus)
                 {
                     if (MoverStatusChanged != null)
                     {
                         MoverStatusChanged.Invoke(this, new IntEventArgs(registeredData.GetField()), true);
                     }
                 }
-                else if (registeredData.GetHCode() == (byte)DynamicStatus.GRID_POSITION)
+                else if (registeredData.GetHCode() == (byte)BELVEVEXProtocol.PlatinumStatus.ImagerType)
                 {
                     if (MoverImagerChanged != null)
                     {

@@ -174,6 +174,51 @@ namespace PlatinumView
             SFDOn
         }
 
+        /// <summary>
+        /// Grid support state handed on in GridStatus.position (TableService reads 0 and 1 as the
+        /// secure board out/in, 4 and 5 as the ULR slots).
+        /// </summary>
+        public enum GridPositions : byte
+        {
+            NO_GRID_MOUNTED = 0,
+            INTERNAL_GRID = 1,
+            EXTERNAL_GRID = 2,
+            FWS_GRID = 3,
+            SLOT_1 = 4,
+            SLOT_2 = 5
+        }
+
+        /// <summary>
+        /// Grid support position byte as the table state reports it (item GetGridSupportPosition).
+        /// </summary>
+        public enum HardwareGridPositions : byte
+        {
+            EXTERNAL_GRID = 0,
+            SLOT_1 = 1,
+            FILTER = 2,
+            SLOT_2 = 3
+        }
+
+        /// <summary>
+        /// Nibble value of a pressed test or edition button in the table state.
+        /// </summary>
+        public enum ButtonStatus : byte
+        {
+            IS_DOWN = 1
+        }
+
+        /// <summary>
+        /// Values of the MachineType setting that the grid decoding tells apart.
+        /// </summary>
+        public static class ProGmaxSettings
+        {
+            public enum ProGmaxMachineTypes : byte
+            {
+                PROGMAX_SPACIUM = 1,
+                PROGMAX_4FWS = 2
+            }
+        }
+
 		#endregion
 
 		#region Delegates and Events definition

@@ -14,7 +14,7 @@ namespace PlatinumView
     {
         /// <summary>
         /// Switches to direct mode right away. It does nothing unless the table is aligned. Every
-        /// exit reports to asg: the exam ID on success, null on cancel.
+        /// exit reports to ContextLoadedEvent: the exam ID on success, null on cancel.
         /// </summary>
         public void loadDirectModeContextImmediatly(ImagerExamID w)
         {
@@ -54,7 +54,7 @@ namespace PlatinumView
                         myContextLoadingProcess.resetPossibleAnswers();
                         myContextLoadingProcess.addPossibleAnswer((int)Sender.Arm); // Process canceled
                         myContextLoadingProcess.addPossibleAnswer((int)Sender.PlugControlReplay); // Direct Mode Loading
-                        myProtocol.setAxisAlignment((int)ilaUnitLib.Axis.Row2);
+                        myProtocol.setAxisAlignment(BELVEVEXProtocol.GenericPacket.releaseAlignments);
                     }
                 });
 
@@ -77,8 +77,8 @@ namespace PlatinumView
                 });
 
                 // The end handler clears the loading flag. On cancellation it also reports null,
-                // so asg may be raised twice on one cancel.
-                myContextLoadingProcess.executeCompositeCommands(myProcessCommands, "loadDirectModeContextImmediatly (Table)", endProcess:
+                // so ContextLoadedEvent may be raised twice on one cancel.
+                myContextLoadingProcess.executeCompositeCommands(myProcessCommands, "loadDirectModeContextImmediatly (Table)", toExecuteWhenEnded:
                 new PlatinumProcess.BoolExecute((cancelled) =>
                 {
                     isLoadingWorkstation = false;
@@ -122,7 +122,7 @@ namespace PlatinumView
             }
             catch(Exception eee)
             {
-                myLogs.addLogEntry("Unable to load URO preset - " + PlatinumTools.getEntireExceptionMessage(eee), (int)Importance.High);
+                myLogs.addLogEntry("Unable to load URO preset - " + PlatinumTools.getEntireExceptionMessage(eee), EventTypes.error);
             }
         }
 
@@ -276,7 +276,7 @@ namespace PlatinumView
                                         myProcessInner,
                                         "loadContext inner process getAPRProcess URO (TableService)",
                                         myContextLoadingProcess, false,
-                                        endOfInnerProcess: myProcessInner.getEndProcess()
+                                        toExecuteWhenEnded: myProcessInner.getEndProcess()
                                     );
                                 }
                                 else
@@ -429,7 +429,7 @@ namespace PlatinumView
                                 myProcessInner,
                                 "loadContext inner process - switch direct mode (TableService)",
                                 myContextLoadingProcess, false,
-                                endOfInnerProcess: myProcessInner.getEndProcess()
+                                toExecuteWhenEnded: myProcessInner.getEndProcess()
                             );
                         }
                         //Load Other Mode - from direct mode
@@ -445,7 +445,7 @@ namespace PlatinumView
                                 myProcessInner,
                                 "loadContext inner process - alignment (TableService)",
                                 myContextLoadingProcess, false,
-                                endOfInnerProcess: myProcessInner.getEndProcess()
+                                toExecuteWhenEnded: myProcessInner.getEndProcess()
                             );
                         }
                         else
@@ -515,7 +515,7 @@ namespace PlatinumView
 
                 // The end handler always clears isLoadingWorkstation. On cancellation it reports a
                 // null exam ID, so listeners can re-enable the UI.
-                myContextLoadingProcess.executeCompositeCommands(myProcessCommands, "loadContext (Table)", endProcess:
+                myContextLoadingProcess.executeCompositeCommands(myProcessCommands, "loadContext (Table)", toExecuteWhenEnded:
                 new PlatinumProcess.BoolExecute((cancelled) =>
                 {
                     isLoadingWorkstation = false;
@@ -626,20 +626,20 @@ namespace PlatinumView
             updatePrepForbidden();
         }
         /// <summary>
-        /// Row2 is set to 0 degrees. Row1 moves only if the column is outside the flat panel
+        /// Tilting is set to 0 degrees. The column moves only if it is outside the flat panel
         /// calibration range, and then only to the nearest limit, in mm.
         /// </summary>
         public void setVerticalAlignment()
         {
             HashSet<AxisPositions> myCommands = new HashSet<AxisPositions>();
-            myCommands.Add(new AxisPositions(0, Units.Instance.degrees, (ushort)Axis.Row2));
+            myCommands.Add(new AxisPositions(0, Units.Instance.degrees, BELVEVEXProtocol.IHMAxis.tilting));
             if (PlatinumTools.ConvertToUnit(myLastTablePositions.Column, Units.Instance.mm) > PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.maxPosition, Units.Instance.mm))
             {
-                myCommands.Add(new AxisPositions(PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.maxPosition, Units.Instance.mm), Units.Instance.mm, (ushort)Axis.Row1));
+                myCommands.Add(new AxisPositions(PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.maxPosition, Units.Instance.mm), Units.Instance.mm, BELVEVEXProtocol.IHMAxis.column));
             }
             else if (PlatinumTools.ConvertToUnit(myLastTablePositions.Column, Units.Instance.mm) < PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.minPosition, Units.Instance.mm))
             {
-                myCommands.Add(new AxisPositions(PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.minPosition, Units.Instance.mm), Units.Instance.mm, (ushort)Axis.Row1));
+                myCommands.Add(new AxisPositions(PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.minPosition, Units.Instance.mm), Units.Instance.mm, BELVEVEXProtocol.IHMAxis.column));
             }
             
             setTableAPR(myCommands.ToArray(), null, null, null, null);
@@ -651,8 +651,8 @@ namespace PlatinumView
         public void setVerticalAlignment(AxisPositions column)
         {
             HashSet<AxisPositions> myCommands = new HashSet<AxisPositions>();
-            myCommands.Add(new AxisPositions(0, Units.Instance.degrees, (ushort)Axis.Row2));
-            myCommands.Add(new AxisPositions(column.axisPosition, column.unit, (ushort)Axis.Row1));
+            myCommands.Add(new AxisPositions(0, Units.Instance.degrees, BELVEVEXProtocol.IHMAxis.tilting));
+            myCommands.Add(new AxisPositions(column.axisPosition, column.unit, BELVEVEXProtocol.IHMAxis.column));
             
             setTableAPR(myCommands.ToArray(), null, null, null, null);
         }
@@ -668,33 +668,33 @@ namespace PlatinumView
             myContextLoadingProcess.addPossibleAnswer((int)Sender.Arm);                             // Process canceled
             switch (mode)
             {
-                case (int)TableMode.Prep:
+                case (int)PlatinumIDs.PlatinumModes.Tracking:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.Table);                   // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Standard, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus, imager);
                     break;
-                case (int)TableMode.DirectMode:
+                case (int)PlatinumIDs.PlatinumModes.Direct:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.Table);                   // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Standard, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus, imager);
                     break;
-                case (int)TableMode.Scopy:
+                case (int)PlatinumIDs.PlatinumModes.Stitching:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.ScopyLoaded);             // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Scopy, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus, imager);
                     break;
-                case (int)TableMode.ScopyVascular:
+                case (int)PlatinumIDs.PlatinumModes.Tomography:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.ScopyVascularLoaded);     // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.ScopyVascular, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus, imager);
                     break;
-                case (int)TableMode.Vertical:
+                case (int)PlatinumIDs.PlatinumModes.None:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.VerticalLoaded);          // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Vertical, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.MoVerSuspensionStatus, imager);
                     break;
-                case (int)TableMode.Urology:
+                case (int)PlatinumIDs.PlatinumModes.Urology:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.UrologyLoaded);           // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Urology, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.URO, imager);
                     break;
-                case (int)TableMode.Tomo:
+                case (int)PlatinumIDs.PlatinumModes.Tomosynthesis:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.TomoLoaded);              // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Tomo, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus, imager);
                     break;
                 default:
                     break;
@@ -717,7 +717,7 @@ namespace PlatinumView
             }
             catch (Exception t)
             {
-                myLogs.addLogEntry("TableService setTablePosition - " + PlatinumTools.getEntireExceptionMessage(t), (int)Importance.High);
+                myLogs.addLogEntry("TableService setTablePosition - " + PlatinumTools.getEntireExceptionMessage(t), EventTypes.error);
             }
         }
 
@@ -771,7 +771,7 @@ namespace PlatinumView
         /// Runs the position sequence on the socket process manager, which is separate from context
         /// loading, so it can run outside a context load.
         /// </summary>
-        public void setAPR(AxisPositions[] set, int? collimatorFilter, int sender, bool? gridIsNeeded, bool withWorkspaceCorrection)
+        public void setAPR(AxisPositions[] set, int? collimatorFilter = null, int sender = 0, bool? gridIsNeeded = null, bool withWorkspaceCorrection = false)
         {
             Queue<PlatinumProcess.Execute> myCommands = getAPRProcess(set, collimatorFilter, gridIsNeeded, sender, mySocketProcessManager, withWorkspaceCorrection);
 

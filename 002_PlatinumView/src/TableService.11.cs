@@ -326,7 +326,7 @@ namespace PlatinumView
                             oldMin.axisPosition = -oldMin.axisPosition;                                                                   
                             // Codes 1 and 6 are not rejected when out of range. The value from
                             // checkTableCalibrationValue is written back into the axis, which is
-                            // then reported through ass.
+                            // then reported through TableAPRModified.
                             double newMin = checkTableCalibrationValue(axPos, oldMin, myTableCalibration.panelIOCalibration.centerMaxMeasuredPosition);
                             if (axPos.axisPosition != newMin)
                             {
@@ -490,7 +490,7 @@ namespace PlatinumView
                     #endregion
                 }
             }
-            // ass is raised only if some value was altered or dropped and the whole set is still
+            // TableAPRModified is raised only if some value was altered or dropped and the whole set is still
             // accepted.
             if (modify)
             {

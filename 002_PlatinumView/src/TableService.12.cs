@@ -71,7 +71,7 @@ namespace PlatinumView
 
                 if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.SERVER_ABORT))
                 {
-                    myLogs.addLogEntry("Could not load APR because of missing refresh info", LogLevel.Error);
+                    myLogs.addLogEntry("Could not load APR because of missing refresh info", EventTypes.error);
 
                     if (aqx != null)
                         aqx(this, new BoolEventArgs(false));
@@ -142,7 +142,7 @@ namespace PlatinumView
             {
                 if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
                 {
-                    myLogs.addLogEntry("Impossble to change mover status - APR process", LogLevel.Error);
+                    myLogs.addLogEntry("Impossble to change mover status - APR process", EventTypes.error);
 
                     if (aqx != null)
                         aqx(this, new BoolEventArgs(false));
@@ -178,7 +178,7 @@ namespace PlatinumView
             {
                 if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
                 {
-                    myLogs.addLogEntry("Impossible to change mover status - APR process", LogLevel.Error);
+                    myLogs.addLogEntry("Impossible to change mover status - APR process", EventTypes.error);
 
                     if (aqx != null)
                         aqx(this, new BoolEventArgs(false));
@@ -244,7 +244,7 @@ namespace PlatinumView
                     toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
                     toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_ERROR);
 
-                    if (myAPRTestStatus == APRTestStatus.NOT_INITIALIZED)
+                    if (myAPRTestStatus == 0)
                     {
                         myProtocol.simulateMovePressed();
                     }
@@ -371,7 +371,7 @@ namespace PlatinumView
                         myBELVEVEXProtocol.sendSetPositionResult(true);
                 }
                 else if (sender == 3 && isAllowedToInitiateWSPacket() && myRennotoProtocol != null)
-                    myRennotoProtocol.sendSetPositionResult(false);
+                    myRennotoProtocol.sendSetPositionResult(false, null);
                 // APR_SUCCESS is pushed to myProcessManager so that any process waiting on the APR
                 // can continue.
                 myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.APR_SUCCESS);
@@ -424,7 +424,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService setGridPosition - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService setGridPosition - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -437,7 +437,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService setDynamicAnticollision - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService setDynamicAnticollision - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -450,7 +450,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService centerPanel - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService centerPanel - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -463,7 +463,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService setTouchScreenCommands - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService setTouchScreenCommands - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -473,7 +473,7 @@ namespace PlatinumView
         /// </summary>
         public void setCommandsPositionEvent(object sender, CommandsPositionEventArgs pos)
         {
-            if (myAPRTestStatus == APRTestStatus.AUTOLEARN)
+            if (myAPRTestStatus == 1)
             {
                 CommandsPosition myPos = pos.myParam;
 
@@ -483,7 +483,7 @@ namespace PlatinumView
                 }
                 catch (Exception ex)
                 {
-                    myLogs.addLogEntry("TableService joystick setCommandsPositionEvent callback - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                    myLogs.addLogEntry("TableService joystick setCommandsPositionEvent callback - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 }
             }
         }
@@ -507,7 +507,7 @@ namespace PlatinumView
 
             // The APR test is stopped only in the NOT_INITIALIZED state, the same state in which
             // move presses are simulated.
-            if (myAPRTestStatus == APRTestStatus.NOT_INITIALIZED)
+            if (myAPRTestStatus == 0)
                 stopAPRTest();
 
             resetMoveCommands();
@@ -606,7 +606,7 @@ namespace PlatinumView
         /// given. Flip needs both axes. When filterTableAPR rejects the set, only the queued
         /// settings run and the process then ends without moving.
         /// </summary>
-        public void setTableAPR(AxisPositions[] set, bool? horizontalFlip, bool? verticalFlip, int? collimatorFilter, bool? gridNeeded, bool withWorkspaceCorrection)
+        public void setTableAPR(AxisPositions[] set, bool? horizontalFlip, bool? verticalFlip, int? collimatorFilter, bool? gridNeeded, bool withWorkspaceCorrection = false)
         {
             Queue<PlatinumProcess.Execute> commandQueue;
 
@@ -647,7 +647,7 @@ namespace PlatinumView
         private void moverCommunicationEstablishmentFailed()
         {
             isSendingStartupSequence = false;
-            myLogs.addLogEntry("Unable to complete table startup sequence, closing communications now...", LogLevel.Error);
+            myLogs.addLogEntry("Unable to complete table startup sequence, closing communications now...", EventTypes.error);
             mySocketProcessManager.endOfProcess();
             myProtocol.closeCommunications();
         }
@@ -966,7 +966,7 @@ namespace PlatinumView
 
                     bool eject = Convert.ToBoolean(myApp.settings.CassetteAutoeject);
 
-                    sendSFDInformation(eject);
+                    sendSFDInformation(eject, null, null);
                 }
                 else mySocketProcessManager.next();
             }));
@@ -1096,8 +1096,8 @@ namespace PlatinumView
             if (myDetectorInformation.orientation == null || (myDetectorInformation.orientation != orientation ))
             {
                 myDetectorInformation.orientation = orientation;
-                if (myDetectorInformation.orientation == ((ushort)DetectorInformation.orientationValue.HORIZONTAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
-                else if (myDetectorInformation.orientation == ((ushort)DetectorInformation.orientationValue.VERTICAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
+                if (myDetectorInformation.orientation == ((ushort)BELVEVEXProtocol.DetectorOrientationData.Landscape)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
+                else if (myDetectorInformation.orientation == ((ushort)BELVEVEXProtocol.DetectorOrientationData.Portrait)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
 
                 if (DetectorSupportOrientationChanged != null) DetectorSupportOrientationChanged(this, new IntEventArgs(orientation));
             }
@@ -1112,7 +1112,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService startUROExam - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService startUROExam - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 

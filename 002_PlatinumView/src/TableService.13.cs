@@ -322,26 +322,26 @@ namespace PlatinumView
         {
             if (tomosynthesisExamType == null)
             {
-                myLogs.addLogEntry("Tomosynthesis exam type not set!", (int)LogType.ERROR);
+                myLogs.addLogEntry("Tomosynthesis exam type not set!", EventTypes.error);
                 throw new Exception("Tomosynthesis exam type not set!");
             }
             if (hasMetal == null)
             {
-                myLogs.addLogEntry("Tomosynthesis : has metal option not set!", (int)LogType.ERROR);
+                myLogs.addLogEntry("Tomosynthesis : has metal option not set!", EventTypes.error);
                 throw new Exception("Tomosynthesis metal option not set!");
             }
             if (thickness == null)
             {
-                myLogs.addLogEntry("Tomosynthesis : thickness not set!", (int)LogType.ERROR);
+                myLogs.addLogEntry("Tomosynthesis : thickness not set!", EventTypes.error);
                 throw new Exception("Tomosynthesis thickness not set!");
             }
             // A calibration needs the last kVp to be a multiple of kvStep and the collimator to be
             // in auto mode. For example, with kvStep 5, 70 kV passes and 72 kV throws.
-            if (tomosynthesisExamType == (int)TomosynthesisExamType.CALIBRATION)
+            if (tomosynthesisExamType == PlatinumIDs.TomosExamTypes.ReferenceCalibration)
             {
                 if (!PlatinumTools.isMultiple(CorrespondanceTables.Instance.lastRadioParameters.kVp, myApp.tomosSettings.kvStep) || isInCollimatorAutoMode == false)
                 {
-                    myLogs.addLogEntry("Unable to process the tomos reference calibration : incorrect kV (" + CorrespondanceTables.Instance.lastRadioParameters.kVp + " with kvStep = " + myApp.tomosSettings.kvStep + ") or collimator in manual mode!", (int)LogType.ERROR);
+                    myLogs.addLogEntry("Unable to process the tomos reference calibration : incorrect kV (" + CorrespondanceTables.Instance.lastRadioParameters.kVp + " with kvStep = " + myApp.tomosSettings.kvStep + ") or collimator in manual mode!", EventTypes.error);
                     throw new Exception("Unable to process the tomos reference calibration");
                 }
             }
@@ -604,7 +604,7 @@ namespace PlatinumView
                             {
                                 if(mySocketProcessManager.getAnswer(12))
                                 {
-                                    myLogs.addLogEntry("Tomos file creation timed out - trying to download even though", (int)LogType.ERROR);
+                                    myLogs.addLogEntry("Tomos file creation timed out - trying to download even though", EventTypes.error);
                                 }
 
                                 //Retrieve tomos file
@@ -663,7 +663,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService startTomographyExam - " + PlatinumTools.getEntireExceptionMessage(e), (int)LogType.ERROR);
+                myLogs.addLogEntry("TableService startTomographyExam - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 

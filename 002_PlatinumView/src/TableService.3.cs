@@ -39,7 +39,7 @@ public partial class TableService
       // Any failure is logged and swallowed so the database manager's event still completes for
       // other listeners.
       myLogs.addLogEntry("Unable to handle BDD update (table manager) - " + PlatinumTools.getEntireExceptionMessage(error),
-          LogLevels.logERROR);
+          EventTypes.error);
     }
   }
 
@@ -133,7 +133,7 @@ public partial class TableService
     }
     catch (Exception error)
     {
-      myLogs.addLogEntry("Could not send tracking forbidden : " + PlatinumTools.getEntireExceptionMessage(error), LogLevels.logERROR);
+      myLogs.addLogEntry("Could not send tracking forbidden : " + PlatinumTools.getEntireExceptionMessage(error), EventTypes.error);
       // Runs only when the try block threw, so myProtocol may be null here; this call is not
       // guarded and can throw out of the handler.
       myProtocol.forbidTrackingSwitch(false);
@@ -328,7 +328,7 @@ public partial class TableService
     // The database link is opened last, once all protocol handlers are attached, so the first
     // content pass can already reach the workstation and table.
     widgetsDependance_BDDConnection(this, new EventArgs());
-    // apy is raised only when it has subscribers, after everything above is wired.
+    // ServiceSubscriptionOK is raised only when it has subscribers, after everything above is wired.
     if (ServiceSubscriptionOK != null)
     {
       ServiceSubscriptionOK(this, new EventArgs());

@@ -498,7 +498,7 @@ namespace PlatinumView
                             nextAPRTestAction = 3; //switch to tracking mode
 
                             // The tilt advanced in state 4, so being back on the first entry means
-                            // all three tilts have been covered. apz signals one complete loop.
+                            // all three tilts have been covered. AgeingTestCycleEnd signals one complete loop.
                             if (ReferenceEquals(currentTilting.getCurrent(), currentTilting.First())) //Test loop finished
                             {
                                 if (AgeingTestCycleEnd != null)

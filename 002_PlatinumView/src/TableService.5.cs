@@ -701,7 +701,7 @@ namespace PlatinumView
             catch (Exception ex)
             {
                 myBELVEVEXProtocol.sendBusy();
-                myLogs.addLogEntry("Unknown BELVEVEX set ID position error - " + PlatinumTools.getEntireExceptionMessage(ex), (ushort)LogsTypes.ERROR);
+                myLogs.addLogEntry("Unknown BELVEVEX set ID position error - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -734,7 +734,7 @@ namespace PlatinumView
             else
             {
                 myBELVEVEXProtocol.sendBusy();
-                myLogs.addLogEntry("BELVEVEX is unable to start a stitching exam : there are " + existingStitchingContexts.Count() + " different stitching contexts that could be loaded!", (ushort)LogsTypes.ERROR);
+                myLogs.addLogEntry("BELVEVEX is unable to start a stitching exam : there are " + existingStitchingContexts.Count() + " different stitching contexts that could be loaded!", EventTypes.error);
             }
         }
 
@@ -766,7 +766,7 @@ namespace PlatinumView
                 else
                 {
                     myBELVEVEXProtocol.sendBusy();
-                    myLogs.addLogEntry("BELVEVEX is unable to abort plan : there are " + existingTrackingContext.Count() + " different tracking contexts that could be loaded!", (ushort)LogsTypes.ERROR);
+                    myLogs.addLogEntry("BELVEVEX is unable to abort plan : there are " + existingTrackingContext.Count() + " different tracking contexts that could be loaded!", EventTypes.error);
                 }
             }
             else

@@ -66,7 +66,7 @@ namespace PlatinumView
                     else
                     {
                         this.myBELVEVEXProtocol.sendAck();
-                        this.myBELVEVEXProtocol.sendSetPositionResult(new bool?(true));
+                        this.myBELVEVEXProtocol.sendSetPositionResult(true);
                     }
                 }
             }

@@ -327,7 +327,7 @@ namespace PlatinumView
         private void movementsInhibited(object sender, ObjectEventArgs<MovementsForbidden> e)
         {
             // Listeners are notified only when the forbidden movements actually change. A repeated
-            // identical packet doesn't raise ase again.
+            // identical packet doesn't raise MovementsInhibited again.
             if (!myForbiddenMovements.Equals(e.myParam))
             {
                 // Stores a copy built from the packet's value rather than the received object
@@ -349,7 +349,7 @@ namespace PlatinumView
         /// <param name="e">The event's parameter</param>
         private void tableEntersWaitingState(object sender, EventArgs e)
         {
-            // Guarded so that repeated waiting-state packets raise asc only once, until
+            // Guarded so that repeated waiting-state packets raise TableAnswered only once, until
             // inWaitingState is cleared again.
             if (!inWaitingState)
             {
@@ -389,7 +389,7 @@ namespace PlatinumView
                 myLogs.addLogEntry(("Table error thrown : " + errorMessage), 1);
 
                 // When myAPRTestStatus is 1, the error is split into resettable and not
-                // resettable. Any other status raises aqe and resets the error at once, without
+                // resettable. Any other status raises TestAPRErrorReceived and resets the error at once, without
                 // involving the operator.
                 if (myAPRTestStatus == 1)
                 {
@@ -419,7 +419,7 @@ namespace PlatinumView
                 {
                     if (TestAPRErrorReceived != null)
                         TestAPRErrorReceived(this, new StringEventArgs(errorMessage));
-                    // Runs after the aqe listeners have been notified.
+                    // Runs after the TestAPRErrorReceived listeners have been notified.
                     resetError();
                 }
             }

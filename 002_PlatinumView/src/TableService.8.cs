@@ -237,7 +237,7 @@ namespace PlatinumView
             }
             catch (Exception error)
             {
-                myLogs.addLogEntry("Unable to process table ramps & speeds calibration - " + PlatinumTools.getEntireExceptionMessage(error), (uint)Logs.messagesState.CALIB_ERROR);
+                myLogs.addLogEntry("Unable to process table ramps & speeds calibration - " + PlatinumTools.getEntireExceptionMessage(error), EventTypes.error);
             }
         }
         
@@ -516,7 +516,7 @@ namespace PlatinumView
                 return;
             }
 
-            myLogs.addLogEntry("Dual console : wrong configuration detected - Distant console asks to process brute data whereas no distant Workstation communication is detected!", (uint)Logs.messagesState.CALIB_ERROR);
+            myLogs.addLogEntry("Dual console : wrong configuration detected - Distant console asks to process brute data whereas no distant Workstation communication is detected!", EventTypes.error);
         }
 
         #endregion
@@ -731,7 +731,7 @@ namespace PlatinumView
             }
             catch (Exception error)
             {
-                myLogs.addLogEntry("TableService setIrisJogValue - " + PlatinumTools.getEntireExceptionMessage(error), (uint)Logs.messagesState.CALIB_ERROR);
+                myLogs.addLogEntry("TableService setIrisJogValue - " + PlatinumTools.getEntireExceptionMessage(error), EventTypes.error);
             }
         }
 
@@ -749,7 +749,7 @@ namespace PlatinumView
             }
             catch (Exception error)
             {
-                myLogs.addLogEntry("TableService closeCommunications - " + PlatinumTools.getEntireExceptionMessage(error), (uint)Logs.messagesState.CALIB_ERROR);
+                myLogs.addLogEntry("TableService closeCommunications - " + PlatinumTools.getEntireExceptionMessage(error), EventTypes.error);
             }
         }
 
@@ -794,7 +794,7 @@ namespace PlatinumView
                 }
                 catch (Exception error)
                 {
-                    myLogs.addLogEntry("BELVEVEX closeCommunications - " + PlatinumTools.getEntireExceptionMessage(error), (uint)Logs.messagesState.CALIB_ERROR);
+                    myLogs.addLogEntry("BELVEVEX closeCommunications - " + PlatinumTools.getEntireExceptionMessage(error), EventTypes.error);
                 }
             }
         }
@@ -805,7 +805,7 @@ namespace PlatinumView
 
         /// <summary>
         /// Runs as a chain of steps. First the ramps and speeds are sent, and the offsets are sent
-        /// only after an ACK. Each step waits up to 3000 ms for ACK or ERROR. The aqq event gets
+        /// only after an ACK. Each step waits up to 3000 ms for ACK or ERROR. The CalibrationParametersSet event gets
         /// false on an ERROR or a cancellation, and true only after the offsets are ACKed.
         /// </summary>
         public void setCollimatorCalibrationOffsetsSpeeds(CollimatorCalibration calib)
@@ -829,7 +829,7 @@ namespace PlatinumView
                 mySocketProcessManager.resetProcessTimer();
                 if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ERROR))
                 {
-                    myLogs.addLogEntry("Unable to set collimator ramp & speeds calibration", (uint)Logs.messagesState.CALIB_ERROR);
+                    myLogs.addLogEntry("Unable to set collimator ramp & speeds calibration", EventTypes.error);
                     if (CalibrationParametersSet != null)
                     {
                         CalibrationParametersSet(this, new BoolEventArgs(false));
@@ -855,7 +855,7 @@ namespace PlatinumView
                 mySocketProcessManager.resetProcessTimer();
                 if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ERROR))
                 {
-                    myLogs.addLogEntry("Unable to set collimator offsets calibration", (uint)Logs.messagesState.CALIB_ERROR);
+                    myLogs.addLogEntry("Unable to set collimator offsets calibration", EventTypes.error);
                     if (CalibrationParametersSet != null)
                     {
                         CalibrationParametersSet(this, new BoolEventArgs(false));
@@ -879,7 +879,7 @@ namespace PlatinumView
         }
 
         /// <summary>
-        /// A single-command version of the same pattern. The options are sent, and aqq reports the
+        /// A single-command version of the same pattern. The options are sent, and CalibrationParametersSet reports the
         /// ACK or the ERROR.
         /// </summary>
         public void setCollimatorCalibrationOptions(CollimatorCalibration calib)
@@ -900,7 +900,7 @@ namespace PlatinumView
                 mySocketProcessManager.resetProcessTimer();
                 if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ERROR))
                 {
-                    myLogs.addLogEntry("Unable to load collimator calibration", (uint)Logs.messagesState.CALIB_ERROR);
+                    myLogs.addLogEntry("Unable to load collimator calibration", EventTypes.error);
                     if (CalibrationParametersSet != null)
                     {
                         CalibrationParametersSet(this, new BoolEventArgs(false));

@@ -16,7 +16,7 @@ namespace PlatinumView
     {
         /// <summary>
         /// Uploads one axis's calibration in two exchanges, positions first and then ramps and
-        /// speeds, and raises aqq once with the overall result. The runtime type of calib must
+        /// speeds, and raises CalibrationParametersSet once with the overall result. The runtime type of calib must
         /// match the axis index, or the cast in the switch throws inside the queued step.
         /// </summary>
         public void setAxisCalibration(object calib, int axisIndex)
@@ -63,7 +63,7 @@ namespace PlatinumView
                 mySocketProcessManager.resetProcessTimer();
                 if (mySocketProcessManager.getAnswer(12))
                 {
-                    myLogs.addLogEntry("Unable to load position calibration", Logs.LogLevel.ERROR);
+                    myLogs.addLogEntry("Unable to load position calibration", EventTypes.error);
                     if (CalibrationParametersSet != null)
                         CalibrationParametersSet(this, new BoolEventArgs(false));
                     mySocketProcessManager.endOfProcess();
@@ -108,7 +108,7 @@ namespace PlatinumView
                 mySocketProcessManager.resetProcessTimer();
                 if (mySocketProcessManager.getAnswer(12))
                 {
-                    myLogs.addLogEntry("Unable to load ramps & speeds calibration", Logs.LogLevel.ERROR);
+                    myLogs.addLogEntry("Unable to load ramps & speeds calibration", EventTypes.error);
                     if (CalibrationParametersSet != null)
                         CalibrationParametersSet(this, new BoolEventArgs(false));
                     mySocketProcessManager.endOfProcess();
@@ -162,7 +162,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService setAxisAlignment - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setAxisAlignment - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -173,7 +173,7 @@ namespace PlatinumView
         /// </summary>
         public void restartCommunications()
         {
-            myLogs.addLogEntry("Trying to force table hardware communications restart", Logs.LogLevel.WARN);
+            myLogs.addLogEntry("Trying to force table hardware communications restart", EventTypes.error);
             Queue<PlatinumProcess.Execute> newProcesses = new Queue<PlatinumProcess.Execute>();
             
             //Close
@@ -220,7 +220,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService simulateGraphyButtonsRelease - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService simulateGraphyButtonsRelease - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -242,7 +242,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService generatePrepRadReleasedWarning - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService generatePrepRadReleasedWarning - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -264,7 +264,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService setMoverStatus - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setMoverStatus - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -323,15 +323,15 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService forbidTableMovements - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService forbidTableMovements - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
         /// <summary>
         /// Entering calibration mode waits for a refresh, switches the mover status to 3, then
         /// reads positions 1 and 2, ramps and speeds 1 and 2 and the console information in that
-        /// order, and raises aqr with myTableCalibration. Leaving it restores axis limits and mover
-        /// status 4 and raises aqo. Each step aborts on answer 12.
+        /// order, and raises CurrentCalibrationParameters with myTableCalibration. Leaving it restores axis limits and mover
+        /// status 4 and raises UnsetCalibrationMode. Each step aborts on answer 12.
         /// </summary>
         public void setCalibrationMode(bool calib)
         {
@@ -367,7 +367,7 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Could not set in calibration status because of missing refresh info", Logs.LogLevel.ERROR);
+                            myLogs.addLogEntry("Could not set in calibration status because of missing refresh info", EventTypes.error);
                             if (CalibrationModeSet != null)
                                 CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
@@ -396,15 +396,15 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to change mover status - calibration process", Logs.LogLevel.ERROR);
+                            myLogs.addLogEntry("Impossible to change mover status - calibration process", EventTypes.error);
                             if (CalibrationModeSet != null)
                                 CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
 
-                        // aqn success is raised as soon as the status is set, before the
-                        // calibration parameters are read, so a later read failure raises aqn a
+                        // CalibrationModeSet success is raised as soon as the status is set, before the
+                        // calibration parameters are read, so a later read failure raises CalibrationModeSet a
                         // second time with false.
                         if (mySocketProcessManager.getAnswer(30) || mySocketProcessManager.getAnswer(15))
                         {
@@ -430,7 +430,7 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to get calibration positions 1", Logs.LogLevel.ERROR);
+                            myLogs.addLogEntry("Impossible to get calibration positions 1", EventTypes.error);
                             if (CalibrationModeSet != null)
                                 CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
@@ -450,7 +450,7 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to get calibration positions 2", Logs.LogLevel.ERROR);
+                            myLogs.addLogEntry("Impossible to get calibration positions 2", EventTypes.error);
                             if (CalibrationModeSet != null)
                                 CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
@@ -470,7 +470,7 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to get calibration ramps and speeds 1", Logs.LogLevel.ERROR);
+                            myLogs.addLogEntry("Impossible to get calibration ramps and speeds 1", EventTypes.error);
                             if (CalibrationModeSet != null)
                                 CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
@@ -490,7 +490,7 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to get calibration ramps and speeds 2", Logs.LogLevel.ERROR);
+                            myLogs.addLogEntry("Impossible to get calibration ramps and speeds 2", EventTypes.error);
                             if (CalibrationModeSet != null)
                                 CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
@@ -510,14 +510,14 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to get console information (calibration)", Logs.LogLevel.ERROR);
+                            myLogs.addLogEntry("Impossible to get console information (calibration)", EventTypes.error);
                             if (CalibrationModeSet != null)
                                 CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
 
-                        // aqr carries the myTableCalibration object as filled by the answers to
+                        // CurrentCalibrationParameters carries the myTableCalibration object as filled by the answers to
                         // the reads above.
                         if (CurrentCalibrationParameters != null)
                             CurrentCalibrationParameters(this, new ObjectEventArgs<TableCalibration>(myTableCalibration));
@@ -551,7 +551,7 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Could not unset calibration status because of missing refresh info", Logs.LogLevel.ERROR);
+                            myLogs.addLogEntry("Could not unset calibration status because of missing refresh info", EventTypes.error);
                             if (UnsetCalibrationMode != null)
                                 UnsetCalibrationMode(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
@@ -574,7 +574,7 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to restore axis extension - unset calibration process", Logs.LogLevel.ERROR);
+                            myLogs.addLogEntry("Impossible to restore axis extension - unset calibration process", EventTypes.error);
                             if (UnsetCalibrationMode != null)
                                 UnsetCalibrationMode(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
@@ -607,7 +607,7 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to restore mover status - unset calibration process", Logs.LogLevel.ERROR);
+                            myLogs.addLogEntry("Impossible to restore mover status - unset calibration process", EventTypes.error);
                             if (UnsetCalibrationMode != null)
                                 UnsetCalibrationMode(this, new BoolEventArgs(false));
                         }
@@ -621,7 +621,7 @@ namespace PlatinumView
                 }
 
                 // The calibrated axis is cleared on every completion, whether entering or leaving
-                // calibration mode and whether cancelled or not. Cancellation raises aqo even when
+                // calibration mode and whether cancelled or not. Cancellation raises UnsetCalibrationMode even when
                 // the mode was being entered.
                 mySocketProcessManager.executeCompositeCommands(newProcesses, "setCalibrationMode (Table)", (cancelled) =>
                 {
@@ -636,7 +636,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService setCalibrationMode - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setCalibrationMode - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -656,7 +656,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService setCalibratedAxis - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setCalibratedAxis - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -668,7 +668,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService setMutedJogMode - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setMutedJogMode - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -680,7 +680,7 @@ namespace PlatinumView
             }
             catch(Exception e)
             {
-                myLogs.addLogEntry("TableService setCollimatorMaxLongPosition - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setCollimatorMaxLongPosition - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -692,7 +692,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService setCollimatorPosition - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setCollimatorPosition - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -787,8 +787,8 @@ namespace PlatinumView
                     else if (toUse.getAnswer(1) && ContextLoadedEvent != null)
                         ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
 
-                    // With answer 4 the loading is reported cancelled through asn; with answer 1
-                    // it is reported through asg with a null exam ID.
+                    // With answer 4 the loading is reported cancelled through WorkstationLoadingCancelled; with answer 1
+                    // it is reported through ContextLoadedEvent with a null exam ID.
                     isLoadingWorkstation = false;
                 }
                 tableAligning = false;

@@ -37,29 +37,29 @@ namespace PlatinumView
         //
         // to watch axis moves
         //
-        private AxisPositionInTime lastMovedColumnPosition = new AxisPositionInTime();
+        private AxisPositionInTime lastMovedColumnPosition = null;
         /// <summary>
         /// Each watched axis pairs a last moved position with a flag that says whether that axis is
         /// being watched.
         /// </summary>
         private bool watchColumn = false;
 
-        private AxisPositionInTime lastMovedFocalPosition = new AxisPositionInTime();
+        private AxisPositionInTime lastMovedFocalPosition = null;
         private bool watchFocal = false;
 
-        private AxisPositionInTime lastMovedLifterPosition = new AxisPositionInTime();
+        private AxisPositionInTime lastMovedLifterPosition = null;
         private bool watchLifter = false;
 
-        private AxisPositionInTime lastMovedLongitudinalPanelPosition = new AxisPositionInTime();
+        private AxisPositionInTime lastMovedLongitudinalPanelPosition = null;
         private bool watchLongitudinalPanel = false;
 
-        private AxisPositionInTime lastMovedTransversalPanelPosition = new AxisPositionInTime();
+        private AxisPositionInTime lastMovedTransversalPanelPosition = null;
         private bool watchTransversalPanel = false;
 
-        private AxisPositionInTime lastMovedFlatPanelPosition = new AxisPositionInTime();
+        private AxisPositionInTime lastMovedFlatPanelPosition = null;
         private bool watchFlatPanel = false;
 
-        private AxisPositionInTime lastMovedTubePosition = new AxisPositionInTime();
+        private AxisPositionInTime lastMovedTubePosition = null;
         private bool watchTube = false;
 
         //
@@ -142,7 +142,7 @@ namespace PlatinumView
                             // The Rennoto message carries only the workstation forwarding infos
                             // and leaves the Duet subscriptions null.
                             myWorkstationCommunicationInfos.myDuetSubscriptions = null;
-                            myWorkstationCommunicationInfos.myWorkstationSubscriptions = OtherConsoleServiceReference.WSForwardingInfos.ConvertToServiceType(this.myRennotoProtocol.myForwardingInfos);
+                            myWorkstationCommunicationInfos.myWorkstationSubscriptions = WSForwardingInfos.ConvertToServiceType(this.myRennotoProtocol.myForwardingInfos);
                             myWorkstationCommunicationInfos.myWorkstationType = myWorkstationMode;
                             OtherConsoleManager.Instance.workstationCommunicationEstablished(myWorkstationCommunicationInfos);
                         }
@@ -191,15 +191,15 @@ namespace PlatinumView
 /// *****************************
 /// </summary>
 
-		private WSGeneratorInformation myLastGeneratorInformation = new WSGeneratorInformation();
+		private WSGeneratorInformation myLastGeneratorInformation = null;
 		private bool lastPreparationButtonPressed = false;
 		private bool lastFluoroscopyButtonPressed = false;
 		private bool tableErrorDisplayed = false;
 		private bool latchingErrorDisplayed = false;
 		/// <summary>
-		/// The UI tomo settings start as zeros with the text "0" until real settings are stored.
+		/// The UI tomo settings start as exam type 0, no metal and a 0 mm thickness until real settings are stored.
 		/// </summary>
-		public UITomosSettings lastTomosUISettings = new UITomosSettings(0, 0, 0, "0");
+		public UITomosSettings lastTomosUISettings = new UITomosSettings(0, false, new UnitValue(0, Units.Instance.mm));
 		public bool emergencyButtonPressed = false;
 		public bool suspensionUsed = false;
 		private WSTablePositions myLastWSTablePositions = new WSTablePositions();

@@ -13,6 +13,23 @@ namespace PlatinumView
     /// Helpers for encoding, decoding and formatting table packets. Multi-byte writers and readers
     /// differ in byte order, so check each one before pairing a writer with a reader.
     /// </summary>
+    /// <summary>
+    /// Mover status values (BELVEVEXProtocol.GetMoverStatus) as getMoverStatusAnswer names them.
+    /// </summary>
+    public enum MotorStatus : ushort
+    {
+        TO_ZERO_POINT = 0,
+        FREE = 1,
+        WAIT_JOY = 3,
+        STOPPING = 4,
+        BRAKING = 5,
+        TO_POS = 6,
+        TO_VEL = 7,
+        MOVE_JOYSTICK = 8,
+        STOPPING_REVERSE_LIMIT = 9,
+        STOPPING_FORWARD_LIMIT = 10
+    }
+
     public static class TableTools
     {
         /// <summary>
