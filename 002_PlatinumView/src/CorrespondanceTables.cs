@@ -295,7 +295,7 @@ namespace PlatinumView
         DatabaseID databaseIDs;
 
 
-        public void updateDatabasePart(Platinum.FocalSpots dbSpots, Platinum.ExposureTechniques dbExpos, Platinum.FluoroABS dbABS, Platinum.FluoroModes dbFModes, Platinum.Magnifications dbMAG, Platinum.FilmScreens dbFS, Platinum.Workstations dbWS, Platinum.FluoroCurve dbABSCurve, Platinum.FluoroCurve dbToRadCurve, Platinum.FluoroDose dbDose)
+        public void updateDatabasePart(FocalSpots dbSpots, ExposureTechniques dbExpos, FluoroABS dbABS, FluoroModes dbFModes, Magnifications dbMAG, FilmScreens dbFS, Workstations dbWS, FluoroCurve dbABSCurve, FluoroCurve dbToRadCurve, FluoroDose dbDose)
         {
             databaseIDs = new DatabaseID(dbSpots, dbExpos, dbABS, dbFModes, dbMAG, dbFS, dbWS, dbABSCurve, dbToRadCurve, dbDose);
             if (generatorIDs != null)
@@ -597,7 +597,7 @@ foreach (FluoroModesID mode in geneb)
         private static HashSet<string> getSelectables(CorrespondanceEnabled set)
         {
             HashSet<string> selectables = new HashSet<string>();
-            if ((set == null) || (set.isEnabled == true))
+            if ((set != null) && (set.isEnabled == true))
             {
                 foreach (var item in set)
                 {
@@ -1441,6 +1441,11 @@ foreach (FluoroModesID mode in geneb)
             if (this.databaseIDs != null)
             {
                 this.databaseIDs.myWS = ws;
+            }
+            else
+            {
+                // First database load: the database side holds the generator values the database stores.
+                this.updateDatabasePart(PlatinumDataConnection.getGenFocalSpots(), PlatinumDataConnection.getGenExposureTechniques(), PlatinumDataConnection.getGenFluoroscopyABS(), PlatinumDataConnection.getGenFluoroscopyModes(), PlatinumDataConnection.getGenMagnifications(), PlatinumTools.getFilmScreensInstance(), ws, PlatinumDataConnection.getGenCurves(), PlatinumDataConnection.getGenCurves(), PlatinumDataConnection.getGenDoses());
             }
             if (this.generatorIDs != null)
             {

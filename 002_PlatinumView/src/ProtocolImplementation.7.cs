@@ -746,11 +746,11 @@ namespace PlatinumView
             GetPacket p = new GetPacket(48);//0x30
             p.Add((ushort)0);
             p.Add((ushort)1);
-            // This set is filled but not passed on; the call below waits only for reply type 0x30.
+            // Like the other queries, either the acknowledge or the reply type 0x30 answers it.
             HashSet<int> hs = new HashSet<int>();
             hs.Add(128);
             hs.Add(48);
-            sendPacket(p.getBytes(), 0x30);
+            sendPacket(p.getBytes(), hs);
             
         }
 

@@ -730,15 +730,14 @@ namespace PlatinumView
         {
             // Returns the limit that was crossed, scaled into the unit of axis. Example: axis in
             // mm, max 1.2 in a unit with factor 1, mm factor 1000: 1.2 * (1000 / 1) = 1200 mm. The
-            // min branch below scales with the max limit's factor, not the min limit's, so both
-            // limits are expected to share one unit.
+            // min branch scales with the min limit's own factor.
             if (axis.axisPosition / axis.unit.myMultiplyFactor > axisMaxCalibration.axisPosition / axisMaxCalibration.unit.myMultiplyFactor)
             {
                 return axisMaxCalibration.axisPosition * (axis.unit.myMultiplyFactor / axisMaxCalibration.unit.myMultiplyFactor);
             }
             else if (axis.axisPosition / axis.unit.myMultiplyFactor < axisMinCalibration.axisPosition / axisMinCalibration.unit.myMultiplyFactor)
             {
-                return axisMinCalibration.axisPosition * (axis.unit.myMultiplyFactor / axisMaxCalibration.unit.myMultiplyFactor);
+                return axisMinCalibration.axisPosition * (axis.unit.myMultiplyFactor / axisMinCalibration.unit.myMultiplyFactor);
             }
             return axis.axisPosition;
         }

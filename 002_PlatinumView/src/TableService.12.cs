@@ -88,29 +88,29 @@ namespace PlatinumView
                 // SpecialExam and PatientMode-style modes keep their own value, except
                 // SpecialExam, which leaves the field null, and a null field means the cancel path
                 // resets the special exam instead.
-                if (currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.PatientMode
-                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.Maintenance
-                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.PEPatientMode
-                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.PEMaintenance
-                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.SpecialExam)
+                if (currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.URO
+                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerSuspensionStatus
+                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus
+                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus
+                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.Normal;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus;
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Maintenance)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerSuspensionStatus)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.Maintenance;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerSuspensionStatus;
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PatientMode)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.URO)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.PatientMode;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.URO;
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PEPatientMode)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.PEPatientMode;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus;
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PEMaintenance)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.Cassette;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus;
                 }
 
                 toUse.resetPossibleAnswers();
@@ -118,14 +118,14 @@ namespace PlatinumView
                 // Normal, and the next step answers MOVER_STATUS_4 by switching to Cassette again.
                 // That round trip seems to be what re-enters the mode cleanly. SpecialExam skips
                 // the switch entirely.
-                if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Cassette)
+                if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus)
                 {
                     toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_4);
                     toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
 
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus);
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.SpecialExam)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus)
                 {
                     toUse.next();
                 }
@@ -134,7 +134,7 @@ namespace PlatinumView
                     toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7);
                     toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
 
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Cassette);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus);
                 }
             }));
 
@@ -166,7 +166,7 @@ namespace PlatinumView
                     toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7);
                     toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
 
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Cassette);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus);
                     return;
                 }
 
@@ -764,15 +764,15 @@ namespace PlatinumView
                 // initialMoverStatus is expected to come from the status answer of the step
                 // before. A table found in Cassette, PatientMode or SpecialExam is switched back
                 // to Normal.
-                if (initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Cassette
-                    || initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PatientMode
-                    || initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.SpecialExam)
+                if (initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus
+                    || initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.URO
+                    || initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
                     mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
                     mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus);
                 }
                 else
                     mySocketProcessManager.next();
@@ -790,7 +790,7 @@ namespace PlatinumView
 
                 // A table in Repair has its axis limits expanded. Only that path produces an ACK,
                 // and the next step reacts to it by setting Normal.
-                if (initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Repair)
+                if (initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerCalibrationStatus)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
                     mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
@@ -821,7 +821,7 @@ namespace PlatinumView
                     mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
                     
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus);
                 }
                 else
                     mySocketProcessManager.next();
@@ -957,7 +957,7 @@ namespace PlatinumView
 
                 // The SFD and cassette autoeject setting applies only to the IMAGING_TABLE machine
                 // type. Other types skip this step.
-                if(Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.IMAGING_TABLE)
+                if(Convert.ToUInt16(myApp.settings.MachineType) == 2)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
                     mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
@@ -980,7 +980,7 @@ namespace PlatinumView
                     return;
                 }
 
-                if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.IMAGING_TABLE)
+                if (Convert.ToUInt16(myApp.settings.MachineType) == 2)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
                     mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.CASSETE_INFORMATION);
@@ -988,7 +988,7 @@ namespace PlatinumView
                     mySocketProcessManager.startProcessTimeout(3000);
                     askForCassetteInformation();
                 }
-                else if(Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.SPOT)
+                else if(Convert.ToUInt16(myApp.settings.MachineType) == 3)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
                     // SPOT reuses the CASSETE_INFORMATION answer ID for its detector request.

@@ -639,8 +639,8 @@ namespace PlatinumView
                 String t2 = t.Substring(t.Length - 8, 8);
                 return Convert.ToByte(t2, 2);
             }
-            // Accepted range is -128..128. Positive values are returned unchanged.
-            if (val > 128)
+            // Accepted range is -128..127. Positive values are returned unchanged.
+            if (val > 127)
                 throw new Exception("Unable to convert " + val + "to byte");
 
             return Convert.ToByte(val);
