@@ -1,0 +1,26 @@
+using System.Text;
+using CRC = PlatinumView.CRC;
+using InitialCrcValue = PlatinumView.InitialCrcValue;
+using Xunit;
+
+namespace Tests.PlatinumView.B1
+{
+    // CRC-16 (poly 0x1021) that frames the joystick board packets (RennotoJoysticksProtocol, JoysticksSimulator2).
+    public class CrcTests
+    {
+        [Fact]
+        public void ChecksumOfTheStandardCheckStringMatchesCcittFrom1D0F()
+        {
+            var crc = new CRC(InitialCrcValue.NonZero2);
+            Assert.Equal(0xE5CC, crc.ComputeChecksum(Encoding.ASCII.GetBytes("123456789")));
+        }
+
+        [Fact]
+        public void ChecksumBytesAreHighByteFirstAndEmptyInputGivesTheStartValue()
+        {
+            var crc = new CRC(InitialCrcValue.NonZero2);
+            Assert.Equal(new byte[] { 0xE5, 0xCC }, crc.ComputeChecksumBytes(Encoding.ASCII.GetBytes("123456789")));
+            Assert.Equal(0x1D0F, crc.ComputeChecksum(new byte[0]));
+        }
+    }
+}
