@@ -278,6 +278,14 @@ namespace PlatinumView
         }
 
         /// <summary>
+        /// A critical table warning cancels a running tomography (ProtocolImplementation.TomographyCancelled).
+        /// </summary>
+        private void tableCancelsTomography(object sender, EventArgs e)
+        {
+            cancelTomography(false);
+        }
+
+        /// <summary>
         /// This does nothing unless a tomo is running. startNewExam goes through
         /// HMICancelledLastQuery, and otherwise the socket process is interrupted.
         /// </summary>

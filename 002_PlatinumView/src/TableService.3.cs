@@ -276,6 +276,7 @@ public partial class TableService
     myProtocol.MoverStatusChanged += moverStatusChanged;
     myProtocol.MoverImagerChanged += imagerStatusChanged;
 		myProtocol.TomosFileCreated += tomosFileCreated;
+    myProtocol.TomographyCancelled += tableCancelsTomography;
 
 
     myBELVEVEXProtocol = BELVEVEXWorkstationProtocolImplementation.Instance;
