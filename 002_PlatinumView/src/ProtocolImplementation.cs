@@ -208,6 +208,17 @@ namespace PlatinumView
         }
 
         /// <summary>
+        /// First byte (packet type) of the alignment queries (GenericPacket), as the mover tests match it.
+        /// </summary>
+        public static class Query21Data
+        {
+            public enum Index : byte
+            {
+                Parameter = BELVEVEXProtocol.PacketTypes.GenericPacket
+            }
+        }
+
+        /// <summary>
         /// Values of the MachineType setting that the grid decoding tells apart.
         /// </summary>
         public static class ProGmaxSettings

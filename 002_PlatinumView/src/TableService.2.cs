@@ -121,6 +121,14 @@ namespace PlatinumView
         /// Null until the imager type has been received.
         /// </summary>
         public ushort? currentImagerType = null;
+        /// <summary>
+        /// Values of currentImagerType: 0 cassette, 2 wireless DR detector (1 is the image intensifier).
+        /// </summary>
+        public enum detectorTypeEnum : ushort
+        {
+            WITH_CASSETTE = 0,
+            DR = 2
+        }
 
         /// <summary>
         /// Null when there is no status to restore. Otherwise it is the status to bring back if the
