@@ -1,10 +1,8 @@
 using System;
 using System.Net.Sockets;
-using Protocol;
 using System.Collections.Generic;
 using System.Windows.Threading;
 using System.Windows;
-using NAudio.Midi;
 
 namespace PlatinumView
 {

@@ -12,9 +12,6 @@ namespace PlatinumView
         //  Attributes
         /////////////////////////////////////////////
         #region Attributes
-        public App myApp;
-        private TableService myTableService;
-        private MoverMock mover;
         #endregion
 
 

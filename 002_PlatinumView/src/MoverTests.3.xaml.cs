@@ -8,9 +8,7 @@ namespace PlatinumView
     using System.Windows.Controls;
     using System.Windows.Threading;
 
-    using GalroVia.DotNetUtils;
 
-    using PlatinumView.Mover;
 
     /// <summary>
     /// Interactions logic for MoverTests.xaml.

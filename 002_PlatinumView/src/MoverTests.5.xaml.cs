@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Security.Principal;
 using System.Xml.Serialization;
-using PlatinumController;
-using PlatinumInterfaceTypes;
 using System.Threading;
 using System.ServiceProcess;
 using System.ServiceModel;

@@ -14,8 +14,6 @@ namespace PlatinumView
     using System.Windows.Automation;
     using System.Windows.Automation.Peers;
     using System.Windows.Automation.Provider;
-    using PlatinumProcting;
-    using EventExtensions;
     using System.Management.Instrumentation;
 
     /// <summary>
