@@ -217,7 +217,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                Logs.Instance.addLogEntry("Unable to set collimator calibration - " + PlatinumTools.getEntireExceptionMessage(ex), EventLogEntryType.Error);
+                Logs.Instance.addLogEntry("Unable to set collimator calibration - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 throw;
             }
         }

@@ -390,7 +390,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                Logs.Instance.addLogEntry("Unable to set compression calibration - " + PlatinumTools.getEntireExceptionMessage(e), AlertType.WARNING);
+                Logs.Instance.addLogEntry("Unable to set compression calibration - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                 throw;
             }
         }

@@ -229,7 +229,7 @@ namespace PlatinumView
 
             catch(Exception e)
             {
-                Logs.Instance.addLogEntry("Unable to set focal calibration - " + PlatinumTools.getEntireExceptionMessage(e), Logs.ErrorLevel.error);
+                Logs.Instance.addLogEntry("Unable to set focal calibration - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                 throw;
             }
         }

@@ -119,7 +119,7 @@ namespace PlatinumView
             {
                 // The failure is logged and then rethrown, so the caller still sees it and the
                 // panel may be left partly updated.
-                Logs.Instance.addLogEntry("Unable to set LED calibration - " + PlatinumTools.getEntireExceptionMessage(ex), LogEntry.Level.warning);
+                Logs.Instance.addLogEntry("Unable to set LED calibration - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 throw;
             }
         }

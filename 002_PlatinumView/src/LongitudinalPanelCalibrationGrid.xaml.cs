@@ -41,7 +41,7 @@ namespace PlatinumView
             InitializeComponent();
             // The inner grid is configured here, before any calibration is loaded into it, so its
             // unit category and limit rules already apply when setCalibration fills the fields.
-            genericCalibrationGrid.setUnitCathegory(UnitCalibrationGrid.UnitCathegory.LONGITUDINALPANEL_SCALES);
+            genericCalibrationGrid.setUnitCathegory(AngleCalibrationGrid.UnitCathegory.LONGITUDINALPANEL_SCALES);
             genericCalibrationGrid.setLimitsRules(-800,800,null,-800,800);
             genericCalibrationGrid.adjustRightIncreasesTheValue = false;
             // The centre recorded in the inner grid is forwarded through this control, so callers
@@ -138,7 +138,7 @@ namespace PlatinumView
             {
                 // Logs the full exception chain, then rethrows with the original stack so the
                 // caller can show the failure.
-                Logs.Instance.addLogEntry("Unable to set long panel calibration - " + PlatinumTools.getEntireExceptionMessage(e), Logs.verbosity.ALWAYS);
+                Logs.Instance.addLogEntry("Unable to set long panel calibration - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                 throw; //throw error to user
             }
         }

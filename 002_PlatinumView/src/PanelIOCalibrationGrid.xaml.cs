@@ -185,7 +185,7 @@ namespace PlatinumView
             {
                 // Logs the full exception chain, then rethrows with the original stack so the
                 // caller can report it.
-                Logs.Instance.addLogEntry("Unable to set transversal panel calibration - " + PlatinumTools.getEntireExceptionMessage(e), Logs.verbosity.ALWAYS);
+                Logs.Instance.addLogEntry("Unable to set transversal panel calibration - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                 throw; //throw error to user
             }
         }

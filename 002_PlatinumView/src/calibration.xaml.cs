@@ -170,7 +170,7 @@ namespace PlatinumView
 
                 myGrids.Add(columnCalibration);
                 ColumnButton.AssociatedGrid = columnCalibration.Name;
-                columnCalibration.setUnitCathegory(UnitValue.unitCategory.distance);
+                columnCalibration.setUnitCathegory(AngleCalibrationGrid.UnitCathegory.distance);
 
                 columnCalibration.setLimitsRules(-1000, 1000, null, -1000, 1000);
                 // Column is the only angle-type grid where adjusting right lowers the value.
@@ -181,7 +181,7 @@ namespace PlatinumView
 
                 myGrids.Add(tiltingCalibration);
                 TiltingButton.AssociatedGrid = tiltingCalibration.Name;
-                tiltingCalibration.setUnitCathegory(UnitValue.unitCategory.angle);
+                tiltingCalibration.setUnitCathegory(AngleCalibrationGrid.UnitCathegory.angle);
 
                 tiltingCalibration.setLimitsRules(-90, 90, null, -90, 90);    
                 tiltingCalibration.adjustRightIncreasesTheValue = true;
@@ -190,7 +190,7 @@ namespace PlatinumView
 
                 myGrids.Add(tubeCalibration);
                 TubeButton.AssociatedGrid = tubeCalibration.Name;
-                tubeCalibration.setUnitCathegory(UnitValue.unitCategory.angle);
+                tubeCalibration.setUnitCathegory(AngleCalibrationGrid.UnitCathegory.angle);
 
                 tubeCalibration.setLimitsRules(-180, 180, null, -180, 180);
                 tubeCalibration.adjustRightIncreasesTheValue = true;
@@ -245,7 +245,7 @@ namespace PlatinumView
             }/*End of try*/
             catch (Exception e)
             {
-                myLogs.addLogEntry("Table calibration page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(e), (int)Logs.Severity.NON_URGENT);
+                myLogs.addLogEntry("Table calibration page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }/*End of catch*/
         }
      
@@ -605,7 +605,7 @@ namespace PlatinumView
             catch (Exception lException)
             {
                 feedback.Text = "Calibration parameters write FAILED!";
-                myLogs.addLogEntry("Unable to send modified calibration - " + PlatinumTools.getEntireExceptionMessage(lException), (int)Logs.Severity.NON_URGENT);
+                myLogs.addLogEntry("Unable to send modified calibration - " + PlatinumTools.getEntireExceptionMessage(lException), EventTypes.error);
             }
         }
        
@@ -676,7 +676,7 @@ namespace PlatinumView
                                     // composite command keeps waiting on it.
                                     tableInCalibrationMode = false;
                                     feedback.Text = "Unable to display calibration parameters!";
-                                    myLogs.addLogEntry("Unable to display calibration parameters! - " + PlatinumTools.getEntireExceptionMessage(lException), (int)Logs.Severity.NON_URGENT);
+                                    myLogs.addLogEntry("Unable to display calibration parameters! - " + PlatinumTools.getEntireExceptionMessage(lException), EventTypes.error);
                                 }
                             });
         }
@@ -853,7 +853,7 @@ namespace PlatinumView
             }//End of try
             catch (Exception e)
             {
-                Logs.Instance.addLogEntry("Unable to dispose (Calibration) - " + PlatinumTools.getEntireExceptionMessage(e), (int)Logs.Severity.NON_URGENT);
+                Logs.Instance.addLogEntry("Unable to dispose (Calibration) - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }//End of catch
         }
 

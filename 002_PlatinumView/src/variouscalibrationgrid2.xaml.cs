@@ -405,7 +405,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                Logs.Instance.addLogEntry("Unable to set console address calibration - " + PlatinumTools.getEntireExceptionMessage(e), Common.LogGroups.ACQUISITION);
+                Logs.Instance.addLogEntry("Unable to set console address calibration - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                 // The bare throw keeps the original stack trace, and the caller still sees the
                 // failure after it is logged.
                 throw;
