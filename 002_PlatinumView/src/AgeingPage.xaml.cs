@@ -161,8 +161,10 @@ namespace PlatinumView
                 {
                     testStatus.Content = "Test is running";
                     // This DispatcherTimer constructor starts the timer at once, ticking every
-                    // second on the page's dispatcher so testTime can be set directly. Each
-                    // RUNNING status creates a new timer.
+                    // second on the page's dispatcher so testTime can be set directly. The timer of
+                    // an earlier RUNNING status is stopped first.
+                    if (testTimer != null)
+                        testTimer.Stop();
                     testTimer = new System.Windows.Threading.DispatcherTimer(new TimeSpan(0, 0, 1), System.Windows.Threading.DispatcherPriority.Normal, 
                                                                              delegate(object param0, EventArgs param1)
                                                                                 {
@@ -182,7 +184,8 @@ namespace PlatinumView
                     leftHandLabel.Content = "";
                     rightHandLabel.Content = "";
                     footLabel.Content = "";
-                    testTimer.Stop();
+                    if (testTimer != null)
+                        testTimer.Stop();
                 }
                 // Buttons follow the status: Stop only while running, Back and both starts only
                 // once stopped. Any other status code disables all four.

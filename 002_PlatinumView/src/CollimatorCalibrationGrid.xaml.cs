@@ -44,9 +44,9 @@ namespace PlatinumView
             }
         }
 
-        public static readonly DependencyProperty CrossOffsetValueProperty = DependencyProperty.Register("CrossOffsetValue", typeof(sbyte), typeof(CollimatorCalibrationGrid));
+        public static readonly DependencyProperty CrossOffsetValueProperty = DependencyProperty.Register("CrossOffsetValue", typeof(short), typeof(CollimatorCalibrationGrid));
 
-        public sbyte CrossOffsetValue
+        public short CrossOffsetValue
         {
             set
             {
@@ -55,13 +55,13 @@ namespace PlatinumView
             }
             get
             {
-                return (sbyte)GetValue(CrossOffsetValueProperty);
+                return (short)GetValue(CrossOffsetValueProperty);
             }
         }
 
-        public static readonly DependencyProperty LongOffsetValueProperty = DependencyProperty.Register("LongOffsetValue", typeof(sbyte), typeof(CollimatorCalibrationGrid));
+        public static readonly DependencyProperty LongOffsetValueProperty = DependencyProperty.Register("LongOffsetValue", typeof(short), typeof(CollimatorCalibrationGrid));
 
-        public sbyte LongOffsetValue
+        public short LongOffsetValue
         {
             set
             {
@@ -70,7 +70,7 @@ namespace PlatinumView
             }
             get
             {
-                return (sbyte)GetValue(LongOffsetValueProperty);
+                return (short)GetValue(LongOffsetValueProperty);
             }
         }
 
@@ -193,8 +193,8 @@ namespace PlatinumView
             {
                 // Convert throws OverflowException when a converted value does not fit the target
                 // type. Properties assigned before the failing line keep their new values.
-                CrossOffsetValue = Convert.ToSByte(PlatinumTools.ConvertToUnit(calib.CrossOffset, Units.Instance.cm));
-                LongOffsetValue = Convert.ToSByte(PlatinumTools.ConvertToUnit(calib.LongOffset, Units.Instance.cm));
+                CrossOffsetValue = Convert.ToInt16(PlatinumTools.ConvertToUnit(calib.CrossOffset, Units.Instance.cm));
+                LongOffsetValue = Convert.ToInt16(PlatinumTools.ConvertToUnit(calib.LongOffset, Units.Instance.cm));
                 FiltersEnabled = calib.FiltersEnabled;
                 IrisEnabled = calib.IrisEnabled;
                 SpeedAutoValue = Convert.ToUInt16(PlatinumTools.ConvertToUnit(calib.AutoSpeed, Units.Instance.mmPs));

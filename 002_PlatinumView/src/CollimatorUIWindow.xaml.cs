@@ -847,15 +847,15 @@ namespace PlatinumView
 			lock (speedsLock)
 			{
 				arrows.buttonsReleased();
-				if (!mySpeeds.isReleased())
-				{
-					mySpeeds = new TouchScreenTableCommands();
-					myTableManager.setTouchScreenCommands(mySpeeds);
-				}
 				if (mySpeeds.panelCentering)
 				{
 					mySpeeds.panelCentering = false;
 					myTableManager.centerPanel(false);
+				}
+				if (!mySpeeds.isReleased())
+				{
+					mySpeeds = new TouchScreenTableCommands();
+					myTableManager.setTouchScreenCommands(mySpeeds);
 				}
 			}
 			startLockTimer();

@@ -277,11 +277,14 @@ namespace PlatinumView
 
         private void startTableSimulatorClicked(object sender, RoutedEventArgs e)
         {
+            this.myTableSimulator.setInactive(false);
             this.myTableSimulator.connect();
         }
 
         private void StopTableSimulatorClicked(object sender, RoutedEventArgs e)
         {
+            // The mock stays bound; inactive it neither answers nor refreshes, as a stopped mover.
+            this.myTableSimulator.setInactive(true);
         }
 
         private void startEmergencyStop(object sender, RoutedEventArgs e)

@@ -508,7 +508,7 @@ namespace PlatinumView
 
         public void fireDetectorEvent()
         {
-            byte[] detectEvent = new byte[22];
+            byte[] detectEvent = new byte[8];
 
             detectEvent[0] = (byte)28;
             detectEvent[1] = 0x06; // SIX HCODES
@@ -638,6 +638,7 @@ namespace PlatinumView
             }
             else
             {
+                tryingToOpen = false;
                 if (verboseDebug)
                     Console.WriteLine("Connot reconnect : mySocketReader is busy!");
             }
@@ -1001,8 +1002,7 @@ namespace PlatinumView
                         case 0: // State request
                             // State answer: each requested HCode is echoed and followed by its
                             // value. Codes in 24..35 answer with 2 placeholder '?' bytes, and
-                            // codes 10..16 with 7. HCode 36 writes its own code a second time
-                            // before the value. Any code not listed gets no value bytes, and HCode
+                            // codes 10..16 with 7. Any code not listed gets no value bytes, and HCode
                             // 37 gets none unless the grid support HCode is known and a type is
                             // set.
                             LinkedList<byte> moverEtat = new LinkedList<byte>();
@@ -1056,7 +1056,6 @@ namespace PlatinumView
                                             moverEtat.AddLast(Convert.ToByte(myTablePositions.gridSupportType));
                                         break;
                                     case 36:
-                                        moverEtat.AddLast(b);
                                         moverEtat.AddLast(Convert.ToByte(this.myTablePositions.isOptima));
                                         break;
                                     default:

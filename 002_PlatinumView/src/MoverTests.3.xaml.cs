@@ -22,8 +22,8 @@ namespace PlatinumView
         /// </summary>
         /// <param name="machineType">The value machine type to be set before opening communication</param>
         private void initialStitchingSequence(ushort machineType, double tubePosition, bool hasToExecuteTubePreset,
-            double columnValue, LinkedList<AxisPositions> waitedInThePreset, int? presetBehavior, int? modeBehavior,
-            int imager, int? forbiddenBehavior)
+            double columnValue, LinkedList<AxisPositions> waitedInThePreset, int? presetBehavior = null, int? modeBehavior = null,
+            int imager = 0, int? forbiddenBehavior = null)
         {
             try
             {
@@ -167,7 +167,7 @@ namespace PlatinumView
                     timeout = 5000;
                 }
                 if (!forbiddenMovementsPacketReceived.WaitOne(timeout)
-                    || (!lastForbiddenMovementsHCode2.Equals("00100000") && !lastForbiddenMovementsHCode3.Equals("00001010")))
+                    || (!"00100000".Equals(lastForbiddenMovementsHCode2) || !"00001010".Equals(lastForbiddenMovementsHCode3)))
                 {
                     Assert.Fail("Movements restrictions not released!");
                 }
@@ -445,7 +445,7 @@ namespace PlatinumView
                 }
 
                 if (!forbiddenMovementsPacketReceived.WaitOne(3000)
-                    || (!lastForbiddenMovementsHCode2.Equals("00100000") && !lastForbiddenMovementsHCode3.Equals("00001000")))
+                    || (!"00100000".Equals(lastForbiddenMovementsHCode2) || !"00001000".Equals(lastForbiddenMovementsHCode3)))
                 {
                     Assert.Fail("Movements restrictions not received! - Step " + step);
                 }
@@ -469,7 +469,7 @@ namespace PlatinumView
         /// Test the behaviour while the mover is performing a tomography, using the specified parameters
         /// </summary>
         private void initialTomoSequence(double tubePosition, bool hasToExecuteTubePreset,
-            double columnValue, LinkedList<AxisPositions> waitedInThePreset, int? presetBehavior)
+            double columnValue, LinkedList<AxisPositions> waitedInThePreset, int? presetBehavior = null)
         {
             try
             {
@@ -543,7 +543,7 @@ namespace PlatinumView
 
                 int timeout = 1000;
                 if (!forbiddenMovementsPacketReceived.WaitOne(timeout)
-                    || (!lastForbiddenMovementsHCode2.Equals("00100000") && !lastForbiddenMovementsHCode3.Equals("00001000")))
+                    || (!"00100000".Equals(lastForbiddenMovementsHCode2) || !"00001000".Equals(lastForbiddenMovementsHCode3)))
                 {
                     Assert.Fail("Movements restrictions not released!");
                 }

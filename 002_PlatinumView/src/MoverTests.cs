@@ -60,10 +60,8 @@ namespace PlatinumView
 					timerMixedError.AutoReset = false;
 					timerMixedError.Elapsed += (object s, ElapsedEventArgs z) =>
 					{
-						// This is the same array as msgBase, not a copy. Writing bytes 11 and 12
-						// here also changes what the doubled-error timer sends at 10 s, so that
-						// send is not identical to the first packet.
-						byte[] msgCollimator = msgBase;
+						// A copy, so the doubled-error timer at 10 s resends the first packet unchanged.
+						byte[] msgCollimator = (byte[])msgBase.Clone();
 						msgCollimator[11] = 4;
 						msgCollimator[12] = (byte)0;
 						mover.SendToPlatinumView(msgCollimator);
@@ -118,8 +116,7 @@ namespace PlatinumView
 					timerMixedError.AutoReset = false;
 					timerMixedError.Elapsed += (object s, ElapsedEventArgs z) =>
 					{
-						// msgCollimator aliases msgBase, as in the errors test.
-						byte[] msgCollimator = msgBase;
+						byte[] msgCollimator = (byte[])msgBase.Clone();
 						msgCollimator[11] = 4;
 						msgCollimator[12] = (byte)0;
 						mover.SendToPlatinumView(msgCollimator);

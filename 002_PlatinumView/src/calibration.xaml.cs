@@ -468,13 +468,18 @@ namespace PlatinumView
 
         private void recordCollimatorOffsetsSpeeds(Object sender, EventArgs e)
         {
-            CollimatorCalibration lCalibration = new CollimatorCalibration();
+            CollimatorCalibration lCalibration;
             // Offsets are sent in centimetres and speeds in millimetres per second, whatever the
-            // grid displays.
-            lCalibration.CrossOffset = new UnitValue(CollimatorCalibration.CrossOffsetValue, Units.Instance.cm);
-            lCalibration.LongOffset = new UnitValue(CollimatorCalibration.LongOffsetValue, Units.Instance.cm);
-            lCalibration.AutoSpeed = new UnitValue(CollimatorCalibration.SpeedAutoValue, Units.Instance.mmPs);
-            lCalibration.ManualSpeed = new UnitValue(CollimatorCalibration.SpeedManualValue, Units.Instance.mmPs);
+            // grid displays. getCalibration refuses values its boxes rejected.
+            try
+            {
+                lCalibration = CollimatorCalibration.getCalibration();
+            }
+            catch (Exception)
+            {
+                feedback.Text = "Calibration parameters write FAILED!";
+                return;
+            }
 
             Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | Calibration | Control | recordCollimatorOffsetsSpeeds");
             myTableManager.setCollimatorCalibrationOffsetsSpeeds(lCalibration);
