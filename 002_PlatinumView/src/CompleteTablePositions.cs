@@ -38,22 +38,22 @@ namespace PlatinumView
         /// Angular axes count in tenths of a degree and linear axes in tenths of a millimetre. For
         /// example, 900 means 90.0 degrees and 12700 means 1270.0 mm.
         /// </summary>
-        public AxisPositions tilting = new AxisPositions(0, PlatinumView.Units.Instance._01degrees, (ushort)VariableIndex.TILTING_ANGLE);
-        public AxisPositions lifter = new AxisPositions(0, PlatinumView.Units.Instance._01mm, (ushort)VariableIndex.LIFTER_POSITION);
-        public AxisPositions panelIO = new AxisPositions(0, PlatinumView.Units.Instance._01mm, (ushort)VariableIndex.PANELIO_POSITION);
-        public AxisPositions panelHF = new AxisPositions(0, PlatinumView.Units.Instance._01mm, (ushort)VariableIndex.PANELHF_POSITION);
-        public AxisPositions tube = new AxisPositions(0, PlatinumView.Units.Instance._01degrees, (ushort)VariableIndex.TUBE_ANGLE);
+        public AxisPositions tilting = new AxisPositions(0, PlatinumView.Units.Instance._01degrees, BELVEVEXProtocol.IHMAxis.tilting);
+        public AxisPositions lifter = new AxisPositions(0, PlatinumView.Units.Instance._01mm, BELVEVEXProtocol.IHMAxis.lifter);
+        public AxisPositions panelIO = new AxisPositions(0, PlatinumView.Units.Instance._01mm, BELVEVEXProtocol.IHMAxis.transversalPanel);
+        public AxisPositions panelHF = new AxisPositions(0, PlatinumView.Units.Instance._01mm, BELVEVEXProtocol.IHMAxis.longitudinalPanel);
+        public AxisPositions tube = new AxisPositions(0, PlatinumView.Units.Instance._01degrees, BELVEVEXProtocol.IHMAxis.tube);
         /// <summary>
         /// Force is in tenths of a kilogram, so 250 means 25.0 kg.
         /// </summary>
-        public AxisPositions compressionForce = new AxisPositions(0, PlatinumView.Units.Instance._01Kg, (ushort)VariableIndex.COMPRESSION_FORCE_ACTUAL_VALUE);
-        public AxisPositions flapPanel = new AxisPositions(0, PlatinumView.Units.Instance._01mm, (ushort)VariableIndex.FLAP_PANEL_ACTUAL_VALUE);
-        public AxisPositions focal = new AxisPositions(0, PlatinumView.Units.Instance._01mm, (ushort)VariableIndex.FOCAL_POSITION);
-        public AxisPositions SID = new AxisPositions(0, PlatinumView.Units.Instance._01mm, (ushort)VariableIndex.MAXIMUM_SID);
-        public AxisPositions ColCross = new AxisPositions(0, PlatinumView.Units.Instance._01mm, (ushort)VariableIndex.COLLIMATOR_CROSS_POSITION);
-        public AxisPositions ColLong = new AxisPositions(0, PlatinumView.Units.Instance._01mm, (ushort)VariableIndex.COLLIMATOR_LONG_POSITION);
-        public AxisPositions ColIris = new AxisPositions(0, PlatinumView.Units.Instance._01mm, (ushort)VariableIndex.COLLIMATOR_IRIS_POSITION);
-        public AxisPositions Column = new AxisPositions(0, PlatinumView.Units.Instance._01mm, (ushort)VariableIndex.COLUMN_VERTICAL_POSITION);
+        public AxisPositions compressionForce = new AxisPositions(0, PlatinumView.Units.Instance._01Kg, BELVEVEXProtocol.IHMAxis.compressor);
+        public AxisPositions flapPanel = new AxisPositions(0, PlatinumView.Units.Instance._01mm, BELVEVEXProtocol.IHMAxis.sfd);
+        public AxisPositions focal = new AxisPositions(0, PlatinumView.Units.Instance._01mm, BELVEVEXProtocol.IHMAxis.SID);
+        public AxisPositions SID = new AxisPositions(0, PlatinumView.Units.Instance._01mm, BELVEVEXProtocol.IHMAxis.realSID);
+        public AxisPositions ColCross = new AxisPositions(0, PlatinumView.Units.Instance._01mm, BELVEVEXProtocol.IHMAxis.collimatorCross);
+        public AxisPositions ColLong = new AxisPositions(0, PlatinumView.Units.Instance._01mm, BELVEVEXProtocol.IHMAxis.collimatorLong);
+        public AxisPositions ColIris = new AxisPositions(0, PlatinumView.Units.Instance._01mm, BELVEVEXProtocol.IHMAxis.collimatorIris);
+        public AxisPositions Column = new AxisPositions(0, PlatinumView.Units.Instance._01mm, BELVEVEXProtocol.IHMAxis.column);
         public TablePositions()
         {
         }
