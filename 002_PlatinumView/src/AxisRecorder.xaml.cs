@@ -22,6 +22,8 @@ namespace PlatinumView
         //1 - regular mode
         //2 - edit mode
         //3 - display mode
+        //4 - alignment mode
+        public const int ALIGNMENT_MODE = 4;
         int myMode = 4;
         /// <summary>
         /// While true, setValue ignores live values and the axis list is disabled, so the recorded
