@@ -1,9 +1,7 @@
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media.Animation;
-using PlatinumResources;
 using System.Windows.Threading;
-using WaveLib;
 
 namespace PlatinumView
 {

@@ -295,7 +295,7 @@ namespace PlatinumView
         DatabaseID databaseIDs;
 
 
-        public void updateDatabasePart(Platinum.FocalSpots dbSpots, Platinum.ExposureTechniques dbExpos, Platinum.FluoroABS dbABS, Platinum.FluoroModes dbFModes, Platinum.Magnifications dbMAG, Platinum.FilmScreens dbFS, Platinum.Workstations dbWS, Platinum.FluoroCurve dbABSCurve, Platinum.FluoroCurve dbToRadCurve, Platinum.FluoroDose dbDose)
+        public void updateDatabasePart(FocalSpots dbSpots, ExposureTechniques dbExpos, FluoroABS dbABS, FluoroModes dbFModes, Magnifications dbMAG, FilmScreens dbFS, Workstations dbWS, FluoroCurve dbABSCurve, FluoroCurve dbToRadCurve, FluoroDose dbDose)
         {
             databaseIDs = new DatabaseID(dbSpots, dbExpos, dbABS, dbFModes, dbMAG, dbFS, dbWS, dbABSCurve, dbToRadCurve, dbDose);
             if (generatorIDs != null)

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using System.Timers;
 using System.Windows.Threading;
-using PlatinumTable;
 
 namespace PlatinumView
 {
@@ -255,7 +254,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("Unable to display cumulative DAP value : " + ex.getEntireExceptionMessage(), LogMessageGravity.WARNING);
+                myLogs.addLogEntry("Unable to display cumulative DAP value : " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -275,7 +274,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("Unable to add cumulative DAP value : " + ex.getEntireExceptionMessage(), LogMessageGravity.WARNING);
+                myLogs.addLogEntry("Unable to add cumulative DAP value : " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -450,7 +449,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("Unable to display current DAP value : " + ex.getEntireExceptionMessage(), LogMessageGravity.WARNING);
+                myLogs.addLogEntry("Unable to display current DAP value : " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using FBWF_Class;
 
 namespace PlatinumView
 {

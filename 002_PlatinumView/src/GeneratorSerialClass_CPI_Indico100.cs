@@ -74,7 +74,7 @@ namespace PlatinumView
                         new BackgroundWorkerTimerChecked.WorkEndedDelegate(readWriteOperationsEnded),
                         new BackgroundWorkerTimerChecked.CancellationDelegate((o) =>
                         {
-                            myLogs.addLogEntry("Unable to start generator comm thread", (int)Logs.LogLevel.ERROR);
+                            myLogs.addLogEntry("Unable to start generator comm thread", EventTypes.error);
                         })
                     );
                     myGeneratorThread.start();
@@ -139,7 +139,7 @@ namespace PlatinumView
                         new BackgroundWorkerTimerChecked.WorkEndedDelegate(readWriteOperationsEnded),
                         new BackgroundWorkerTimerChecked.CancellationDelegate((o) =>
                         {
-                            myLogs.addLogEntry("Unable to start generator comm thread", (int)Logs.LogLevel.ERROR);
+                            myLogs.addLogEntry("Unable to start generator comm thread", EventTypes.error);
                         })
                     );
                     myGeneratorThread.start();
@@ -218,7 +218,7 @@ namespace PlatinumView
                                 // this means that Genware or Generator switched off  --> close communication
                                 if (getChar == -1)
                                 {
-                                    myLogs.addLogEntry("Com was closed by the generator, closing communications.", (int)Logs.LogLevel.WARNING);
+                                    myLogs.addLogEntry("Com was closed by the generator, closing communications.", EventTypes.error);
 
                                     //close communications from this app
                                     CloseCOM();
@@ -277,7 +277,7 @@ namespace PlatinumView
                                 // treated the same as -1 above.
                                 if (CheckSum < 0)
                                 {
-                                    myLogs.addLogEntry("Negative checksum received - Com was closed by the generator, closing communications...", (int)Logs.LogLevel.WARNING);
+                                    myLogs.addLogEntry("Negative checksum received - Com was closed by the generator, closing communications...", EventTypes.error);
                                     //close communications from this app
                                     CloseCOM();
                                     communicationClosed = true;
@@ -311,7 +311,7 @@ namespace PlatinumView
                                         myLogs.writeGeneratorTrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | IGNORED | R : " + reception);
                                     }
 
-                                    myLogs.addLogEntry("Wrong packet received - Bad checksum - " + reception, (int)Logs.LogLevel.WARNING);
+                                    myLogs.addLogEntry("Wrong packet received - Bad checksum - " + reception, EventTypes.error);
 
 
                                     //raise event
@@ -347,11 +347,11 @@ namespace PlatinumView
                 catch (TimeoutException te)
                 {
                     //enters here if genware is launch in parallel to generatorservice
-                    myLogs.addLogEntry("Generator Service - Readbyte timed out (happens if Genware is lauched in parallel OR if no bytes had to be read) - Current Data : " + reception + " - " + PlatinumTools.getEntireExceptionMessage(te), (int)Logs.LogLevel.ERROR);
+                    myLogs.addLogEntry("Generator Service - Readbyte timed out (happens if Genware is lauched in parallel OR if no bytes had to be read) - Current Data : " + reception + " - " + PlatinumTools.getEntireExceptionMessage(te), EventTypes.error);
                 }
                 catch (Exception e2)
                 {
-                    myLogs.addLogEntry("Generator Service - unable to read a character on RS232 : " + PlatinumTools.getEntireExceptionMessage(e2), (int)Logs.LogLevel.ERROR);
+                    myLogs.addLogEntry("Generator Service - unable to read a character on RS232 : " + PlatinumTools.getEntireExceptionMessage(e2), EventTypes.error);
                 }
                 finally
                 {
@@ -492,7 +492,7 @@ namespace PlatinumView
             RWRunning = false;
             if (e.Error != null)
             {
-                myLogs.addLogEntry("Generator thread ended - " + PlatinumTools.getEntireExceptionMessage(e.Error), (int)Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("Generator thread ended - " + PlatinumTools.getEntireExceptionMessage(e.Error), EventTypes.error);
             }
             CloseCOM();
         }
@@ -1105,13 +1105,13 @@ namespace PlatinumView
                     }
                     catch (Exception e)
                     {
-                        myLogs.addLogEntry("Generator Service - unable to write on RS232 : " + strBuffer + " - " + PlatinumTools.getEntireExceptionMessage(e), (int)Logs.LogLevel.ERROR);
+                        myLogs.addLogEntry("Generator Service - unable to write on RS232 : " + strBuffer + " - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                     }
                 }
             }
             else
             {
-                myLogs.addLogEntry("Generator Service - Unable to write data (debugging?) - buffer is too short", (int)Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("Generator Service - Unable to write data (debugging?) - buffer is too short", EventTypes.error);
             }
         }
     }

@@ -255,36 +255,6 @@ namespace PlatinumView{
         }
         #endregion
 
-        #region PublicEvents
-        /* event activé sur une erreur de blocage (EXPRQ non relâchée en mode Hors-pied et demande d'exposition bloquée) */
-        public event GeneratorBlockedXRaysHandler GeneratorBlockedXRays;
-        public delegate void GeneratorBlockedXRaysHandler(object sender, EventArgs e);
-
-        /* event activé sur réception d'une configuration (EXPSS) */
-        public event GeneratorConfigurationReceivedHandler GeneratorConfigurationReceived;
-        public delegate void GeneratorConfigurationReceivedHandler(object sender, GeneratorConfigurationReceivedArgs e);
-
-        /* event activé sur réception de paramètres radios (EXPTP, EXPFL, EXPSP, EXPDY, EXPSV) */
-        public event PostMASReceivedHandler PostMASReceived;
-        public delegate void PostMASReceivedHandler(object sender, GeneratorParametersArgs e);
-
-        /* event activé sur succès de l'applicateur (EXPAP) */
-        public event APRLoadedHandler APRLoaded;
-        public delegate void APRLoadedHandler(object sender, APRLoadedArgs e);
-        
-        /* events liés à la rotation du détecteur */
-        public event SetDetectorOrientationHandler SetDetectorOrientation;
-        public delegate void SetDetectorOrientationHandler(object sender, DetectorOrientationArgs e);
-        public event COMPortChangedHandler COMPortChanged;
-        public delegate void COMPortChangedHandler(object sender, COMPortChangedArgs e);
-        public event GetDetectorOrientationHandler GetDetectorOrientation;
-        public delegate void GetDetectorOrientationHandler(object sender, DetectorOrientationArgs e);
-
-        /* event activé si une alerte latchée est resettée au poste (sur succès de STATA number_reset_request) */
-        public event LatchingErrorResetHandler LatchingErrorReset;
-        public delegate void LatchingErrorResetHandler(object sender, EventArgs e); 
-        #endregion
-
         #region Singleton
         /// <summary>
         /// Double-checked locking: the outer test skips the lock once built, the inner test stops

@@ -3,13 +3,9 @@ using System.Timers;
 using System.Threading;
 using System.Collections.Generic;
 using System.ComponentModel;
-using MathNet.Numerics.LinearAlgebra;
-using PlatinumProcess;
 using System.Runtime.Remoting.Messaging;
 using System.Collections;
 using System.Linq;
-using WaveLib;
-using MathNet.Numerics;
 using System.Security.Cryptography;
 
 namespace PlatinumView
@@ -22,7 +18,7 @@ namespace PlatinumView
         /// </summary>
         private void pollFailed(object sender, ElapsedEventArgs e)
         {
-            myLogs.addLogEntry("Generator doesn't answer to ST, closing communications...", LogArchive.LOGERROR);
+            myLogs.addLogEntry("Generator doesn't answer to ST, closing communications...", EventTypes.error);
 
             this.generatorHardwareCommunicationsFailed(false);
         }
@@ -32,7 +28,7 @@ namespace PlatinumView
         /// </summary>
         private void communicationLost(object sender, ElapsedEventArgs e)
         {
-            myLogs.addLogEntry("Watchdog will close generator communications now (10s)", LogArchive.LOGERROR);
+            myLogs.addLogEntry("Watchdog will close generator communications now (10s)", EventTypes.error);
 
             this.generatorHardwareCommunicationsFailed(true);
         }
@@ -48,9 +44,9 @@ namespace PlatinumView
             areXRBlocked = forbid;
             SystemParameters.forbidXR = forbid;
 
-            if (forbidXRayEvent != null)
+            if (GeneratorBlockedXrays != null)
             {
-                this.forbidXRayEvent(this, new BoolEventArgs(forbid));
+                this.GeneratorBlockedXrays(this, new BoolEventArgs(forbid));
             }
 
 
@@ -69,7 +65,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("GeneratorService cannot initialize generator communications (ST) - " + PlatinumTools.getEntireExceptionMessage(ex), LogArchive.LOGERROR);
+                myLogs.addLogEntry("GeneratorService cannot initialize generator communications (ST) - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
 
                 if (this.initTimer.Enabled)
                 {
@@ -94,7 +90,7 @@ namespace PlatinumView
             myFluoroscopyDoseLevel.setValues(false);
             myFluoroscopyToRADCurve.setValues(false);
 
-            Queue<Execute> workstations = new Queue<Execute>();
+            Queue<PlatinumProcess.Execute> workstations = new Queue<PlatinumProcess.Execute>();
 
             this.toTestWS = getToTestWorkstationsEnumerator();
 
@@ -270,9 +266,9 @@ namespace PlatinumView
             {
                 this.myProcessManager.endOfProcess();
 
-                if (configurationAvailableEvent != null)
+                if (AvailableWorkstations != null)
                 {
-                    configurationAvailableEvent(this, new ObjectEventArgs<GeneratorWorkstationsConfiguration>(myGeneratorConfiguration));
+                    AvailableWorkstations(this, new ObjectEventArgs<GeneratorWorkstationsConfiguration>(myGeneratorConfiguration));
                 }
             });
 
@@ -306,7 +302,7 @@ namespace PlatinumView
         private void startProcessForEachSelectableWS()
         {
 
-            Queue<Execute> forEachConfiguration = new Queue<Execute>();
+            Queue<PlatinumProcess.Execute> forEachConfiguration = new Queue<PlatinumProcess.Execute>();
 
             PlatinumProcess.Execute forEachConfiguration_RaisePollStart = null,
                 forEachConfiguration_RaisePollStart2 = null;
@@ -697,7 +693,7 @@ namespace PlatinumView
         private void startProcessForEachSelectableFluoroModes()
         {
 
-            Queue<Execute> forEachConfiguration = new Queue<Execute>();
+            Queue<PlatinumProcess.Execute> forEachConfiguration = new Queue<PlatinumProcess.Execute>();
 
             while (this.selectablesModes.MoveNext())
             {
@@ -973,9 +969,9 @@ namespace PlatinumView
 
             this.stopEachTimers();
 
-            if (generatorRunningConfigTest != null)
+            if (GeneratorHardwareCommunicationsFailed != null)
             {
-                this.generatorRunningConfigTest(this, new BoolEventArgs(false));
+                this.GeneratorHardwareCommunicationsFailed(this, new BoolEventArgs(false));
             }
 
 
@@ -984,7 +980,7 @@ namespace PlatinumView
             this.myPingWaiter = new BackgroundWorkerTimerChecked(5000, defineConfiguration,
             defineConfigurationEnded, delegate(Object o)
             {
-                myLogs.addLogEntry("Unable to start generator test thread", LogArchive.LOGERROR);
+                myLogs.addLogEntry("Unable to start generator test thread", EventTypes.error);
             });
 
             this.myPingWaiter.start();
@@ -1006,7 +1002,7 @@ namespace PlatinumView
         {
             if (e.Error != null)
             {
-                myLogs.addLogEntry(PlatinumTools.getEntireExceptionMessage(e.Error), LogArchive.LOGERROR);
+                myLogs.addLogEntry(PlatinumTools.getEntireExceptionMessage(e.Error), EventTypes.error);
             }
         }
 
@@ -1046,7 +1042,7 @@ namespace PlatinumView
 
             if (hasToAskForConfig)
             {
-                myLogs.addLogEntry("Generator connection opened successfully", LogArchive.LOGINFORMATION);
+                myLogs.addLogEntry("Generator connection opened successfully", EventTypes.information);
 
                 // The configuration is requested only after a fresh connection. Acknowledgements
                 // and the end of a configuration test pass false.
@@ -1056,9 +1052,9 @@ namespace PlatinumView
             this.IsGeneratorInitialized = true;
             this.openingConnexions = false;
 
-            if (generatorCommunicationOpened != null)
+            if (GeneratorHardwareCommunicationsEstablished != null)
             {
-                generatorCommunicationOpened(this, new EventArgs());
+                GeneratorHardwareCommunicationsEstablished(this, new EventArgs());
             }
 
             this.myProcessManager.newAnswerReceived(GeneratorService.STATE_COMINIT, true);
@@ -1090,9 +1086,9 @@ namespace PlatinumView
                     this._serialPortObject.SendImmediateCommand(this.waitingForLatchingHMIAck);
                 }
 
-                if (acknowledgeRequest != null)
+                if (LatchingErrorReset != null)
                 {
-                    acknowledgeRequest(this, new EventArgs());
+                    LatchingErrorReset(this, new EventArgs());
                 }
                 generatorHardwareCommunicationsEstablished(false);
             }
@@ -1153,22 +1149,22 @@ namespace PlatinumView
                         if (this.FluoroParameters.IntervalTimer > 600 &&
                             this.canAcknowledge())
                         {
-                            if (acknowledgeFluoroEvent != null)
+                            if (MaxScopyDurationReached != null)
                             {
-                                acknowledgeFluoroEvent(this, new EventArgs());
+                                MaxScopyDurationReached(this, new EventArgs());
                             }
                         }
 
                         try
                         {
-                            if (fluoroTimeUpdatedEvent != null)
+                            if (FluoroTimerEvent != null)
                             {
-                                fluoroTimeUpdatedEvent(this, new ObjectEventArgs<Nullable<Double>>(this.FluoroParameters.IntervalTimer));
+                                FluoroTimerEvent(this, new ObjectEventArgs<Nullable<Double>>(this.FluoroParameters.IntervalTimer));
                             }
                         }
                         catch (Exception ex)
                         {
-                            myLogs.addLogEntry("GeneratorService cannot refresh parameters - " + PlatinumTools.getEntireExceptionMessage(ex), LogArchive.LOGERROR);
+                            myLogs.addLogEntry("GeneratorService cannot refresh parameters - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                         }
                         finally
                         {
@@ -1229,7 +1225,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("GeneratorService cannot refresh parameters - " + PlatinumTools.getEntireExceptionMessage(e), LogArchive.LOGERROR);
+                myLogs.addLogEntry("GeneratorService cannot refresh parameters - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
 
         }
@@ -1281,9 +1277,9 @@ namespace PlatinumView
 
             if (!port_available)
             {
-                if (portNotAvailableEvent != null)
+                if (COMPortChanged != null)
                 {
-                    portNotAvailableEvent(this, new IntEventArgs(portNumber));
+                    COMPortChanged(this, new IntEventArgs(portNumber));
                 }
 
                 this.startPingWaiting();
@@ -1305,9 +1301,9 @@ namespace PlatinumView
             {
                 this.myProcessManager.newAnswerReceived(GeneratorService.STATE_NOCOM, true);
 
-                if (generatorRunningConfigTest != null)
+                if (GeneratorHardwareCommunicationsFailed != null)
                 {
-                    generatorRunningConfigTest(this, new BoolEventArgs(false));
+                    GeneratorHardwareCommunicationsFailed(this, new BoolEventArgs(false));
                 }
             }
             else if (!openingConnexions)
@@ -1315,9 +1311,9 @@ namespace PlatinumView
                 this.openingConnexions = true;
 
 
-                if (closingCommunications != null)
+                if (GeneratorHardwareCommunicationsOpening != null)
                 {
-                    closingCommunications(this, new EventArgs());
+                    GeneratorHardwareCommunicationsOpening(this, new EventArgs());
                 }
 
                 this.generatorHardwareCommunicationsFailed(false);

@@ -19,8 +19,8 @@ namespace PlatinumView
 
         private void simulateRadiographyEnded()
         {
-            if (aar != null) aar(this, new BoolEventArgs(false));
-            if (aap != null) aap(this, new EventArgs());
+            if (GraphyScopyEmitted != null) GraphyScopyEmitted(this, new BoolEventArgs(false));
+            if (XRaysEnded != null) XRaysEnded(this, new EventArgs());
             radOn = false;
             postMasQuery = true;
             DAPQueryTimer();
@@ -37,7 +37,7 @@ namespace PlatinumView
             scopyOn = false;
             DAPParameters.DapRate = null;
             hasToSendDAP = true;
-            if (aas != null) aas(this, new BoolEventArgs(false));
+            if (ScopyEmitted != null) ScopyEmitted(this, new BoolEventArgs(false));
             postMasQuery = false;
             DAPQueryTimer();
             sendGeneratorStatusEvent();
@@ -117,7 +117,7 @@ namespace PlatinumView
                     if (hasToSendInformation)
                     {
                         hasToSendInformation = false;
-                        if (aav != null) aav(this, new ObjectEventArgs<GeneratorConfiguration>(GeneratorConfiguration));
+                        if (GeneratorConfigurationReceived != null) GeneratorConfigurationReceived(this, new ObjectEventArgs<GeneratorConfiguration>(GeneratorConfiguration));
                     }
 
                     //traitement command process "lecture des valeur de configuration"
@@ -134,7 +134,7 @@ namespace PlatinumView
             catch (Exception ex)
             {
                 myLogs.addLogEntry("GeneratorService couldn't interprete data : "
-                    + PlatinumTools.getEntireExceptionMessage(ex), Logs.SeveriteLog.Erreur);
+                    + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 

@@ -132,9 +132,9 @@ namespace PlatinumView
                             if (SystemParameters.forbidXR == true && Pulsed != 0 && canAcknowledge())
                             {
                                 _serialPortObject.SendImmediateCommand("FLP0");//we authorize onlty the generator  getting the continous mode!
-                                if (exposureForbidden != null)
+                                if (XRaysBlocked != null)
                                 {
-                                    exposureForbidden(this, new EventArgs());
+                                    XRaysBlocked(this, new EventArgs());
                                 }
                             }
                             else if (canAcknowledge())
@@ -167,9 +167,9 @@ namespace PlatinumView
                                     startFluoroRefresh(true);
                                     SystemParameters.GeneratorStatus = 4; //Fluoro
                                     scopyOn = true;
-                                    if (fluoroscopyStateChanged != null)
+                                    if (ScopyEmitted != null)
                                     {
-                                        fluoroscopyStateChanged(this, new BoolEventArgs(true));
+                                        ScopyEmitted(this, new BoolEventArgs(true));
                                     }
                                     if (Convert.ToBoolean(myApp.settings.PerformanceTests))
                                     {
@@ -190,9 +190,9 @@ namespace PlatinumView
                                     scopyOn = false;
                                     DAPParameters.DapRate = null;
                                     hasToSendDAP = true;
-                                    if (fluoroscopyStateChanged != null)
+                                    if (ScopyEmitted != null)
                                     {
-                                        fluoroscopyStateChanged(this, new BoolEventArgs(false));
+                                        ScopyEmitted(this, new BoolEventArgs(false));
                                     }
                                     postMasQuery = false;
                                     DAPQueryTimer();
@@ -288,9 +288,9 @@ namespace PlatinumView
                                     // Any nonzero curve counts as activated. The event is raised
                                     // only when the stored curve actually changes.
                                     bool activated = abstest != 0;
-                                    if (absCurveStateChanged != null)
+                                    if (FLA2Enabled != null)
                                     {
-                                        absCurveStateChanged(this, new BoolEventArgs(activated));
+                                        FLA2Enabled(this, new BoolEventArgs(activated));
                                     }
                                 }
                             }
@@ -306,9 +306,9 @@ namespace PlatinumView
                         {
                             // ARO? is a request from the generator, so listeners supply the value
                             // rather than receive one.
-                            if (spaValueRequested != null)
+                            if (GetDetectorOrientation != null)
                             {
-                                spaValueRequested(this, new EventArgs());
+                                GetDetectorOrientation(this, new EventArgs());
                             }
                         }
                         else if (GeneratorParameter.Contains("ARO"))
@@ -318,9 +318,9 @@ namespace PlatinumView
                             if (myApp.settings.MachineType == 3)
                             {
                                 int spaValue = Convert.ToInt32(GetDataValue(DataToProcess));
-                                if (spaValueReceived != null)
+                                if (SetDetectorOrientation != null)
                                 {
-                                    spaValueReceived(this, new IntEventArgs(spaValue));
+                                    SetDetectorOrientation(this, new IntEventArgs(spaValue));
                                 }
                             }
                         }
@@ -446,9 +446,9 @@ namespace PlatinumView
                     else if (GeneratorParameter.Contains("AP"))
                     {
                         double AECResultReceived = Convert.ToDouble(Convert.ToDouble(GetDataValue(DataToProcess)) / 10);
-                        if (aecResultReceived != null)
+                        if (PostMASReceived != null)
                         {
-                            aecResultReceived(this, new ObjectEventArgs<double>(AECResultReceived));
+                            PostMASReceived(this, new ObjectEventArgs<double>(AECResultReceived));
                         }
                     }
                     else if (GeneratorParameter.Contains("AT"))
@@ -497,9 +497,9 @@ namespace PlatinumView
                         if (SystemParameters.forbidXR == true && PreparationStateReceived != 0 && canAcknowledge())
                         {
                             _serialPortObject.SendImmediateCommand("PR0");//we authorize onlty the generator  getting the continous mode!
-                            if (exposureForbidden != null)
+                            if (XRaysBlocked != null)
                             {
-                                exposureForbidden(this, new EventArgs());
+                                XRaysBlocked(this, new EventArgs());
                             }
                         }
                         else if (canAcknowledge())
@@ -523,14 +523,14 @@ namespace PlatinumView
                         if (Convert.ToBoolean(GetDataValue(DataToProcess)) == true)
                         {
                             SystemParameters.GeneratorStatus = 3; //Radio
-                            if (radiographyStarted != null)
+                            if (XRaysStarted != null)
                             {
-                                radiographyStarted(this, new EventArgs());
+                                XRaysStarted(this, new EventArgs());
                             }
                             radOn = true;
-                            if (radiographyStateChanged != null)
+                            if (GraphyScopyEmitted != null)
                             {
-                                radiographyStateChanged(this, new BoolEventArgs(true));
+                                GraphyScopyEmitted(this, new BoolEventArgs(true));
                             }
                             if (Convert.ToBoolean(myApp.settings.PerformanceTests))
                             {
@@ -540,18 +540,18 @@ namespace PlatinumView
                         else
                         {
                             //Radio End
-                            if (radiographyStateChanged != null)
+                            if (GraphyScopyEmitted != null)
                             {
-                                radiographyStateChanged(this, new BoolEventArgs(false));
+                                GraphyScopyEmitted(this, new BoolEventArgs(false));
                             }
-                            // radiographyEnded fires only if radiography was running. A second XR0
+                            // XRaysEnded fires only if radiography was running. A second XR0
                             // only logs, but still sets the status to ready and schedules a DAP
                             // query.
                             if (radOn)
                             {
-                                if (radiographyEnded != null)
+                                if (XRaysEnded != null)
                                 {
-                                    radiographyEnded(this, new EventArgs());
+                                    XRaysEnded(this, new EventArgs());
                                 }
                             }
                             else
@@ -686,9 +686,9 @@ namespace PlatinumView
                                 waitingForLatchingHMIAck = DataToProcess;
                                 _serialPortObject.forbidSendings = true;
                                 stopEachTimers();
-                                if (generatorAvailabilityChanged != null)
+                                if (GeneratorHardwareCommunicationsFailed != null)
                                 {
-                                    generatorAvailabilityChanged(this, new BoolEventArgs(false));
+                                    GeneratorHardwareCommunicationsFailed(this, new BoolEventArgs(false));
                                 }
                                 sendErrorEvent(ErrorNumber, true);
                             }
@@ -1014,9 +1014,9 @@ namespace PlatinumView
                             if (DAPParameters.DapStatus == 1)
                             {
                                 dapEnabled = true;
-                                if (dapReady != null)
+                                if (StartupDAPTestProcessing != null)
                                 {
-                                    dapReady(this, new BoolEventArgs(true));
+                                    StartupDAPTestProcessing(this, new BoolEventArgs(true));
                                 }
                                 _serialPortObject.StartDAPTest();
                             }
@@ -1058,9 +1058,9 @@ namespace PlatinumView
                         }
                         else if (rez.Equals(getDAPTestValues().passed.value))
                         {
-                            if (dapReady != null)
+                            if (StartupDAPTestProcessing != null)
                             {
-                                dapReady(this, new BoolEventArgs(false));
+                                StartupDAPTestProcessing(this, new BoolEventArgs(false));
                             }
                             if (runningDAPTest)
                             {

@@ -230,7 +230,7 @@ namespace PlatinumView
             }
             catch (Exception)
             {
-                 this.myLogs.addLogEntry("generatorService received strange data : " + DataToProcess, (int) logLevel.LogException);
+                 this.myLogs.addLogEntry("generatorService received strange data : " + DataToProcess, EventTypes.error);
             }
             return retValue;
         }
@@ -436,8 +436,8 @@ namespace PlatinumView
                                 hasToRefreshAll = false; /* speed optimisation, we don't need 2 flo command waiting to get processed */
                                 hasToRefreshFluoro = false;
 
-                                if (this.aal != null)
-                                    this.aal(this, new BoolEventArgs(false));
+                                if (this.GeneratorHardwareCommunicationsFailed != null)
+                                    this.GeneratorHardwareCommunicationsFailed(this, new BoolEventArgs(false));
                                 this.myState = 6;
                                 // If the commands cannot be sent, the process moves straight to
                                 // the next step instead of waiting for the timeout.
@@ -457,18 +457,18 @@ namespace PlatinumView
                             if (myProcessManager.getAnswer((int)AcksEnum.EchoAck))
                                 return;
                             if (myProcessManager.getAnswer((int)AcksEnum.GeneratorTimeoutAck))
-                                myLogs.addLogEntry("Generator timeout occured while loading a workstation!", (int)logLevel.LogException);
+                                myLogs.addLogEntry("Generator timeout occured while loading a workstation!", EventTypes.error);
                         }
                     );
-                    // The callback ignores the cancelled flag, so it always raises aaj, sets
+                    // The callback ignores the cancelled flag, so it always raises GeneratorHardwareCommunicationsEstablished, sets
                     // hasToRefreshAll back to true and returns myState to 0. It does not restore
                     // hasToRefreshFluoro.
                     this.myProcessManager.executeCompositeCommands(toExecute, "SetWorkstation (Gene)", delegate(bool cancelled)
                     {
 
-                        if (this.aaj != null)
+                        if (this.GeneratorHardwareCommunicationsEstablished != null)
                         {
-                            this.aaj(this, System.EventArgs.Empty);
+                            this.GeneratorHardwareCommunicationsEstablished(this, System.EventArgs.Empty);
                         }
                         hasToRefreshAll = true;
                         this.myState = 0;
@@ -478,7 +478,7 @@ namespace PlatinumView
                 
             }
             else
-                this.myLogs.addLogEntry("The generator workstation was not loaded, because the preparation and/or scopy output was not released!", (int)logLevel.LogInfo); 
+                this.myLogs.addLogEntry("The generator workstation was not loaded, because the preparation and/or scopy output was not released!", EventTypes.information); 
         }
 
         public static void SetAECFields(AECFields Fields)
@@ -604,8 +604,8 @@ namespace PlatinumView
             {
                 runningDAPTest = true;
                 this.stopEachTimers();
-                if (this.aal != null)
-                    this.aal(this, new BoolEventArgs(false));
+                if (this.GeneratorHardwareCommunicationsFailed != null)
+                    this.GeneratorHardwareCommunicationsFailed(this, new BoolEventArgs(false));
                 _serialPortObject.StartDAPTest();
             }
         }
@@ -663,7 +663,7 @@ namespace PlatinumView
             }
             catch (Exception exception)
             {
-                Logs.Instance.addLogEntry("Unable to dispose (GeneratorService) - " + PlatinumTools.getEntireExceptionMessage(exception), (int)logLevel.LogException);
+                Logs.Instance.addLogEntry("Unable to dispose (GeneratorService) - " + PlatinumTools.getEntireExceptionMessage(exception), EventTypes.error);
             }
         }
 

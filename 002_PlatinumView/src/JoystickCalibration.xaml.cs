@@ -83,7 +83,7 @@ namespace PlatinumView
             }
             catch (Exception exp)
             {
-                this.myLogs.addLogEntry("Joysticks calibration page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(exp), LogFile.logType.UILOG);
+                this.myLogs.addLogEntry("Joysticks calibration page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(exp), EventTypes.error);
             }
         }
 
@@ -96,13 +96,13 @@ namespace PlatinumView
             try
             {
                 this.statusLabel.Content="";
-                this.myLogs.addLogEntry("User entered joysticks calibration page", LogFile.logType.INFORMATION);
+                this.myLogs.addLogEntry("User entered joysticks calibration page", EventTypes.information);
                 defaultCalibration =  myJoysticksManager.getCurrentJoysticksCalibration();
                 this.setCurrentConfiguration();
             }
             catch (Exception exp)
             {
-                myLogs.addLogEntry("Unable to load joysticks calibration page - " + PlatinumTools.getEntireExceptionMessage(exp), LogFile.logType.UILOG);
+                myLogs.addLogEntry("Unable to load joysticks calibration page - " + PlatinumTools.getEntireExceptionMessage(exp), EventTypes.error);
             }
             
         }

@@ -769,7 +769,7 @@ namespace PlatinumView
                 myThread.CommunicationCloseQuery += new JoysticksPolling.CommunicationCloseQueryHandler(joysticksHardwareCommunicationsCloseQuery);
                 myThread.CommunicationEstablished += new JoysticksPolling.CommunicationEstablishedHandler(joysticksHardwareCommunicationsEstablished);
                 myThread.FireCommandsPosition += new JoysticksPolling.FireCommandsPositionHandler(FireCommandsPosition);
-                myThread.SintesyThreadEnded += new JoysticksPolling.SintesyThreadEndedHandler(threadEnded);
+                myThread.ZalmerelThreadEnded += new JoysticksPolling.ZalmerelThreadEndedHandler(threadEnded);
             }
             else if (myApp.settings.JoysticksBoard == 1) // Rennoto board
             {
@@ -915,7 +915,7 @@ namespace PlatinumView
                 else
                 {
                     // The Synthesy port is not closed here: the running polling thread raises
-                    // SintesyThreadEnded when it stops, and threadEnded then closes the port and
+                    // ZalmerelThreadEnded when it stops, and threadEnded then closes the port and
                     // reports the close.
                     myThread.tellWhenEnded = true;
                 }

@@ -1,5 +1,3 @@
-using FBWF_Class;
-using NAudio.Wave;
 
 using System.Management;
 using System.Collections.Generic;

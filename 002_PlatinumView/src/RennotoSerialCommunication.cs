@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows;
-using PlatinumView.Properties;
 using System.Threading;
 
 
@@ -204,7 +203,7 @@ namespace PlatinumView
                         }
                         catch (UnauthorizedAccessException e)
                         {
-                            myLogs.addLogEntry("joysticks serial port access denied - retrying 3 times" + PlatinumTools.getEntireExceptionMessage(e), LogEntry.severityLevels.CONTINUABLEERROR);
+                            myLogs.addLogEntry("joysticks serial port access denied - retrying 3 times" + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                             nbTries++;
                             if (nbTries > 3) throw;
                             else Thread.Sleep(3000); // wait for 3 sec.
@@ -221,7 +220,7 @@ namespace PlatinumView
                 {
                     // The first argument is the timeout passed to BackgroundWorkerTimerChecked.
                     // The last callback only logs when the thread cannot be started.
-                    myJoysticksThread = new BackgroundWorkerTimerChecked(5000, this.readWriteOperations, this.readWriteOperationsEnded, o => { myLogs.addLogEntry("Unable to start joysticks polling thread (Rennoto board)", LogEntry.severityLevels.CONTINUABLEERROR); });
+                    myJoysticksThread = new BackgroundWorkerTimerChecked(5000, this.readWriteOperations, this.readWriteOperationsEnded, o => { myLogs.addLogEntry("Unable to start joysticks polling thread (Rennoto board)", EventTypes.error); });
                     myJoysticksThread.start();
                 }
             }
@@ -283,7 +282,7 @@ namespace PlatinumView
                             // connexion was closed by the board
                         if (currentOctet == -1)
                             {
-                                myLogs.addLogEntry("Com was closed by the joysticks board, closing communications.", LogEntry.severityLevels.WARNING);
+                                myLogs.addLogEntry("Com was closed by the joysticks board, closing communications.", EventTypes.error);
                                 // Called from inside the worker while RWRunning is true, so this
                                 // only raises the stop flag. The port is closed later, from
                                 // readWriteOperationsEnded.
@@ -353,7 +352,7 @@ namespace PlatinumView
                                         }
                                         else
                                         {
-                                            myLogs.addLogEntry("Wrong joysticks header received", LogEntry.severityLevels.CONTINUABLEERROR);
+                                            myLogs.addLogEntry("Wrong joysticks header received", EventTypes.error);
                                         }
                                     }
                                 }
@@ -389,7 +388,7 @@ namespace PlatinumView
                 catch (Exception ex)
                 {
                     // Errors are logged and the loop carries on; only RWStopPlease ends it.
-                    myLogs.addLogEntry("Unable to read to joysticks RS232 : " + PlatinumTools.getEntireExceptionMessage(ex), LogEntry.severityLevels.CONTINUABLEERROR);
+                    myLogs.addLogEntry("Unable to read to joysticks RS232 : " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 }
             }
         }
@@ -401,7 +400,7 @@ namespace PlatinumView
         {
             RWRunning = false;
             if (e.Error != null)
-                myLogs.addLogEntry("Joysticks thread ended - " + PlatinumTools.getEntireExceptionMessage(e.Error), LogEntry.severityLevels.CONTINUABLEERROR);
+                myLogs.addLogEntry("Joysticks thread ended - " + PlatinumTools.getEntireExceptionMessage(e.Error), EventTypes.error);
             CloseCOM();
         }
 
@@ -442,7 +441,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("Unable to write to joysticks RS232 : " + PlatinumTools.getEntireExceptionMessage(e), LogEntry.severityLevels.CONTINUABLEERROR);
+                myLogs.addLogEntry("Unable to write to joysticks RS232 : " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -468,7 +467,7 @@ namespace PlatinumView
                     }
                     catch (Exception e)
                     {
-                        myLogs.addLogEntry("Rennoto joysticks didn't succeed in closing serial port" + PlatinumTools.getEntireExceptionMessage(e), LogEntry.severityLevels.CONTINUABLEERROR);
+                        myLogs.addLogEntry("Rennoto joysticks didn't succeed in closing serial port" + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                     }
                 }
 

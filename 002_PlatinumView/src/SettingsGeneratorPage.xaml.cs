@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Input;
 using System.ComponentModel;
-using PlatinumTools;
 
 namespace PlatinumView
 {
@@ -121,7 +120,7 @@ namespace PlatinumView
             {
                 // Logged at level 1 and swallowed. Later use of the page must cope with controls
                 // or lists that stopped filling at the failing step.
-                myLogs.addLogEntry("Generator Settings page cannot initialize! - " + PlatinumTools.PlatinumTools.getEntireExceptionMessage(e), 1);
+                myLogs.addLogEntry("Generator Settings page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(e), 1);
 
             }
         }
@@ -150,7 +149,7 @@ namespace PlatinumView
         /// </summary>
         public void clearAllBindings()
         {
-            PlatinumTools.PlatinumTools.clearAllBindings(this.mainPanel);
+            PlatinumTools.clearAllBindings(this.mainPanel);
         }
 
 

@@ -270,7 +270,7 @@ namespace PlatinumView
             raiseGeneratorEvents(error);
             if (!string.IsNullOrEmpty(errorMessage))
             {
-                ReceivedGeneratorError?.Invoke(this, new GeneratorErrorArgs(errorMessage, latching));
+                GeneratorIsInError?.Invoke(this, new GeneratorErrorArgs(errorMessage, latching));
             }
 
             // The English text is built separately from the localized one and is not masked, so a
@@ -288,7 +288,7 @@ namespace PlatinumView
             // raised.
             if (!string.IsNullOrEmpty(errorMessage))
             {
-                ReceivedGeneratorEnglishError?.Invoke(this, new GeneratorErrorArgs(errorMessage, latching));
+                GeneratorEnglishError?.Invoke(this, new GeneratorErrorArgs(errorMessage, latching));
             }
         }
 
@@ -297,24 +297,24 @@ namespace PlatinumView
             if (myApp.settings.GeneratorType == 1)
             {
                 // Code 201 on the Indico generator and code 959 on the other type both mean the
-                // handle was pressed, so they raise GeneratorHandlePressed besides any error
+                // handle was pressed, so they raise FluoroWarningExceeded besides any error
                 // message.
                 if (error == 201)
                 {
-                    GeneratorHandlePressed?.Invoke(this, new EventArgs());
+                    FluoroWarningExceeded?.Invoke(this, new EventArgs());
                 }
             }else if(myApp.settings.GeneratorType == 0)
             {
                 if (error == 959)
                 {
-                    GeneratorHandlePressed?.Invoke(this, new EventArgs());
+                    FluoroWarningExceeded?.Invoke(this, new EventArgs());
                 }
             }
         }
 
         private void sendGeneratorStatusEvent()
         {
-            GeneratorStatusReceived?.Invoke(this, new ObjectEventArgs<byte?>(SystemParameters.GeneratorStatus));
+            EventUpdateGeneratorStatus?.Invoke(this, new ObjectEventArgs<byte?>(SystemParameters.GeneratorStatus));
         }
 
         private void sendSystemParametersEvent()
@@ -323,7 +323,7 @@ namespace PlatinumView
             // never see a partially filled object.
             if (isComplete(SystemParameters))
             {
-                SystemParametersReceived?.Invoke(this, new ObjectEventArgs<SystemParameter>(SystemParameters));
+                EventUpdateSystemParameters?.Invoke(this, new ObjectEventArgs<SystemParameter>(SystemParameters));
             }
         }
 
@@ -331,7 +331,7 @@ namespace PlatinumView
         {
             if (isComplete(RadParameters))
             {
-                RadiologyParametersReceived?.Invoke(this, new ObjectEventArgs<RadiographyParameters>(RadParameters));
+                EventUpdateRadiographyParameters?.Invoke(this, new ObjectEventArgs<RadiographyParameters>(RadParameters));
             }
         }
 
@@ -339,7 +339,7 @@ namespace PlatinumView
         {
             if (isComplete(DAPParameters))
             {
-                DAPParametersReceived?.Invoke(this, new ObjectEventArgs<DapParameters>(DAPParameters));
+                EventUpdateDAPParameters?.Invoke(this, new ObjectEventArgs<DapParameters>(DAPParameters));
             }
         }
 
@@ -347,7 +347,7 @@ namespace PlatinumView
         {
             if (isComplete(FluoroParameters))
             {
-                FluoroscopyParametersReceived?.Invoke(this, new ObjectEventArgs<FluoroscopyParameters>(FluoroParameters));
+                EventUpdateFluoroscopyParameters?.Invoke(this, new ObjectEventArgs<FluoroscopyParameters>(FluoroParameters));
             }
         }
 
@@ -378,7 +378,7 @@ namespace PlatinumView
                     hasToRefreshAll = false;
                     hasToRefreshFluoro = false;
 
-                    GeneratorAvailabilityChanged?.Invoke(this, new BoolEventArgs(false));
+                    GeneratorHardwareCommunicationsFailed?.Invoke(this, new BoolEventArgs(false));
                     myState = ePlatinumViewState.aprSending;
                     // When SetAPR reports it could not send, the process is moved on at once
                     // instead of waiting for the timeout, and the next step then finds no good
@@ -415,21 +415,21 @@ namespace PlatinumView
                             }
                             else//no fluoro parameters required
                             {
-                                AProtocolIsBeingSent?.Invoke(this, new BoolEventArgs(true));
+                                APRLoaded?.Invoke(this, new BoolEventArgs(true));
                                 myProcessManager.endOfProcess();
                             }
                         }
                         else//Sync check
                         {
                             myLogs.addLogEntry("Generator could not load a protocol!", 1);
-                            AProtocolIsBeingSent?.Invoke(this, new BoolEventArgs(false));
+                            APRLoaded?.Invoke(this, new BoolEventArgs(false));
                             myProcessManager.endOfProcess();
                         }
                     }
                     else
                     {
                         myLogs.addLogEntry("Generator could not load a protocol!", 1);
-                        AProtocolIsBeingSent?.Invoke(this, new BoolEventArgs(false));
+                        APRLoaded?.Invoke(this, new BoolEventArgs(false));
                         myProcessManager.endOfProcess();
                     }
 
@@ -439,25 +439,25 @@ namespace PlatinumView
                     myProcessManager.resetProcessTimer();
                     if (myProcessManager.getAnswer(55))
                     {
-                        AProtocolIsBeingSent?.Invoke(this, new BoolEventArgs(true));
+                        APRLoaded?.Invoke(this, new BoolEventArgs(true));
                     }
                     else
                     {
                         myLogs.addLogEntry("Generator could not load a protocol!", 1);
-                        AProtocolIsBeingSent?.Invoke(this, new BoolEventArgs(false));
+                        APRLoaded?.Invoke(this, new BoolEventArgs(false));
 
                     }
                     myProcessManager.endOfProcess();
                 });
                 // The completion callback runs whether the sequence ended normally or was
                 // cancelled; it always restores refresh and the offline state and raises
-                // AGeneratorInitialized, and reports failure only on cancel.
+                // GeneratorHardwareCommunicationsEstablished, and reports failure only on cancel.
                 myProcessManager.executeCompositeCommands(executes, "SetFluoroAPR (Gene)", (bool cancelled) =>
                 {
-                    AGeneratorInitialized?.Invoke(this, new EventArgs());
+                    GeneratorHardwareCommunicationsEstablished?.Invoke(this, new EventArgs());
                     if (cancelled)
                     {
-                        AProtocolIsBeingSent?.Invoke(this, new BoolEventArgs(false));
+                        APRLoaded?.Invoke(this, new BoolEventArgs(false));
                     }
                     hasToRefreshAll = true;
                     myState = ePlatinumViewState.offline;
@@ -465,8 +465,8 @@ namespace PlatinumView
             }
             else
             {
-                AProtocolIsBeingSent?.Invoke(this, new BoolEventArgs(false));
-                protocolError?.Invoke(this, new StringEventArgs(myApp.myLanguageSettings.traductions.geneProtocolFailure));
+                APRLoaded?.Invoke(this, new BoolEventArgs(false));
+                GeneratorUnresettableError?.Invoke(this, new StringEventArgs(myApp.myLanguageSettings.traductions.geneProtocolFailure));
             }
         }
 
@@ -541,7 +541,7 @@ namespace PlatinumView
                 SystemParameters.GeneratorStatus = 1;
                 simulateRadiographyEnded();
             }
-            GeneratorAvailabilityChanged?.Invoke(this, new BoolEventArgs(endedWithErrors));
+            GeneratorHardwareCommunicationsFailed?.Invoke(this, new BoolEventArgs(endedWithErrors));
             // Answer 19 is handed to the process manager so a composite command waiting on the
             // link is released when it closes.
             myProcessManager.newAnswerReceived(19, true);
@@ -566,7 +566,7 @@ namespace PlatinumView
                     hasToRefreshAll = false;
                     hasToRefreshFluoro = false;
 
-                    GeneratorAvailabilityChanged?.Invoke(this, new BoolEventArgs(false));
+                    GeneratorHardwareCommunicationsFailed?.Invoke(this, new BoolEventArgs(false));
                     myState = ePlatinumViewState.aprSending;
                     if (!_serialPortObject.SetAPR(radio, workstationID))
                     {
@@ -580,11 +580,11 @@ namespace PlatinumView
                     myProcessManager.resetProcessTimer();
                     if (myProcessManager.getAnswer(55))//No problem at all
                     {
-                        AProtocolIsBeingSent?.Invoke(this, new BoolEventArgs(true));
+                        APRLoaded?.Invoke(this, new BoolEventArgs(true));
                     }
                     else//there is an error
                     {
-                        AProtocolIsBeingSent?.Invoke(this, new BoolEventArgs(false));
+                        APRLoaded?.Invoke(this, new BoolEventArgs(false));
                     }
                     if (myProcessManager.getAnswer(12))
                     {
@@ -595,10 +595,10 @@ namespace PlatinumView
 
                 myProcessManager.executeCompositeCommands(executes, "SetRadioAPR (Gene)", (bool cancelled) =>
                 {
-                    AGeneratorInitialized?.Invoke(this, new EventArgs());
+                    GeneratorHardwareCommunicationsEstablished?.Invoke(this, new EventArgs());
                     if (cancelled)
                     {
-                        AProtocolIsBeingSent?.Invoke(this, new BoolEventArgs(false));
+                        APRLoaded?.Invoke(this, new BoolEventArgs(false));
                     }
                     hasToRefreshAll = true;
                     myState = ePlatinumViewState.offline;
@@ -606,8 +606,8 @@ namespace PlatinumView
             }
             else
             {
-                AProtocolIsBeingSent?.Invoke(this, new BoolEventArgs(false));
-                protocolError?.Invoke(this, new StringEventArgs(myApp.myLanguageSettings.traductions.geneProtocolFailure));
+                APRLoaded?.Invoke(this, new BoolEventArgs(false));
+                GeneratorUnresettableError?.Invoke(this, new StringEventArgs(myApp.myLanguageSettings.traductions.geneProtocolFailure));
             }
         }
 
@@ -709,7 +709,7 @@ namespace PlatinumView
                     // manager gets answer 18, the same answer a successful init gives, so a
                     // pending composite command can continue as if init had just succeeded.
                     myProcessManager.newAnswerReceived(18, true);   //18 is because initGenerator succeeds
-                    AGeneratorInitialized?.Invoke(this, new EventArgs());
+                    GeneratorHardwareCommunicationsEstablished?.Invoke(this, new EventArgs());
                 }
                 else
                 {
@@ -735,7 +735,7 @@ namespace PlatinumView
         private void geneConnect(DoWorkEventArgs e)
         {
             openingConnexions = true;
-            docking?.Invoke(this, new EventArgs());
+            GeneratorHardwareCommunicationsOpening?.Invoke(this, new EventArgs());
             
             // The COM port setting is converted to UInt16, so a value that is negative or above
             // 65535 throws here and reaches geneConnectEnded as e.Error.

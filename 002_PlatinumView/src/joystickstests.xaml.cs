@@ -173,7 +173,7 @@ namespace PlatinumView
 
             if (tmp.Error != null)
             {
-                Console.WriteLine(tmp.Error.getEntireExceptionMessage());
+                Console.WriteLine(tmp.PlatinumTools.getEntireExceptionMessage(Error));
                 tmpButton.Background = red;
             }
             else if (tmp.isInconclusive)
@@ -243,7 +243,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                Console.WriteLine("Unexpected : " + ex.getEntireExceptionMessage());
+                Console.WriteLine("Unexpected : " + PlatinumTools.getEntireExceptionMessage(ex));
             }
         }
 
@@ -310,7 +310,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                Logs.Instance.addLogEntry("Unable to dispose (JoysticksTests) - " + e.getEntireExceptionMessage(), 1);
+                Logs.Instance.addLogEntry("Unable to dispose (JoysticksTests) - " + PlatinumTools.getEntireExceptionMessage(e), 1);
             }
         }
 
