@@ -53,7 +53,7 @@ namespace PlatinumView
         {
             // The worker calls generateParametersChangedEvent, which loops forever. The 5000 value
             // and the start failure handler belong to BackgroundWorkerTimerChecked.
-            this.myRefreshWorker = new BackgroundWorkerTimerChecked(5000, this.generateParametersChangedEvent, null, o => { this.myLogs.addLogEntry("Unable to start generator parameters changed check thread", (int)Logs.logVerboseLevels.error); });
+            this.myRefreshWorker = new BackgroundWorkerTimerChecked(5000, this.generateParametersChangedEvent, null, o => { this.myLogs.addLogEntry("Unable to start generator parameters changed check thread", EventTypes.error); });
             this.myRefreshWorker.start();
             // Generator and table services are only wired once the application reports that
             // service subscription succeeded. Until then myGeneratorManager, myLogs and
@@ -190,7 +190,7 @@ namespace PlatinumView
                 }
                 catch (Exception e2)
                 {
-                    this.myLogs.addLogEntry("Refresh protocol loaded exception : " + PlatinumTools.getEntireExceptionMessage(e2), (int)(Logs.logVerboseLevels.error));
+                    this.myLogs.addLogEntry("Refresh protocol loaded exception : " + PlatinumTools.getEntireExceptionMessage(e2), (int)(EventTypes.error));
                 }
             }
         }
@@ -286,7 +286,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                this.myLogs.addLogEntry("Unable to build selectables - " + PlatinumTools.getEntireExceptionMessage(e), (int)Logs.logVerboseLevels.error);
+                this.myLogs.addLogEntry("Unable to build selectables - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -1428,7 +1428,7 @@ foreach (FluoroModesID mode in geneb)
             }
             catch (Exception e2)
             {
-                this.myLogs.addLogEntry("Couldn't fill correspondance tables - Database or generator not ready" + PlatinumTools.getEntireExceptionMessage(e2), (int)Logs.logVerboseLevels.error);
+                this.myLogs.addLogEntry("Couldn't fill correspondance tables - Database or generator not ready" + PlatinumTools.getEntireExceptionMessage(e2), EventTypes.error);
             }
         }
 
@@ -1462,26 +1462,26 @@ foreach (FluoroModesID mode in geneb)
             {
                 if (infos == null)
                 {
-                    myGeneratorManager.sendDetectorUpdate((int)(GeneratorService.detectorOrientationConstants.off));
+                    myGeneratorManager.sendDetectorUpdate((int)(Indico100Protocol.ReceptorOrientation.Unknown));
                     return;
                 }
                 // An absent detector, or one that is not positioned, is reported as off.
                 // Orientations other than cover and uncover send nothing.
-                if ((infos.position != (int)(GeneratorService.bucketPositionConstants.positioned)) || (infos.presence != true))
+                if ((infos.position != (int)(BELVEVEXProtocol.DetectorPositionData.Inserted)) || (infos.presence != true))
                 {
-                    myGeneratorManager.sendDetectorUpdate((int)(GeneratorService.detectorOrientationConstants.off));
+                    myGeneratorManager.sendDetectorUpdate((int)(Indico100Protocol.ReceptorOrientation.Unknown));
                     return;
                 }
                 else
-                    if (infos.orientation == (int)(GeneratorService.detectorOrientationConstants.cover))
+                    if (infos.orientation == (int)(Indico100Protocol.ReceptorOrientation.Portrait))
                     {
-                        myGeneratorManager.sendDetectorUpdate((int)(GeneratorService.detectorOrientationConstants.cover));
+                        myGeneratorManager.sendDetectorUpdate((int)(Indico100Protocol.ReceptorOrientation.Portrait));
                         return;
                     }
                     else
-                        if (infos.orientation == (int)(GeneratorService.detectorOrientationConstants.uncover))
+                        if (infos.orientation == (int)(Indico100Protocol.ReceptorOrientation.Landscape))
                         {
-                            myGeneratorManager.sendDetectorUpdate((int)(GeneratorService.detectorOrientationConstants.uncover));
+                            myGeneratorManager.sendDetectorUpdate((int)(Indico100Protocol.ReceptorOrientation.Landscape));
                             return;
                         }
             }

@@ -139,11 +139,11 @@ namespace PlatinumView
         /// </summary>
         private void synchrone_Settings()
         {
-            if (myApp.settings.dosimetryMode == Mode.TUBE_OUTPUT)
+            if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.DAP)
             {
                 dapPanel.Visibility = Visibility.Visible;
             }
-            else if (myApp.settings.dosimetryMode == Mode.K_AIR)
+            else if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.AK)
             {
                 dapPanel.Visibility = Visibility.Collapsed;
             }
@@ -159,7 +159,7 @@ namespace PlatinumView
                 if (AreaUnit.Equals(u.myID))
                 {
                     // In K_AIR mode the area unit is always none, whatever unit the settings name.
-                    if (myApp.settings.dosimetryMode == Mode.K_AIR)
+                    if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.AK)
                     {
                         myAreaUnit = Units.Instance.none;
                     }
@@ -303,7 +303,7 @@ namespace PlatinumView
                 }
 
                 double newValue = 0;
-                if (myApp.settings.dosimetryMode == Mode.K_AIR)
+                if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.AK)
                 {
                     if (initialValue != null)
                     {
@@ -338,7 +338,7 @@ namespace PlatinumView
         /// </summary>
         private double getTranslatedValue(DoseValue value)
         {
-            if (myApp.settings.dosimetryMode == Mode.K_AIR)
+            if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.AK)
             {
                 TableService ts = TableService.Instance;
                 // Table data is used only when the connection is up, the axes are aligned and the
@@ -408,7 +408,7 @@ namespace PlatinumView
                         cumulativeDAP.Visibility = Visibility.Collapsed;
                         ratePanel.Visibility = Visibility.Visible;
                         double newValue = 0;
-                        if (myApp.settings.dosimetryMode == Mode.K_AIR)
+                        if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.AK)
                         {
                             // The time ratio divides: value 6 with time factors 1 (source) and 60
                             // (target) gives 6 / 60 = 0.1.
@@ -431,7 +431,7 @@ namespace PlatinumView
                         cumulativeDAP.Visibility = Visibility.Visible;
                         ratePanel.Visibility = Visibility.Collapsed;
                         double newValue = 0;
-                        if (myApp.settings.dosimetryMode == Mode.K_AIR)
+                        if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.AK)
                         {
                             newValue = valAir
                                 * ((myDoseUnit.myMultiplyFactor) / val.doseUnit.myMultiplyFactor);

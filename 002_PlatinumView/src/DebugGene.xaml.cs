@@ -66,7 +66,8 @@ namespace PlatinumView
         public DebugGene()
         {
             InitializeComponent();
-           
+            // The error code boxes bind to numero_error / numero_errorL of this page.
+            this.DataContext = this;
 
             // The singleton services keep a reference to this page through these handlers, and
             // nothing in this class unsubscribes them.

@@ -49,7 +49,10 @@ namespace PlatinumView
         {
             get
             {
-                theInstance = new GeneratorSerialClass_CPI_Indico100();
+                if (theInstance == null)
+                {
+                    theInstance = new GeneratorSerialClass_CPI_Indico100();
+                }
                 return theInstance;
             }
         }

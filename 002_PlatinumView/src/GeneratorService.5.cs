@@ -392,7 +392,7 @@ namespace PlatinumView
                         // character while the others are read as a data value.
                         if (currentWorkstationCommand.Contains("FLZ"))
                         {
-                            assumedParameter = "" + this.GetCharValue(currentWorkstationCommand) + "";
+                            assumedParameter = "" + GetCharValue(currentWorkstationCommand) + "";
                         }
                         else if (currentWorkstationCommand.Contains("FO") || currentWorkstationCommand.Contains("ET"))
                         {
@@ -409,7 +409,7 @@ namespace PlatinumView
                         {
                             if (currentWorkstationCommand.Contains("FLZ"))
                             {
-                                String answeredZoom = "" + this.GetCharValue(this.lastValueReceived);
+                                String answeredZoom = "" + GetCharValue(this.lastValueReceived);
                                 if (this.forEachSelectableWS.getAnswer(LATCHING_FLZ))
                                 {
                                     is_conforming = answeredZoom.Equals(assumedParameter);
@@ -1046,7 +1046,7 @@ namespace PlatinumView
 
                 // The configuration is requested only after a fresh connection. Acknowledgements
                 // and the end of a configuration test pass false.
-                this.getGeneratorConfiguration();
+                getGeneratorConfiguration();
             }
 
             this.IsGeneratorInitialized = true;
@@ -1083,7 +1083,7 @@ namespace PlatinumView
             {
                 if (this.canAcknowledge())
                 {
-                    this._serialPortObject.SendImmediateCommand(this.waitingForLatchingHMIAck);
+                    _serialPortObject.SendImmediateCommand(this.waitingForLatchingHMIAck);
                 }
 
                 if (LatchingErrorReset != null)
@@ -1205,7 +1205,7 @@ namespace PlatinumView
         /// </summary>
         private Boolean canAcknowledge()
         {
-            return (this.myApp.settings.multiconsoleMode != SystemParameters.SUPPORTCONSOLE)
+            return (this.myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.SlaveConsole)
                 && Convert.ToBoolean(myApp.settings.CanAcknowledgeGenerator);
         }
 
@@ -1273,9 +1273,9 @@ namespace PlatinumView
         {
             _serialPortObject.myInterface = this;
 
-            Boolean port_available = this._serialPortObject.OpenCOM(portNumber, simulate);
+            Boolean openFailed = _serialPortObject.OpenCOM(portNumber, simulate);
 
-            if (!port_available)
+            if (!openFailed)
             {
                 if (COMPortChanged != null)
                 {

@@ -315,11 +315,11 @@ namespace PlatinumView
         /// </summary>
         void maChanged()
         {
-            if (RadParameters.ExposureTechnic == (byte)(ExposureTechnique.DF)) 
+            if (RadParameters.ExposureTechnic == (byte)(Indico100Protocol.ExposureTechniques.AECmA)) 
                 _serialPortObject.SendCompositeCommand("FO?");
-            else if (RadParameters.ExposureTechnic == (byte)(ExposureTechnique.MF))
+            else if (RadParameters.ExposureTechnic == (byte)(Indico100Protocol.ExposureTechniques.mAmS))
                 _serialPortObject.SendCompositeCommand("MX? FO?");
-            else if (RadParameters.ExposureTechnic == (byte)(ExposureTechnique.SF)) 
+            else if (RadParameters.ExposureTechnic == (byte)(Indico100Protocol.ExposureTechniques.mAs)) 
                 _serialPortObject.SendCompositeCommand("FO?");
         }
         public static void Setms(double ms)
@@ -341,11 +341,11 @@ namespace PlatinumView
         /// </summary>
         void msChanged()
         {
-            if (RadParameters.ExposureTechnic == (byte)(ExposureTechnique.DF)) 
+            if (RadParameters.ExposureTechnic == (byte)(Indico100Protocol.ExposureTechniques.AECmA)) 
                 return;
-            else if (RadParameters.ExposureTechnic == (byte)(ExposureTechnique.MF))
+            else if (RadParameters.ExposureTechnic == (byte)(Indico100Protocol.ExposureTechniques.mAmS))
                 _serialPortObject.SendCompositeCommand("MX?");
-            else if (RadParameters.ExposureTechnic == (byte)(ExposureTechnique.SF)) 
+            else if (RadParameters.ExposureTechnic == (byte)(Indico100Protocol.ExposureTechniques.mAs)) 
                 return;
         }
         public static void SetmAs(double mAs)
@@ -375,11 +375,11 @@ namespace PlatinumView
         /// </summary>
         void masChanged()
         {
-            if (RadParameters.ExposureTechnic == (byte)(ExposureTechnique.DF)) 
+            if (RadParameters.ExposureTechnic == (byte)(Indico100Protocol.ExposureTechniques.AECmA)) 
                 _serialPortObject.SendCompositeCommand("FO?");
-            else if (RadParameters.ExposureTechnic == (byte)(ExposureTechnique.MF))
+            else if (RadParameters.ExposureTechnic == (byte)(Indico100Protocol.ExposureTechniques.mAmS))
                 _serialPortObject.SendCompositeCommand("FO?");
-            else if (RadParameters.ExposureTechnic == (byte)(ExposureTechnique.SF)) 
+            else if (RadParameters.ExposureTechnic == (byte)(Indico100Protocol.ExposureTechniques.mAs)) 
                 _serialPortObject.SendCompositeCommand("MA? MS? FO?");                                    
         }
         public void SetmAsMinus(Boolean faster)
@@ -497,11 +497,11 @@ namespace PlatinumView
         {
             _serialPortObject.SetFocalSpot(focalSpot);
             // After a focal spot change, DF re-reads MA only, while MF and SF also re-read MX.
-            if (RadParameters.ExposureTechnic == (byte)(ExposureTechnique.DF)) 
+            if (RadParameters.ExposureTechnic == (byte)(Indico100Protocol.ExposureTechniques.AECmA)) 
                 _serialPortObject.SendCompositeCommand("MA?");
-            else if (RadParameters.ExposureTechnic == (byte)(ExposureTechnique.MF))
+            else if (RadParameters.ExposureTechnic == (byte)(Indico100Protocol.ExposureTechniques.mAmS))
                 _serialPortObject.SendCompositeCommand("MA? MX?");
-            else if (RadParameters.ExposureTechnic == (byte)(ExposureTechnique.SF)) 
+            else if (RadParameters.ExposureTechnic == (byte)(Indico100Protocol.ExposureTechniques.mAs)) 
                 _serialPortObject.SendCompositeCommand("MA? MX?");   
 
         }
@@ -579,7 +579,7 @@ namespace PlatinumView
                 _serialPortObject.SendCompositeCommand("DA");
             if (postMasQuery)
             {
-                if (this.RadParameters.ExposureTechnic == (byte)ExposureTechnique.DF)
+                if (this.RadParameters.ExposureTechnic == (byte)Indico100Protocol.ExposureTechniques.AECmA)
                 {
                     _serialPortObject.SendCompositeCommand("AP?");
                 }

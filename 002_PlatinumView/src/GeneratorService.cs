@@ -79,6 +79,48 @@ namespace PlatinumView
         /// The single shared service instance.
         /// </summary>
         private static GeneratorService instance;
+
+        #region Process answers and states
+        /// <summary>
+        /// Answers posted to the process managers: 12 is the PlatinumProcess timeout, 18 and 19 the link
+        /// opened and closed, 39..50 the generator replies passed to verifyNextCommandProcess (ProcessReceivedData),
+        /// 55 the EC echo.
+        /// </summary>
+        public const int STATE_POLLING = 12;
+        public const int STATE_COMINIT = 18;
+        public const int STATE_NOCOM = 19;
+        private const int LATCHING_FLE = 39;
+        private const int LATCHING_FSC = 40;
+        private const int LATCHING_FLA = 42;
+        private const int LATCHING_BAD = 44;
+        private const int LATCHING_WSIN = 45;
+        private const int LATCHING_FLZ = 46;
+        private const int LATCHING_COMERROR = 47;
+        private const int LATCHING_FLF = 48;
+        private const int LATCHING_FLC = 49;
+        private const int LATCHING_FLD = 50;
+        /// <summary>
+        /// Posted by a nested probe process (per workstation, per fluoroscopy mode) when it ends.
+        /// </summary>
+        private const int STATE_GENE = 56;
+        private enum AcksEnum { GeneratorTimeoutAck = 12, ConfigComAck = 18, CloseComAck = 19, EchoAck = 55 }
+        /// <summary>
+        /// Answers of the post-exposure DAP wait (CorrespondanceTables): the timeout or the DAP reading.
+        /// </summary>
+        public enum readingValueConstants { exDap = 12, fluoroDAP = 56 }
+
+        /// <summary>
+        /// Values of myState: parameter events and the EC answer go through only in 0 (operational)
+        /// and 6 (workstation or APR being loaded); 5 is the DAP test at start, 7 the capability probe.
+        /// </summary>
+        private const int STATE_IDLE = 0;
+        private const int STATE_LOADING_CONFIG = 7;
+        private static class ePlatinumViewState
+        {
+            public const int offline = 0;
+            public const int aprSending = 6;
+        }
+        #endregion
         #region Internal PlatinumView Events
         /// <summary>
         /// Events of the generator service; their delegates (sender, args) are declared in

@@ -425,9 +425,9 @@ namespace PlatinumView
             {
                 // The termination error code depends on the generator model. Any other model sends
                 // nothing.
-                if (myApp.settings.GeneratorType == (ushort)MainWindow.GEN_MODEL.IQ)
+                if (myApp.settings.GeneratorType == PlatinumIDs.GeneratorTypes.CMPExtended_IQ)
                     send("EL901");
-                else if (myApp.settings.GeneratorType == (ushort)MainWindow.GEN_MODEL.I100)
+                else if (myApp.settings.GeneratorType == PlatinumIDs.GeneratorTypes.Indico100)
                     send("EL013");
             }
         }
@@ -787,9 +787,9 @@ namespace PlatinumView
                 }
                 else if (m.Equals("GR"))
                 {
-                    if (myApp.settings.GeneratorType == (ushort)MainWindow.GEN_MODEL.I100)
+                    if (myApp.settings.GeneratorType == PlatinumIDs.GeneratorTypes.Indico100)
                         this.send("GR" + myI100SoftwareRevision);
-                    else if (myApp.settings.GeneratorType == (ushort)MainWindow.GEN_MODEL.IQ)
+                    else if (myApp.settings.GeneratorType == PlatinumIDs.GeneratorTypes.CMPExtended_IQ)
                         this.send("GR" + myIQSoftwareRevision);
                 }
                 else if (m.Equals("GC"))
@@ -1104,9 +1104,9 @@ namespace PlatinumView
                     // an answer.
                     if (this.isPrepPressed)
                     {
-                        if (myApp.settings.GeneratorType == (ushort)MainWindow.GEN_MODEL.IQ)
+                        if (myApp.settings.GeneratorType == PlatinumIDs.GeneratorTypes.CMPExtended_IQ)
                             this.send("EL604");
-                        else if (myApp.settings.GeneratorType == (ushort)MainWindow.GEN_MODEL.I100)
+                        else if (myApp.settings.GeneratorType == PlatinumIDs.GeneratorTypes.Indico100)
                             this.send("EL046");
                     }
                 }

@@ -263,7 +263,7 @@ namespace PlatinumView
             }
             else if (myApp.settings.GeneratorType == 0)
             {
-                errorMessage = get_IQ_MessageFromErrorNumber(error);
+                errorMessage = get_IQ_MessageFromErrorNumber(error, false);
             }
             // Handle events are raised from the code even when the message is masked or empty, so
             // a masked 221 or an unknown code still reaches raiseGeneratorEvents.

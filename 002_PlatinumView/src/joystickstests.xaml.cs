@@ -173,7 +173,7 @@ namespace PlatinumView
 
             if (tmp.Error != null)
             {
-                Console.WriteLine(tmp.PlatinumTools.getEntireExceptionMessage(Error));
+                Console.WriteLine(PlatinumTools.getEntireExceptionMessage(tmp.Error));
                 tmpButton.Background = red;
             }
             else if (tmp.isInconclusive)
