@@ -353,6 +353,8 @@ namespace PlatinumView
                                         else
                                         {
                                             myLogs.addLogEntry("Wrong joysticks header received", EventTypes.error);
+                                            // Slide the search window by one byte so the next start pattern is found.
+                                            readBytes.RemoveFirst();
                                         }
                                     }
                                 }
