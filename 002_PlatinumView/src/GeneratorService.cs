@@ -86,9 +86,9 @@ namespace PlatinumView
         /// opened and closed, 39..50 the generator replies passed to verifyNextCommandProcess (ProcessReceivedData),
         /// 55 the EC echo.
         /// </summary>
-        public const int STATE_POLLING = 12;
-        public const int STATE_COMINIT = 18;
-        public const int STATE_NOCOM = 19;
+        private const int STATE_POLLING = 12;
+        private const int STATE_COMINIT = 18;
+        private const int STATE_NOCOM = 19;
         private const int LATCHING_FLE = 39;
         private const int LATCHING_FSC = 40;
         private const int LATCHING_FLA = 42;
