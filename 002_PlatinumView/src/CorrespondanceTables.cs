@@ -1467,26 +1467,26 @@ foreach (FluoroModesID mode in geneb)
             {
                 if (infos == null)
                 {
-                    myGeneratorManager.sendDetectorUpdate((int)(GeneratorService.detectorOrientationConstants.off));
+                    myGeneratorManager.sendDetectorUpdate((int)(Indico100Protocol.ReceptorOrientation.Unknown));
                     return;
                 }
                 // An absent detector, or one that is not positioned, is reported as off.
                 // Orientations other than cover and uncover send nothing.
-                if ((infos.position != (int)(GeneratorService.bucketPositionConstants.positioned)) || (infos.presence != true))
+                if ((infos.position != (int)(BELVEVEXProtocol.DetectorPositionData.Inserted)) || (infos.presence != true))
                 {
-                    myGeneratorManager.sendDetectorUpdate((int)(GeneratorService.detectorOrientationConstants.off));
+                    myGeneratorManager.sendDetectorUpdate((int)(Indico100Protocol.ReceptorOrientation.Unknown));
                     return;
                 }
                 else
-                    if (infos.orientation == (int)(GeneratorService.detectorOrientationConstants.cover))
+                    if (infos.orientation == (int)(Indico100Protocol.ReceptorOrientation.Portrait))
                     {
-                        myGeneratorManager.sendDetectorUpdate((int)(GeneratorService.detectorOrientationConstants.cover));
+                        myGeneratorManager.sendDetectorUpdate((int)(Indico100Protocol.ReceptorOrientation.Portrait));
                         return;
                     }
                     else
-                        if (infos.orientation == (int)(GeneratorService.detectorOrientationConstants.uncover))
+                        if (infos.orientation == (int)(Indico100Protocol.ReceptorOrientation.Landscape))
                         {
-                            myGeneratorManager.sendDetectorUpdate((int)(GeneratorService.detectorOrientationConstants.uncover));
+                            myGeneratorManager.sendDetectorUpdate((int)(Indico100Protocol.ReceptorOrientation.Landscape));
                             return;
                         }
             }

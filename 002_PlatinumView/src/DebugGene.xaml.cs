@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using FBWF_Class;
 
 namespace PlatinumView
 {
@@ -67,7 +66,8 @@ namespace PlatinumView
         public DebugGene()
         {
             InitializeComponent();
-           
+            // The error code boxes bind to numero_error / numero_errorL of this page.
+            this.DataContext = this;
 
             // The singleton services keep a reference to this page through these handlers, and
             // nothing in this class unsubscribes them.
