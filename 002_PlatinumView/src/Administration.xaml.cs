@@ -10,7 +10,6 @@ namespace PlatinumView {
 
     using FBWF_Class.SJJEMS;
 
-    using Miscellaneous;
 
     /// <summary>Interaction logic for Administration.xaml</summary>
     public partial class Administration: Page, IDisposable {

@@ -3,7 +3,6 @@ using System;
 using System.Net.NetworkInformation;
 using System.ServiceProcess;
 using System.Linq;
-using Npgsql;
 using System.Windows.Forms;
 
 namespace PlatinumView

@@ -10,7 +10,7 @@ namespace PlatinumView {
         /// </summary>
         private void updateDatabaseVersion(int current, int required) {
             // Only consoles whose multiconsoleMode is not 2 run migrations; with mode 2 the method
-            // returns at once, runs no SQL and raises neither bdb nor bda, so no listener hears
+            // returns at once, runs no SQL and raises neither UpdateScriptSuccessfulOnDatabase nor UpdateScriptSuccessfulOnTestDatabase, so no listener hears
             // success or failure.
             if (myApp.settings.multiconsoleMode != 2) {
                 if (current < required) {
@@ -563,25 +563,25 @@ namespace PlatinumView {
                             // current reaches required.
                             updateDatabaseVersion(current, required);
                         } else {
-                            // The test database reports through bda and the real one through bdb,
+                            // The test database reports through UpdateScriptSuccessfulOnTestDatabase and the real one through UpdateScriptSuccessfulOnDatabase,
                             // each to its own listeners, and only the real one writes the success
                             // log entry.
                             if (!isUsingTestDatabase) {
                                 myLogs.addLogEntry("Database has been successfuly upgraded", 6);
-                                if (this.bdb != null) {
-                                    this.bdb(this, new BoolEventArgs(true));
+                                if (this.UpdateScriptSuccessfulOnDatabase != null) {
+                                    this.UpdateScriptSuccessfulOnDatabase(this, new BoolEventArgs(true));
                                 }
-                            } else if (this.bda != null) {
-                                this.bda(this, new BoolEventArgs(true));
+                            } else if (this.UpdateScriptSuccessfulOnTestDatabase != null) {
+                                this.UpdateScriptSuccessfulOnTestDatabase(this, new BoolEventArgs(true));
                             }
                         }
                     } catch (Exception) {
                         if (!isUsingTestDatabase) {
-                            if (this.bdb != null) {
-                                this.bdb(this, new BoolEventArgs(false));
+                            if (this.UpdateScriptSuccessfulOnDatabase != null) {
+                                this.UpdateScriptSuccessfulOnDatabase(this, new BoolEventArgs(false));
                             }
-                        } else if (this.bda != null) {
-                            this.bda(this, new BoolEventArgs(false));
+                        } else if (this.UpdateScriptSuccessfulOnTestDatabase != null) {
+                            this.UpdateScriptSuccessfulOnTestDatabase(this, new BoolEventArgs(false));
                         }
                         // Listeners hear false before the exception is rethrown. A failure in a
                         // nested call is caught again by every outer call on the way up, so the
@@ -590,19 +590,19 @@ namespace PlatinumView {
                     }
                 } else if (current == required) {
                     if (!isUsingTestDatabase) {
-                        if (this.bdb != null) {
-                            this.bdb(this, new BoolEventArgs(true));
+                        if (this.UpdateScriptSuccessfulOnDatabase != null) {
+                            this.UpdateScriptSuccessfulOnDatabase(this, new BoolEventArgs(true));
                         }
-                    } else if (this.bda != null) {
-                        this.bda(this, new BoolEventArgs(true));
+                    } else if (this.UpdateScriptSuccessfulOnTestDatabase != null) {
+                        this.UpdateScriptSuccessfulOnTestDatabase(this, new BoolEventArgs(true));
                     }
                 } else {
                     if (!isUsingTestDatabase) {
-                        if (this.bdb != null) {
-                            this.bdb(this, new BoolEventArgs(false));
+                        if (this.UpdateScriptSuccessfulOnDatabase != null) {
+                            this.UpdateScriptSuccessfulOnDatabase(this, new BoolEventArgs(false));
                         }
-                    } else if (this.bda != null) {
-                        this.bda(this, new BoolEventArgs(false));
+                    } else if (this.UpdateScriptSuccessfulOnTestDatabase != null) {
+                        this.UpdateScriptSuccessfulOnTestDatabase(this, new BoolEventArgs(false));
                     }
                 }
             }

@@ -31,7 +31,7 @@ namespace PlatinumView
         {
             // Pooling is off so every call opens a fresh physical connection; the command timeout
             // of 60 seconds applies to each statement.
-            string myConnection = "Pooling=false;Preload Reader=true;Server=" + myApp.settings.DBServerIP + ";Port=" + myApp.settings.DBPort + ";Database=" + myApp.settings.DBName + ";User ID=" + myApp.settings.DBLogin + ";Password=" + myApp.settings.DBPassword + ";CommandTimeout=60;";
+            string myConnection = "Pooling=false;Server=" + myApp.settings.DBServerIP + ";Port=" + myApp.settings.DBPort + ";Database=" + myApp.settings.DBName + ";User ID=" + myApp.settings.DBLogin + ";Password=" + myApp.settings.DBPassword + ";CommandTimeout=60;";
             // A null status means the database state is not known yet, so a connection is still
             // attempted; only an explicit false skips it.
             if (myApp.getDatabaseStatus() == null || Convert.ToBoolean(myApp.getDatabaseStatus()))

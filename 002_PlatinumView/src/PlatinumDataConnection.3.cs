@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using Npgsql;
-using FBWF_Class;
 using System.IO;
 using System.Xml;
 using System.Windows.Controls;
-using MathNet.Numerics.LinearAlgebra.Double;
-using MathNet.Numerics.LinearAlgebra.Double.Decomposition;
 using System.Xml.Linq;
 
 namespace PlatinumView
@@ -95,7 +92,7 @@ namespace PlatinumView
 							{
 								string query;
 
-								query = item.InnerXml;
+								query = item.InnerText;
 								// An empty element means nothing to run for this version. The
 								// search then moves on to any later element with the same id.
 								if (!string.IsNullOrEmpty(query))
@@ -150,18 +147,19 @@ namespace PlatinumView
 					{
 						mustReturn = Convert.ToInt32(DbReader.GetValue(DbReader.GetOrdinal("idversion")));
 					}
+					DbReader.Close();
 				}
 			}
 
 			if (isUsingTestDatabase)
 			{
-				if (bcx != null)
-					bcx(this, new IntEventArgs(mustReturn));
+				if (CurrentTestDatabaseVersion != null)
+					CurrentTestDatabaseVersion(this, new IntEventArgs(mustReturn));
 			}
 			else
 			{
-				if (bcy != null)
-					bcy(this, new IntEventArgs(mustReturn));
+				if (CurrentDatabaseVersion != null)
+					CurrentDatabaseVersion(this, new IntEventArgs(mustReturn));
 			}
 
 			return mustReturn;
@@ -195,8 +193,8 @@ namespace PlatinumView
 					{
 						getExecuteNonQuery(getCreateDatabaseScript);
 					}
-					if (bcv != null)
-						bcv(this, new EventArgs());
+					if (TestDatabaseDropped != null)
+						TestDatabaseDropped(this, new EventArgs());
 
 					DbScriptQuery = "CREATE DATABASE " + databaseName + " WITH OWNER = "
 						+ quoteIdentifier(myApp.settings.DBLogin) + " ENCODING = 'UTF8' CONNECTION LIMIT = -1;";
@@ -208,7 +206,7 @@ namespace PlatinumView
 					// database needs a new connection. Pooling=false keeps a pooled session to the
 					// dropped database from being reused.
 					closeDBConnexion();
-					string connectionString = "Pooling=false;Preload Reader = true;" +
+					string connectionString = "Pooling=false;" +
 						"Server=" + myApp.settings.DBServerIP +
 						";Port=" + myApp.settings.DBPort +
 						";Database=" + databaseName +
@@ -248,11 +246,11 @@ namespace PlatinumView
 
 					if (!testOnly)
 						myLogs.addLogEntry("Upgrade procedure was succesfull on test database - Going on with Platinum database ", (byte)PlatinumModes.log_states.sys_debug_state);
-					else if (bcu != null)
-						bcu(this, new BoolEventArgs(true));
+					else if (ScriptTestSucceeded != null)
+						ScriptTestSucceeded(this, new BoolEventArgs(true));
 					closeDBConnexion();
 
-					connectionString = "Pooling=false;Preload Reader = true;" +
+					connectionString = "Pooling=false;" +
 						"Server=" + myApp.settings.DBServerIP +
 						";Port=" + myApp.settings.DBPort +
 						";Database=" + myApp.settings.DBName +
@@ -277,8 +275,8 @@ namespace PlatinumView
 					{
 						getExecuteNonQuery(getCreateDatabaseScript);
 					}
-					if (bcv != null)
-						bcv(this, new EventArgs());
+					if (TestDatabaseDropped != null)
+						TestDatabaseDropped(this, new EventArgs());
 
 					if (!testOnly)
 						myLogs.addLogEntry("Database succesfully restored from script!", (byte)PlatinumModes.log_states.sys_debug_state);
@@ -293,7 +291,7 @@ namespace PlatinumView
 					// database and its version reread. The recovery branch then decides from what
 					// the real database actually holds, not the test one.
 					closeDBConnexion();
-					string connectionString = "Pooling=false;Preload Reader = true;" +
+					string connectionString = "Pooling=false;" +
 						"Server=" + myApp.settings.DBServerIP +
 						";Port=" + myApp.settings.DBPort +
 						";Database=" + myApp.settings.DBName +
@@ -305,8 +303,8 @@ namespace PlatinumView
 					myCurrentVersion = getDatabaseVersion();
 					if (testOnly)
 					{
-						if (bcu != null)
-							bcu(this, new BoolEventArgs(false));
+						if (ScriptTestSucceeded != null)
+							ScriptTestSucceeded(this, new BoolEventArgs(false));
 					}
 					else if (withRecreationOption)
 					{
@@ -336,8 +334,8 @@ namespace PlatinumView
 						}
 						catch (Exception)
 						{
-							if (bde != null)
-								bde(this, new BoolEventArgs(false));
+							if (ModifiedScriptRecreationSucceeded != null)
+								ModifiedScriptRecreationSucceeded(this, new BoolEventArgs(false));
 							throw new DBException("Unable to recreate scripts : current database is in UNSTABLE STATE!");
 						}
 					}
@@ -349,8 +347,8 @@ namespace PlatinumView
 					{
 						getExecuteNonQuery(getCreateDatabaseScript);
 					}
-					if (bcv != null)
-						bcv(this, new EventArgs());
+					if (TestDatabaseDropped != null)
+						TestDatabaseDropped(this, new EventArgs());
 
 					// Outside a test run, the caller always gets a DBException here, even after a
 					// successful rebuild, so it knows the script was replaced.
@@ -366,8 +364,8 @@ namespace PlatinumView
 				{
 					if (testOnly)
 					{
-						if (bcu != null)
-							bcu(this, new BoolEventArgs(false));
+						if (ScriptTestSucceeded != null)
+							ScriptTestSucceeded(this, new BoolEventArgs(false));
 					}
 					else
 					{
@@ -410,8 +408,8 @@ namespace PlatinumView
 						}
 					}
 				}
-				if (bcz != null)
-					bcz(this, new IntEventArgs(version));
+				if (CurrentScriptVersion != null)
+					CurrentScriptVersion(this, new IntEventArgs(version));
 			}
 			catch (Exception e)
 			{
@@ -419,13 +417,13 @@ namespace PlatinumView
 
 				if (!isUsingTestDatabase)
 				{
-					if (bdb != null)
-						bdb(this, new BoolEventArgs(false));
+					if (UpdateScriptSuccessfulOnDatabase != null)
+						UpdateScriptSuccessfulOnDatabase(this, new BoolEventArgs(false));
 				}
 				else
 				{
-					if (bda != null)
-						bda(this, new BoolEventArgs(false));
+					if (UpdateScriptSuccessfulOnTestDatabase != null)
+						UpdateScriptSuccessfulOnTestDatabase(this, new BoolEventArgs(false));
 				}
 				throw new InvalidDBScriptException("Malformed database script file!");
 			}
@@ -480,13 +478,13 @@ namespace PlatinumView
 						PlatinumTools.moveFileTo(fileinf, moveScriptPath);
 				}
 				createEmptyModifiedScript();
-				if (bde != null)
-					bde(this, new BoolEventArgs(true));
+				if (ModifiedScriptRecreationSucceeded != null)
+					ModifiedScriptRecreationSucceeded(this, new BoolEventArgs(true));
 			}
 			catch (Exception)
 			{
-				if (bde != null)
-					bde(this, new BoolEventArgs(false));
+				if (ModifiedScriptRecreationSucceeded != null)
+					ModifiedScriptRecreationSucceeded(this, new BoolEventArgs(false));
 				throw;
 			}
 
@@ -496,8 +494,8 @@ namespace PlatinumView
 				if (!File.Exists(rootPath + "\\pgsql\\bin\\pg_dump.exe"))
 				{
 					myLogs.addLogEntry("Unable to find pg_dump.exe in : " + rootPath + "\\pgsql\\bin directory", (byte)PlatinumModes.log_states.sys_error_state);
-					if (bdd != null)
-						bdd(this, new BoolEventArgs(false));
+					if (OriginalScriptRecreationSucceeded != null)
+						OriginalScriptRecreationSucceeded(this, new BoolEventArgs(false));
 				}
 				else
 				{
@@ -528,14 +526,14 @@ namespace PlatinumView
 						proc.Exited += new EventHandler(tempBatchDelete);
 						myLogs.addLogEntry("Original script file succesfully recreated!", (byte)PlatinumModes.log_states.sys_debug_state);
 
-						if (bdd != null)
-							bdd(this, new BoolEventArgs(true));
+						if (OriginalScriptRecreationSucceeded != null)
+							OriginalScriptRecreationSucceeded(this, new BoolEventArgs(true));
 					}
 					catch (Exception e)
 					{
 						myLogs.addLogEntry("unable to recreate original script file! - " + PlatinumTools.getEntireExceptionMessage(e), (byte)PlatinumModes.log_states.sys_error_state);
-						if (bdd != null)
-							bdd(this, new BoolEventArgs(false));
+						if (OriginalScriptRecreationSucceeded != null)
+							OriginalScriptRecreationSucceeded(this, new BoolEventArgs(false));
 					}
 				}
 			}
@@ -582,6 +580,7 @@ namespace PlatinumView
 				NpgsqlDataReader protocolReader = getExecuteReader(protocolMaxIDQuery);
 				protocolReader.Read();
 				string value = protocolReader.GetValue(0).ToString();
+				protocolReader.Close();
 				if (!string.IsNullOrEmpty(value))
 					maxProtocolID = Convert.ToInt32(value);
 			}
@@ -592,6 +591,7 @@ namespace PlatinumView
 				NpgsqlDataReader procedureReader = getExecuteReader(procedureMaxIDQuery);
 				procedureReader.Read();
 				string value = procedureReader.GetValue(0).ToString();
+				procedureReader.Close();
 				if (!string.IsNullOrEmpty(value))
 					maxProcedureID = Convert.ToInt32(value);
 			}
@@ -602,6 +602,7 @@ namespace PlatinumView
 				NpgsqlDataReader settingReader = getExecuteReader(settingMaxIDQuery);
 				settingReader.Read();
 				string value = settingReader.GetValue(0).ToString();
+				settingReader.Close();
 				if (!string.IsNullOrEmpty(value))
 					maxSettingID = Convert.ToInt32(value);
 			}
@@ -612,6 +613,7 @@ namespace PlatinumView
 				NpgsqlDataReader tableSettingReader = getExecuteReader(tableSettingMaxIDQuery);
 				tableSettingReader.Read();
 				string value = tableSettingReader.GetValue(0).ToString();
+				tableSettingReader.Close();
 				if (!string.IsNullOrEmpty(value))
 					maxTableSettingID = Convert.ToInt32(value);
 			}
@@ -683,11 +685,13 @@ namespace PlatinumView
 					string tableModeID = testTableSettingReader.GetValue(0).ToString();
 					string geneID = testTableSettingReader.GetValue(1).ToString();
 					string imagerID = testTableSettingReader.GetValue(2).ToString();
+					testTableSettingReader.Close();
 					using (NpgsqlCommand getTableSettingQuery = new NpgsqlCommand("select idtablesetting from table_setting limit 1;", myConnection))
 					{
 						NpgsqlDataReader tableSettingReader = getExecuteReader(getTableSettingQuery);
 						tableSettingReader.Read();
 						int tableSettingID = Convert.ToInt32(tableSettingReader.GetValue(0).ToString());
+						tableSettingReader.Close();
 
 						APRProtocol protocol = new APRProtocol();
 						protocol.bodyPartIdBelongsTo = "SPINE";
@@ -711,8 +715,8 @@ namespace PlatinumView
 							newAPR.curveABS = "0";
 							newAPR.curveRAD = "1";
 							newAPR.doseLevel = "1";
-							newAPR.exposureTechnique = "AEC ODMA";
-							newAPR.filmScreen = "FS 1";
+							newAPR.exposureTechnique = "AEC_ODMA";
+							newAPR.filmScreen = "FS_1";
 							newAPR.fKv = 10;
 							newAPR.fMa = 10;
 							newAPR.focalSpot = "LARGE";
@@ -746,6 +750,7 @@ namespace PlatinumView
 					NpgsqlDataReader recentProtocolIDReader = getExecuteReader(getRecentProtocolIDQuery);
 					recentProtocolIDReader.Read();
 					int recentProtocolID = Convert.ToInt32(recentProtocolIDReader.GetValue(0).ToString());
+					recentProtocolIDReader.Close();
 					Protocol recentProtocol = getProtocolByID(recentProtocolID);
 					Protocols recentProtocols = new Protocols();
 					recentProtocols.Add(recentProtocol);
@@ -786,8 +791,8 @@ namespace PlatinumView
 				setSequenceValue("table_setting_sequence", origTableSettingSequenceID);
 				isRunningIDTest = false;
 
-				if (isUsingTestDatabase && bdc != null)
-					bdc(this, new BoolEventArgs(true));
+				if (isUsingTestDatabase && SequenceTestSucceeded != null)
+					SequenceTestSucceeded(this, new BoolEventArgs(true));
 			}
 			catch (Exception e)
 			{
@@ -802,8 +807,8 @@ namespace PlatinumView
 				setSequenceValue("table_setting_sequence", origTableSettingSequenceID);
 				isRunningIDTest = false;
 
-				if (isUsingTestDatabase && bdc != null)
-					bdc(this, new BoolEventArgs(false));
+				if (isUsingTestDatabase && SequenceTestSucceeded != null)
+					SequenceTestSucceeded(this, new BoolEventArgs(false));
 
 				myLogs.addLogEntry("Sequence IDs test failed - " + PlatinumTools.getEntireExceptionMessage(e), (byte)PlatinumModes.log_states.sys_error_state);
 				throw new InvalidDBScriptException("Sequence IDs test failed");
@@ -831,25 +836,25 @@ namespace PlatinumView
 
 							// The maintenance database postgres is used because a database cannot
 							// be dropped while connected to it.
-							string connectionString = "Pooling=false;Preload Reader = true;Server=" + myApp.settings.DBServerIP + ";Port=" + myApp.settings.DBPort + ";Database=postgres;User Id=" + myApp.settings.DBLogin + ";Password=" + myApp.settings.DBPassword + ";CommandTimeout=60;";
+							string connectionString = "Pooling=false;Server=" + myApp.settings.DBServerIP + ";Port=" + myApp.settings.DBPort + ";Database=postgres;User Id=" + myApp.settings.DBLogin + ";Password=" + myApp.settings.DBPassword + ";CommandTimeout=60;";
 							openDBConnexion(connectionString);
 
 							String DbScriptQuery = "DROP DATABASE IF EXISTS " + quoteIdentifier(myApp.settings.DBName) + ";";
 							using (NpgsqlCommand getCreateDatabaseScript = new NpgsqlCommand(DbScriptQuery, myConnection))
 							{
-								if (bct != null)
-									bct(this, new BoolEventArgs(true));
+								if (CloseAllConnexions != null)
+									CloseAllConnexions(this, new BoolEventArgs(true));
 
 								try
 								{
 									getExecuteNonQuery(getCreateDatabaseScript);
-									if (bcw != null)
-										bcw(this, new EventArgs());
+									if (DatabaseDropped != null)
+										DatabaseDropped(this, new EventArgs());
 								}
 								catch (Exception)
 								{
-									if (bct != null)
-										bct(this, new BoolEventArgs(false));
+									if (CloseAllConnexions != null)
+										CloseAllConnexions(this, new BoolEventArgs(false));
 									throw;
 								}
 							}
@@ -860,11 +865,11 @@ namespace PlatinumView
 								getExecuteNonQuery(getCreateDatabaseScript);
 							}
 
-							if (bct != null)
-								bct(this, new BoolEventArgs(false));
+							if (CloseAllConnexions != null)
+								CloseAllConnexions(this, new BoolEventArgs(false));
 
 							closeDBConnexion();
-							connectionString = "Pooling=false;Preload Reader = true;Server=" + myApp.settings.DBServerIP + ";Port=" + myApp.settings.DBPort + ";Database=" + myApp.settings.DBName + ";User Id=" + myApp.settings.DBLogin + ";Password=" + myApp.settings.DBPassword + ";CommandTimeout=60;";
+							connectionString = "Pooling=false;Server=" + myApp.settings.DBServerIP + ";Port=" + myApp.settings.DBPort + ";Database=" + myApp.settings.DBName + ";User Id=" + myApp.settings.DBLogin + ";Password=" + myApp.settings.DBPassword + ";CommandTimeout=60;";
 							openDBConnexion(connectionString);
 						}
 
@@ -879,26 +884,26 @@ namespace PlatinumView
 						if (!isUsingTestDatabase)
 						{
 							myLogs.addLogEntry("Database successfully restored to initial revision.", (byte)PlatinumModes.log_states.sys_debug_state);
-							if (bdg != null)
-								bdg(this, new BoolEventArgs(true));
+							if (InitialScriptSuccessfulOnDatabase != null)
+								InitialScriptSuccessfulOnDatabase(this, new BoolEventArgs(true));
 						}
 						else
 						{
-							if (bdf != null)
-								bdf(this, new BoolEventArgs(true));
+							if (InitialScriptSuccessfulOnTestDatabase != null)
+								InitialScriptSuccessfulOnTestDatabase(this, new BoolEventArgs(true));
 						}
 					}
 					catch (Exception)
 					{
 						if (!isUsingTestDatabase)
 						{
-							if (bdg != null)
-								bdg(this, new BoolEventArgs(false));
+							if (InitialScriptSuccessfulOnDatabase != null)
+								InitialScriptSuccessfulOnDatabase(this, new BoolEventArgs(false));
 						}
 						else
 						{
-							if (bdf != null)
-								bdf(this, new BoolEventArgs(false));
+							if (InitialScriptSuccessfulOnTestDatabase != null)
+								InitialScriptSuccessfulOnTestDatabase(this, new BoolEventArgs(false));
 						}
 						throw;
 					}

@@ -232,11 +232,11 @@ namespace PlatinumView
                         // throwing.
                         myLogs.addLogEntry("Unable to connect to database - " + PlatinumTools.getEntireExceptionMessage(e), (int)LogWriter.Priority.ERROR);
                         //Fire event to handle automatic reconnection
-                        if (bdh != null)
+                        if (DatabaseConnectFailure != null)
                         {
                             // Subscribers use this event to drive automatic reconnection. It fires
                             // on every failed attempt.
-                            this.bdh(this, new EventArgs());
+                            this.DatabaseConnectFailure(this, new EventArgs());
                         }
                         return false;
                     }   
@@ -277,9 +277,10 @@ namespace PlatinumView
         /// <param name="showall">reveal even features that doesn't have protocols</param>
         private void fillProceduresHashset(NpgsqlDataReader dr, Procedures ret, bool showall)
         {
-            // A second query runs for each procedure row while this reader is still being read.
+            // The rows are read first and the reader closed: a second query then runs for each procedure row.
             try
             {
+                List<Tuple<int, string, string, string, ImagerExamID>> readRows = new List<Tuple<int, string, string, string, ImagerExamID>>();
                 while (dr.Read())
                 {
                     // The id goes through Int16, so an id outside -32768..32767 throws an
@@ -298,6 +299,16 @@ namespace PlatinumView
                     {
                         id = new ImagerExamID(new WorkstationID(Convert.ToByte(workstationID), PlatinumIDs.PlatinumModes.getMode(mode)), PlatinumIDs.PlatinumImagers.getImager(imager));
                     }
+                    readRows.Add(Tuple.Create(temID, body_part, feetToHead, name, id));
+                }
+                dr.Close();
+                foreach (Tuple<int, string, string, string, ImagerExamID> row in readRows)
+                {
+                    int temID = row.Item1;
+                    string body_part = row.Item2;
+                    string feetToHead = row.Item3;
+                    string name = row.Item4;
+                    ImagerExamID id = row.Item5;
                     // One protocol query runs per procedure row, so N procedures cost N+1 queries.
                     Protocols p = getCorrespondanceProtocols(temID);
                     // Unless showall is set, only procedures with at least two protocols are kept.
@@ -373,6 +384,7 @@ namespace PlatinumView
                     // count(*) always returns one row, so a single Read is enough.
                     dr.Read();
                     int val = Convert.ToInt32(dr.GetValue(0).ToString());
+                    dr.Close();
                     return val > 0;
                 }
             }
@@ -401,14 +413,14 @@ namespace PlatinumView
             catch (NpgsqlException e)
             {
                 // Case where the connection to the data base were lost ! (PostgreSQL service stopped - big emergency - lost everything !)
-                if (e.Message.Contains("Connection is broken"))
+                if (e.Message.Contains("Connection is broken") || e.InnerException is IOException)
                 {
                     myLogs.addLogEntry("Database connection was lost during runtime!", (int)LogWriter.Priority.ERROR);
-                    if (bdh != null)
+                    if (DatabaseConnectFailure != null)
                     {
                         // Raised before rethrowing, so reconnection handling starts even if the
                         // caller catches the exception.
-                        this.bdh(this, new EventArgs());
+                        this.DatabaseConnectFailure(this, new EventArgs());
                     }                    
                 }
 
@@ -435,12 +447,12 @@ namespace PlatinumView
             catch (NpgsqlException e)
             {
                 // Case where the connection to the data base were lost ! (PostgreSQL service stopped - big emergency - lost everything !)
-                if (e.Message.Contains("Connection is broken"))
+                if (e.Message.Contains("Connection is broken") || e.InnerException is IOException)
                 {
                     myLogs.addLogEntry("Database connection was lost during runtime!", (int)LogWriter.Priority.ERROR);
-                    if (bdh != null)
+                    if (DatabaseConnectFailure != null)
                     {
-                        this.bdh(this, new EventArgs());
+                        this.DatabaseConnectFailure(this, new EventArgs());
                     }
                 }
 
@@ -664,6 +676,7 @@ namespace PlatinumView
         {
             // Allocate configuration table hashset
             HashSet<TableConfiguration> ret = new HashSet<TableConfiguration>();
+            List<TableConfiguration> readConfigurations = new List<TableConfiguration>();
 
             // Read all
             while (reader.Read())
@@ -765,7 +778,12 @@ namespace PlatinumView
                 {
                     toAdd.colfilter = Convert.ToInt32(tempValueString);
                 }
-                // One extra query runs per setting row, while the outer reader is still open.
+                readConfigurations.Add(toAdd);
+            }
+            // The reader is closed first: one extra query then runs per setting row on the same connection.
+            reader.Close();
+            foreach (TableConfiguration toAdd in readConfigurations)
+            {
                 using (NpgsqlCommand myCommand = new NpgsqlCommand("SELECT * FROM TRAD_TABLE_SETTING WHERE fk_idtablesetting='" + toAdd.id + "' AND fk_idLanguage='EN'", myConnection))
                 {
                     NpgsqlDataReader dr = getExecuteReader(myCommand);
@@ -775,6 +793,7 @@ namespace PlatinumView
                     {
                         name = dr.GetValue(dr.GetOrdinal("name")).ToString();
                     }
+                    dr.Close();
                     // name starts as "" and ToString never gives null, so englishName is always
                     // set, and is "" when no English row exists.
                     if (name != null)

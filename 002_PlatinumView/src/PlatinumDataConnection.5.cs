@@ -8,11 +8,8 @@ using System.Windows.Automation;
 using Npgsql;
 using System.Data;
 using Microsoft.Win32;
-using IXTETOR.DAO;
 using System.ServiceProcess;
 using System.Windows.Forms;
-using IXTETOR.DTO;
-using IXTETOR.DSM;
 
 
 namespace PlatinumView
@@ -28,6 +25,7 @@ namespace PlatinumView
         private HashSet<APRProtocol> getAPRProtocolHashset(NpgsqlDataReader dr)
         {
             HashSet<APRProtocol> protos = new HashSet<APRProtocol>();
+            List<APRProtocol> readProtos = new List<APRProtocol>();
             while (dr.Read())
             {
                 APRProtocol proto = new APRProtocol();
@@ -52,10 +50,18 @@ namespace PlatinumView
                 {
                     proto.bodyPartIdBelongsTo = null;
                 }
+                readProtos.Add(proto);
+            }
+            // the reader is closed before the settings of each protocol are queried on the same connection
+            dr.Close();
+            foreach (APRProtocol proto in readProtos)
+            {
+                int protoId = proto.id;
                 // Now let's get its APR set
                 using (NpgsqlCommand cmdSettings = new NpgsqlCommand("SELECT * FROM SETTING WHERE fk_idprotocol='" + protoId + "'", myConnection))
                 {
                     NpgsqlDataReader drSettings = getExecuteReader(cmdSettings);
+                    List<KeyValuePair<string, APR>> readAPRs = new List<KeyValuePair<string, APR>>();
                     while (drSettings.Read())
                     {
                         APR apr = new APR();
@@ -108,7 +114,13 @@ namespace PlatinumView
                         o = drSettings.GetValue(drSettings.GetOrdinal("tomofocal"));
                         if (!string.IsNullOrEmpty(o.ToString()))
                             apr.tomofocal = new UnitValue(Convert.ToDouble(o), Units.Instance.mm);
-
+                        readAPRs.Add(new KeyValuePair<string, APR>(aprId, apr));
+                    }
+                    drSettings.Close();
+                    foreach (KeyValuePair<string, APR> readAPR in readAPRs)
+                    {
+                        string aprId = readAPR.Key;
+                        APR apr = readAPR.Value;
                         //Get the S_COPY settings
                         using (var cmdScopy = new NpgsqlCommand("SELECT * FROM SCOPY_SETTING WHERE idsetting='" + aprId + "'", myConnection))
                         {
@@ -125,6 +137,7 @@ namespace PlatinumView
                                 apr.fKv = Math.Round(Convert.ToDouble(drScopy.GetValue(drScopy.GetOrdinal("fkv"))), 2);
                                 apr.fMa = Math.Round(Convert.ToDouble(drScopy.GetValue(drScopy.GetOrdinal("fma"))), 2);
                             }
+                            drScopy.Close();
                         }
                         // Get the multilingual settings --> English Language
                         using (NpgsqlCommand cmdTradSettings = new NpgsqlCommand("SELECT * FROM TRAD_SETTING WHERE fk_idsetting='" + aprId + "' AND fk_idLanguage='EN'", myConnection))
@@ -135,6 +148,7 @@ namespace PlatinumView
                             {
                                 details = drTradSettings.GetValue(drTradSettings.GetOrdinal("bodypositiondetails")).ToString();
                             }
+                            drTradSettings.Close();
                             if (details != null)
                             {
                                 apr.patientPositionDetails = details;
@@ -220,6 +234,7 @@ namespace PlatinumView
                     {
                         aprsIDs.Add(drAPR.GetValue(drAPR.GetOrdinal("idsetting")).ToString());
                     }
+                    drAPR.Close();
                     try
                     {
                         if (commitRollback)
@@ -628,6 +643,7 @@ namespace PlatinumView
                         Convert.ToInt32(geneID), PlatinumIDs.PlatinumModes.getMode(mode)), PlatinumIDs.PlatinumImagers.getImager(imager)), laterality, name);
                     ret.Add(proto);
                 }
+                dr.Close();
             }
             catch (Exception exc)
             {

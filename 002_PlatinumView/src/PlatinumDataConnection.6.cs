@@ -113,8 +113,11 @@ namespace PlatinumView
 
                     while (dr.Read())
                     {
-                        return dr.GetValue(0).ToString();
+                        String version = dr.GetValue(0).ToString();
+                        dr.Close();
+                        return version;
                     }
+                    dr.Close();
 
                 }
             }
@@ -148,6 +151,7 @@ namespace PlatinumView
                         String element = dr.GetValue(0).ToString();
                         allIds.Add(element);
                     }
+                    dr.Close();
                 }
                 return allIds;
             }
@@ -260,6 +264,7 @@ namespace PlatinumView
                 ImagerExamContext toAdd = new ImagerExamContext(cfg, id, PlatinumIDs.PlatinumImagers.getResource(PlatinumIDs.PlatinumImagers.getImager(imager)), PlatinumIDs.PlatinumModes.getResource(PlatinumIDs.PlatinumModes.getMode(mode)));
                 toReturn.Add(toAdd);
             }
+            dr.Close();
 
             return toReturn;
         }
@@ -791,6 +796,7 @@ namespace PlatinumView
 
                 toReturn.Add(myWorkstation);
             }
+            dr.Close();
 
             return toReturn;
         }
@@ -839,6 +845,7 @@ namespace PlatinumView
                     toReturn.Add(wip);
                 }
             }
+            dr.Close();
 
             return toReturn;
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Npgsql;
 using System.Windows;
-using EvvoLin;
 using System.Data;
 
 namespace PlatinumView
@@ -53,6 +52,7 @@ namespace PlatinumView
                         result = getExecuteReader(cmd);
                         result.Read();
                         int nb = Convert.ToInt32(result.GetValue(0).ToString());
+                        result.Close();
                         if (nb != 0)
                         {
                             throw new DBException("This workstation cannot be deleted because it's used by some APR.");
@@ -65,6 +65,7 @@ namespace PlatinumView
                         result = getExecuteReader(cmd);
                         result.Read();
                         int nb = Convert.ToInt32(result.GetValue(0).ToString());
+                        result.Close();
                         if (nb != 0)
                         {
                             throw new DBException("This workstation cannot be deleted because it's used by some procedures.");
@@ -257,9 +258,11 @@ namespace PlatinumView
                                     // removing a detector that a protocol still uses is blocked.
                                     if (wanted.workstation.myID.geneID != oldOne.workstation.myID.geneID || wanted.workstation.myID.tableMode != oldOne.workstation.myID.tableMode || !wanted.availableImagers.Contains(PlatinumIDs.PlatinumImagers.getImager(imager)))
                                     {
+                                        result.Close();
                                         throw new DBException("This workstation cannot be updated because it's used by some protocols.");
                                     }
                                 }
+                                result.Close();
                             }
 
                             query = "SELECT DISTINCT fk_idimager FROM procedure WHERE fk_geneid='" + escapeLiteral(oldOne.workstation.myID.geneID) + "' AND fk_idtablemode='" + PlatinumIDs.PlatinumModes.getDatabaseMode(oldOne.workstation.myID.tableMode) + "';";
@@ -273,9 +276,11 @@ namespace PlatinumView
 
                                     if (wanted.workstation.myID.geneID != oldOne.workstation.myID.geneID || wanted.workstation.myID.tableMode != oldOne.workstation.myID.tableMode || !wanted.availableImagers.Contains(PlatinumIDs.PlatinumImagers.getImager(imager)))
                                     {
+                                        result.Close();
                                         throw new DBException("This workstation cannot be updated because it's used by some procedures.");
                                     }
                                 }
+                                result.Close();
                             }
 
                             startTransaction();
@@ -532,6 +537,7 @@ namespace PlatinumView
                     {
                         result = Convert.ToInt32(sqlResult.GetValue(0).ToString());
                     }
+                    sqlResult.Close();
                 }
             }
             return result;
@@ -556,6 +562,7 @@ namespace PlatinumView
                     {
                         result = Convert.ToInt32(sqlResult.GetValue(0).ToString());
                     }
+                    sqlResult.Close();
                     // The decrement happens inside the using block, so when the status check fails
                     // the method still returns -1 and no decrement takes place.
                     result--;
@@ -719,7 +726,9 @@ namespace PlatinumView
                 using (var cmd = new NpgsqlCommand(query, myConnection))
                 {
                     getExecuteNonQuery(cmd);
-                    saveQuery(query, v);
+                    // journaled like the statements they enclose: not for the test database nor the sequence test
+                    if (!isUsingTestDatabase && !isRunningIDTest)
+                        saveQuery(query, v);
                 }
             }
         }
@@ -731,7 +740,9 @@ namespace PlatinumView
                 using (var cmd = new NpgsqlCommand(query, myConnection))
                 {
                     getExecuteNonQuery(cmd);
-                    saveQuery(query, v);
+                    // journaled like the statements they enclose: not for the test database nor the sequence test
+                    if (!isUsingTestDatabase && !isRunningIDTest)
+                        saveQuery(query, v);
                 }
             }
         }
@@ -743,7 +754,9 @@ namespace PlatinumView
                 using (var cmd = new NpgsqlCommand(query, myConnection))
                 {
                     getExecuteNonQuery(cmd);
-                    saveQuery(query, v);
+                    // journaled like the statements they enclose: not for the test database nor the sequence test
+                    if (!isUsingTestDatabase && !isRunningIDTest)
+                        saveQuery(query, v);
                 }
             }
         }

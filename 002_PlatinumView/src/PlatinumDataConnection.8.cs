@@ -10,13 +10,6 @@ namespace PlatinumView
 {
     public partial class PlatinumDataConnection : IDisposable
     {
-        private bool isRunningIDTest;
-        private NpgsqlConnection myConnection;
-        
-        private int myCurrentVersion;
-        private bool isUsingTestDatabase;
-        private App myApp;
-        private Logs myLogs;
 
         #region PROCEDURE MANAGEMENT
 
@@ -229,6 +222,7 @@ namespace PlatinumView
 
                         myReader.Read();
                         int count = Convert.ToInt32(myReader.GetValue(0).ToString());
+                        myReader.Close();
 
                         if (count != 0)
                         {
@@ -282,6 +276,7 @@ namespace PlatinumView
 
                         myReader.Read();
                         int countSetting = Convert.ToInt32(myReader.GetValue(0).ToString());
+                        myReader.Close();
 
                         TableConfiguration oldAPR = this.getTableAPRByID(apr.id);
                         if (countSetting != 0)
@@ -298,6 +293,7 @@ namespace PlatinumView
 
                             myReader2.Read();
                             int countTomoSetting = Convert.ToInt32(myReader2.GetValue(0).ToString());
+                            myReader2.Close();
 
                             if (countTomoSetting != 0 && (apr.tube == null || apr.tube != 0.0))
                             {

@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Xml;
 using PlatinumView;
 
-using MathNet.Numerics;
 
 namespace PlatinumView
 {
@@ -71,7 +70,7 @@ namespace PlatinumView
 
         public bool tryCreateDatabase()
         {
-            string dbConnectionString = "Pooling=false;Preload Reader=true;Server=" + this.myApp.settings.DBServerIP + ";Port=" + this.myApp.settings.DBPort + ";Database=postgres;User ID=" + this.myApp.settings.DBLogin + ";Password=" + this.myApp.settings.DBPassword + ";CommandTimeout=60;";
+            string dbConnectionString = "Pooling=false;Server=" + this.myApp.settings.DBServerIP + ";Port=" + this.myApp.settings.DBPort + ";Database=postgres;User ID=" + this.myApp.settings.DBLogin + ";Password=" + this.myApp.settings.DBPassword + ";CommandTimeout=60;";
 
             // A null status is treated like true, so the attempt goes ahead when no status has
             // been recorded.
@@ -87,7 +86,7 @@ namespace PlatinumView
                     // Connecting to PlatinumData Database
                     try
                     {
-                        dbConnectionString = "Pooling=false;Preload Reader=true;Server=" + this.myApp.settings.DBServerIP + ";Port=" + this.myApp.settings.DBPort + ";Database=" + this.myApp.settings.DBName + ";User ID=" + this.myApp.settings.DBLogin + ";Password=" + this.myApp.settings.DBPassword + ";CommandTimeout=60;";
+                        dbConnectionString = "Pooling=false;Server=" + this.myApp.settings.DBServerIP + ";Port=" + this.myApp.settings.DBPort + ";Database=" + this.myApp.settings.DBName + ";User ID=" + this.myApp.settings.DBLogin + ";Password=" + this.myApp.settings.DBPassword + ";CommandTimeout=60;";
                         // If this open fails, the catch below assumes the database does not exist
                         // yet and tries to create it.
                         this.myConnection = new NpgsqlConnection(dbConnectionString);
@@ -110,7 +109,7 @@ namespace PlatinumView
                             try
                             {
                                 // Connect to system database
-                                dbConnectionString = "Pooling=false;Preload Reader = true;Server=" + this.myApp.settings.DBServerIP + ";Port=" + this.myApp.settings.DBPort + ";Database=postgres;User Id=" + this.myApp.settings.DBLogin + ";Password=" + this.myApp.settings.DBPassword + ";CommandTimeout=60;";
+                                dbConnectionString = "Pooling=false;Server=" + this.myApp.settings.DBServerIP + ";Port=" + this.myApp.settings.DBPort + ";Database=postgres;User Id=" + this.myApp.settings.DBLogin + ";Password=" + this.myApp.settings.DBPassword + ";CommandTimeout=60;";
                                 this.openDBConnexion(dbConnectionString);
                                 // Creating new (empty) database
                                 String requeteCreate = "CREATE DATABASE \"" + Convert.ToString(this.myApp.settings.DBName).Replace("\"", "\"\"") + "\" WITH OWNER = \"" + Convert.ToString(this.myApp.settings.DBLogin).Replace("\"", "\"\"") + "\" ENCODING = 'UTF8' CONNECTION LIMIT = -1;";
@@ -127,7 +126,7 @@ namespace PlatinumView
                                 this.closeDBConnexion();
 
                                 // Restoring database
-                                dbConnectionString = "Pooling=false;Preload Reader = true;Server=" + this.myApp.settings.DBServerIP + ";Port=" + this.myApp.settings.DBPort + ";Database=" + this.myApp.settings.DBName + ";User Id=" + this.myApp.settings.DBLogin + ";Password=" + this.myApp.settings.DBPassword + ";CommandTimeout=60;";
+                                dbConnectionString = "Pooling=false;Server=" + this.myApp.settings.DBServerIP + ";Port=" + this.myApp.settings.DBPort + ";Database=" + this.myApp.settings.DBName + ";User Id=" + this.myApp.settings.DBLogin + ";Password=" + this.myApp.settings.DBPassword + ";CommandTimeout=60;";
                                 this.openDBConnexion(dbConnectionString);
 
                                 // Adding plpgsql language into database

@@ -1,5 +1,3 @@
-using CoreAudioApi;
-using Npgsql;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Xml.Serialization;

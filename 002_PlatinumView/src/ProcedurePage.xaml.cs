@@ -6,7 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using PlatinumIDs;
+using static PlatinumView.PlatinumIDs;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,4 +1,3 @@
-using DOS_Services;
 using MathNet.Numerics;
 using MathNet.Numerics.Statistics;
 using System;

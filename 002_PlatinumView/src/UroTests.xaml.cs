@@ -4,8 +4,6 @@ namespace PlatinumView
     using System.Collections.Generic;
     using System.Windows;
     using System.Windows.Controls;
-    using PlatinumDataContracts;
-    using PlatinumClientContracts;
 
 
     public partial class UroTests : System.Windows.Window

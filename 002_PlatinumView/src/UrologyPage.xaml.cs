@@ -7,12 +7,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using PlatinumView.Properties;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Npgsql;
 using System.ComponentModel;
-using com.briraria.CommonBox.Boxes;
 using System.Windows.Media.Effects;
 
 namespace PlatinumView

@@ -4,8 +4,6 @@ namespace PlatinumView
     using System.Windows;
     using System.Windows.Controls;
    using System.Xml;
-    using PlatinumDataContracts;
-    using PlatinumClientContracts;
 
     public partial class UserAccountsPage : Page
     {
