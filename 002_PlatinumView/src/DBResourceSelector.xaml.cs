@@ -138,6 +138,7 @@ namespace PlatinumView
             {
                 throw new Exception("DBResourceSelector is unable to initialize with null collection");
             }
+            Collection = collection;
             Selectionnables = new HashSet<string>();
             foreach(StringResource value in collection)
             {

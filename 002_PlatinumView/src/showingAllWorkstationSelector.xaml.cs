@@ -288,11 +288,12 @@ namespace PlatinumView
         }
 
         /// <summary>
-        /// Selection must be set first, because the constructor leaves it null.
+        /// Selection must be set first, because the constructor leaves it null. The database
+        /// index of a workstation is its gene id.
         /// </summary>
         public int getDBIndexSelection()
         { 
-            return Convert.ToInt32(Selection.myId);
+            return Selection.myId.geneID;
         }
 
         /// <summary>
