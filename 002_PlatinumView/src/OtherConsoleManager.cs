@@ -46,20 +46,21 @@ namespace PlatinumView
                     // The host is built from this service instance, so every incoming call is
                     // handled by this same object and its events.
                     serviceHost = new System.ServiceModel.ServiceHost(multiconsoleService);
-
+                    serviceHost.AddServiceEndpoint(typeof(IOtherConsoleService), OtherConsoleServiceBinding.getServiceBinding(), OtherConsoleServiceBinding.getAddress(myApp.settings.LocalBindIP, myApp.settings.ConsolePort));
                     serviceHost.Open();
 
 
                 }
                 catch (Exception ex)
                 {
-                    myLogs.addLogEntry("Unable to run otherConsole service - " + ex.getEntireExceptionMessage(), logEntry.criticity.warning);
+                    myLogs.addLogEntry("Unable to run otherConsole service - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 }
 
                 // The worker runs sendReceive on its own thread. The error delegate only logs a
                 // warning when the worker thread cannot be created.
-                myConsoleThread = new BackgroundWorkerTimerChecked(5000, sendReceive, sendReceiveEnded, delegate(Object o) { myLogs.addLogEntry("Unable to create distant console thread", logEntry.criticity.warning); });
+                myConsoleThread = new BackgroundWorkerTimerChecked(5000, sendReceive, sendReceiveEnded, delegate(Object o) { myLogs.addLogEntry("Unable to create distant console thread", EventTypes.error); });
                 myConsoleThread.start();
+                startDistantConsoleCommunication();
             }
         }
 
@@ -208,7 +209,7 @@ namespace PlatinumView
                     }
                     catch (Exception ex)
                     {
-                        myLogs.addLogEntry("Unable to execute distant console delegate from dedicated thread - " + ex.getEntireExceptionMessage(), logEntry.criticity.warning);
+                        myLogs.addLogEntry("Unable to execute distant console delegate from dedicated thread - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                     }
                 }
 
@@ -243,12 +244,13 @@ namespace PlatinumView
                         // Any exception from isActive counts as a lost link. Success counts as
                         // established. Only state changes are logged, so a steady link or a steady
                         // outage does not flood the log.
+                        openService();
                         distantConsole.isActive();
 
                         if (!communicationEstablished)
                         {
                             communicationEstablished = true;
-                            myLogs.addLogEntry("Communication with the in room console established.", logEntry.criticity.debug);
+                            myLogs.addLogEntry("Communication with the in room console established.", EventTypes.information);
                         }
 
                     }
@@ -257,7 +259,7 @@ namespace PlatinumView
                         if (communicationEstablished)
                         {
                             communicationEstablished = false;
-                            myLogs.addLogEntry("Communication with the in room console lost.", logEntry.criticity.debug);
+                            myLogs.addLogEntry("Communication with the in room console lost.", EventTypes.information);
                         }
                     }
                     // The ping time is recorded after both success and failure, so a failing link
@@ -273,7 +275,7 @@ namespace PlatinumView
                         if (communicationEstablished)
                         {
                             communicationEstablished = false;
-                            myLogs.addLogEntry("Communication with the in control console lost.", logEntry.criticity.debug);
+                            myLogs.addLogEntry("Communication with the in control console lost.", EventTypes.information);
                         }
                         Console.WriteLine("Not pingged since 3s!");
                     }
@@ -282,7 +284,7 @@ namespace PlatinumView
                         if (!communicationEstablished)
                         {
                             communicationEstablished = true;
-                            myLogs.addLogEntry("Communication with the control console established.", logEntry.criticity.debug);
+                            myLogs.addLogEntry("Communication with the control console established.", EventTypes.information);
                         }
                         Console.WriteLine("pingged");
                     }
@@ -298,7 +300,7 @@ namespace PlatinumView
         {
             if (e.Error != null)
             {
-                myLogs.addLogEntry("Distant console manager - Send receive ended! - " + e.Error.getEntireExceptionMessage(), logEntry.criticity.warning);
+                myLogs.addLogEntry("Distant console manager - Send receive ended! - " + PlatinumTools.getEntireExceptionMessage(e.Error), EventTypes.error);
             }
 
         }
@@ -401,7 +403,7 @@ namespace PlatinumView
                                     if (state == (int)DistantConsoleMessagesCodes.yourConsoleIsActive)
                                     {
 
-                                        if (myApp.settings.multiconsoleMode != (ushort)multiconsoleOddnesses.inControl)
+                                        if (myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.MasterConsole)
                                         {
                                             if (MulticonsoleConfigurationProblem != null)
                                             {
@@ -417,7 +419,7 @@ namespace PlatinumView
                                     // when this console is also configured as inControl.
                                     if (state == (int)DistantConsoleMessagesCodes.otherConsoleActive)
                                     {
-                                        if (myApp.settings.multiconsoleMode == (ushort)multiconsoleOddnesses.inControl)
+                                        if (myApp.settings.multiconsoleMode == PlatinumIDs.MulticlientsModes.MasterConsole)
                                         {
                                             if (MulticonsoleConfigurationProblem != null)
                                             {
@@ -445,7 +447,7 @@ namespace PlatinumView
                         }
                         // Reached both on an answer and on a timeout. communicationEstablished
                         // tells which one happened.
-                        myLogs.addLogEntry("Dual console communications succesfully initiated", logEntry.criticity.debug);
+                        myLogs.addLogEntry("Dual console communications succesfully initiated", EventTypes.information);
                         if (distantConsoleInitializationEnded != null)
                         {
                             distantConsoleInitializationEnded(this, new EventArgs());
@@ -455,7 +457,7 @@ namespace PlatinumView
                     {
                         // Reached only if something outside the inner retry block throws.
                         // Listeners still get the init-ended event, so they never wait forever.
-                        myLogs.addLogEntry("Dual console communications cannot initiate - " + ex.getEntireExceptionMessage(), logEntry.criticity.warning);
+                        myLogs.addLogEntry("Dual console communications cannot initiate - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                         if (distantConsoleInitializationEnded != null)
                         {
                             distantConsoleInitializationEnded(this, new EventArgs());
@@ -592,7 +594,7 @@ namespace PlatinumView
                         }
                         catch (Exception ex)
                         {
-                            myLogs.addLogEntry("Unable to answer distantConsole query - " + ex.getEntireExceptionMessage(), logEntry.criticity.warning);
+                            myLogs.addLogEntry("Unable to answer distantConsole query - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                             multiconsoleService.resetStatus();
 
                             if (DistantConsoleError != null)
@@ -752,7 +754,7 @@ namespace PlatinumView
                             // Setting the property runs the same-workstation conflict check below.
                             OtherConsoleCommunicationsEstablished = infos.myWorkstationType;
                             TableService.Instance.setWorkstationSubscriptions(WorkstationCommunicationInfos.ConvertFromServiceData(infos));
-                            myLogs.addLogEntry("Distant console workstation communication status (get) : " + OtherConsoleCommunicationsEstablished, logEntry.criticity.debug);
+                            myLogs.addLogEntry("Distant console workstation communication status (get) : " + OtherConsoleCommunicationsEstablished, EventTypes.information);
                         }
                         catch (Exception ex)
                         {                            
@@ -1125,14 +1127,17 @@ namespace PlatinumView
  
         private void openService()//Execute in dedicated thread
         {
-            if (distantConsole == null)
+            // A faulted client (failed Open, lost peer) cannot be reopened: it is replaced
+            if (distantConsole == null || distantConsole.State == CommunicationState.Faulted)
             {
-                EndpointAddress endPoint = new EndpointAddress("net.tcp://" + myApp.settings.consoleIP + ":" + myApp.settings.ConsolePort + "/OtherConsoleService");
-                distantConsole = new OtherConsoleServiceClient.OtherConsoleServiceClient("distantConsoleEndpoint", endPoint);
+                if (distantConsole != null)
+                    distantConsole.Abort();
+                openingService = false;
+                EndpointAddress endPoint = new EndpointAddress(OtherConsoleServiceBinding.getAddress(myApp.settings.consoleIP, myApp.settings.ConsolePort));
+                distantConsole = new OtherConsoleServiceClient.OtherConsoleServiceClient(OtherConsoleServiceBinding.getServiceBinding(), endPoint);
             }
             // Opens the client only when it is not already opened. The openingService flag skips a
-            // second Open while one is in progress. If Open throws, the flag stays true, and later
-            // calls then skip opening altogether.
+            // second Open while one is in progress.
             if (distantConsole.State != CommunicationState.Opened && !openingService)
             {
                 openingService = true;
@@ -1186,22 +1191,22 @@ namespace PlatinumView
                 // a conflict.
                 int local = 0;
  
-                if (myApp.settings.workstationType == (ushort)Platinum.workstationType.VanGogh
+                if (myApp.settings.workstationType == WorkstationTypes.BELVEVEX
                     && TableService.Instance.isBELVEVEXHardwareConnectionInitiated())
                 {
-                    local = (int)Platinum.workstationType.VanGogh;
+                    local = WorkstationTypes.BELVEVEX;
                 }
-                else if (myApp.settings.workstationType == (ushort)Platinum.workstationType.Real_Time
+                else if (myApp.settings.workstationType == WorkstationTypes.Wandong
                     && TableService.Instance.isWSConnectionInitiated())
                 {
-                    local = (int)Platinum.workstationType.Real_Time;
+                    local = WorkstationTypes.Wandong;
                 }
 
                 // A conflict needs both sides on the same known type. Unkonwn_Type never triggers
                 // a conflict, even when both sides report it.
-                if (value == local && local != (int)Platinum.workstationType.Unkonwn_Type)
+                if (value == local && local != WorkstationTypes.None)
                 {
-                    myLogs.addLogEntry("Both consoles seem to communicate with the same workstation! - Configuration/Dev problem?!", logEntry.criticity.warning);
+                    myLogs.addLogEntry("Both consoles seem to communicate with the same workstation! - Configuration/Dev problem?!", EventTypes.error);
  
                     if (MulticonsoleConfigurationProblem != null)
                     {
@@ -1211,6 +1216,16 @@ namespace PlatinumView
             }
         }
  
+        /// <summary>
+        /// myState values of OtherConsoleService
+        /// </summary>
+        public const int hasntTryToClose = 0, isAlreadyResponding = 1, alreadyForbidden = 2;
+
+        /// <summary>
+        /// isActive() answers of OtherConsoleService
+        /// </summary>
+        public const int stillProcessingPing = 0, remoteMachineIsActive = 1, remoteMachineIsSleeping = 2;
+
         private static OtherConsoleManager theInstance = null;
 
         /// <summary>
@@ -1299,5 +1314,22 @@ namespace PlatinumView
         /// Last workstation type sent successfully, or null if none has been sent yet.
         /// </summary>
         private Nullable<int> lastWorkstationType = null;
+    }
+
+    /// <summary>
+    /// isActive() answers seen from the calling console, and the method codes of DistantConsoleSuccess/DistantConsoleError
+    /// </summary>
+    public enum DistantConsoleMessagesCodes
+    {
+        yourConsoleIsActive = OtherConsoleManager.remoteMachineIsSleeping,
+        otherConsoleActive = OtherConsoleManager.remoteMachineIsActive,
+        BELVEVEXAnswerMessage = 3,
+        askGeneratorLocked = 9,
+        XRLocked = 10,
+        fluoroPressed = 11,
+        MAGForbidden = 12,
+        prepPressed = 13,
+        masterEvent = 14,
+        askIsMAGForbidden = 16
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.ServiceModel;
-using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -195,7 +194,7 @@ namespace PlatinumView
             if (myTableService.areJoysticksReleased())
             {
                 myState = OtherConsoleManager.isAlreadyResponding;
-                myLogs.addLogEntry("Going to sleep...", LoggingLevel.Info);
+                myLogs.addLogEntry("Going to sleep...", EventTypes.information);
                 myTableService.setActive(false);
                 myTableService.closeCommunications();
             }
@@ -271,7 +270,7 @@ namespace PlatinumView
             }
             catch (System.Exception genException)
             {
-                myLogs.addLogEntry("Unable to update workstation communications status (event) - " + PlatinumTools.getEntireExceptionMessage(genException), LoggingLevel.Critical);
+                myLogs.addLogEntry("Unable to update workstation communications status (event) - " + PlatinumTools.getEntireExceptionMessage(genException), EventTypes.error);
             }
         }
 
@@ -366,7 +365,7 @@ namespace PlatinumView
                 }
                 catch (Exception e)
                 {
-                    myLogs.addLogEntry("Unable to activate local console - " + PlatinumTools.getEntireExceptionMessage(e), LoggingLevel.Critical);
+                    myLogs.addLogEntry("Unable to activate local console - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                 }
             }));
         }

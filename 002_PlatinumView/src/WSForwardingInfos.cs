@@ -101,8 +101,7 @@ namespace PlatinumView
 
         /// <summary>
         /// Turns a reply from the other console service back into the local type. This method
-        /// accepts null, unlike ConvertToServiceType. Only the fields listed in the initializer are
-        /// copied. Any field left out of it keeps its default of false.
+        /// accepts null, unlike ConvertToServiceType. Every flag is copied.
         /// </summary>
         public static WSForwardingInfos ConvertFromServiceType(PlatinumView.OtherConsoleServiceClient.WSForwardingInfos fillWith)
         {
@@ -122,6 +121,7 @@ namespace PlatinumView
                     hasToForwardTablePresetsResults = fillWith.hasToForwardTablePresetsResults,
                     hasToForwardPostExposureSettings = fillWith.hasToForwardPostExposureSettings,
                     hasToForwardDatabaseUpdateQuery = fillWith.hasToForwardDatabaseUpdateQuery,
+                    canQueryExposuresAllowed = fillWith.canQueryExposuresAllowed,
                 };
             }
             // Callers must handle a null result, which means no forwarding settings were received.

@@ -26,6 +26,82 @@ namespace PlatinumView.OtherConsoleServiceClient {
         }
     }
     
+    [System.Runtime.Serialization.DataContractAttribute(Name="UnitValue", Namespace="http://schemas.datacontract.org/2004/07/PlatinumView")]
+    [System.SerializableAttribute()]
+    public class UnitValue : System.ComponentModel.INotifyPropertyChanged {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public double axisPosition { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public PlatinumView.OtherConsoleServiceClient.Unit unit { get; set; }
+        
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Name="Unit", Namespace="http://schemas.datacontract.org/2004/07/PlatinumView")]
+    public class Unit {
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string myID { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public double myMultiplyFactor { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public int myCathegory { get; set; }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Name="SubscriptionStatus", Namespace="http://schemas.datacontract.org/2004/07/PlatinumView")]
+    public class SubscriptionStatus {
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public PlatinumView.OtherConsoleServiceClient.AxisPositions collimatorCross { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public PlatinumView.OtherConsoleServiceClient.AxisPositions collimatorLong { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public PlatinumView.OtherConsoleServiceClient.AxisPositions tableTilting { get; set; }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Name="WSForwardingInfos", Namespace="http://schemas.datacontract.org/2004/07/PlatinumView")]
+    public class WSForwardingInfos {
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool hasToForwardPositions { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool hasToForwardLIH { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool hasToForwardDetectorSelection { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool hasToForwardFlips { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool hasToForwardGeneratorPresetsResults { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool hasToForwardGeneratorErrors { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool hasToForwardGeneratorInfos { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool hasToForwardTablePresetsResults { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool hasToForwardPostExposureSettings { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool hasToForwardDatabaseUpdateQuery { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public bool canQueryExposuresAllowed { get; set; }
+    }
+    
+    [System.Runtime.Serialization.DataContractAttribute(Name="WorkstationCommunicationInfos", Namespace="http://schemas.datacontract.org/2004/07/PlatinumView")]
+    public class WorkstationCommunicationInfos {
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public int myWorkstationType { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public PlatinumView.OtherConsoleServiceClient.WSForwardingInfos myWorkstationSubscriptions { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public PlatinumView.OtherConsoleServiceClient.SubscriptionStatus myDuetSubscriptions { get; set; }
+    }
+    
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class OtherConsoleServiceClient : System.ServiceModel.ClientBase<PlatinumView.OtherConsoleServiceClient.IOtherConsoleService>, PlatinumView.OtherConsoleServiceClient.IOtherConsoleService {
