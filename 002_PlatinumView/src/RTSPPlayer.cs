@@ -43,7 +43,7 @@ namespace PlatinumView
         private System.Windows.Forms.Panel myDisplayArea;
         private string myThreadID = "";
         private bool usbDisconnected = true;
-        private USBDetector myUSBDevices = USBDetector.Instance;
+        private DriveDetector myUSBDevices = DriveDetector.Instance;
         private bool isZoomed;
 
         public RTSPPlayer(System.Windows.Forms.Panel displayArea, bool zoomed)
@@ -51,8 +51,8 @@ namespace PlatinumView
             myApp.SettingsChanged += new App.SettingsChangedHandler(widgetsDependance_Settings);
             myApp.Exit += new ExitEventHandler(onApplicationShutdown);
 
-            myUSBDevices.USBCameraConnected += new USBDetector.USBCameraConnectedHandler(newUSBDeviceDetected);
-            myUSBDevices.USBCameraDisconnected += new USBDetector.USBCameraDisconnectedHandler(USBDeviceRemoved);
+            myUSBDevices.USBCameraConnected += new DriveDetector.USBCameraConnectedHandler(newUSBDeviceDetected);
+            myUSBDevices.USBCameraDisconnected += new DriveDetector.USBCameraDisconnectedHandler(USBDeviceRemoved);
 
             usbDisconnected = !myUSBDevices.isUSBCameraConnected();
 
@@ -71,12 +71,12 @@ namespace PlatinumView
             lock (myStatesQueue)
             {
                 // CONNECT builds the instance and the player but does not play.
-                myStatesQueue.Enqueue((uint)appStates.CONNECT);
+                myStatesQueue.Enqueue(VideoThreadStates.HasToConnect);
             }
 
             mainDispatcher = new BackgroundWorkerTimerChecked(5000, processQueries, processQueriesEnded, (o) =>
             {
-                myLogs.addLogEntry("Unable to start camera dispatcher thread", (int)appLogLevels.NORMAL_LOG);
+                myLogs.addLogEntry("Unable to start camera dispatcher thread", EventTypes.error);
             });
 
             mainDispatcher.start();
@@ -113,7 +113,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                Logs.Instance.addLogEntry("Unable to dispose (RTSPPlayer) - " + PlatinumTools.getEntireExceptionMessage(e), (int)appLogLevels.NORMAL_LOG);
+                Logs.Instance.addLogEntry("Unable to dispose (RTSPPlayer) - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -136,13 +136,13 @@ namespace PlatinumView
 
         private void newUSBDeviceDetected (object sender, EventArgs e)
         {
-            myLogs.addLogEntry("New USB camera detected", (int)appLogLevels.DEBUG_LOG);
+            myLogs.addLogEntry("New USB camera detected", EventTypes.information);
             usbDisconnected = false;
         }
 
         private void USBDeviceRemoved(object sender, EventArgs e)
         {
-            myLogs.addLogEntry("USB camera removed!", (int)appLogLevels.DEBUG_LOG);
+            myLogs.addLogEntry("USB camera removed!", EventTypes.information);
             usbDisconnected = true;
 
             // The player reference is dropped here. The recovery queued by cameraDisconnected
@@ -167,7 +167,7 @@ namespace PlatinumView
 
             lock (myStatesQueue)
             {
-                myStatesQueue.Enqueue((uint)appStates.PLAYER_RESTART);
+                myStatesQueue.Enqueue(VideoThreadStates.HasToReinstanciate);
             }
         }
 
@@ -272,14 +272,14 @@ namespace PlatinumView
 
                     switch (state)
                     {
-                        case (uint)appStates.CONNECT:
+                        case VideoThreadStates.HasToConnect:
                             {
                                 connect();
                                 break;
                             }
                         // Unlike PLAYER_RESTART, this rebuilds without playing. Video returns only
                         // when PLAYER_PLAY is queued, for example through readStream.
-                        case (uint)appStates.PLAYER_ZOOM_PANNEL_SWITCH:
+                        case VideoThreadStates.HasToUpdate:
                             {
                                 stopPlayer();
 
@@ -298,12 +298,12 @@ namespace PlatinumView
 
                                 break;
                             }
-                        case (uint)appStates.PLAYER_PLAY:
+                        case VideoThreadStates.HasToPlayStream:
                             {
                                 playStream();
                                 break;
                             }
-                        case (uint)appStates.PLAYER_RESTART:
+                        case VideoThreadStates.HasToReinstanciate:
                             {
                                 // The player is stopped before the instance that created it is
                                 // disposed. A new instance is needed because rotation, delay, crop
@@ -330,7 +330,7 @@ namespace PlatinumView
                         // Retry cycle: while VLC is not playing, queue a play attempt and rearm
                         // the one-shot timer. The cycle repeats every 10 s until the Playing event
                         // stops the timer.
-                        case (uint)appStates.RETRY_PLAYER_CONNECTION:
+                        case VideoThreadStates.HasToRetryConnexion:
                             {
                                 if (player == null)
                                 {
@@ -343,7 +343,7 @@ namespace PlatinumView
                                 {
                                     lock (myStatesQueue)
                                     {
-                                        myStatesQueue.Enqueue((uint)appStates.PLAYER_PLAY);
+                                        myStatesQueue.Enqueue(VideoThreadStates.HasToPlayStream);
                                     }
 
                                     retryTimer.Start();
@@ -353,7 +353,7 @@ namespace PlatinumView
                             }
                         // The player and its event subscriptions are kept, so a later PLAYER_PLAY
                         // resumes the same player.
-                        case (uint)appStates.CAMERA_UNREACHABLE:
+                        case VideoThreadStates.HasToStopPlayer:
                             {
                                 if (player != null)
                                 {
@@ -367,7 +367,7 @@ namespace PlatinumView
 
                                 break;
                             }
-                        case (uint)appStates.NEW_USB_CAMERA_DETECTED:
+                        case VideoThreadStates.HasToRefresh:
                             {
                                 // Rebuilds on the current instance with the current settings. The
                                 // first play comes from the retry timer, 10 s later.
@@ -389,11 +389,11 @@ namespace PlatinumView
                 }
                 catch (Exception e)
                 {
-                    myLogs.addLogEntry("Unknown IP camera error : " + PlatinumTools.getEntireExceptionMessage(e), (int)appLogLevels.NORMAL_LOG);
+                    myLogs.addLogEntry("Unknown IP camera error : " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                 }
 
                 // We use this ping exclusively in DYNAMIC mode
-                if (myApp.settings.CameraDisplayMode == (ushort)appCameraDisplayMode.DYNAMIC)
+                if (myApp.settings.CameraDisplayMode == PlatinumIDs.CameraDisplayModes.RTSP)
                 {
                     // The ping time is taken out of the 100 ms pass. A 30 ms ping leaves a 70 ms
                     // sleep, and a ping of 100 ms or more skips the sleep.
@@ -458,20 +458,20 @@ namespace PlatinumView
             {
                 lock (myStatesQueue)
                 {
-                    myStatesQueue.Enqueue((uint)appStates.PLAYER_RESTART);
+                    myStatesQueue.Enqueue(VideoThreadStates.HasToReinstanciate);
                 }
             }
         }
 
         private bool isCameraReachable()
         {
-            if (myApp.settings.CameraDisplayMode == (ushort)appCameraDisplayMode.DYNAMIC)
+            if (myApp.settings.CameraDisplayMode == PlatinumIDs.CameraDisplayModes.RTSP)
             {
                 // DYNAMIC mode depends on the ping result. USB mode needs a plugged camera, and
                 // any other mode is never reachable.
                 return ethernetCameraReachable;
             }
-            else if (myApp.settings.CameraDisplayMode == (ushort)appCameraDisplayMode.USB && !usbDisconnected)
+            else if (myApp.settings.CameraDisplayMode == PlatinumIDs.CameraDisplayModes.DirectShow && !usbDisconnected)
             {
                 return true;
             }
@@ -483,11 +483,11 @@ namespace PlatinumView
         {
             if (eArgs.Error != null)
             {
-                myLogs.addLogEntry("VLC thread ended with error : " + PlatinumTools.getEntireExceptionMessage(eArgs.Error), (int)appLogLevels.NORMAL_LOG);
+                myLogs.addLogEntry("VLC thread ended with error : " + PlatinumTools.getEntireExceptionMessage(eArgs.Error), EventTypes.error);
             }
             else
             {
-                myLogs.addLogEntry("VLC thread ended?!", (int)appLogLevels.NORMAL_LOG);
+                myLogs.addLogEntry("VLC thread ended?!", EventTypes.error);
             }
         }
 
@@ -513,14 +513,14 @@ namespace PlatinumView
 
                 lock (myStatesQueue)
                 {
-                    myStatesQueue.Enqueue((uint)appStates.PLAYER_ZOOM_PANNEL_SWITCH);
+                    myStatesQueue.Enqueue(VideoThreadStates.HasToUpdate);
                 }
             }
             else
             {
                 lock (myStatesQueue)
                 {
-                    myStatesQueue.Enqueue((uint)appStates.CAMERA_UNREACHABLE);
+                    myStatesQueue.Enqueue(VideoThreadStates.HasToStopPlayer);
                 }
             }
         }
@@ -545,7 +545,7 @@ namespace PlatinumView
                 String sourceString = RTSP;
                 // For USB, the device, size, fps and chroma come from the --dshow-* instance
                 // arguments, so changing them needs a new instance.
-                if (myApp.settings.CameraDisplayMode == (ushort)appCameraDisplayMode.USB)
+                if (myApp.settings.CameraDisplayMode == PlatinumIDs.CameraDisplayModes.DirectShow)
                 {
                     sourceString = RTSP_Dshow;
                 }
@@ -613,7 +613,7 @@ namespace PlatinumView
         /// </summary>
         private void cameraDisconnected()
         {
-            myLogs.addLogEntry("IP camera connection lost!", (int)appLogLevels.NORMAL_LOG);
+            myLogs.addLogEntry("IP camera connection lost!", EventTypes.error);
 
             if (ConnexionLost != null)
             {
@@ -622,7 +622,7 @@ namespace PlatinumView
 
             lock (myStatesQueue)
             {
-                myStatesQueue.Enqueue((uint)appStates.NEW_USB_CAMERA_DETECTED);
+                myStatesQueue.Enqueue(VideoThreadStates.HasToRefresh);
             }
         }
 
@@ -656,7 +656,7 @@ namespace PlatinumView
         {
             lock (myStatesQueue)
             {
-                myStatesQueue.Enqueue((uint)appStates.RETRY_PLAYER_CONNECTION);
+                myStatesQueue.Enqueue(VideoThreadStates.HasToRetryConnexion);
             }
         }
 
@@ -674,7 +674,7 @@ namespace PlatinumView
             configArgs.Add("--no-osd");
             configArgs.Add("--video-on-top");
 
-            if (myApp.settings.CameraDisplayMode == (ushort)appCameraDisplayMode.USB)
+            if (myApp.settings.CameraDisplayMode == PlatinumIDs.CameraDisplayModes.DirectShow)
             {
                 configArgs.Add("--dshow-vdev=" + myApp.settings.CameraDirectShowID);
                 configArgs.Add("--dshow-size=" + Convert.ToUInt16(myApp.settings.CameraDirectShowResolutionWidth) + "x" + Convert.ToUInt16(myApp.settings.CameraDirectShowResolutionHeight));
@@ -687,7 +687,7 @@ namespace PlatinumView
                 configArgs.Add("--dshow-chroma=" + myApp.settings.CameraDirectShowChroma);
                 configArgs.Add("--dshow-aspect-ratio=4:3");
             }
-            else if (myApp.settings.CameraDisplayMode == (ushort)appCameraDisplayMode.DYNAMIC)
+            else if (myApp.settings.CameraDisplayMode == PlatinumIDs.CameraDisplayModes.RTSP)
             {
                 configArgs.Add("--network-caching=" + displayDelay);
             }
@@ -697,7 +697,7 @@ namespace PlatinumView
                 configArgs.Add("--no-overlay");
             }
 
-            if (rotation == (uint)appVideoRotation.UPSIDE_DOWN)
+            if (rotation == PlatinumIDs.CameraRotationModes.inverted)
             {
                 configArgs.Add("--video-filter=rotate");
                 configArgs.Add("--rotate-angle=180");
@@ -707,7 +707,7 @@ namespace PlatinumView
                     VideoDisplaysVertically(this, new BoolEventArgs(false));
                 }
             }
-            else if (rotation == (uint)appVideoRotation.RIGHT)
+            else if (rotation == PlatinumIDs.CameraRotationModes.plus90)
             {
                 configArgs.Add("--video-filter=transform:croppadd");
                 configArgs.Add("--transform-type=90");
@@ -720,7 +720,7 @@ namespace PlatinumView
                     VideoDisplaysVertically(this, new BoolEventArgs(true));
                 }
             }
-            else if (rotation == (uint)appVideoRotation.LEFT)
+            else if (rotation == PlatinumIDs.CameraRotationModes.minus90)
             {
                 configArgs.Add("--video-filter=transform:croppadd");
                 configArgs.Add("--transform-type=270");
@@ -750,7 +750,7 @@ namespace PlatinumView
             {
                 lock (myStatesQueue)
                 {
-                    myStatesQueue.Enqueue((uint)appStates.PLAYER_PLAY);
+                    myStatesQueue.Enqueue(VideoThreadStates.HasToPlayStream);
                 }
             }
         }
