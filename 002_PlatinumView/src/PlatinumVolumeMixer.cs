@@ -1,6 +1,8 @@
-using CoreAudioApi;
+using NAudio.CoreAudioApi;
+using NAudio.Mixer;
 using NAudio.Wave;
 using System;
+using System.Linq;
 using System.Windows.Controls;
 
 namespace PlatinumView
@@ -25,8 +27,8 @@ namespace PlatinumView
         private static object locker = new object();
 
         //Mixer objects (xp)
-        WaveLib.AudioMixer.MixerLine myXPMicroLine;
-        WaveLib.AudioMixer.MixerLine myXPWavLine;
+        MixerLine myXPMicroLine;
+        MixerLine myXPWavLine;
         MediaElement myMediaElement;
         /// <summary>
         /// The microphone is recorded as muted from the start, even though no mute is sent to the
@@ -77,7 +79,7 @@ namespace PlatinumView
                 MMDeviceEnumerator MMDE = new MMDeviceEnumerator();
                 // Throws when no capture endpoint is available or Core Audio is missing; the catch
                 // below treats either case as "use the mixer".
-                myMicro = MMDE.GetDefaultAudioEndpoint(EDataFlow.eCapture, ERole.eMultimedia);
+                myMicro = MMDE.GetDefaultAudioEndpoint(DataFlow.Capture, Role.Multimedia);
                 isMicroDetected = true;
                 // On this path the wave output is marked detected without being probed.
                 isWavDetected = true;
@@ -87,13 +89,14 @@ namespace PlatinumView
                 vistaOrAfter = false;
                 try
                 {
-                    WaveLib.AudioMixer.Mixer myMixer = new WaveLib.AudioMixer.Mixer(WaveLib.AudioMixer.MixerType.Recording);
-                    myXPMicroLine = myMixer.Lines.GetMixerFirstLineByComponentType(WaveLib.AudioMixer.MIXERLINE_COMPONENTTYPE.SRC_MICROPHONE);
-                    myXPWavLine = myMixer.Lines.GetMixerFirstLineByComponentType(WaveLib.AudioMixer.MIXERLINE_COMPONENTTYPE.SRC_WAVEOUT);
+                    // Recording mixer: the wave-in destination of the first mixer device
+                    MixerLine myMixer = new Mixer(0).Destinations.First(d => d.ComponentType == MixerLineComponentType.DestinationWaveIn);
+                    myXPMicroLine = myMixer.Sources.FirstOrDefault(l => l.ComponentType == MixerLineComponentType.SourceMicrophone);
+                    myXPWavLine = myMixer.Sources.FirstOrDefault(l => l.ComponentType == MixerLineComponentType.SourceWaveOut);
                     if (myXPMicroLine == null)
                     {
                         isMicroDetected = false;
-                        myLogs.addLogEntry("Microphone not found", (int)Logs.LOG_LEVEL.Error);
+                        myLogs.addLogEntry("Microphone not found", EventTypes.error);
                     }
                     else
                     {
@@ -102,7 +105,7 @@ namespace PlatinumView
                     if (myXPWavLine == null)
                     {
                         isWavDetected = false;
-                        myLogs.addLogEntry("Soundcard not found", (int)Logs.LOG_LEVEL.Error);
+                        myLogs.addLogEntry("Soundcard not found", EventTypes.error);
                     }
                     else
                     {
@@ -138,7 +141,7 @@ namespace PlatinumView
                 {
                     // Both detection flags stay false here, so all later mute and volume calls do
                     // nothing.
-                    myLogs.addLogEntry("Impossible to access Windows mixer (XP & Vista) - Hardware exception? - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.LOG_LEVEL.Error);
+                    myLogs.addLogEntry("Impossible to access Windows mixer (XP & Vista) - Hardware exception? - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 }
             }
         }
@@ -200,7 +203,8 @@ namespace PlatinumView
                         }
                         else
                         {
-                            myXPMicroLine.Mute = mute;
+                            foreach (BooleanMixerControl control in myXPMicroLine.Controls.Where(c => c.ControlType == MixerControlType.Mute))
+                                control.Value = mute;
                         }
                     }
                     // Only changed after the device call succeeds, so a failure leaves the
@@ -210,7 +214,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("Impossible to set micro mute - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.LOG_LEVEL.Error);
+                myLogs.addLogEntry("Impossible to set micro mute - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
 
         }
@@ -299,20 +303,27 @@ namespace PlatinumView
                         }
                         else
                         {
-                            // The scalar is scaled by 65536, so 0.5 becomes 32768; a value of 1.0
-                            // gives 65536, one above the 65535 described in the summary.
-                            myXPMicroLine.Volume = Convert.ToInt32((vol * 65536f));
+                            // The scalar is scaled to the mixer range 0..65535
+                            getVolumeControl(myXPMicroLine).Value = Convert.ToUInt32((vol * 65535f));
                         }
                     }
                 }
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("Impossible to set micro volume - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.LOG_LEVEL.Error);
+                myLogs.addLogEntry("Impossible to set micro volume - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
 
+
+        /// <summary>
+        /// Volume control of a winmm mixer line
+        /// </summary>
+        private static UnsignedMixerControl getVolumeControl(MixerLine line)
+        {
+            return (UnsignedMixerControl)line.Controls.First(c => c.ControlType == MixerControlType.Volume);
+        }
 
         /// <summary>
         /// Gets Micro Volume attribute
@@ -332,7 +343,7 @@ namespace PlatinumView
                     if (Convert.ToBoolean(myApp.settings.USBMicro))
                         return volumeWaveProvider.Volume;
                     else
-                        return Convert.ToSingle(myXPMicroLine.Volume / 65536.0);
+                        return Convert.ToSingle(getVolumeControl(myXPMicroLine).Value / 65535.0);
                 }
             }
             // Also returned when no microphone was found, so 0 cannot be told apart from a muted
