@@ -228,7 +228,7 @@ namespace PlatinumView
             if (myScroll.Collection.Count() > 0)
             {
                 // Charge le titre a jouer.
-                myMainWindow.mediaElement.Source = new Uri(Selection.ElementAt(idx).path, UriKind.Relative);
+                myMainWindow.mediaElement.Source = new Uri(Selection.ElementAt(idx).path, UriKind.RelativeOrAbsolute);
                 // Le met en évidence.
                 myScroll.selectItem(myScroll.Collection.ElementAt(idx));
 
