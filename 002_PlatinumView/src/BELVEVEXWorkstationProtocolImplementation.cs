@@ -114,7 +114,7 @@ namespace PlatinumView
                 switch (temp)
                 {
 
-                    case (UInt16)CollimatorInformationRequired.CollimatorsCrossPosition:
+                    case (UInt16)BELVEVEXProtocol.CollimatorStatus.GetCollimatorInfoCrossPosition:
                         int crossPos = ProtocolImplementation.fromPositionToProtocolSetTablePosition(positions.ColCross);
                         // A converted position of 0 is never reported; 10 is sent in its place.
                         if (crossPos == 0)
@@ -123,10 +123,10 @@ namespace PlatinumView
                         }
                         packet.Add(new Data(temp, crossPos));
                         break;
-                    case (UInt16)CollimatorInformationRequired.FilterInsertedAndIris:
+                    case (UInt16)BELVEVEXProtocol.CollimatorStatus.GetCollimatorInfoIrisPosition:
                         packet.Add(new Data(temp, ProtocolImplementation.fromPositionToProtocolSetTablePosition(positions.ColIris)));
                         break;
-                    case (UInt16)CollimatorInformationRequired.CollimatorsLongitudinalPosition:
+                    case (UInt16)BELVEVEXProtocol.CollimatorStatus.GetCollimatorInfoLongPosition:
                         int longPos = ProtocolImplementation.fromPositionToProtocolSetTablePosition(positions.ColLong);
                         if (longPos == 0)
                         {
@@ -134,7 +134,7 @@ namespace PlatinumView
                         }
                         packet.Add(new Data(temp, longPos));
                         break;
-                    case (UInt16)CollimatorInformationRequired.FilterInsertedOnly:
+                    case (UInt16)BELVEVEXProtocol.CollimatorStatus.GetCollimatorInfoBeamHardeningFilter:
                         // A null filter converts to 0 through Convert.ToInt32(object).
                         packet.Add(new Data(temp, Convert.ToInt32(filter)));
                         break;
@@ -185,13 +185,13 @@ namespace PlatinumView
             {
                 switch (temp)
                 {
-                    case (UInt16)GetStatus.Columns:
+                    case (UInt16)BELVEVEXProtocol.GetPosition.GetCurrentArmLongPosition:
                         packet.Add(new Data(temp, ProtocolImplementation.fromPositionToProtocolSetTablePosition(positions.Column)));
                         break;
-                    case (UInt16)GetStatus.FlapPosition:
+                    case (UInt16)BELVEVEXProtocol.GetPosition.GetCurrentFlatPanelPosition:
                         packet.Add(new Data(temp, ProtocolImplementation.fromPositionToProtocolSetTablePosition(positions.flapPanel)));
                         break;
-                    case (UInt16)GetStatus.SID:
+                    case (UInt16)BELVEVEXProtocol.GetPosition.GetCurrentSidPosition:
                         // An override set by setOverrideGetValues replaces the measured value in
                         // replies only; the table itself is not moved.
                         if (overriddenSID != null)
@@ -199,16 +199,16 @@ namespace PlatinumView
                         else
                             packet.Add(new Data(temp, ProtocolImplementation.fromPositionToProtocolSetTablePosition(positions.focal)));
                         break;
-                    case (UInt16)GetStatus.TableHeight:
+                    case (UInt16)BELVEVEXProtocol.GetPosition.GetCurrentTableHeightPosition:
                         packet.Add(new Data(temp, ProtocolImplementation.fromPositionToProtocolSetTablePosition(positions.lifter)));
                         break;
-                    case (UInt16)GetStatus.IOPanel:
+                    case (UInt16)BELVEVEXProtocol.GetPosition.GetCurrentTableLongPosition:
                         packet.Add(new Data(temp, ProtocolImplementation.fromPositionToProtocolSetTablePosition(positions.panelIO)));
                         break;
-                    case (UInt16)GetStatus.HighFrontPanel:
+                    case (UInt16)BELVEVEXProtocol.GetPosition.GetCurrentTableLatPosition:
                         packet.Add(new Data(temp, ProtocolImplementation.fromPositionToProtocolSetTablePosition(positions.panelHF)));
                         break;
-                    case (UInt16)GetStatus.Tilting:
+                    case (UInt16)BELVEVEXProtocol.GetPosition.GetCurrentTableLongTiltAngle:
                         // The reply uses a new AxisPositions built from the chosen source, so the
                         // override or the table positions are not handed on directly.
                         AxisPositions data = null;
@@ -220,10 +220,10 @@ namespace PlatinumView
                         break;
                     // Vertical reports the focal position, the same source as SID when no override
                     // is set.
-                    case (UInt16)GetStatus.Vertical:
+                    case (UInt16)BELVEVEXProtocol.GetPosition.GetCurrentTubeHeightPosition:
                         packet.Add(new Data(temp, ProtocolImplementation.fromPositionToProtocolSetTablePosition(positions.focal)));
                         break;
-                    case (UInt16)GetStatus.Lateral:
+                    case (UInt16)BELVEVEXProtocol.GetPosition.GetCurrentTubeLongTiltPosition:
                         packet.Add(new Data(temp, ProtocolImplementation.fromPositionToProtocolSetTablePosition(positions.tube)));
                         break;
                     case (UInt16)GetStatus.TableTiltingSelections:
@@ -265,8 +265,8 @@ namespace PlatinumView
             gridNeeded = false;
             foreach (Data data in ca.myParam)
             {
-                if (data.GetHCode() == (UInt16)DeviceInformationHCode.BucyConditionnedUsed)
-                    gridNeeded = data.GetField() == (Int32)BucyConditionned.Used;
+                if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetGridPosition.uniqueHCode)
+                    gridNeeded = data.GetField() == (Int32)BELVEVEXProtocol.SetGridPosition.dataValueInsert;
             }
             if (GridIsNeededByBELVEVEX != null)
                 GridIsNeededByBELVEVEX(this, new BoolEventArgs(gridNeeded));
@@ -294,7 +294,7 @@ namespace PlatinumView
 
         public void sendOutOfRange()
         {
-            myBELVEVEXConnection.SendToBELVEVEX(getAcknowledge((byte)DeviceConfigurationHCodeReceipt.OutOfRange));
+            myBELVEVEXConnection.SendToBELVEVEX(getAcknowledge((byte)BELVEVEXProtocol.AcknowledgeAcks.outOfRange));
         }
 
         public void sendAck()
@@ -323,16 +323,16 @@ namespace PlatinumView
             foreach (Data data in ca.myParam)
             {
 
-                if (data.GetHCode() == (int)CommonHCodes.Imagesflip)
+                if (data.GetHCode() == (int)BELVEVEXProtocol.GetSetIRMImageInformation.flipsHCode)
                 {
                     int value = data.GetField();
                     bool imageFlipY = false;
                     bool imageFlipX = false;
                     // The console's X direction sets the local Y flip and its Y direction sets the
                     // local X flip; XandY sets both. Any other value clears both flips.
-                    if (value == (int)ImageFlipValues.Xdirection || value == (int)ImageFlipValues.XandY)
+                    if (value == (int)BELVEVEXProtocol.GetSetIRMImageInformation.SetIRMImageInformationReversalRightToLeft || value == (int)BELVEVEXProtocol.GetSetIRMImageInformation.SetIRMImageInformationInvertedTopToBottomAndReversalRightToLeft)
                         imageFlipY = true;
-                    if (value == (int)ImageFlipValues.Ydirection || value == (int)ImageFlipValues.XandY)
+                    if (value == (int)BELVEVEXProtocol.GetSetIRMImageInformation.SetIRMImageInformationInvertedTopToBottom || value == (int)BELVEVEXProtocol.GetSetIRMImageInformation.SetIRMImageInformationInvertedTopToBottomAndReversalRightToLeft)
                         imageFlipX = true;
 
                     ImageFlips flips = new ImageFlips(imageFlipX, imageFlipY);
@@ -363,7 +363,7 @@ namespace PlatinumView
                 UnitValue Tod = null;
                 foreach (Data data in ca.myParam)
                 {
-                    if (data.GetHCode() == (UInt16)StitchingHCode.StepNb)
+                    if (data.GetHCode() == (UInt16)BELVEVEXProtocol.Plan.StitchingNumberSteps)
                     {
                         stepReceived = true;
                         // The count is the field plus one, so a field of 2 gives 3 steps. Fields
@@ -371,17 +371,17 @@ namespace PlatinumView
                         // reply below.
                         step.numberSteps = Convert.ToUInt16(data.GetField() + 1);
                     }
-                    else if (data.GetHCode() == (UInt16)StitchingHCode.Direction)
+                    else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.Plan.StitchingStepDistance)
                     {
                         stepReceived = true;
                         // Any negative field means feet to head; zero and positive mean head to
                         // feet.
                         step.fromFeetToHead = data.GetField() < 0;
                     }
-                    else if (data.GetHCode() == (UInt16)StitchingHCode.MAGVALUE)
+                    else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.Plan.StitchingTOD)
                         //we don't check value - must be compatible with stitching table supports
                         Tod = new UnitValue(Convert.ToUInt32(data.GetField()), Units.Instance._01mm);
-                    else if (data.GetHCode() == (UInt16)StitchingHCode.ReadyForNextStep)
+                    else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.Plan.StitchingWorkstationReady)
                     {
                         if (BELVEVEXReadyForNextStitchingStep != null)
                             BELVEVEXReadyForNextStitchingStep(this, new EventArgs());
@@ -393,7 +393,7 @@ namespace PlatinumView
                         stepReceived = true;
                     else if (data.GetHCode() == (UInt16)StitchingHCode.NextMovePossible)
                         possibleLoop = true;
-                    else if (data.GetHCode() == (UInt16)StitchingHCode.PlanTerminated && BELVEVEXAbortsPlan != null)
+                    else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.Plan.Abort && BELVEVEXAbortsPlan != null)
                         BELVEVEXAbortsPlan(this, new EventArgs());
                 }
 
@@ -414,7 +414,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("Unable to process stitching BELVEVEX query - " + PlatinumTools.getEntireExceptionMessage(e), Logs.errorLog);
+                myLogs.addLogEntry("Unable to process stitching BELVEVEX query - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                 // Any failure while parsing answers busy so that the console is not left without a
                 // reply.
                 myBELVEVEXConnection.SendToBELVEVEX(getBusyEvent());
@@ -433,29 +433,29 @@ namespace PlatinumView
             TableConfiguration toSet = new TableConfiguration();
             foreach (Data data in ca.myParam)
             {
-                if (data.GetHCode() == (UInt16)PlatformPositionHCodes.MovePosition)
+                if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetPosition.loadTablePresetID)
                 {
                     if (BELVEVEXSetPositionID != null)
                         BELVEVEXSetPositionID(this, new IntEventArgs(data.GetField()));
                     return;
                 }
-                else if (data.GetHCode() == (UInt16)SetSIDHCodes.SIDPosition)
+                else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetPosition.MoveAbsSid)
                     toSet.sid = data.GetField() / 10.0;
-                else if (data.GetHCode() == (UInt16)SetFocalHCodes.FocalPosition)
+                else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetPosition.MoveAbsTubeHeight)
                     toSet.focal = data.GetField() / 10.0;
-                else if (data.GetHCode() == (UInt16)SetLifterHCodes.LifterPosition)
+                else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetPosition.MoveAbsTableHeight)
                     toSet.lifterValue = data.GetField() / 10.0;
-                else if (data.GetHCode() == (UInt16)SetIOPanelHCodes.IOPanelPosition)
+                else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetPosition.MoveAbsTableLong)
                     toSet.panelIO = data.GetField() / 10.0;
-                else if (data.GetHCode() == (UInt16)SetHFPanelHCodes.HFPanelPosition)
+                else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetPosition.MoveAbsTableLat)
                     toSet.panelHF = data.GetField() / 10.0;
-                else if (data.GetHCode() == (UInt16)SetColumnHCodes.MovementToPerform)
+                else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetPosition.MoveAbsArmLong)
                     toSet.column = data.GetField() / 10.0;
-                else if (data.GetHCode() == (UInt16)SetTiltingHCodes.TiltPosition)
+                else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetPosition.MoveAbsTableLongTilt)
                     toSet.tiltingValue = data.GetField() / 10.0;
-                else if (data.GetHCode() == (UInt16)SetLateralHCodes.LATeral_xray_tube)
+                else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetPosition.MoveAbsTubeLongTilt)
                     toSet.tube = data.GetField() / 10.0;
-                else if (data.GetHCode() == (UInt16)PlatformPositionHCodes.MoveNowPosition)
+                else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetPosition.MovePlanNextStep)
                 {
                     if (BELVEVEXNextStitchingStepMoveQuery != null)
                         BELVEVEXNextStitchingStepMoveQuery(this, new EventArgs());
@@ -469,9 +469,9 @@ namespace PlatinumView
 
         public void setSubscriptions(SubscriptionStatus infos)
         {
-            // Subscriptions are stored only in the BELVEVEX multiconsole mode; in any other mode the
-            // call is ignored.
-            if (myApp.settings.multiconsoleMode == (ushort)PlatinumViewMulticonsoleMode.BELVEVEX && myApp.settings.multiconsoleMode != null)
+            // Subscriptions relayed by the other console are stored only in a multiconsole mode;
+            // a single console ignores the call.
+            if (myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.SingleConsole && myApp.settings.multiconsoleMode != null)
             {
                 mySubscriptions = infos;
             }
@@ -489,7 +489,7 @@ namespace PlatinumView
 
             foreach (Data data in ca.myParam)
             {
-                if (data.GetHCode() == (UInt16)SubscriptionsHCode.CollimatorCross)
+                if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetParameters.SetCollimatorCrossEvent)
                 {
 
                     int unscaled = data.GetField();
@@ -498,30 +498,30 @@ namespace PlatinumView
                     // the move threshold in 0.1 mm (or 0.01 degree for tilting) units.
                     if (unscaled > 0)
                     {
-                        AxisPositions positionIndicated = new AxisPositions(Convert.ToDouble(unscaled), Units.Instance._01mm, Convert.ToUInt16(Translator.columnCrossID));
+                        AxisPositions positionIndicated = new AxisPositions(Convert.ToDouble(unscaled), Units.Instance._01mm, Convert.ToUInt16(BELVEVEXProtocol.IHMAxis.collimatorCross));
                         mySubscriptions.collimatorCross = positionIndicated;
                     }
                     else
                         mySubscriptions.collimatorCross = null;
 
                 }
-                else if (data.GetHCode() == (UInt16)SubscriptionsHCode.CollimatorLong)
+                else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetParameters.SetCollimatorLongEvent)
                 {
                     int unscaled = data.GetField();
                     if (unscaled > 0)
                     {
-                        AxisPositions positionIndicated = new AxisPositions(Convert.ToDouble(unscaled), Units.Instance._01mm, Convert.ToUInt16(Translator.columnLongID));
+                        AxisPositions positionIndicated = new AxisPositions(Convert.ToDouble(unscaled), Units.Instance._01mm, Convert.ToUInt16(BELVEVEXProtocol.IHMAxis.collimatorLong));
                         mySubscriptions.collimatorLong = positionIndicated;
                     }
                     else
                         mySubscriptions.collimatorLong = null;
                 }
-                else if (data.GetHCode() == (UInt16)SubscriptionsHCode.TableTilting)
+                else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.SetParameters.SetTableLongTiltDeltaMotionEvent)
                 {
                     int unscaled = data.GetField();
                     if (unscaled > 0)
                     {
-                        AxisPositions positionIndicated = new AxisPositions(Convert.ToDouble(unscaled), Units.Instance._01degrees, Convert.ToUInt16(Translator.tiltingID));
+                        AxisPositions positionIndicated = new AxisPositions(Convert.ToDouble(unscaled), Units.Instance._01degrees, Convert.ToUInt16(BELVEVEXProtocol.IHMAxis.tilting));
                         mySubscriptions.tableTilting = positionIndicated;
                     }
                     else
@@ -548,7 +548,7 @@ namespace PlatinumView
                 {
                     if (myLastSentTablePositions == null)
                     {
-                        sendSETPacket(getAcknowledgeEvent((byte)CollimatorHCode.CollimatorUtlmPosition), null, true);
+                        sendSETPacket(getAcknowledgeEvent((byte)BELVEVEXProtocol.AcknowledgeEvents.collimatorCrossMoved), null, true);
                         itemnsChanged = true;
                     }
                     else
@@ -560,7 +560,7 @@ namespace PlatinumView
                         double threshold = mySubscriptions.collimatorCross.axisPosition / (mySubscriptions.collimatorCross.unit.myMultiplyFactor);
                         if (diff >= threshold)
                         {
-                            sendSETPacket(getAcknowledgeEvent((byte)CollimatorHCode.CollimatorUtlmPosition), null, true);
+                            sendSETPacket(getAcknowledgeEvent((byte)BELVEVEXProtocol.AcknowledgeEvents.collimatorCrossMoved), null, true);
                             itemnsChanged = true;
                         }
 
@@ -570,7 +570,7 @@ namespace PlatinumView
                 {
                     if (myLastSentTablePositions == null)
                     {
-                        sendSETPacket(getAcknowledgeEvent((byte)CollimatorHCode.CollimatorLongPosition), null, true);
+                        sendSETPacket(getAcknowledgeEvent((byte)BELVEVEXProtocol.AcknowledgeEvents.collimatorLongMoved), null, true);
                         itemnsChanged = true;
                     }
                     else
@@ -581,7 +581,7 @@ namespace PlatinumView
                         double threshold = mySubscriptions.collimatorLong.axisPosition / (mySubscriptions.collimatorLong.unit.myMultiplyFactor);
                         if (diff >= threshold)
                         {
-                            sendSETPacket(getAcknowledgeEvent((byte)CollimatorHCode.CollimatorLongPosition), null, true);
+                            sendSETPacket(getAcknowledgeEvent((byte)BELVEVEXProtocol.AcknowledgeEvents.collimatorLongMoved), null, true);
 
                             itemnsChanged = true;
                         }
@@ -591,7 +591,7 @@ namespace PlatinumView
                 {
                     if (myLastSentTablePositions == null)
                     {
-                        sendSETPacket(getAcknowledgeEvent((byte)TiltingHCode.TiltingEvents), null, true);
+                        sendSETPacket(getAcknowledgeEvent((byte)BELVEVEXProtocol.AcknowledgeEvents.tiltingMoved), null, true);
                         itemnsChanged = true;
                     }
                     else
@@ -603,7 +603,7 @@ namespace PlatinumView
                         double threshold = mySubscriptions.tableTilting.axisPosition / (mySubscriptions.tableTilting.unit.myMultiplyFactor);
                         if (diff >= threshold)
                         {
-                            sendSETPacket(getAcknowledgeEvent((byte)TiltingHCode.TiltingEvents), null, true);
+                            sendSETPacket(getAcknowledgeEvent((byte)BELVEVEXProtocol.AcknowledgeEvents.tiltingMoved), null, true);
                             itemnsChanged = true;
                         }
                     }
@@ -637,7 +637,7 @@ namespace PlatinumView
             foreach (Data data in ca.myParam)
             {
 
-                if (data.GetHCode() == (UInt16)CollimatorHCode.CollimatorShutter)
+                if (data.GetHCode() == (UInt16)BELVEVEXProtocol.CollimatorCommands.LockUnlockMagButtons)
                 {
                     int input = data.GetField();
                     bool shouldUseCollimator = true;
@@ -646,12 +646,12 @@ namespace PlatinumView
                     if (BELVEVEXLocksMAG != null)
                         BELVEVEXLocksMAG(this, new BoolEventArgs(shouldUseCollimator));
                 }
-                else if (data.GetHCode() == (UInt16)SetCollimatorHcode.CollimatorHorizontal || data.GetHCode() == (UInt16)SetCollimatorHcode.CollimatorVertical)
+                else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.CollimatorCommands.SetCollimatorBladesCrossPosition || data.GetHCode() == (UInt16)BELVEVEXProtocol.CollimatorCommands.SetCollimatorBladesLongPosition)
                 {
                     ushort posID = ProtocolImplementation.fromSetCollimatorPositionsToIHM(data.GetHCode());
                     positions.Add(new AxisPositions((double)data.GetField(), Units.Instance._01mm, posID));
                 }
-                else if (data.GetHCode() == (UInt16)SetCollimatorHcode.CollimatorShutter)
+                else if (data.GetHCode() == (UInt16)BELVEVEXProtocol.CollimatorCommands.BeamHardeningFilter)
                 {
                     filterID = data.GetField();
                     if (BELVEVEXSetsCollimatorFilter != null)
@@ -738,7 +738,7 @@ namespace PlatinumView
         public void sendGetIRM(ImageFlips flips)
         {
             SetPacket packet = new SetPacket(10, 3);
-            packet.Add(new Data((UInt16)imageFlipHCode.imageFlip, TableTools.getImageFlipsData(flips)));
+            packet.Add(new Data((UInt16)BELVEVEXProtocol.IRMImageEvent.flipsHCode, TableTools.getImageFlipsData(flips)));
 
             myBELVEVEXConnection.SendToBELVEVEX(packet.getBytes());
         }
@@ -746,24 +746,24 @@ namespace PlatinumView
         public void IRMChanged(ImageFlips flips)
         {
             SetPacket packet = new SetPacket(9, 3);
-            packet.Add(new Data((UInt16)imageFlipHCode.imageFlip, TableTools.getImageFlipsData(flips)));
+            packet.Add(new Data((UInt16)BELVEVEXProtocol.IRMImageEvent.flipsHCode, TableTools.getImageFlipsData(flips)));
 
             // The IRM change and the save request both go through the queued path and wait for an
             // IRMAvailable answer.
-            sendSETPacket(packet.getBytes(), (int)Acknowledge.IRMAvailable, true);
+            sendSETPacket(packet.getBytes(), BELVEVEXProtocol.PacketTypes.Acknowledge, true);
         }
 
         public void saveLIH()
         {
             SetPacket packet = new SetPacket(9, 3);
-            packet.Add(new Data((UInt16)imageFlipHCode.imageFlipSave, (Int32)BoolField.TrueField));
+            packet.Add(new Data((UInt16)BELVEVEXProtocol.IRMImageEvent.saveLIH, Convert.ToInt32(true)));
 
-            sendSETPacket(packet.getBytes(), (int)Acknowledge.IRMAvailable, true);
+            sendSETPacket(packet.getBytes(), BELVEVEXProtocol.PacketTypes.Acknowledge, true);
         }
 
         public void sendGridStatus(bool gridInserted)
         {
-            sendSETPacket(getGridEvent(gridInserted), (int)Acknowledge.IRMAvailable, true);
+            sendSETPacket(getGridEvent(gridInserted), BELVEVEXProtocol.PacketTypes.Acknowledge, true);
         }
 
         private void askForGridPosition(object sender, EventArgs e)
@@ -776,7 +776,7 @@ namespace PlatinumView
                 Nullable<int> phantomConnected = myInterface.myGridInformation;
                 // Nullable comparisons: a null supportState matches neither state, but a null
                 // phantomConnected counts as different from NotAvailable.
-                if ((supportState == (int)GridSupportState.Unknow || supportState == (int)GridSupportState.TableNotAvailable) &&
+                if ((supportState == GridSupportStates.inserted || supportState == GridSupportStates.oscillating) &&
                     (phantomConnected != (int)GridInformation.NotAvailable))
                     value = 1;
             }
@@ -785,7 +785,7 @@ namespace PlatinumView
 
 
 
-            packet.Add(new Data((UInt16)DeviceInformationHCode.BucyConditionned, value));
+            packet.Add(new Data((UInt16)BELVEVEXProtocol.GetGridPosition.GetStation_1_GridState, value));
             myBELVEVEXConnection.SendToBELVEVEX(packet.getBytes());
         }
 
@@ -801,27 +801,27 @@ namespace PlatinumView
             {
                 switch (temp)
                 {
-                    case (UInt16)GetInformationHCodes.DeviceModel:
+                    case (UInt16)BELVEVEXProtocol.DeviceInfo.VendorName:
                         data = "RENNOTO;";
                         packet.Add(new StringData(temp, data));
                         break;
-                    case (UInt16)GetInformationHCodes.SoftwareE6Connection:
+                    case (UInt16)BELVEVEXProtocol.DeviceInfo.GantryName:
                         data = "BACCARA DRF43;";
                         packet.Add(new StringData(temp, data));
                         break;
-                    case (UInt16)GetInformationHCodes.SoftwareTransAdapter:
+                    case (UInt16)BELVEVEXProtocol.DeviceInfo.GantryVersion:
                         data = "90/25;";
                         packet.Add(new StringData(temp, data));
                         break;
-                    case (UInt16)GetInformationHCodes.PlatinumViewAssistVersion:
+                    case (UInt16)BELVEVEXProtocol.DeviceInfo.GantrySoftwareVersion:
                         data = "1.2.0.1655;";
                         packet.Add(new StringData(temp, data));
                         break;
-                    case (UInt16)GetInformationHCodes.PlatinumViewSoftwaresVersion:
+                    case (UInt16)BELVEVEXProtocol.DeviceInfo.GantryFirmwareVersion:
                         data = "1.2.0.1655;";
                         packet.Add(new StringData(temp, data));
                         break;
-                    case (UInt16)GetInformationHCodes.StitchingFilmSize:
+                    case (UInt16)BELVEVEXProtocol.DeviceInfo.GantryProtocolVersion:
                         data = "1.16;";
                         packet.Add(new StringData(temp, data));
                         break;
@@ -867,7 +867,7 @@ namespace PlatinumView
                     {
                         //all errors/ lost packets BELVEVEX side can result in a queue saturation !!!!
                         string printed = TableTools.toString(b, b.Count());
-                        myLogs.addLogEntry("PlatinumView is unable to send to BELVEVEX (queue is full!). Packet will be ignored : " + printed, Logs.errorLog);
+                        myLogs.addLogEntry("PlatinumView is unable to send to BELVEVEX (queue is full!). Packet will be ignored : " + printed, EventTypes.error);
                         myLogs.writeWorkstationTrace("IGNORED : BELVEVEX received  | " + DateTime.Now.ToString("HH:mm:ss.fff") + " | " + printed);
 
                     }
@@ -878,7 +878,7 @@ namespace PlatinumView
 
         private void nackReceived(object sender, EventArgs ca)
         {
-            myLogs.addLogEntry("BELVEVEX nack", Logs.errorLog);
+            myLogs.addLogEntry("BELVEVEX nack", EventTypes.error);
         }
 
         /// <summary>
@@ -887,9 +887,9 @@ namespace PlatinumView
         private void BELVEVEXErrorReceived(object sender, IntEventArgs ca)
         {
             int type = ca.myParam;
-            if (type == (int)AbortError.UserAbort)
+            if (type == BELVEVEXProtocol.AcknowledgeError.BELVEVEXAbortedItsmission)
             {
-                myLogs.addLogEntry("BELVEVEX aborted his task", Logs.errorLog);
+                myLogs.addLogEntry("BELVEVEX aborted his task", EventTypes.error);
             }
             else
                 return;
@@ -965,7 +965,7 @@ namespace PlatinumView
                 if (!myAckTimer.Enabled)
                     myAckTimer.Start();
                 else
-                    myLogs.addLogEntry("pb de ack timer BELVEVEX", Logs.errorLog);
+                    myLogs.addLogEntry("pb de ack timer BELVEVEX", EventTypes.error);
 
             }
 
@@ -992,9 +992,9 @@ namespace PlatinumView
                     lock (atomicSendings)
                     {
                         if (toSendIfTimerFails != null)
-                            myLogs.addLogEntry("No BELVEVEX answer received to : " + TableTools.toString(toSendIfTimerFails, toSendIfTimerFails.Count()) + " - Sending an error to the user", Logs.errorLog);
+                            myLogs.addLogEntry("No BELVEVEX answer received to : " + TableTools.toString(toSendIfTimerFails, toSendIfTimerFails.Count()) + " - Sending an error to the user", EventTypes.error);
                         else
-                            myLogs.addLogEntry("No BELVEVEX answer received - Sending an error to the user", Logs.errorLog);
+                            myLogs.addLogEntry("No BELVEVEX answer received - Sending an error to the user", EventTypes.error);
                     }
                     reinitSynchroneMechanism();
 
@@ -1008,14 +1008,14 @@ namespace PlatinumView
                     {
                         if (toSendIfTimerFails != null)
                         {
-                            myLogs.addLogEntry("BELVEVEX Ack timer ended - waiting an answer to : " + TableTools.toString(toSendIfTimerFails, toSendIfTimerFails.Count()), Logs.errorLog);
+                            myLogs.addLogEntry("BELVEVEX Ack timer ended - waiting an answer to : " + TableTools.toString(toSendIfTimerFails, toSendIfTimerFails.Count()), EventTypes.error);
                             myAckTimer.Start();
                             if (myBELVEVEXConnection != null)
                                 myBELVEVEXConnection.SendToBELVEVEX(toSendIfTimerFails);
                         }
                         else
                         {
-                            myLogs.addLogEntry("Ack timer ended, command is lost and will not be asked again", Logs.errorLog);
+                            myLogs.addLogEntry("Ack timer ended, command is lost and will not be asked again", EventTypes.error);
                             reinitSynchroneMechanism();
                         }
 
@@ -1024,7 +1024,7 @@ namespace PlatinumView
             }
             catch (Exception exc)
             {
-                myLogs.addLogEntry("Ack timer ended, and encountered a problem - " + PlatinumTools.getEntireExceptionMessage(exc), Logs.errorLog);
+                myLogs.addLogEntry("Ack timer ended, and encountered a problem - " + PlatinumTools.getEntireExceptionMessage(exc), EventTypes.error);
             }
         }
 
@@ -1126,7 +1126,7 @@ namespace PlatinumView
                     if (myAckTimer != null)
                         myAckTimer.Dispose();
             }
-            catch (Exception e) { Logs.Instance.addLogEntry("Unable to dispose (BELVEVEXWorkstationProtocolImplementation) - " + PlatinumTools.getEntireExceptionMessage(e), Logs.errorLog); }
+            catch (Exception e) { Logs.Instance.addLogEntry("Unable to dispose (BELVEVEXWorkstationProtocolImplementation) - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error); }
         }
         public void Dispose()
         {
@@ -1210,6 +1210,37 @@ namespace PlatinumView
 
         private App myApp = (App)System.Windows.Application.Current;
         #endregion
+        #endregion
+
+        #region codes the BELVEVEXProtocol tables (rev 1.16) do not hold
+        /// <summary>
+        /// Position queries that never come from BELVEVEX: outside the GetPosition table, left unanswered
+        /// </summary>
+        private static class GetStatus
+        {
+            public const UInt16 TableTiltingSelections = 50, CurrentTubeFocus = 51, FocalSpotSelection = 52, ArmControlState = 53, Generator = 54, LockStates = 55, Release = 56;
+        }
+        /// <summary>
+        /// Stitching plan fields after those of the Plan table
+        /// </summary>
+        private static class StitchingHCode
+        {
+            public const UInt16 Movenow = 5, NextMovePossible = 6;
+        }
+        /// <summary>
+        /// TableService.myGridInformation when no grid is reported
+        /// </summary>
+        private static class GridInformation
+        {
+            public const int NotAvailable = 0;
+        }
+        /// <summary>
+        /// Length byte of a ping packet: 8 header bytes and the cause byte
+        /// </summary>
+        private static class PacketSize
+        {
+            public const int PingSize = 9;
+        }
         #endregion
     }
 }
