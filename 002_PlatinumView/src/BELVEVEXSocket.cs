@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using System.Net;
-using Log4NetForPlatinumView.Interface;
 using System.ComponentModel;
 using System.Timers;
 using System.Windows;
@@ -129,7 +128,7 @@ namespace PlatinumView
                 }
                 askedToSend.Set();
             }
-            else if (Convert.ToUInt16(myApp.settings.multiconsoleMode) != 0 && OtherConsoleManager.Instance.OtherConsoleCommunicationsEstablished == global::Log4NetForPlatinumView.Interface.Match.ServiceConnexionType.TabletService)
+            else if (Convert.ToUInt16(myApp.settings.multiconsoleMode) != 0 && OtherConsoleManager.Instance.OtherConsoleCommunicationsEstablished == WorkstationTypes.BELVEVEX)
                 distantConsole.answerToBELVEVEX(msg);
         }
 
@@ -453,7 +452,7 @@ namespace PlatinumView
                         restartSocket();
                     }
                 }
-                else if (Convert.ToUInt16(myApp.settings.multiconsoleMode) != 0 && OtherConsoleManager.Instance.OtherConsoleCommunicationsEstablished == global::Log4NetForPlatinumView.Interface.Match.ServiceConnexionType.BELVEVEX)
+                else if (Convert.ToUInt16(myApp.settings.multiconsoleMode) != 0 && OtherConsoleManager.Instance.OtherConsoleCommunicationsEstablished == WorkstationTypes.BELVEVEX)
                     distantConsole.answerToBELVEVEX(msg);
             }
         }
@@ -494,7 +493,7 @@ namespace PlatinumView
                     distantConsole.BELVEVEXSends(original);
             }
             else if ((myInterface != null && myInterface.isTableActive()) && connexionEstablished ||
-                (Convert.ToUInt16(myApp.settings.multiconsoleMode) != 0 && myInterface != null && myInterface.isTableActive() && !connexionEstablished && OtherConsoleManager.Instance.OtherConsoleCommunicationsEstablished == global::Log4NetForPlatinumView.Interface.Match.ServiceConnexionType.TabletService))
+                (Convert.ToUInt16(myApp.settings.multiconsoleMode) != 0 && myInterface != null && myInterface.isTableActive() && !connexionEstablished && OtherConsoleManager.Instance.OtherConsoleCommunicationsEstablished == WorkstationTypes.BELVEVEX))
             {
                 switch (type)
                 {

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Timers;
-using ActiveForm;
 
 namespace PlatinumView
 {
@@ -464,8 +463,8 @@ namespace PlatinumView
         private void sendOldTablePresetPacket(uint? tiltingDegrees, uint? sidMm)
         {
             byte size = 2;
-            if (tiltingDegrees.HasValue) size += WorkstationProtocolImplementation.INT32_SIZE;
-            if (sidMm.HasValue) size += WorkstationProtocolImplementation.INT32_SIZE;
+            if (tiltingDegrees.HasValue) size += BELVEVEXWorkstationProtocolImplementation.INT32_SIZE;
+            if (sidMm.HasValue) size += BELVEVEXWorkstationProtocolImplementation.INT32_SIZE;
             byte[] buffer = new byte[size];//containing trajectoryPosition
             buffer[0] = 4;//containing trajectoryPosition
             buffer[1] = System.Convert.ToByte(size - 2);
@@ -476,8 +475,8 @@ namespace PlatinumView
             }
             if (sidMm.HasValue)
             {
-                buffer[2 + WorkstationProtocolImplementation.INT32_SIZE] = 14;
-                TableTools.fill(ref buffer, 3 + WorkstationProtocolImplementation.INT32_SIZE, Convert.ToInt32(sidMm * 10), 3);
+                buffer[2 + BELVEVEXWorkstationProtocolImplementation.INT32_SIZE] = 14;
+                TableTools.fill(ref buffer, 3 + BELVEVEXWorkstationProtocolImplementation.INT32_SIZE, Convert.ToInt32(sidMm * 10), 3);
             }
             mock.SendToPlatinumView(buffer);
         }
@@ -843,7 +842,7 @@ namespace PlatinumView
                 {
                     packet[i] = 3;//Thickness
                 }
-                BELVEVEXWorkstationProtocolImplementation.Instance.sendSETPacket(packet);
+                BELVEVEXWorkstationProtocolImplementation.Instance.sendSETPacket(packet, null, false);
                 Thread.Sleep(6000);
                 mock.SendToPlatinumView(packet);
             }

@@ -1214,6 +1214,10 @@ namespace PlatinumView
 
         #region codes the BELVEVEXProtocol tables (rev 1.16) do not hold
         /// <summary>
+        /// Size of one data entry of a packet: the code byte and a 3-byte value
+        /// </summary>
+        public const int INT32_SIZE = 4;
+        /// <summary>
         /// Position queries that never come from BELVEVEX: outside the GetPosition table, left unanswered
         /// </summary>
         private static class GetStatus

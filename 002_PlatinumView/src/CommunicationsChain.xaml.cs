@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Runtime;
 using System.Windows.Threading;
-using FBWF_Class;
 
 namespace PlatinumView
 {

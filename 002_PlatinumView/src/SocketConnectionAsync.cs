@@ -300,7 +300,7 @@ namespace PlatinumView
                 }
                 catch (Exception ffs)
                 {
-                    myLogs.addLogEntry("Unable to change jog values - " + ffs.getEntireExceptionMessage(), 1);
+                    myLogs.addLogEntry("Unable to change jog values - " + PlatinumTools.getEntireExceptionMessage(ffs), 1);
                 }
             }
         }
@@ -421,7 +421,7 @@ namespace PlatinumView
             }
             catch (Exception ffs)
             {
-                throw new Exception("Table Socket is unable to read or decrypt data! - " + ffs.getEntireExceptionMessage());
+                throw new Exception("Table Socket is unable to read or decrypt data! - " + PlatinumTools.getEntireExceptionMessage(ffs));
             }
 
             if (!myPingTimer.Enabled)
@@ -625,21 +625,21 @@ namespace PlatinumView
                         }
                         catch (Exception ffs)
                         {
-                            myLogs.addLogEntry("Unable to end reception, closing the socket - " + ffs.getEntireExceptionMessage(), 1);
+                            myLogs.addLogEntry("Unable to end reception, closing the socket - " + PlatinumTools.getEntireExceptionMessage(ffs), 1);
                             myLogs.writeTrace("MOVER : CANNOT END RECEIVE | " + DateTime.Now.ToString("HH:mm:ss.fff"));
                             internalClose();
                         }
                     }
                     catch (Exception ffs)
                     {
-                        myLogs.addLogEntry("Unable to listen the mover socket anymore, closing the socket - " + ffs.getEntireExceptionMessage(), 1);
+                        myLogs.addLogEntry("Unable to listen the mover socket anymore, closing the socket - " + PlatinumTools.getEntireExceptionMessage(ffs), 1);
                         internalClose();
                         myLogs.writeTrace("MOVER : CANNOT BEGIN RECEIVE | " + DateTime.Now.ToString("HH:mm:ss.fff"));
                     }
                 }
             }catch(Exception ffs)
             {
-                myLogs.addLogEntry("PlatinumView crash handled (SocketConnectionAsync) - " + ffs.getEntireExceptionMessage(), 1);
+                myLogs.addLogEntry("PlatinumView crash handled (SocketConnectionAsync) - " + PlatinumTools.getEntireExceptionMessage(ffs), 1);
             }   
         }
 
@@ -865,7 +865,7 @@ namespace PlatinumView
                 }
                 else
                 {
-                    myLogs.addLogEntry("Socket reader thread stopped - " + e.Error.getEntireExceptionMessage(), 6);
+                    myLogs.addLogEntry("Socket reader thread stopped - " + PlatinumTools.getEntireExceptionMessage(e.Error), 6);
                     resetSocketVariables();
                     sendSocketClosed(true);
                 }
@@ -991,7 +991,7 @@ namespace PlatinumView
             }
             catch (Exception ffs)
             {
-                myLogs.addLogEntry("Table socket send failed with error code " + ffs.getEntireExceptionMessage(), 1);
+                myLogs.addLogEntry("Table socket send failed with error code " + PlatinumTools.getEntireExceptionMessage(ffs), 1);
                 if (message != null && message.packet != null)
                 {
                     myLogs.writeTrace("MOVER : UNABLE TO SEND | " + DateTime.Now.ToString("HH:mm:ss.fff") + " | " + TableTools.toString(message.packet, message.packet.Count()));
@@ -1568,7 +1568,7 @@ namespace PlatinumView
             }
             catch (Exception ffs)
             {
-                myLogs.addLogEntry("TableService is unable to decrypt packet : " + TableTools.toString(original, totalSize) + " - " + ffs.getEntireExceptionMessage(), 1);
+                myLogs.addLogEntry("TableService is unable to decrypt packet : " + TableTools.toString(original, totalSize) + " - " + PlatinumTools.getEntireExceptionMessage(ffs), 1);
                 answerIsReceived();
             }
         }
@@ -1725,7 +1725,7 @@ namespace PlatinumView
                 }
 
                 type = System.Convert.ToUInt16(intTypeString);
-                resultInt = System.Convert.ToInt32(resultString);
+                resultInt = TableTools.toInt32(array);
 
                 size -= 1 + nb;
                 index += nb;

@@ -6,9 +6,7 @@ using System.Threading;
 using System.Timers;
 using System.Windows.Controls;
 using System.Windows.Media;
-using PlatinumView.bouchons;
 using System.Windows.Threading;
-using PlatinumView.Properties;
 using PlatinumView;
 using System.Windows;
 

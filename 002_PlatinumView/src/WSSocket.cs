@@ -204,7 +204,7 @@ namespace PlatinumView
             // to BackgroundWorkerTimerChecked.
             mySocketReader = new BackgroundWorkerTimerChecked(5000, new BackgroundWorkerTimerChecked.DoWorkDelegate(this.socketReceive)
                 , new BackgroundWorkerTimerChecked.WorkEndedDelegate(this.socketReceiveEnded),
-                delegate(Object o) { myLogs.addLogEntry("Unable to start WS write thread", Logs.PV_ERROR); });
+                delegate(Object o) { myLogs.addLogEntry("Unable to start WS write thread", EventTypes.error); });
  
             //Propertize the linked timer
             myWatchdogTimer = new PlatinumTimer();
@@ -240,7 +240,7 @@ namespace PlatinumView
         {
             using (BackgroundWorkerTimerChecked connectInstance = new BackgroundWorkerTimerChecked(5000, new BackgroundWorkerTimerChecked.DoWorkDelegate(this.WSConnect)
                 , new BackgroundWorkerTimerChecked.WorkEndedDelegate(this.WSConnectEnded),
-                delegate(Object o) { myLogs.addLogEntry("Unable to start WS connect thread", Logs.PV_ERROR); }))
+                delegate(Object o) { myLogs.addLogEntry("Unable to start WS connect thread", EventTypes.error); }))
             {
                 connectInstance.start();
             }
@@ -293,7 +293,7 @@ namespace PlatinumView
             WCFServiceException ex = e.myParam;
  
             //No more communication with remote console and attemps to communicate with controller
-            if (ex.serviceMethodID == ServiceConfiguration.serviceMethods.SendBELVEVEXProtocolCommandToBELVEVEX || ex.serviceMethodID == ServiceConfiguration.serviceMethods.SendBELVEVEXProtocolCommandToBELVEVEXWithReturnCode)
+            if (ex.serviceMethodID == 2 || ex.serviceMethodID == 3)
                 // --> Distant console is off or wifi crazy
                 if (DistantConsoleCommunicationError != null)
                     DistantConsoleCommunicationError(this, new EventArgs());
@@ -340,7 +340,7 @@ namespace PlatinumView
                 }
                 if (myApp.WSSocketVerboseMessages)
                     Console.WriteLine("PlatinumView WS server socket closed.");
-                myLogs.addLogEntry("WS Socket closed successfully - restarting...", Logs.PV_INFO);
+                myLogs.addLogEntry("WS Socket closed successfully - restarting...", EventTypes.information);
  
                 //Raise the event to inform other threads
                 if (AllThreadsEnded != null)
@@ -351,7 +351,7 @@ namespace PlatinumView
                 Console.WriteLine("Reconnecting automatically to WS, releasing the lock...");
                 // Only the RENNOTO workstation type reconnects by itself. Other types stay
                 // disconnected until connect is called again.
-                if (myApp.settings.workstationType == RennotoProtocol.RENNOTO_TYPE) // RENNOTO automatically restarts the WS after a disconnection
+                if (myApp.settings.workstationType == WorkstationTypes.Wandong) // RENNOTO automatically restarts the WS after a disconnection
                     connect();
             }
         }
@@ -412,9 +412,9 @@ namespace PlatinumView
             if (e.Error != null)
             {
                 isConnecting = false;
-                myLogs.addLogEntry("Failed to create WS socket - " + PlatinumTools.getEntireExceptionMessage(e.Error), Logs.PV_ERROR);
+                myLogs.addLogEntry("Failed to create WS socket - " + PlatinumTools.getEntireExceptionMessage(e.Error), EventTypes.error);
                 if (myApp.WSSocketVerboseMessages)
-                    Console.WriteLine("Failed to create WS socket - " + PlatinumTools.getEntireExceptionMessage(e.Error), Logs.PV_ERROR);
+                    Console.WriteLine("Failed to create WS socket - " + PlatinumTools.getEntireExceptionMessage(e.Error), EventTypes.error);
  
                 // Trying to reconnect the WS if it's Rennoto
                 PlatinumTimer reconnectTimer = new PlatinumTimer();
@@ -475,7 +475,7 @@ namespace PlatinumView
                                 }
                                 catch (Exception ex)
                                 {
-                                    myLogs.addLogEntry("WS Socket is unable to start listener! - " + PlatinumTools.getEntireExceptionMessage(ex), Logs.PV_ERROR);
+                                    myLogs.addLogEntry("WS Socket is unable to start listener! - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                                     if (myApp.WSSocketVerboseMessages)
                                         Console.WriteLine("WS Socket is unable to start listener! - " + PlatinumTools.getEntireExceptionMessage(ex));
                                     restartSocket();
@@ -483,7 +483,7 @@ namespace PlatinumView
                             }
                             else //Socket has been closed !
                             {
-                                myLogs.addLogEntry("PV : Socket has been closed by the WS", Logs.PV_INFO);
+                                myLogs.addLogEntry("PV : Socket has been closed by the WS", EventTypes.information);
                                 if (myApp.WSSocketVerboseMessages)
                                     Console.WriteLine("PV WS : Socket has been closed by the WS");
                                 // Socket error must handle a restart
@@ -492,7 +492,7 @@ namespace PlatinumView
                         }
                         catch (Exception ex)
                         {
-                            myLogs.addLogEntry("WS - Unable to end reception - " + PlatinumTools.getEntireExceptionMessage(ex), Logs.PV_ERROR);
+                            myLogs.addLogEntry("WS - Unable to end reception - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                             myLogs.writeWorkstationTrace("PV WS : CANNOT END RECEIVE | " + DateTime.Now.ToString("HH:mm:ss.fff"));
                         }
                     }
@@ -511,7 +511,7 @@ namespace PlatinumView
             catch (Exception ex)
             {
                 // This exception is called when the window is closed, the socket is closed essentialy
-                myLogs.addLogEntry("PlatinumView crash handled (WSSocket) - " + PlatinumTools.getEntireExceptionMessage(ex), Logs.PV_ERROR);
+                myLogs.addLogEntry("PlatinumView crash handled (WSSocket) - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
  
         }
@@ -523,9 +523,9 @@ namespace PlatinumView
         {
             StateObject myStateBis = new StateObject();
             EndPoint endpoint = TableTools.getEndPointFrom(myApp.settings.belvevexIP, myApp.settings.belvevexPort);
-            // One byte more than MAX_PACKET_LENGTH is requested. sendToWS uses the same limit for
+            // The whole receive buffer is requested. sendToWS uses the same limit for
             // outgoing packets.
-            myStream.BeginReceiveFrom(myStateBis.buffer, 0, StateObject.MAX_PACKET_LENGTH+1, SocketFlags.None, ref endpoint, myReceiveCallback, myStateBis);
+            myStream.BeginReceiveFrom(myStateBis.buffer, 0, StateObject.BufferSize, SocketFlags.None, ref endpoint, myReceiveCallback, myStateBis);
         }
          
         /// <summary>
@@ -602,9 +602,9 @@ namespace PlatinumView
                 {
                     // Outgoing packets larger than the receive buffer size are logged and dropped
                     // rather than sent.
-                    if (msg.Count() > StateObject.MAX_PACKET_LENGTH + 1)
+                    if (msg.Count() > StateObject.BufferSize)
                     {
-                        myLogs.addLogEntry("WS - Unable to send " + TableTools.toString(msg, msg.Count())+ " - Packet exceeds the maximum allowed size!", Logs.PV_ERROR);
+                        myLogs.addLogEntry("WS - Unable to send " + TableTools.toString(msg, msg.Count())+ " - Packet exceeds the maximum allowed size!", EventTypes.error);
                         myLogs.writeWorkstationTrace("WS : SIZE EXCEEDED, IGNORING | " + DateTime.Now.ToString("HH:mm:ss.fff") + " | " + TableTools.toString(msg, msg.Count()));
                         return;
                     }
@@ -726,7 +726,7 @@ namespace PlatinumView
                     // queued back and any bytes after this point in the datagram are dropped.
                     if (remaining < thisPacketSize)
                     {
-                        myLogs.addLogEntry("WSSocket : A shorter packet than theorical data size was received and ignored", Logs.PV_ERROR);
+                        myLogs.addLogEntry("WSSocket : A shorter packet than theorical data size was received and ignored", EventTypes.error);
                         SendToWS(RennotoProtocolImplementation.getAcknowledgementPacket(1, 1));
                         break;
                     }
@@ -745,7 +745,7 @@ namespace PlatinumView
                 // Any parsing failure also clears the awaited answer, so a caller waiting on
                 // AnswerReceived is released instead of hanging on a datagram that could not be
                 // split.
-                myLogs.addLogEntry("TableService is unable to decrypt WS packet : " + TableTools.toString(original, totalSize) + " - " + PlatinumTools.getEntireExceptionMessage(ex), Logs.PV_ERROR);
+                myLogs.addLogEntry("TableService is unable to decrypt WS packet : " + TableTools.toString(original, totalSize) + " - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
  
                 // Needed because perhaps there was the good message but with a bad thing, so perhaps the WS as a good message
                 answerIsReceived();
@@ -759,7 +759,7 @@ namespace PlatinumView
         /// <param name="e"></param>
         private void watchdogEnded(object sender, EventArgs e)
         {
-            myLogs.addLogEntry("Distant WS watchdog - Socket connexion lost, closing threads...", Logs.PV_ERROR);
+            myLogs.addLogEntry("Distant WS watchdog - Socket connexion lost, closing threads...", EventTypes.error);
             if (myApp.WSSocketVerboseMessages)
                 Console.WriteLine("WS Watchdog ended");
             // The WS has been disconnected, we wait for packets sent by BELVEVEX (watchdog) to know if the BELVEVEX is ONLINE or ERROR mode
