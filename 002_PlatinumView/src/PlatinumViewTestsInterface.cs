@@ -94,9 +94,9 @@ namespace PlatinumView
 
         public static void sendForcedDetectorEvent()
         {
-            SetWSPacket wsPacket = new SetWSPacket(SetWSPacket.SubType.EVENT, 1);
-            // The event carries one value, true as a byte, for the detector-in-use event type.
-            wsPacket.Add(Convert.ToByte(true), (ushort)WSSocket.EventType.DETECTOR_IN_USE);
+            SetWSPacket wsPacket = new SetWSPacket(RennotoProtocol.PacketIDs.Detector, RennotoProtocol.PacketTypes.Event);
+            // The detector event carries one value, true as a byte (wireless detector in use).
+            wsPacket.Add(Convert.ToByte(true), RennotoProtocol.PacketTotalSize.Detector);
             WSSocket.Instance.TESTS_sendPacket(wsPacket.getBytes());
         }
 
@@ -295,7 +295,7 @@ namespace PlatinumView
             // Only the first APR of the set is used; which element comes first in a HashSet is not
             // defined by its contents.
             HashSet<AxisPositions> axis = PlatinumTools.getPositionHashset(tableAPRs.First());
-            TableService.Instance.setAPR(axis.ToArray(), null, 0);
+            TableService.Instance.setAPR(axis.ToArray(), null, 0, null, false);
             return true;
         }
 

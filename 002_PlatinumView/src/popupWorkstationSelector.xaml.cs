@@ -304,7 +304,7 @@ namespace PlatinumView
                 if (Selectionnables != null)
                     if (WorkstationID.Contains(Selectionnables, wsID))
                     {
-                        myIndex = 0;
+                        myIndex = index;
                         Selection = pair;
                         currentItemCaption.Content = Selection.myId;
                     }
