@@ -218,6 +218,9 @@ namespace PlatinumView
 
         private bool isCameraPlaying()
         {
+            // Without a player (no instance yet) nothing plays, and the retry cycle goes on
+            if (player == null)
+                return false;
             libvlc_state_t state = LibVlc.libvlc_media_get_state(player.Media.Handle);
             // After a USB removal this reports not playing even if VLC still says Playing.
             return (state == libvlc_state_t.libvlc_Playing && !usbDisconnected);
@@ -337,8 +340,8 @@ namespace PlatinumView
                                     instanciatePlayer();
                                 }
 
-                                // isCameraPlaying needs a player. instanciatePlayer creates one
-                                // only when an instance exists.
+                                // instanciatePlayer creates a player only when an instance
+                                // exists; without one isCameraPlaying reports not playing.
                                 if (!isCameraPlaying())
                                 {
                                     lock (myStatesQueue)
