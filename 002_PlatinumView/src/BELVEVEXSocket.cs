@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using System.Net;
-using Log4NetForPlatinumView.Interface;
 using System.ComponentModel;
 using System.Timers;
 using System.Windows;
