@@ -8,9 +8,7 @@ namespace PlatinumView
     using System.Windows.Controls;
     using System.Windows.Threading;
 
-    using GalroVia.DotNetUtils;
 
-    using PlatinumView.Mover;
 
     /// <summary>
     /// Interactions logic for MoverTests.xaml.
@@ -24,8 +22,8 @@ namespace PlatinumView
         /// </summary>
         /// <param name="machineType">The value machine type to be set before opening communication</param>
         private void initialStitchingSequence(ushort machineType, double tubePosition, bool hasToExecuteTubePreset,
-            double columnValue, LinkedList<AxisPositions> waitedInThePreset, int? presetBehavior, int? modeBehavior,
-            int imager, int? forbiddenBehavior)
+            double columnValue, LinkedList<AxisPositions> waitedInThePreset, int? presetBehavior = null, int? modeBehavior = null,
+            int imager = 0, int? forbiddenBehavior = null)
         {
             try
             {
@@ -169,7 +167,7 @@ namespace PlatinumView
                     timeout = 5000;
                 }
                 if (!forbiddenMovementsPacketReceived.WaitOne(timeout)
-                    || (!lastForbiddenMovementsHCode2.Equals("00100000") && !lastForbiddenMovementsHCode3.Equals("00001010")))
+                    || (!"00100000".Equals(lastForbiddenMovementsHCode2) || !"00001010".Equals(lastForbiddenMovementsHCode3)))
                 {
                     Assert.Fail("Movements restrictions not released!");
                 }
@@ -447,7 +445,7 @@ namespace PlatinumView
                 }
 
                 if (!forbiddenMovementsPacketReceived.WaitOne(3000)
-                    || (!lastForbiddenMovementsHCode2.Equals("00100000") && !lastForbiddenMovementsHCode3.Equals("00001000")))
+                    || (!"00100000".Equals(lastForbiddenMovementsHCode2) || !"00001000".Equals(lastForbiddenMovementsHCode3)))
                 {
                     Assert.Fail("Movements restrictions not received! - Step " + step);
                 }
@@ -471,7 +469,7 @@ namespace PlatinumView
         /// Test the behaviour while the mover is performing a tomography, using the specified parameters
         /// </summary>
         private void initialTomoSequence(double tubePosition, bool hasToExecuteTubePreset,
-            double columnValue, LinkedList<AxisPositions> waitedInThePreset, int? presetBehavior)
+            double columnValue, LinkedList<AxisPositions> waitedInThePreset, int? presetBehavior = null)
         {
             try
             {
@@ -545,7 +543,7 @@ namespace PlatinumView
 
                 int timeout = 1000;
                 if (!forbiddenMovementsPacketReceived.WaitOne(timeout)
-                    || (!lastForbiddenMovementsHCode2.Equals("00100000") && !lastForbiddenMovementsHCode3.Equals("00001000")))
+                    || (!"00100000".Equals(lastForbiddenMovementsHCode2) || !"00001000".Equals(lastForbiddenMovementsHCode3)))
                 {
                     Assert.Fail("Movements restrictions not released!");
                 }

@@ -71,12 +71,12 @@ namespace PlatinumView
             lock (myStatesQueue)
             {
                 // CONNECT builds the instance and the player but does not play.
-                myStatesQueue.Enqueue((uint)appStates.CONNECT);
+                myStatesQueue.Enqueue(VideoThreadStates.HasToConnect);
             }
 
             mainDispatcher = new BackgroundWorkerTimerChecked(5000, processQueries, processQueriesEnded, (o) =>
             {
-                myLogs.addLogEntry("Unable to start camera dispatcher thread", (int)appLogLevels.NORMAL_LOG);
+                myLogs.addLogEntry("Unable to start camera dispatcher thread", EventTypes.error);
             });
 
             mainDispatcher.start();
@@ -113,7 +113,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                Logs.Instance.addLogEntry("Unable to dispose (RTSPPlayer) - " + PlatinumTools.getEntireExceptionMessage(e), (int)appLogLevels.NORMAL_LOG);
+                Logs.Instance.addLogEntry("Unable to dispose (RTSPPlayer) - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -136,13 +136,13 @@ namespace PlatinumView
 
         private void newUSBDeviceDetected (object sender, EventArgs e)
         {
-            myLogs.addLogEntry("New USB camera detected", (int)appLogLevels.DEBUG_LOG);
+            myLogs.addLogEntry("New USB camera detected", EventTypes.information);
             usbDisconnected = false;
         }
 
         private void USBDeviceRemoved(object sender, EventArgs e)
         {
-            myLogs.addLogEntry("USB camera removed!", (int)appLogLevels.DEBUG_LOG);
+            myLogs.addLogEntry("USB camera removed!", EventTypes.information);
             usbDisconnected = true;
 
             // The player reference is dropped here. The recovery queued by cameraDisconnected
@@ -167,7 +167,7 @@ namespace PlatinumView
 
             lock (myStatesQueue)
             {
-                myStatesQueue.Enqueue((uint)appStates.PLAYER_RESTART);
+                myStatesQueue.Enqueue(VideoThreadStates.HasToReinstanciate);
             }
         }
 
@@ -218,6 +218,9 @@ namespace PlatinumView
 
         private bool isCameraPlaying()
         {
+            // Without a player (no instance yet) nothing plays, and the retry cycle goes on
+            if (player == null)
+                return false;
             libvlc_state_t state = LibVlc.libvlc_media_get_state(player.Media.Handle);
             // After a USB removal this reports not playing even if VLC still says Playing.
             return (state == libvlc_state_t.libvlc_Playing && !usbDisconnected);
@@ -272,14 +275,14 @@ namespace PlatinumView
 
                     switch (state)
                     {
-                        case (uint)appStates.CONNECT:
+                        case VideoThreadStates.HasToConnect:
                             {
                                 connect();
                                 break;
                             }
                         // Unlike PLAYER_RESTART, this rebuilds without playing. Video returns only
                         // when PLAYER_PLAY is queued, for example through readStream.
-                        case (uint)appStates.PLAYER_ZOOM_PANNEL_SWITCH:
+                        case VideoThreadStates.HasToUpdate:
                             {
                                 stopPlayer();
 
@@ -298,12 +301,12 @@ namespace PlatinumView
 
                                 break;
                             }
-                        case (uint)appStates.PLAYER_PLAY:
+                        case VideoThreadStates.HasToPlayStream:
                             {
                                 playStream();
                                 break;
                             }
-                        case (uint)appStates.PLAYER_RESTART:
+                        case VideoThreadStates.HasToReinstanciate:
                             {
                                 // The player is stopped before the instance that created it is
                                 // disposed. A new instance is needed because rotation, delay, crop
@@ -330,20 +333,20 @@ namespace PlatinumView
                         // Retry cycle: while VLC is not playing, queue a play attempt and rearm
                         // the one-shot timer. The cycle repeats every 10 s until the Playing event
                         // stops the timer.
-                        case (uint)appStates.RETRY_PLAYER_CONNECTION:
+                        case VideoThreadStates.HasToRetryConnexion:
                             {
                                 if (player == null)
                                 {
                                     instanciatePlayer();
                                 }
 
-                                // isCameraPlaying needs a player. instanciatePlayer creates one
-                                // only when an instance exists.
+                                // instanciatePlayer creates a player only when an instance
+                                // exists; without one isCameraPlaying reports not playing.
                                 if (!isCameraPlaying())
                                 {
                                     lock (myStatesQueue)
                                     {
-                                        myStatesQueue.Enqueue((uint)appStates.PLAYER_PLAY);
+                                        myStatesQueue.Enqueue(VideoThreadStates.HasToPlayStream);
                                     }
 
                                     retryTimer.Start();
@@ -353,7 +356,7 @@ namespace PlatinumView
                             }
                         // The player and its event subscriptions are kept, so a later PLAYER_PLAY
                         // resumes the same player.
-                        case (uint)appStates.CAMERA_UNREACHABLE:
+                        case VideoThreadStates.HasToStopPlayer:
                             {
                                 if (player != null)
                                 {
@@ -367,7 +370,7 @@ namespace PlatinumView
 
                                 break;
                             }
-                        case (uint)appStates.NEW_USB_CAMERA_DETECTED:
+                        case VideoThreadStates.HasToRefresh:
                             {
                                 // Rebuilds on the current instance with the current settings. The
                                 // first play comes from the retry timer, 10 s later.
@@ -389,7 +392,7 @@ namespace PlatinumView
                 }
                 catch (Exception e)
                 {
-                    myLogs.addLogEntry("Unknown IP camera error : " + PlatinumTools.getEntireExceptionMessage(e), (int)appLogLevels.NORMAL_LOG);
+                    myLogs.addLogEntry("Unknown IP camera error : " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                 }
 
                 // We use this ping exclusively in DYNAMIC mode
@@ -458,7 +461,7 @@ namespace PlatinumView
             {
                 lock (myStatesQueue)
                 {
-                    myStatesQueue.Enqueue((uint)appStates.PLAYER_RESTART);
+                    myStatesQueue.Enqueue(VideoThreadStates.HasToReinstanciate);
                 }
             }
         }
@@ -483,11 +486,11 @@ namespace PlatinumView
         {
             if (eArgs.Error != null)
             {
-                myLogs.addLogEntry("VLC thread ended with error : " + PlatinumTools.getEntireExceptionMessage(eArgs.Error), (int)appLogLevels.NORMAL_LOG);
+                myLogs.addLogEntry("VLC thread ended with error : " + PlatinumTools.getEntireExceptionMessage(eArgs.Error), EventTypes.error);
             }
             else
             {
-                myLogs.addLogEntry("VLC thread ended?!", (int)appLogLevels.NORMAL_LOG);
+                myLogs.addLogEntry("VLC thread ended?!", EventTypes.error);
             }
         }
 
@@ -513,14 +516,14 @@ namespace PlatinumView
 
                 lock (myStatesQueue)
                 {
-                    myStatesQueue.Enqueue((uint)appStates.PLAYER_ZOOM_PANNEL_SWITCH);
+                    myStatesQueue.Enqueue(VideoThreadStates.HasToUpdate);
                 }
             }
             else
             {
                 lock (myStatesQueue)
                 {
-                    myStatesQueue.Enqueue((uint)appStates.CAMERA_UNREACHABLE);
+                    myStatesQueue.Enqueue(VideoThreadStates.HasToStopPlayer);
                 }
             }
         }
@@ -613,7 +616,7 @@ namespace PlatinumView
         /// </summary>
         private void cameraDisconnected()
         {
-            myLogs.addLogEntry("IP camera connection lost!", (int)appLogLevels.NORMAL_LOG);
+            myLogs.addLogEntry("IP camera connection lost!", EventTypes.error);
 
             if (ConnexionLost != null)
             {
@@ -622,7 +625,7 @@ namespace PlatinumView
 
             lock (myStatesQueue)
             {
-                myStatesQueue.Enqueue((uint)appStates.NEW_USB_CAMERA_DETECTED);
+                myStatesQueue.Enqueue(VideoThreadStates.HasToRefresh);
             }
         }
 
@@ -656,7 +659,7 @@ namespace PlatinumView
         {
             lock (myStatesQueue)
             {
-                myStatesQueue.Enqueue((uint)appStates.RETRY_PLAYER_CONNECTION);
+                myStatesQueue.Enqueue(VideoThreadStates.HasToRetryConnexion);
             }
         }
 
@@ -750,7 +753,7 @@ namespace PlatinumView
             {
                 lock (myStatesQueue)
                 {
-                    myStatesQueue.Enqueue((uint)appStates.PLAYER_PLAY);
+                    myStatesQueue.Enqueue(VideoThreadStates.HasToPlayStream);
                 }
             }
         }

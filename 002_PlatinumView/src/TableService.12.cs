@@ -6,14 +6,10 @@ using System.Windows.Threading;
 using System.Net.Sockets;
 using System.Collections.Concurrent;
 using System.Windows.Controls;
-using PlatinumProcess;
 using System.Xml.Serialization;
 
-using myPackage = PlatinumInformations;
-using MenuPackage = PlatinumInformations;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
-using WaveLibMixer;
 using System.Management;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
@@ -34,7 +30,7 @@ namespace PlatinumView
         /// cancellation. sender decides which workstation gets the result in the last step: 1
         /// reports to the BELVEVEX side, 3 to the WS side, and 0 is what setTableAPR passes.
         /// </summary>
-        Queue<Execute> completeSetPositionProcess(Queue<Execute> cmd, PlatinumProtocol.AxisPositions[] prepo, int sender, PlatinumProcess.PlatinumProcess toUse, bool withWorkspaceCorrection)
+        Queue<PlatinumProcess.Execute> completeSetPositionProcess(Queue<PlatinumProcess.Execute> cmd, AxisPositions[] prepo, int sender, PlatinumProcess toUse, bool withWorkspaceCorrection)
         {
             // Holds the outcome code checked by the last steps. 24 means the position was reached,
             // 25 means NOK, and 36 means mover status error. The start value 15 matches neither
@@ -43,13 +39,13 @@ namespace PlatinumView
             int lastResult = 15;
             currentSetPositionProcess = toUse;
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetProcessTimer();
                 isLoadingTableAPR = true;
 
-                if (ApplyTableAPREnded != null)
-                    ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(true));
+                if (aqx != null)
+                    aqx(this, new BoolEventArgs(true));
 
                 toUse.resetPossibleAnswers();
                 toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_3);
@@ -69,16 +65,16 @@ namespace PlatinumView
                 toUse.startProcessTimeout(6000);
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetProcessTimer();
 
                 if (toUse.getAnswer((int)msgID.SERVER_ABORT))
                 {
-                    myLogs.addLogEntry("Could not load APR because of missing refresh info", LogLevel.Error);
+                    myLogs.addLogEntry("Could not load APR because of missing refresh info", EventTypes.error);
 
-                    if (ApplyTableAPREnded != null)
-                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                    if (aqx != null)
+                        aqx(this, new BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -92,29 +88,29 @@ namespace PlatinumView
                 // SpecialExam and PatientMode-style modes keep their own value, except
                 // SpecialExam, which leaves the field null, and a null field means the cancel path
                 // resets the special exam instead.
-                if (currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.PatientMode
-                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.Maintenance
-                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.PEPatientMode
-                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.PEMaintenance
-                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.SpecialExam)
+                if (currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.URO
+                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerSuspensionStatus
+                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus
+                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus
+                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.Normal;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus;
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Maintenance)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerSuspensionStatus)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.Maintenance;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerSuspensionStatus;
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PatientMode)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.URO)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.PatientMode;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.URO;
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PEPatientMode)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.PEPatientMode;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus;
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PEMaintenance)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.Cassette;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus;
                 }
 
                 toUse.resetPossibleAnswers();
@@ -122,14 +118,14 @@ namespace PlatinumView
                 // Normal, and the next step answers MOVER_STATUS_4 by switching to Cassette again.
                 // That round trip seems to be what re-enters the mode cleanly. SpecialExam skips
                 // the switch entirely.
-                if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Cassette)
+                if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus)
                 {
                     toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_4);
                     toUse.addPossibleAnswer((int)msgID.NOK);
 
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus);
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.SpecialExam)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus)
                 {
                     toUse.next();
                 }
@@ -138,18 +134,18 @@ namespace PlatinumView
                     toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_7);
                     toUse.addPossibleAnswer((int)msgID.NOK);
 
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Cassette);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus);
                 }
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 if (toUse.getAnswer((int)msgID.NOK))
                 {
-                    myLogs.addLogEntry("Impossble to change mover status - APR process", LogLevel.Error);
+                    myLogs.addLogEntry("Impossble to change mover status - APR process", EventTypes.error);
 
-                    if (ApplyTableAPREnded != null)
-                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                    if (aqx != null)
+                        aqx(this, new BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -170,7 +166,7 @@ namespace PlatinumView
                     toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_7);
                     toUse.addPossibleAnswer((int)msgID.NOK);
 
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Cassette);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus);
                     return;
                 }
 
@@ -178,14 +174,14 @@ namespace PlatinumView
                     toUse.next();
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 if (toUse.getAnswer((int)msgID.NOK))
                 {
-                    myLogs.addLogEntry("Impossible to change mover status - APR process", LogLevel.Error);
+                    myLogs.addLogEntry("Impossible to change mover status - APR process", EventTypes.error);
 
-                    if (ApplyTableAPREnded != null)
-                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                    if (aqx != null)
+                        aqx(this, new BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -202,13 +198,13 @@ namespace PlatinumView
                 setTablePosition(prepo);
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetProcessTimer();
                 myProtocol.simulateMoveReleased(false);
 
-                if (ApplyTableAPREnded != null)
-                    ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                if (aqx != null)
+                    aqx(this, new BoolEventArgs(false));
 
                 // If the move is rejected, the saved mode is restored first. That restore's answer
                 // then re-enters the following step, which does not see PENDING and so ends the
@@ -235,7 +231,7 @@ namespace PlatinumView
                 toUse.next();
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 // MOVER_STATUS_PENDING signals that the table is waiting for a move press. In the
                 // NOT_INITIALIZED test state the press is simulated. Otherwise the UI is asked to
@@ -248,22 +244,22 @@ namespace PlatinumView
                     toUse.addPossibleAnswer((int)msgID.NOK);
                     toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_ERROR);
 
-                    if (myAPRTestStatus == APRTestStatus.NOT_INITIALIZED)
+                    if (myAPRTestStatus == 0)
                     {
                         myProtocol.simulateMovePressed();
                     }
-                    else if (ApplyTableAPRAskingForMovePress != null && askForMovePress)
-                       ApplyTableAPRAskingForMovePress(this, new PlatinumInformations.BoolEventArgs(true), false);
+                    else if (WaitingForMovePressed != null && askForMovePress)
+                       WaitingForMovePressed(this, new BoolEventArgs(true), false);
                     return;
                 }
 
                 setPositionError(sender, false, withWorkspaceCorrection, toUse);
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
-                if(ApplyTableAPRAskingForMovePress != null && askForMovePress)
-                    ApplyTableAPRAskingForMovePress(this, new PlatinumInformations.BoolEventArgs(false), false);
+                if(WaitingForMovePressed != null && askForMovePress)
+                    WaitingForMovePressed(this, new BoolEventArgs(false), false);
 
                 // On a mover error with no saved mode, the step waits for the ACK of
                 // resetSpecialExam. That ACK re-enters the next step, which has no ACK branch.
@@ -295,7 +291,7 @@ namespace PlatinumView
                 toUse.next();
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 // If the user is still physically pressing move, the step waits for APR_FORBIDDEN
                 // instead of advancing. A simulated press is cleared right away.
@@ -311,7 +307,7 @@ namespace PlatinumView
                 }
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 // The mode put aside for the move is restored. The field is cleared so that
                 // nextProcessEnd does not restore it a second time.
@@ -331,14 +327,14 @@ namespace PlatinumView
 
             // The table positions are reread after the move, so the stored positions match the
             // table before the result is reported.
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetPossibleAnswers();
                 toUse.addPossibleAnswer((int)msgID.TABLE_POSITIONS);
                 askForTablePositions();
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetPossibleAnswers();
                 // Failures found during the move are reported only now, after the mode has been
@@ -357,13 +353,13 @@ namespace PlatinumView
                     if (withWorkspaceCorrection)
                         toUse.addPossibleAnswer((int)msgID.OAC_LOADING_DONE);
 
-                    if (ApplyTableAPRFinished != null)
-                        ApplyTableAPRFinished(this, new PlatinumInformations.BoolEventArgs(true));
+                    if (TableAPRSucceeded != null)
+                        TableAPRSucceeded(this, new BoolEventArgs(true));
                     if (!withWorkspaceCorrection)
                         toUse.next();
                 }
             }));
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetPossibleAnswers();
                 // A pending stitching request from BELVEVEX is answered here even when sender is not 1,
@@ -375,7 +371,7 @@ namespace PlatinumView
                         myBELVEVEXProtocol.sendSetPositionResult(true);
                 }
                 else if (sender == 3 && isAllowedToInitiateWSPacket() && myRennotoProtocol != null)
-                    myRennotoProtocol.sendSetPositionResult(false);
+                    myRennotoProtocol.sendSetPositionResult(false, null);
                 // APR_SUCCESS is pushed to myProcessManager so that any process waiting on the APR
                 // can continue.
                 myProcessManager.newAnswerReceived((int)msgID.APR_SUCCESS);
@@ -385,17 +381,17 @@ namespace PlatinumView
             // Runs when the process ends. On cancel it undoes every side effect the steps may have
             // left: the move press, the UI prompt, and the mode change. It then reports the error
             // with the cancelled flag set.
-            toUse.nextProcessEnd = new BoolExecute((cancelled) =>
+            toUse.nextProcessEnd = new PlatinumProcess.BoolExecute((cancelled) =>
             {
                 isLoadingTableAPR = false;
                 if (cancelled)
                 {
-                    if (ApplyTableAPREnded != null)
-                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                    if (aqx != null)
+                        aqx(this, new BoolEventArgs(false));
                     myProtocol.resetMoveCommands();
                     myProtocol.simulateMoveReleased(false);
-                    if (ApplyTableAPRAskingForMovePress != null)
-                        ApplyTableAPRAskingForMovePress(this, new PlatinumInformations.BoolEventArgs(false), false);
+                    if (WaitingForMovePressed != null)
+                        WaitingForMovePressed(this, new BoolEventArgs(false), false);
 
                     // No saved mode means the move started from SpecialExam, or the mode was
                     // already restored, so the special exam is reset instead.
@@ -428,7 +424,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService setGridPosition - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService setGridPosition - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -441,7 +437,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService setDynamicAnticollision - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService setDynamicAnticollision - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -454,11 +450,11 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService centerPanel - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService centerPanel - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
-        public void setTouchScreenCommands(PlatinumProtocol.TouchScreenTableCommands pos)
+        public void setTouchScreenCommands(TouchScreenTableCommands pos)
         {
 
             try
@@ -467,7 +463,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService setTouchScreenCommands - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService setTouchScreenCommands - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -475,11 +471,11 @@ namespace PlatinumView
         /// Joystick jogs are forwarded to the table only while the APR test is in AUTOLEARN.
         /// Otherwise they are ignored.
         /// </summary>
-        public void setCommandsPositionEvent(object sender, PlatinumInformations.CommandsPositionEventArgs pos)
+        public void setCommandsPositionEvent(object sender, CommandsPositionEventArgs pos)
         {
-            if (myAPRTestStatus == APRTestStatus.AUTOLEARN)
+            if (myAPRTestStatus == 1)
             {
-                PlatinumProtocol.CommandsPosition myPos = pos.myParam;
+                CommandsPosition myPos = pos.myParam;
 
                 try
                 {
@@ -487,7 +483,7 @@ namespace PlatinumView
                 }
                 catch (Exception ex)
                 {
-                    myLogs.addLogEntry("TableService joystick setCommandsPositionEvent callback - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                    myLogs.addLogEntry("TableService joystick setCommandsPositionEvent callback - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 }
             }
         }
@@ -511,14 +507,14 @@ namespace PlatinumView
 
             // The APR test is stopped only in the NOT_INITIALIZED state, the same state in which
             // move presses are simulated.
-            if (myAPRTestStatus == APRTestStatus.NOT_INITIALIZED)
+            if (myAPRTestStatus == 0)
                 stopAPRTest();
 
             resetMoveCommands();
             isLoadingTableAPR = false;
 
-            if (sockClosed != null) 
-                sockClosed(this, new PlatinumInformations.BoolEventArgs(inError));
+            if (arb != null) 
+                arb(this, new BoolEventArgs(inError));
 
             updateDRXGeneratorStatus();
             // Pressed states are cleared so that no exposure or scopy request stays latched across
@@ -538,7 +534,7 @@ namespace PlatinumView
         {
             areBELVEVEXCommunicationsClosed = true;
 
-            if (BELVEVEXConnexionFailed != null) BELVEVEXConnexionFailed(this, new PlatinumInformations.BoolEventArgs(inError));
+            if (arc != null) arc(this, new BoolEventArgs(inError));
         }
 
         /// <summary>
@@ -551,7 +547,7 @@ namespace PlatinumView
             areCommunicationsClosed = true;
             areProcessCommunicationsClosed = true;
 
-            if (connexionOpening != null) connexionOpening(this, EventArgs.Empty);
+            if (arm != null) arm(this, EventArgs.Empty);
 
             updateDRXGeneratorStatus();
         }
@@ -563,10 +559,10 @@ namespace PlatinumView
         {
             areBELVEVEXCommunicationsClosed = true;
 
-            if (BELVEVEXConnexionOpening != null) BELVEVEXConnexionOpening(this, EventArgs.Empty);
+            if (arn != null) arn(this, EventArgs.Empty);
         }
 
-        private void WSHardwareCommunicationChanged(object sender, PlatinumInformations.BoolEventArgs e)
+        private void WSHardwareCommunicationChanged(object sender, BoolEventArgs e)
         {
             areRennotoHardwareCommunicationsEstablished = e.myParam;
 
@@ -575,7 +571,7 @@ namespace PlatinumView
                 areRennotoCommunicationsClosed = true;
                 Console.WriteLine("WS process communication closed");
                 // A WS link loss raises the BELVEVEX opening event, not a WS one.
-                if (BELVEVEXConnexionOpening != null) BELVEVEXConnexionOpening(this, EventArgs.Empty);
+                if (arn != null) arn(this, EventArgs.Empty);
             }
         }
         /// <summary>
@@ -599,7 +595,7 @@ namespace PlatinumView
         {
             areBELVEVEXCommunicationsClosed = false;
 
-            if (BELVEVEXConnexionOpened != null) BELVEVEXConnexionOpened(this, EventArgs.Empty);
+            if (are != null) are(this, EventArgs.Empty);
         }
         #endregion
 
@@ -610,11 +606,11 @@ namespace PlatinumView
         /// given. Flip needs both axes. When filterTableAPR rejects the set, only the queued
         /// settings run and the process then ends without moving.
         /// </summary>
-        public void setTableAPR(PlatinumProtocol.AxisPositions[] set, bool? horizontalFlip, bool? verticalFlip, int? collimatorFilter, bool? gridNeeded, bool withWorkspaceCorrection)
+        public void setTableAPR(AxisPositions[] set, bool? horizontalFlip, bool? verticalFlip, int? collimatorFilter, bool? gridNeeded, bool withWorkspaceCorrection = false)
         {
-            Queue<Execute> commandQueue;
+            Queue<PlatinumProcess.Execute> commandQueue;
 
-            commandQueue = new Queue<Execute>();
+            commandQueue = new Queue<PlatinumProcess.Execute>();
             if (collimatorFilter != null)
                 commandQueue.Enqueue(() => {
                     mySocketProcessManager.resetPossibleAnswers();
@@ -651,7 +647,7 @@ namespace PlatinumView
         private void moverCommunicationEstablishmentFailed()
         {
             isSendingStartupSequence = false;
-            myLogs.addLogEntry("Unable to complete table startup sequence, closing communications now...", LogLevel.Error);
+            myLogs.addLogEntry("Unable to complete table startup sequence, closing communications now...", EventTypes.error);
             mySocketProcessManager.endOfProcess();
             myProtocol.closeCommunications();
         }
@@ -667,9 +663,9 @@ namespace PlatinumView
         private void buildStartupCommands()
         {
 
-            startupCommands = new Queue<Execute>();
+            startupCommands = new Queue<PlatinumProcess.Execute>();
 
-            startupCommands.Enqueue(new Execute(() => 
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() => 
             { 
                 isSendingStartupSequence = true;
                 mySocketProcessManager.resetPossibleAnswers();
@@ -680,7 +676,7 @@ namespace PlatinumView
                 myProtocol.askForCalibrationParametersPositions1(); 
             }));
 
-            startupCommands.Enqueue(new Execute(() => 
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() => 
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -700,7 +696,7 @@ namespace PlatinumView
                 myProtocol.askForCalibrationParametersPositions2(); 
             }));
 
-            startupCommands.Enqueue(new Execute(() => 
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() => 
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -717,7 +713,7 @@ namespace PlatinumView
                 myProtocol.askForCalibrationParametersRampsAndSpeeds1(); 
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -734,7 +730,7 @@ namespace PlatinumView
                 myProtocol.askForCalibrationParametersRampsAndSpeeds2(); 
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -752,7 +748,7 @@ namespace PlatinumView
                 myProtocol.AskForMoverStatus();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -768,21 +764,21 @@ namespace PlatinumView
                 // initialMoverStatus is expected to come from the status answer of the step
                 // before. A table found in Cassette, PatientMode or SpecialExam is switched back
                 // to Normal.
-                if (initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Cassette
-                    || initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PatientMode
-                    || initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.SpecialExam)
+                if (initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus
+                    || initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.URO
+                    || initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
                     mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
                     mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus);
                 }
                 else
                     mySocketProcessManager.next();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -794,7 +790,7 @@ namespace PlatinumView
 
                 // A table in Repair has its axis limits expanded. Only that path produces an ACK,
                 // and the next step reacts to it by setting Normal.
-                if (initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Repair)
+                if (initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerCalibrationStatus)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
                     mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
@@ -806,7 +802,7 @@ namespace PlatinumView
                     mySocketProcessManager.next();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -825,13 +821,13 @@ namespace PlatinumView
                     mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
                     
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus);
                 }
                 else
                     mySocketProcessManager.next();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -847,7 +843,7 @@ namespace PlatinumView
                 setDynamicAnticollision(Convert.ToBoolean(myApp.settings.TableAnticol));
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -876,7 +872,7 @@ namespace PlatinumView
                 myProtocol.setImageFlip(horizontal, vertical);
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -900,7 +896,7 @@ namespace PlatinumView
                 else mySocketProcessManager.next();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -916,7 +912,7 @@ namespace PlatinumView
                 mySocketProcessManager.startProcessTimeout(3000);
                 askForStartupInformations();
             }));
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -932,7 +928,7 @@ namespace PlatinumView
                 mySocketProcessManager.startProcessTimeout(3000);
                 askForDeviceInformationPacket();
             }));
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -949,7 +945,7 @@ namespace PlatinumView
 
                 sendTrackingForbidden();
             }));
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -961,7 +957,7 @@ namespace PlatinumView
 
                 // The SFD and cassette autoeject setting applies only to the IMAGING_TABLE machine
                 // type. Other types skip this step.
-                if(Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.IMAGING_TABLE)
+                if(Convert.ToUInt16(myApp.settings.MachineType) == 2)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
                     mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
@@ -970,11 +966,11 @@ namespace PlatinumView
 
                     bool eject = Convert.ToBoolean(myApp.settings.CassetteAutoeject);
 
-                    sendSFDInformation(eject);
+                    sendSFDInformation(eject, null, null);
                 }
                 else mySocketProcessManager.next();
             }));
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -984,7 +980,7 @@ namespace PlatinumView
                     return;
                 }
 
-                if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.IMAGING_TABLE)
+                if (Convert.ToUInt16(myApp.settings.MachineType) == 2)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
                     mySocketProcessManager.addPossibleAnswer((int)msgID.CASSETE_INFORMATION);
@@ -992,7 +988,7 @@ namespace PlatinumView
                     mySocketProcessManager.startProcessTimeout(3000);
                     askForCassetteInformation();
                 }
-                else if(Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.SPOT)
+                else if(Convert.ToUInt16(myApp.settings.MachineType) == 3)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
                     // SPOT reuses the CASSETE_INFORMATION answer ID for its detector request.
@@ -1003,7 +999,7 @@ namespace PlatinumView
                 }
                 else mySocketProcessManager.next();
             }));
-            startupCommands.Enqueue(new Execute(() => 
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() => 
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -1022,7 +1018,7 @@ namespace PlatinumView
                 myProtocol.subscribeToPlatinumEvents(true, Convert.ToUInt16(myApp.settings.TableRefresh));
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
@@ -1038,7 +1034,7 @@ namespace PlatinumView
                 isSendingStartupSequence = false;
                 areProcessCommunicationsClosed = false;
 
-                if (connexionOpened != null) connexionOpened(this, EventArgs.Empty);
+                if (ard != null) ard(this, EventArgs.Empty);
 
                 updateDRXGeneratorStatus();
             }));
@@ -1053,7 +1049,7 @@ namespace PlatinumView
         private void tablePositionReached(object sender, EventArgs ca)
         {
             myProcessManager.newAnswerReceived((int)msgID.TABLE_POSITION_REACHED);
-            if (setTableAPRFinished != null) setTableAPRFinished(this, EventArgs.Empty);
+            if (aqs != null) aqs(this, EventArgs.Empty);
         }
 
         public void simulateMovePressed()
@@ -1100,15 +1096,15 @@ namespace PlatinumView
             if (myDetectorInformation.orientation == null || (myDetectorInformation.orientation != orientation ))
             {
                 myDetectorInformation.orientation = orientation;
-                if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.HORIZONTAL)) myProcessManager.newAnswerReceived((int)msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
-                else if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.VERTICAL)) myProcessManager.newAnswerReceived((int)msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
+                if (myDetectorInformation.orientation == ((ushort)BELVEVEXProtocol.DetectorOrientationData.Landscape)) myProcessManager.newAnswerReceived((int)msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
+                else if (myDetectorInformation.orientation == ((ushort)BELVEVEXProtocol.DetectorOrientationData.Portrait)) myProcessManager.newAnswerReceived((int)msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
 
-                if (DetectorOrientationChanged != null) DetectorOrientationChanged(this, new PlatinumInformations.IntEventArgs(orientation));
+                if (DetectorSupportOrientationChanged != null) DetectorSupportOrientationChanged(this, new IntEventArgs(orientation));
             }
 
         }
 
-        public void startUROExam(ushort speed, PlatinumProtocol.UnitValue centerPosition)
+        public void startUROExam(ushort speed, UnitValue centerPosition)
         {
             try
             {
@@ -1116,7 +1112,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService startUROExam - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService startUROExam - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -1129,11 +1125,11 @@ namespace PlatinumView
 
                 DAPSettingsUpdates currentDAPParam = CorrespondanceTables.Instance.lastDAPParameters;
 
-                PlatinumProtocol.DoseValue dapValue;
+                DoseValue dapValue;
                 // With no DAP recorded, a zero dose is sent so that the exposure report still goes
                 // out.
                 if (currentDAPParam == null || currentDAPParam.DapLastExposure == null)
-                    dapValue = new PlatinumProtocol.DoseValue(PlatinumProtocol.Units.Instance.uGy, PlatinumProtocol.Units.Instance.s, PlatinumProtocol.Units.Instance.m2, 0.0);
+                    dapValue = new DoseValue(Units.Instance.uGy, Units.Instance.s, Units.Instance.m2, 0.0);
                 else dapValue = currentDAPParam.DapLastExposure;
 
                 myRennotoProtocol.sendLastExposureParameters(currentRadioParam.kVp, currentRadioParam.mA, currentRadioParam.mAs,currentRadioParam.ms, dapValue);

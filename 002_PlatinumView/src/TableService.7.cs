@@ -4,7 +4,6 @@ namespace PlatinumView
 
     using NAudio.CoreAudioApi;
 
-    using WaveLibMixer;
 
     using Npgsql;
 
@@ -115,8 +114,8 @@ namespace PlatinumView
                         // Raises the ET183 alert with the translated retry prompt, so the operator
                         // can answer. With no subscriber, no prompt is shown, but the answers stay
                         // offered.
-                        if (asu != null)
-                            asu(this, new StringEventArgs(@"ET183 : " + myApp.myLanguageSettings.traductions.RetryMetadataUpload));
+                        if (UnableDownloadingMetadata != null)
+                            UnableDownloadingMetadata(this, new StringEventArgs(@"ET183 : " + myApp.myLanguageSettings.traductions.RetryMetadataUpload));
                     }
                 }
             }));
@@ -328,14 +327,14 @@ namespace PlatinumView
         private void movementsInhibited(object sender, ObjectEventArgs<MovementsForbidden> e)
         {
             // Listeners are notified only when the forbidden movements actually change. A repeated
-            // identical packet doesn't raise ase again.
+            // identical packet doesn't raise MovementsInhibited again.
             if (!myForbiddenMovements.Equals(e.myParam))
             {
                 // Stores a copy built from the packet's value rather than the received object
                 // itself.
                 myForbiddenMovements = new MovementsForbidden(e.myParam);
-                if (ase != null)
-                    ase(this, e);
+                if (MovementsInhibited != null)
+                    MovementsInhibited(this, e);
             }
 
             // Answer 37 is sent for every packet, whether or not the movements changed, so a
@@ -350,15 +349,15 @@ namespace PlatinumView
         /// <param name="e">The event's parameter</param>
         private void tableEntersWaitingState(object sender, EventArgs e)
         {
-            // Guarded so that repeated waiting-state packets raise asc only once, until
+            // Guarded so that repeated waiting-state packets raise TableAnswered only once, until
             // inWaitingState is cleared again.
             if (!inWaitingState)
             {
                 // The flag is set before notifying, so a listener that triggers another
                 // waiting-state packet won't notify twice.
                 inWaitingState = true;
-                if (asc != null)
-                    asc(this, new BoolEventArgs(false));
+                if (TableAnswered != null)
+                    TableAnswered(this, new BoolEventArgs(false));
             }
         }
 
@@ -390,7 +389,7 @@ namespace PlatinumView
                 myLogs.addLogEntry(("Table error thrown : " + errorMessage), 1);
 
                 // When myAPRTestStatus is 1, the error is split into resettable and not
-                // resettable. Any other status raises aqe and resets the error at once, without
+                // resettable. Any other status raises TestAPRErrorReceived and resets the error at once, without
                 // involving the operator.
                 if (myAPRTestStatus == 1)
                 {
@@ -418,9 +417,9 @@ namespace PlatinumView
                 }
                 else
                 {
-                    if (aqe != null)
-                        aqe(this, new StringEventArgs(errorMessage));
-                    // Runs after the aqe listeners have been notified.
+                    if (TestAPRErrorReceived != null)
+                        TestAPRErrorReceived(this, new StringEventArgs(errorMessage));
+                    // Runs after the TestAPRErrorReceived listeners have been notified.
                     resetError();
                 }
             }
@@ -437,8 +436,8 @@ namespace PlatinumView
         {
             // Listeners are notified before the process manager gets answer 52, so they handle the
             // detector change first.
-            if (asp != null)
-                asp(this, e);
+            if (UsesWirelessDetector != null)
+                UsesWirelessDetector(this, e);
 
             myProcessManager.newAnswerReceived(52, false);
         }
