@@ -23,6 +23,16 @@ namespace PlatinumView
 
         private delegate void Refresh();
 
+        /// <summary>
+        /// Answer codes named by the pages that drive processes of their own: a test step that is
+        /// done, and the table calibration parameters received (the table's own code for them).
+        /// </summary>
+        public static class Answers
+        {
+            public const int done = 0;
+        }
+        public const int GET_CALIBRATION_PARAMETERS = 7;
+
         BoolExecute whenProcessEnds;
         public BoolExecute nextProcessEnd;
 
