@@ -1096,8 +1096,8 @@ namespace PlatinumView
             if (myDetectorInformation.orientation == null || (myDetectorInformation.orientation != orientation ))
             {
                 myDetectorInformation.orientation = orientation;
-                if (myDetectorInformation.orientation == ((ushort)BELVEVEXProtocol.DetectorOrientationData.Landscape)) myProcessManager.newAnswerReceived((int)msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
-                else if (myDetectorInformation.orientation == ((ushort)BELVEVEXProtocol.DetectorOrientationData.Portrait)) myProcessManager.newAnswerReceived((int)msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
+                if (myDetectorInformation.orientation == ((ushort)BELVEVEXProtocol.DetectorOrientationData.Portrait)) myProcessManager.newAnswerReceived((int)msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
+                else if (myDetectorInformation.orientation == ((ushort)BELVEVEXProtocol.DetectorOrientationData.Landscape)) myProcessManager.newAnswerReceived((int)msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
 
                 if (DetectorSupportOrientationChanged != null) DetectorSupportOrientationChanged(this, new IntEventArgs(orientation));
             }
