@@ -37,8 +37,8 @@ namespace PlatinumView
                 //Wait for alignment complete
                 myProcessCommands.Enqueue(() =>
                 {
-                    // An Arm answer here means the loading was cancelled. Otherwise it realigns
-                    // Row2 and waits for the direct mode confirmation.
+                    // An Arm answer here means the loading was cancelled. Otherwise it releases
+                    // the alignments and waits for the direct mode confirmation.
                     if (myContextLoadingProcess.getAnswer((int)Sender.Arm)) //Process canceled
                     {
                         //eventhandler process canceled
