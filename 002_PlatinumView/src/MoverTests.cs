@@ -1828,7 +1828,7 @@ namespace PlatinumView
 										// Acknowledges any parameter query at once. Without it no
 										// stop query is sent, because the button would not count
 										// as held long enough.
-										return packet.ElementAt(0) == (byte)BELVEVEXProtocol.PacketTypes.MoverDriveCollimatorCommand;
+										return packet.ElementAt(0) == (byte)ProtocolImplementation.Query21Data.Index.Parameter;
 									}, () =>
 									{
 										MoverMock.Instance.sendAck();
