@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using PlatinumView.DRX;
 using System.Windows.Threading;
 using System.Timers;
 
@@ -36,19 +35,19 @@ namespace PlatinumView
                     switch (tableCalib.GetHCode())
                     {
                         // RECORD JOGS SPEEDS, WE KEEP VALUES IN 0.1 mm
-                        case (ushort)Hashtags.RECORD_COLUMN_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.ColumnAutomaticMaxSpeed:
                             // The raw field is kept in the device unit, tenths of a millimetre per
                             // second. For example, a field of 250 is stored as 250 in that unit,
                             // which is 25 mm/s.
                             myTableCalibration.columnCalibration.maxJogSpeedAuto = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
 
                             break;
-                        case (ushort)Hashtags.RECORD_COLUMN_MANUAL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.ColumnJoysticksMaxSpeed:
                             myTableCalibration.columnCalibration.maxJogSpeedManual = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
 
                             break;
 
-                        case (ushort)Hashtags.RECORD_SOLENOID_MAX_KEYBOARD_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.ColumnKeyboardMaxSpeed:
 
                             // Keyboard speed limits are stored as plain ushort with no unit
                             // attached. Convert.ToUInt16 throws OverflowException for values
@@ -56,174 +55,174 @@ namespace PlatinumView
                             myTableCalibration.columnCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.COLUMN_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.ColumnTimeAcceleration:
                             // Ramp times are in tenths of a second. For example, a field of 15
                             // means a 1.5 s acceleration.
                             myTableCalibration.columnCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.COLUMN_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.ColumnTimeDeceleration:
                             myTableCalibration.columnCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // TILTING
 
-                        case (ushort)Hashtags.RECORD_TILTING_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TiltingAutomaticMaxSpeed:
                             // Tilting speeds are angular, in tenths of a degree per second, unlike
                             // the column's linear unit.
                             myTableCalibration.tiltingCalibration.maxJogSpeedAuto = new UnitValue((double)tableCalib.GetField(), Units.Instance._01degPs);
 
                             break;
-                        case (ushort)Hashtags.RECORD_TILTING_MANUAL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TiltingJoysticksMaxSpeed:
                             myTableCalibration.tiltingCalibration.maxJogSpeedManual = new UnitValue((double)tableCalib.GetField(), Units.Instance._01degPs);
 
                             break;
 
-                        case (ushort)Hashtags.RECORD_TILTING_MAX_KEYBOARD_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TiltingKeyboardMaxSpeed:
                             myTableCalibration.tiltingCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.TILT_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TiltingTimeAcceleration:
                             myTableCalibration.tiltingCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.TILT_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TiltingTimeDeceleration:
                             myTableCalibration.tiltingCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // FLAT PANELS HF
 
-                        case (ushort)Hashtags.RECORD_PANELHF_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LongitudinalPanelAutomaticMaxSpeed:
                             myTableCalibration.panelHFCalibration.maxJogSpeedAuto = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
                             break;
-                        case (ushort)Hashtags.RECORD_PANELHF_MANUAL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LongitudinalPanelJoysticksMaxSpeed:
                             myTableCalibration.panelHFCalibration.maxJogSpeedManual = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
                             break;
 
-                        case (ushort)Hashtags.PANEL_HF_SPEED_LIMIT:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LongitudinalPanelKeyboardMaxSpeed:
                             myTableCalibration.panelHFCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.PANELHF_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LongitudinalPanelTimeAcceleration:
                             myTableCalibration.panelHFCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.PANELHF_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LongitudinalPanelTimeDeceleration:
                             myTableCalibration.panelHFCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // COMPRESSION
 
-                        case (ushort)Hashtags.RECORD_COMPRESSION_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.CompressionAccelerationTime:
                             myTableCalibration.compressionCalibration.CompressionAccelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.RECORD_COMPRESSION_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.CompressionDecelerationTime:
                             myTableCalibration.compressionCalibration.CompressionDecelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.COMPRESSION_MAX_DOWN_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.CompressionMaxDownSpeed:
                             myTableCalibration.compressionCalibration.CompressionMaxDownSpeed = Convert.ToUInt16(tableCalib.GetField());
                             break;
-                        case (ushort)Hashtags.COMPRESSION_MAX_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.CompressionMaxSpeed:
                             myTableCalibration.compressionCalibration.CompressionMaxSpeed = Convert.ToUInt16(tableCalib.GetField());
                             break;
-                        case (ushort)Hashtags.COMPRESSION_MAX_UP_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.CompressionMaxUpSpeed:
                             myTableCalibration.compressionCalibration.CompressionMaxUpSpeed = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
                         // FLAT PANEL
 
-                        case (ushort)Hashtags.RECORD_FLAT_PANEL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FlatPanelAutomaticMaxSpeed:
                             myTableCalibration.flatPanelCalibration.maxJogSpeedAuto = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
                             break;
-                        case (ushort)Hashtags.RECORD_FLAT_PANEL_MANUAL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FlatPanelJoysticksMaxSpeed:
                             myTableCalibration.flatPanelCalibration.maxJogSpeedManual = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
                             break;
-                        case (ushort)Hashtags.FLAT_PANEL_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FlatPanelTimeAcceleration:
                             myTableCalibration.flatPanelCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.FLAT_PANEL_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FlatPanelTimeDeceleration:
                             myTableCalibration.flatPanelCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // SID
 
-                        case (ushort)Hashtags.SID_MAX_KEYBOARD_SPEED_AUTO:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FocalKeyboardMaxSpeed:
                             myTableCalibration.sidCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
-                        case (ushort)Hashtags.SID_MAX_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FocalMaxSpeed:
                             myTableCalibration.sidCalibration.maxSpeed = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.SID_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FocalTimeAcceleration:
                             myTableCalibration.sidCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.SID_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.FocalTimeDeceleration:
                             myTableCalibration.sidCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // TABLE LIFTER
 
-                        case (ushort)Hashtags.RECORD_LIFTER_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LifterAutomaticMaxSpeed:
                             myTableCalibration.lifterCalibration.maxJogSpeedAuto = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
                             break;
-                        case (ushort)Hashtags.RECORD_LIFTER_MANUAL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LifterJoysticksMaxSpeed:
                             myTableCalibration.lifterCalibration.maxJogSpeedManual = new UnitValue((double)tableCalib.GetField(), Units.Instance._01mmPs);
                             break;
 
-                        case (ushort)Hashtags.RECORD_LIFTER_MAX_KEYBOARD_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LifterKeyboardMaxSpeed:
                             myTableCalibration.lifterCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.LIFTER_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LifterTimeAcceleration:
                             myTableCalibration.lifterCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.LIFTER_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.LifterTimeDeceleration:
                             myTableCalibration.lifterCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // PANELIO
-                        case (ushort)Hashtags.PANEL_IO_MAX_KEYBOARD_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TransversalPanelKeyboardMaxSpeed:
                             myTableCalibration.panelIOCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
-                        case (ushort)Hashtags.PANEL_IO_SPEED_LIMIT:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TransversalPanelMaxSpeed:
                             myTableCalibration.panelIOCalibration.maxSpeed = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.PANELIO_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TransversalPanelTimeAcceleration:
                             myTableCalibration.panelIOCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.PANELIO_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TransversalPanelTimeDeceleration:
                             myTableCalibration.panelIOCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // TUBE
 
-                        case (ushort)Hashtags.RECORD_TUBE_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TubeAutomaticMaxSpeed:
                             // The tube uses angular units like tilting, so 30 means 3 degrees per
                             // second.
                             myTableCalibration.tubeCalibration.maxJogSpeedAuto = new UnitValue((double)tableCalib.GetField(), Units.Instance._01degPs);
                             break;
-                        case (ushort)Hashtags.RECORD_TUBE_MANUAL_JOG_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TubeJoysticksMaxSpeed:
                             myTableCalibration.tubeCalibration.maxJogSpeedManual = new UnitValue((double)tableCalib.GetField(), Units.Instance._01degPs);
                             break;
 
-                        case (ushort)Hashtags.RECORD_TUBE_MAX_KEYBOARD_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TubeKeyboardMaxSpeed:
                             myTableCalibration.tubeCalibration.maxKeyboardSpeedAuto = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
-                        case (ushort)Hashtags.TUBE_ACCELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TubeTimeAcceleration:
                             myTableCalibration.tubeCalibration.accelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
-                        case (ushort)Hashtags.TUBE_DECELERATION:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TubeTimeDeceleration:
                             myTableCalibration.tubeCalibration.decelerationTime = new UnitValue((double)tableCalib.GetField(), Units.Instance._01s);
                             break;
 
                         // SFD 
 
-                        case (ushort)Hashtags.GRID_OSCILLATION_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.GridOscillationSpeed:
                             myTableCalibration.SFDCalibration.GridOscillationSpeed = Convert.ToUInt16(tableCalib.GetField());
                             break;
 
                         // Tomo advanced options
 
-                        case (ushort)Hashtags.RECORD_TOMO_RAMP_SPEED:
+                        case (ushort)BELVEVEXProtocol.GetCalibrationParametersRampsSpeeds.TomoAccelerationTime:
                             // This is the only record in the batch kept in milliseconds rather
                             // than tenths.
                             myTableCalibration.variousCalibration.TomoRampSpeed = new UnitValue((double)tableCalib.GetField(), Units.Instance.ms);
@@ -238,7 +237,7 @@ namespace PlatinumView
             }
             catch (Exception error)
             {
-                myLogs.addLogEntry("Unable to process table ramps & speeds calibration - " + PlatinumTools.getEntireExceptionMessage(error), (uint)Logs.messagesState.CALIB_ERROR);
+                myLogs.addLogEntry("Unable to process table ramps & speeds calibration - " + PlatinumTools.getEntireExceptionMessage(error), EventTypes.error);
             }
         }
         
@@ -263,9 +262,9 @@ namespace PlatinumView
             if (lightStatus != e.myParam)
             {
                 lightStatus = e.myParam;
-                if (aql != null)
+                if (CollimatorLightEvent != null)
                 {
-                    aql(this, e);
+                    CollimatorLightEvent(this, e);
                 }
             }
         }
@@ -320,9 +319,9 @@ namespace PlatinumView
                     myLastGeneratorInformation = new WSGeneratorInformation(Convert.ToDouble(previousExosureTime), Convert.ToByte(previousGeneratorStatus), lastPreparationButtonPressed);
                 }
 
-                if (asj != null)
+                if (PrepPressed != null)
                 {
-                    asj(this, new BoolEventArgs(pressed));
+                    PrepPressed(this, new BoolEventArgs(pressed));
                 }
             }
 
@@ -344,9 +343,9 @@ namespace PlatinumView
 
         private void joysticksWereReleased(object sender, EventArgs e)
         {
-            if (asl != null)
+            if (JoysticksReleased != null)
             {
-                asl(this, new EventArgs());
+                JoysticksReleased(this, new EventArgs());
             }
         }
 
@@ -377,9 +376,9 @@ namespace PlatinumView
             {
                 lastFluoroscopyButtonPressed = pressed;
 
-                if (ask != null)
+                if (ScopyPressed != null)
                 {
-                    ask(this, new BoolEventArgs(pressed));
+                    ScopyPressed(this, new BoolEventArgs(pressed));
                 }
 
                 if (myApp.settings.multiconsoleMode != 0 && !distantConsoleEvent)
@@ -452,9 +451,9 @@ namespace PlatinumView
                 myProcessManager.newAnswerReceived((byte)PlatinumTools.ProtocolMessages.CASSETTE_REMOVED, true);
             }
 
-            if (arx != null)
+            if (CassetteInformationReceived != null)
             {
-                arx(this, e);
+                CassetteInformationReceived(this, e);
             }
         }
 
@@ -469,9 +468,9 @@ namespace PlatinumView
                 myProcessManager.newAnswerReceived((byte)PlatinumTools.ProtocolMessages.TOMOGRAPHY_FINISHED, true);
             }
 
-            if (ary != null)
+            if (TomographyInformationReceived != null)
             {
-                ary(this, e);
+                TomographyInformationReceived(this, e);
             }
         }
 
@@ -517,7 +516,7 @@ namespace PlatinumView
                 return;
             }
 
-            myLogs.addLogEntry("Dual console : wrong configuration detected - Distant console asks to process brute data whereas no distant Workstation communication is detected!", (uint)Logs.messagesState.CALIB_ERROR);
+            myLogs.addLogEntry("Dual console : wrong configuration detected - Distant console asks to process brute data whereas no distant Workstation communication is detected!", EventTypes.error);
         }
 
         #endregion
@@ -732,7 +731,7 @@ namespace PlatinumView
             }
             catch (Exception error)
             {
-                myLogs.addLogEntry("TableService setIrisJogValue - " + PlatinumTools.getEntireExceptionMessage(error), (uint)Logs.messagesState.CALIB_ERROR);
+                myLogs.addLogEntry("TableService setIrisJogValue - " + PlatinumTools.getEntireExceptionMessage(error), EventTypes.error);
             }
         }
 
@@ -750,7 +749,7 @@ namespace PlatinumView
             }
             catch (Exception error)
             {
-                myLogs.addLogEntry("TableService closeCommunications - " + PlatinumTools.getEntireExceptionMessage(error), (uint)Logs.messagesState.CALIB_ERROR);
+                myLogs.addLogEntry("TableService closeCommunications - " + PlatinumTools.getEntireExceptionMessage(error), EventTypes.error);
             }
         }
 
@@ -795,7 +794,7 @@ namespace PlatinumView
                 }
                 catch (Exception error)
                 {
-                    myLogs.addLogEntry("BELVEVEX closeCommunications - " + PlatinumTools.getEntireExceptionMessage(error), (uint)Logs.messagesState.CALIB_ERROR);
+                    myLogs.addLogEntry("BELVEVEX closeCommunications - " + PlatinumTools.getEntireExceptionMessage(error), EventTypes.error);
                 }
             }
         }
@@ -806,7 +805,7 @@ namespace PlatinumView
 
         /// <summary>
         /// Runs as a chain of steps. First the ramps and speeds are sent, and the offsets are sent
-        /// only after an ACK. Each step waits up to 3000 ms for ACK or ERROR. The aqq event gets
+        /// only after an ACK. Each step waits up to 3000 ms for ACK or ERROR. The CalibrationParametersSet event gets
         /// false on an ERROR or a cancellation, and true only after the offsets are ACKed.
         /// </summary>
         public void setCollimatorCalibrationOffsetsSpeeds(CollimatorCalibration calib)
@@ -830,10 +829,10 @@ namespace PlatinumView
                 mySocketProcessManager.resetProcessTimer();
                 if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ERROR))
                 {
-                    myLogs.addLogEntry("Unable to set collimator ramp & speeds calibration", (uint)Logs.messagesState.CALIB_ERROR);
-                    if (aqq != null)
+                    myLogs.addLogEntry("Unable to set collimator ramp & speeds calibration", EventTypes.error);
+                    if (CalibrationParametersSet != null)
                     {
-                        aqq(this, new BoolEventArgs(false));
+                        CalibrationParametersSet(this, new BoolEventArgs(false));
                     }
                     mySocketProcessManager.endOfProcess();
                     return;
@@ -856,15 +855,15 @@ namespace PlatinumView
                 mySocketProcessManager.resetProcessTimer();
                 if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ERROR))
                 {
-                    myLogs.addLogEntry("Unable to set collimator offsets calibration", (uint)Logs.messagesState.CALIB_ERROR);
-                    if (aqq != null)
+                    myLogs.addLogEntry("Unable to set collimator offsets calibration", EventTypes.error);
+                    if (CalibrationParametersSet != null)
                     {
-                        aqq(this, new BoolEventArgs(false));
+                        CalibrationParametersSet(this, new BoolEventArgs(false));
                     }
                 }
-                else if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ACK) && aqq != null)
+                else if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ACK) && CalibrationParametersSet != null)
                 {
-                    aqq(this, new BoolEventArgs(true));
+                    CalibrationParametersSet(this, new BoolEventArgs(true));
                 }
                 // The process is ended whatever the answer was.
                 mySocketProcessManager.endOfProcess();
@@ -872,15 +871,15 @@ namespace PlatinumView
 
             mySocketProcessManager.executeCompositeCommands(steps, "setCollimatorCalibrationOffsetSpeeds (Table)", new PlatinumProcess.BoolExecute((bool cancelled) =>
             {
-                if (cancelled && aqq != null)
+                if (cancelled && CalibrationParametersSet != null)
                 {
-                    aqq(this, new BoolEventArgs(false));
+                    CalibrationParametersSet(this, new BoolEventArgs(false));
                 }
             }));
         }
 
         /// <summary>
-        /// A single-command version of the same pattern. The options are sent, and aqq reports the
+        /// A single-command version of the same pattern. The options are sent, and CalibrationParametersSet reports the
         /// ACK or the ERROR.
         /// </summary>
         public void setCollimatorCalibrationOptions(CollimatorCalibration calib)
@@ -901,10 +900,10 @@ namespace PlatinumView
                 mySocketProcessManager.resetProcessTimer();
                 if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ERROR))
                 {
-                    myLogs.addLogEntry("Unable to load collimator calibration", (uint)Logs.messagesState.CALIB_ERROR);
-                    if (aqq != null)
+                    myLogs.addLogEntry("Unable to load collimator calibration", EventTypes.error);
+                    if (CalibrationParametersSet != null)
                     {
-                        aqq(this, new BoolEventArgs(false));
+                        CalibrationParametersSet(this, new BoolEventArgs(false));
                     }
                     mySocketProcessManager.endOfProcess();
                     return;
@@ -914,9 +913,9 @@ namespace PlatinumView
                 // callback can finish it.
                 if (mySocketProcessManager.getAnswer((byte)PlatinumTools.ProtocolMessages.COMMAND_ACK))
                 {
-                    if (aqq != null)
+                    if (CalibrationParametersSet != null)
                     {
-                        aqq(this, new BoolEventArgs(true));
+                        CalibrationParametersSet(this, new BoolEventArgs(true));
                     }
                     mySocketProcessManager.endOfProcess();
                 }
@@ -924,9 +923,9 @@ namespace PlatinumView
 
             mySocketProcessManager.executeCompositeCommands(steps, "setCollimatorCalibrationOptions (Table)", new PlatinumProcess.BoolExecute((bool cancelled) =>
             {
-                if (cancelled && aqq != null)
+                if (cancelled && CalibrationParametersSet != null)
                 {
-                    aqq(this, new BoolEventArgs(false));
+                    CalibrationParametersSet(this, new BoolEventArgs(false));
                 }
             }));
         }

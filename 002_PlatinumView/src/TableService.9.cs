@@ -16,7 +16,7 @@ namespace PlatinumView
     {
         /// <summary>
         /// Uploads one axis's calibration in two exchanges, positions first and then ramps and
-        /// speeds, and raises aqq once with the overall result. The runtime type of calib must
+        /// speeds, and raises CalibrationParametersSet once with the overall result. The runtime type of calib must
         /// match the axis index, or the cast in the switch throws inside the queued step.
         /// </summary>
         public void setAxisCalibration(object calib, int axisIndex)
@@ -51,7 +51,7 @@ namespace PlatinumView
                     case 12: myProtocol.setVariousPositionsCalibration((VariousCalibration)calib); break;
                     case 15: myProtocol.setVariousPositionsCalibration2((VariousCalibration2)calib); break;
                     case 16: myProtocol.setLEDCalibration((LEDCalibration)calib); break;
-                    default: if (aqq != null) aqq(this, new BoolEventArgs(false)); mySocketProcessManager.endOfProcess(); break;
+                    default: if (CalibrationParametersSet != null) CalibrationParametersSet(this, new BoolEventArgs(false)); mySocketProcessManager.endOfProcess(); break;
                 }
             });
 
@@ -63,9 +63,9 @@ namespace PlatinumView
                 mySocketProcessManager.resetProcessTimer();
                 if (mySocketProcessManager.getAnswer(12))
                 {
-                    myLogs.addLogEntry("Unable to load position calibration", Logs.LogLevel.ERROR);
-                    if (aqq != null)
-                        aqq(this, new BoolEventArgs(false));
+                    myLogs.addLogEntry("Unable to load position calibration", EventTypes.error);
+                    if (CalibrationParametersSet != null)
+                        CalibrationParametersSet(this, new BoolEventArgs(false));
                     mySocketProcessManager.endOfProcess();
                     return;
                 }
@@ -98,7 +98,7 @@ namespace PlatinumView
                         // The LED calibration has only one message, so this skips straight to the
                         // final step without waiting for an answer.
                         case 16: mySocketProcessManager.next(); break; //No ramps & speeds parameters for LEDs
-                        default: if (aqq != null) aqq(this, new BoolEventArgs(false)); mySocketProcessManager.endOfProcess(); break;
+                        default: if (CalibrationParametersSet != null) CalibrationParametersSet(this, new BoolEventArgs(false)); mySocketProcessManager.endOfProcess(); break;
                     }
                 }
             });
@@ -108,9 +108,9 @@ namespace PlatinumView
                 mySocketProcessManager.resetProcessTimer();
                 if (mySocketProcessManager.getAnswer(12))
                 {
-                    myLogs.addLogEntry("Unable to load ramps & speeds calibration", Logs.LogLevel.ERROR);
-                    if (aqq != null)
-                        aqq(this, new BoolEventArgs(false));
+                    myLogs.addLogEntry("Unable to load ramps & speeds calibration", EventTypes.error);
+                    if (CalibrationParametersSet != null)
+                        CalibrationParametersSet(this, new BoolEventArgs(false));
                     mySocketProcessManager.endOfProcess();
                     return;
                 }
@@ -119,8 +119,8 @@ namespace PlatinumView
                 // possible answer in the previous step; it is treated as success alongside 23.
                 if (mySocketProcessManager.getAnswer(23) || mySocketProcessManager.getAnswer(15))
                 {
-                    if (aqq != null)
-                        aqq(this, new BoolEventArgs(true));
+                    if (CalibrationParametersSet != null)
+                        CalibrationParametersSet(this, new BoolEventArgs(true));
                     mySocketProcessManager.endOfProcess();
                 }
             });
@@ -130,8 +130,8 @@ namespace PlatinumView
             // reporting again here would raise the event twice.
             mySocketProcessManager.executeCompositeCommands(newProcesses, "setAxisCalibration (Table)", (cancelled) =>
             {
-                if (cancelled && aqq != null)
-                    aqq(this, new BoolEventArgs(false));
+                if (cancelled && CalibrationParametersSet != null)
+                    CalibrationParametersSet(this, new BoolEventArgs(false));
             });
         }
 
@@ -162,7 +162,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService setAxisAlignment - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setAxisAlignment - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -173,7 +173,7 @@ namespace PlatinumView
         /// </summary>
         public void restartCommunications()
         {
-            myLogs.addLogEntry("Trying to force table hardware communications restart", Logs.LogLevel.WARN);
+            myLogs.addLogEntry("Trying to force table hardware communications restart", EventTypes.error);
             Queue<PlatinumProcess.Execute> newProcesses = new Queue<PlatinumProcess.Execute>();
             
             //Close
@@ -220,7 +220,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService simulateGraphyButtonsRelease - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService simulateGraphyButtonsRelease - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -242,7 +242,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService generatePrepRadReleasedWarning - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService generatePrepRadReleasedWarning - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -264,7 +264,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService setMoverStatus - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setMoverStatus - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -323,15 +323,15 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService forbidTableMovements - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService forbidTableMovements - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
         /// <summary>
         /// Entering calibration mode waits for a refresh, switches the mover status to 3, then
         /// reads positions 1 and 2, ramps and speeds 1 and 2 and the console information in that
-        /// order, and raises aqr with myTableCalibration. Leaving it restores axis limits and mover
-        /// status 4 and raises aqo. Each step aborts on answer 12.
+        /// order, and raises CurrentCalibrationParameters with myTableCalibration. Leaving it restores axis limits and mover
+        /// status 4 and raises UnsetCalibrationMode. Each step aborts on answer 12.
         /// </summary>
         public void setCalibrationMode(bool calib)
         {
@@ -367,9 +367,9 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Could not set in calibration status because of missing refresh info", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            myLogs.addLogEntry("Could not set in calibration status because of missing refresh info", EventTypes.error);
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -396,21 +396,21 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to change mover status - calibration process", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            myLogs.addLogEntry("Impossible to change mover status - calibration process", EventTypes.error);
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
 
-                        // aqn success is raised as soon as the status is set, before the
-                        // calibration parameters are read, so a later read failure raises aqn a
+                        // CalibrationModeSet success is raised as soon as the status is set, before the
+                        // calibration parameters are read, so a later read failure raises CalibrationModeSet a
                         // second time with false.
                         if (mySocketProcessManager.getAnswer(30) || mySocketProcessManager.getAnswer(15))
                         {
                             //Changed status
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(true));
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(true));
 
                             //Get current table parameters
                             mySocketProcessManager.resetPossibleAnswers();
@@ -430,9 +430,9 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to get calibration positions 1", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            myLogs.addLogEntry("Impossible to get calibration positions 1", EventTypes.error);
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -450,9 +450,9 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to get calibration positions 2", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            myLogs.addLogEntry("Impossible to get calibration positions 2", EventTypes.error);
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -470,9 +470,9 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to get calibration ramps and speeds 1", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            myLogs.addLogEntry("Impossible to get calibration ramps and speeds 1", EventTypes.error);
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -490,9 +490,9 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to get calibration ramps and speeds 2", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            myLogs.addLogEntry("Impossible to get calibration ramps and speeds 2", EventTypes.error);
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -510,17 +510,17 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to get console information (calibration)", Logs.LogLevel.ERROR);
-                            if (aqn != null)
-                                aqn(this, new BoolEventArgs(false));
+                            myLogs.addLogEntry("Impossible to get console information (calibration)", EventTypes.error);
+                            if (CalibrationModeSet != null)
+                                CalibrationModeSet(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
 
-                        // aqr carries the myTableCalibration object as filled by the answers to
+                        // CurrentCalibrationParameters carries the myTableCalibration object as filled by the answers to
                         // the reads above.
-                        if (aqr != null)
-                            aqr(this, new ObjectEventArgs<TableCalibration>(myTableCalibration));
+                        if (CurrentCalibrationParameters != null)
+                            CurrentCalibrationParameters(this, new ObjectEventArgs<TableCalibration>(myTableCalibration));
 
                         mySocketProcessManager.endOfProcess();
                     });
@@ -551,9 +551,9 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Could not unset calibration status because of missing refresh info", Logs.LogLevel.ERROR);
-                            if (aqo != null)
-                                aqo(this, new BoolEventArgs(false));
+                            myLogs.addLogEntry("Could not unset calibration status because of missing refresh info", EventTypes.error);
+                            if (UnsetCalibrationMode != null)
+                                UnsetCalibrationMode(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -574,9 +574,9 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to restore axis extension - unset calibration process", Logs.LogLevel.ERROR);
-                            if (aqo != null)
-                                aqo(this, new BoolEventArgs(false));
+                            myLogs.addLogEntry("Impossible to restore axis extension - unset calibration process", EventTypes.error);
+                            if (UnsetCalibrationMode != null)
+                                UnsetCalibrationMode(this, new BoolEventArgs(false));
                             mySocketProcessManager.endOfProcess();
                             return;
                         }
@@ -607,21 +607,21 @@ namespace PlatinumView
 
                         if (mySocketProcessManager.getAnswer(12))
                         {
-                            myLogs.addLogEntry("Impossible to restore mover status - unset calibration process", Logs.LogLevel.ERROR);
-                            if (aqo != null)
-                                aqo(this, new BoolEventArgs(false));
+                            myLogs.addLogEntry("Impossible to restore mover status - unset calibration process", EventTypes.error);
+                            if (UnsetCalibrationMode != null)
+                                UnsetCalibrationMode(this, new BoolEventArgs(false));
                         }
                         else
                         {
-                            if (aqo != null)
-                                aqo(this, new BoolEventArgs(true));
+                            if (UnsetCalibrationMode != null)
+                                UnsetCalibrationMode(this, new BoolEventArgs(true));
                         }
                         mySocketProcessManager.endOfProcess();
                     });
                 }
 
                 // The calibrated axis is cleared on every completion, whether entering or leaving
-                // calibration mode and whether cancelled or not. Cancellation raises aqo even when
+                // calibration mode and whether cancelled or not. Cancellation raises UnsetCalibrationMode even when
                 // the mode was being entered.
                 mySocketProcessManager.executeCompositeCommands(newProcesses, "setCalibrationMode (Table)", (cancelled) =>
                 {
@@ -629,14 +629,14 @@ namespace PlatinumView
 
                     if (cancelled)
                     {
-                        if (aqo != null)
-                            aqo(this, new BoolEventArgs(false));
+                        if (UnsetCalibrationMode != null)
+                            UnsetCalibrationMode(this, new BoolEventArgs(false));
                     }
                 });
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService setCalibrationMode - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setCalibrationMode - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -656,7 +656,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService setCalibratedAxis - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setCalibratedAxis - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -668,7 +668,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService setMutedJogMode - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setMutedJogMode - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -680,7 +680,7 @@ namespace PlatinumView
             }
             catch(Exception e)
             {
-                myLogs.addLogEntry("TableService setCollimatorMaxLongPosition - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setCollimatorMaxLongPosition - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -692,7 +692,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService setCollimatorPosition - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LogLevel.ERROR);
+                myLogs.addLogEntry("TableService setCollimatorPosition - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -754,8 +754,8 @@ namespace PlatinumView
                 myProtocol.toDoWhenMovePressed = delegate { myProtocol.setAxisAlignment(1); };
                 myProtocol.toDoWhenMoveReleased = delegate { myProtocol.releaseAllAlignments(); };
 
-                if (asd != null)
-                    asd(this, new BoolEventArgs(true), true);
+                if (WaitingForMovePressed != null)
+                    WaitingForMovePressed(this, new BoolEventArgs(true), true);
             });
 
             newProcesses.Enqueue(delegate
@@ -765,8 +765,8 @@ namespace PlatinumView
                 {
                     if (alignmentProcessOnly)
                     {
-                        if (aqp != null)
-                            aqp(this, new BoolEventArgs(true));
+                        if (AlignmentSucceeded != null)
+                            AlignmentSucceeded(this, new BoolEventArgs(true));
                         // On success in alignment-only mode, loading is finished; otherwise
                         // isLoadingWorkstation stays true and is passed on to the final step.
                         isLoadingWorkstation = false;
@@ -776,26 +776,26 @@ namespace PlatinumView
                 {
                     if (alignmentProcessOnly)
                     {
-                        if (aqp != null)
-                            aqp(this, new BoolEventArgs(false));
+                        if (AlignmentSucceeded != null)
+                            AlignmentSucceeded(this, new BoolEventArgs(false));
                     }
                     else if (toUse.getAnswer(4))
                     {
-                        if (asn != null)
-                            asn(this, new EventArgs());
+                        if (WorkstationLoadingCancelled != null)
+                            WorkstationLoadingCancelled(this, new EventArgs());
                     }
-                    else if (toUse.getAnswer(1) && asg != null)
-                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                    else if (toUse.getAnswer(1) && ContextLoadedEvent != null)
+                        ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
 
-                    // With answer 4 the loading is reported cancelled through asn; with answer 1
-                    // it is reported through asg with a null exam ID.
+                    // With answer 4 the loading is reported cancelled through WorkstationLoadingCancelled; with answer 1
+                    // it is reported through ContextLoadedEvent with a null exam ID.
                     isLoadingWorkstation = false;
                 }
                 tableAligning = false;
                 myProtocol.tableIsAligning(tableAligning);
 
-                if (asd != null)
-                    asd(this, new BoolEventArgs(false), true);
+                if (WaitingForMovePressed != null)
+                    WaitingForMovePressed(this, new BoolEventArgs(false), true);
 
                 //Restore
                 resetMoveCommands();
@@ -824,21 +824,21 @@ namespace PlatinumView
 
                 if (cancelled)
                 {
-                    if (asd != null)
-                        asd(this, new BoolEventArgs(false), true);
+                    if (WaitingForMovePressed != null)
+                        WaitingForMovePressed(this, new BoolEventArgs(false), true);
 
                     myProtocol.releaseAllAlignments();
                     isLoadingWorkstation = false;
 
                     if (alignmentProcessOnly)
                     {
-                        if (aqp != null)
-                            aqp(this, new BoolEventArgs(false));
+                        if (AlignmentSucceeded != null)
+                            AlignmentSucceeded(this, new BoolEventArgs(false));
                     }
                     else
                     {
-                        if (asn != null)
-                            asn(this, new EventArgs());
+                        if (WorkstationLoadingCancelled != null)
+                            WorkstationLoadingCancelled(this, new EventArgs());
                     }
                 }
             };

@@ -651,8 +651,8 @@ namespace PlatinumView
 			// Radiologists and physicists in tomosynthesis mode also get the exam type choice.
 			// Other users in that mode get metal and thickness only. Ground mode hides all three.
 			// Any other mode leaves the visibility as it is.
-			if(myApp.currentUserIdentification == PlatinumIDs.UserIdentification.RADIOLOGIST || 
-			   myApp.currentUserIdentification == PlatinumIDs.UserIdentification.PHYSICIST) 
+			if(myApp.currentUserIdentification == PlatinumIDs.UserIdentification.OPERATOR || 
+			   myApp.currentUserIdentification == PlatinumIDs.UserIdentification.TECHNICIAN) 
 			{
 				if(myTableManager.getCurrentTableMode() == PlatinumIDs.TableModes.TOMOSYNTHESIS_MODE) 
 				{
@@ -1469,10 +1469,10 @@ namespace PlatinumView
 			// A cancel that cannot be immediate needs the technician's confirmation first.
 			if(!canCancelImmediatly())
 			{
-				ErrorWindow warning = new ErrorWindow(PlatinumIDs.PopupWindowTypes.CONFIRMATION_MESSAGE, PlatinumIDs.PopupWindowButtonTypes.NONE, myApp.myLanguageSettings.traductions.tomographyWorkstationChange, myApp.myLanguageSettings.traductions.tomographyRunning, PlatinumIDs.UserIdentification.TECHNICIAN);
+				ErrorWindow warning = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, myApp.myLanguageSettings.traductions.tomographyWorkstationChange, myApp.myLanguageSettings.traductions.tomographyRunning, ErrorWindow.PopupKinds.Modal);
 				warning.ResultAvailable += delegate(Object win, IntEventArgs result)
 				{
-					if(result.myParam == PlatinumIDs.PopupWindowResults.YES) 
+					if(result.myParam == ErrorWindow.Results.Yes) 
 					{
 						process = true; // if its possible to cancel it goes else the warning appears just before the new APR, which is not cool
 					}
