@@ -134,21 +134,7 @@ namespace PlatinumView
         /// </summary>
         public void setLimitsRules(int? minMin, int? minMax, int? centerMax, int? maxMin, int? maxMax)
         {
-            Binding minL = BindingOperations.GetBinding(this.minLabel, TextBox.TextProperty);
-            minL.ValidationRules.Clear();
-            if (minMin != null)
-                minL.ValidationRules.Add(new SupValidationRule(Convert.ToInt32(minMin)));
-            if (minMax != null)
-                minL.ValidationRules.Add(new InfValidationRule(Convert.ToInt32(minMax)));
-            if (centerMax != null)
-                minL.ValidationRules.Add(new InfValidationRule(Convert.ToInt32(centerMax)));
-
-            Binding maxL = BindingOperations.GetBinding(this.maxLabel, TextBox.TextProperty);
-            maxL.ValidationRules.Clear();
-            if (maxMin != null)
-                maxL.ValidationRules.Add(new SupValidationRule(Convert.ToInt32(maxMin)));
-            if (maxMax != null)
-                maxL.ValidationRules.Add(new InfValidationRule(Convert.ToInt32(maxMax)));
+            FlatPanelCalibrationGrid.applyLimitsRules(minLabel, maxLabel, minMin, minMax, centerMax, maxMin, maxMax);
         }
 
         public bool hasErrors()

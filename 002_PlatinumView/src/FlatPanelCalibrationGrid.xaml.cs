@@ -148,7 +148,15 @@ namespace PlatinumView
         /// </summary>
         public void setLimitsRules(int? minMin, int? minMax, int? centerMax, int? maxMin, int? maxMax)
         {
-            Binding minL = BindingOperations.GetBinding(this.minLabel, TextBox.TextProperty);
+            applyLimitsRules(this.minLabel, this.maxLabel, minMin, minMax, centerMax, maxMin, maxMax);
+        }
+
+        /// <summary>
+        /// The rules of setLimitsRules on any pair of limit boxes (also used by AngleCalibrationGrid).
+        /// </summary>
+        internal static void applyLimitsRules(TextBox minLabel, TextBox maxLabel, int? minMin, int? minMax, int? centerMax, int? maxMin, int? maxMax)
+        {
+            Binding minL = BindingOperations.GetBinding(minLabel, TextBox.TextProperty);
 
             minL.ValidationRules.Clear();
 
@@ -161,7 +169,7 @@ namespace PlatinumView
             if (centerMax != null)
                 minL.ValidationRules.Add(new InfValidationRule(Convert.ToInt32(centerMax)));
 
-            Binding maxL = BindingOperations.GetBinding(this.maxLabel, TextBox.TextProperty);
+            Binding maxL = BindingOperations.GetBinding(maxLabel, TextBox.TextProperty);
 
             maxL.ValidationRules.Clear();
             if (maxMin != null)
