@@ -597,7 +597,7 @@ foreach (FluoroModesID mode in geneb)
         private static HashSet<string> getSelectables(CorrespondanceEnabled set)
         {
             HashSet<string> selectables = new HashSet<string>();
-            if ((set == null) || (set.isEnabled == true))
+            if ((set != null) && (set.isEnabled == true))
             {
                 foreach (var item in set)
                 {
@@ -1441,6 +1441,11 @@ foreach (FluoroModesID mode in geneb)
             if (this.databaseIDs != null)
             {
                 this.databaseIDs.myWS = ws;
+            }
+            else
+            {
+                // First database load: the database side holds the generator values the database stores.
+                this.updateDatabasePart(PlatinumDataConnection.getGenFocalSpots(), PlatinumDataConnection.getGenExposureTechniques(), PlatinumDataConnection.getGenFluoroscopyABS(), PlatinumDataConnection.getGenFluoroscopyModes(), PlatinumDataConnection.getGenMagnifications(), PlatinumTools.getFilmScreensInstance(), ws, PlatinumDataConnection.getGenCurves(), PlatinumDataConnection.getGenCurves(), PlatinumDataConnection.getGenDoses());
             }
             if (this.generatorIDs != null)
             {

@@ -42,8 +42,8 @@ namespace PlatinumView
                     if (data[5].Equals('1')) ans += lSets.traductions.tableWarning5;
                     // Bits 6 and 7 carry no text; their state, set or clear, is forwarded on every
                     // code 0 record so listeners always see the current value.
-                    if (anp != null) anp(null, new BoolEventArgs(data[6].Equals('1')), false);
-                    if (ano != null) ano(null, new BoolEventArgs(data[7].Equals('1')), false);
+                    if (ServiceKey != null) ServiceKey(null, new BoolEventArgs(data[6].Equals('1')), false);
+                    if (EmergencyButtonEvent != null) EmergencyButtonEvent(null, new BoolEventArgs(data[7].Equals('1')), false);
                     if (data[8].Equals('1')) ans += "WT7 : " + lSets.traductions.tableWarning7;
                     if (data[9].Equals('1')) ans += "WT8 : " + lSets.traductions.tableWarning8;
                     if (data[10].Equals('1')) ans += "WT9 : " + lSets.traductions.tableWarning9;
@@ -61,40 +61,40 @@ namespace PlatinumView
                     if (data[22].Equals('1')) ans += "WT21 : " + lSets.traductions.tableWarning21;
                     if (data[23].Equals('1')) ans += "WT22 : " + lSets.traductions.tableWarning22;
                     break;
-                // Code 1 mixes text warnings with control bits: 6 and 2 raise aod, 0 drives aoe,
+                // Code 1 mixes text warnings with control bits: 6 and 2 raise TomographyCancelled, 0 drives DirectModeInputEvent,
                 // 11 drives the sleep state.
                 case 1:
                     if (data[7].Equals('1')) ans += "WT23 : " + lSets.traductions.tableWarning23;
                     if (data[6].Equals('1'))
                     {
                         ans += "WT24 : " + lSets.traductions.tableWarning24;
-                        // WT24 both adds text and raises aod, so listeners react even if the text
+                        // WT24 both adds text and raises TomographyCancelled, so listeners react even if the text
                         // is never shown.
-                        if (aod != null) aod(null, new EventArgs());
+                        if (TomographyCancelled != null) TomographyCancelled(null, new EventArgs());
                     }
                     if (data[5].Equals('1')) ans += "WT69 : " + lSets.traductions.tableWarning69;
                     if (data[4].Equals('1')) ans += "WT70 : " + lSets.traductions.tableWarning70;
                     if (data[3].Equals('1')) ans += "WT71 : " + lSets.traductions.tableWarning71;
-                    // Bit 2 adds no text, only aod; because it sits under the data[2] check, aod
+                    // Bit 2 adds no text, only TomographyCancelled; because it sits under the data[2] check, TomographyCancelled
                     // may fire twice for one record when bits 6 and 2 are both set.
                     if (data[2].Equals('1'))
-                        if (aod != null) aod(null, new EventArgs());//this warning causes a shutdown on the table, so the tomography must be cancelled if its active
+                        if (TomographyCancelled != null) TomographyCancelled(null, new EventArgs());//this warning causes a shutdown on the table, so the tomography must be cancelled if its active
                     // This message is fixed English and is not taken from the translation table.
                     if (data[1].Equals('1')) ans += "The MoVer needs to use the CONFIG_SFD.dat default file - ";
-                    // aoe receives the bit state on every code 1 record, true or false, so a
+                    // DirectModeInputEvent receives the bit state on every code 1 record, true or false, so a
                     // cleared bit also clears the listener's state.
                     if (data[0].Equals('1'))
                     {
-                        if (aoe != null) aoe(null, new BoolEventArgs(true), false);
+                        if (DirectModeInputEvent != null) DirectModeInputEvent(null, new BoolEventArgs(true), false);
                     }
                     else
                     {
-                        if (aoe != null) aoe(null, new BoolEventArgs(false), false);
+                        if (DirectModeInputEvent != null) DirectModeInputEvent(null, new BoolEventArgs(false), false);
                     }
                     if (data[8].Equals('1')) ans += "WT126 : " + myApp.myLanguageSettings.traductions.tableWarning126;
                     if (data[9].Equals('1')) ans += "";
                     if (data[10].Equals('1')) ans += "WT106 : " + lSets.traductions.tableWarning106;
-                    // The sleep flag is rewritten on every code 1 record, then pushed both to aof
+                    // The sleep flag is rewritten on every code 1 record, then pushed both to TableIsSleeping
                     // listeners and to the socket connection, which keep the same value.
                     if (data[11].Equals('1'))
                     {
@@ -104,9 +104,9 @@ namespace PlatinumView
                     {
                         tableSleeps = false;
                     }
-                    // aof is raised with this object as sender, unlike aoe and aod which pass
+                    // TableIsSleeping is raised with this object as sender, unlike DirectModeInputEvent and TomographyCancelled which pass
                     // null.
-                    if (aof != null) aof(this, new BoolEventArgs(tableSleeps));
+                    if (TableIsSleeping != null) TableIsSleeping(this, new BoolEventArgs(tableSleeps));
                     mySocketConnection.tableIsSleeping = tableSleeps;
                     // Labels and translation keys differ here (WT100 shows tableWarning105 and so
                     // on); changing either side alters what the operator sees for that bit.
@@ -197,19 +197,19 @@ namespace PlatinumView
                     if (data[6].Equals('1')) ans += "";
                     if (data[5].Equals('1')) ans += "";
                     if (data[4].Equals('1')) ans += "WT93 : " + lSets.traductions.tableWarning93;
-                    // WT66 and WT68 add text and also raise aod; aod can fire twice for one record
+                    // WT66 and WT68 add text and also raise TomographyCancelled; TomographyCancelled can fire twice for one record
                     // if both are set.
                     if (data[3].Equals('1'))
                     {
                         ans += "WT66 : " + lSets.traductions.tableWarning66;
-                        if (aod != null) aod(null, new EventArgs()); //critical warning -->cancels tomography     
+                        if (TomographyCancelled != null) TomographyCancelled(null, new EventArgs()); //critical warning -->cancels tomography     
                     }
                     if (data[2].Equals('1')) ans += "WT67 : " + lSets.traductions.tableWarning67;
                     if (data[1].Equals('1')) ans += "";
                     if (data[0].Equals('1'))
                     {
                         ans += "WT68 : " + lSets.traductions.tableWarning68;
-                        if (aod != null) aod(null, new EventArgs()); //critical warning -->cancels tomography                        
+                        if (TomographyCancelled != null) TomographyCancelled(null, new EventArgs()); //critical warning -->cancels tomography                        
                     }
                     if (data[8].Equals('1')) ans += "";
                     if (data[9].Equals('1')) ans += "";
@@ -746,11 +746,11 @@ namespace PlatinumView
             GetPacket p = new GetPacket(48);//0x30
             p.Add((ushort)0);
             p.Add((ushort)1);
-            // This set is filled but not passed on; the call below waits only for reply type 0x30.
+            // Like the other queries, either the acknowledge or the reply type 0x30 answers it.
             HashSet<int> hs = new HashSet<int>();
             hs.Add(128);
             hs.Add(48);
-            sendPacket(p.getBytes(), 0x30);
+            sendPacket(p.getBytes(), hs);
             
         }
 
@@ -772,14 +772,14 @@ namespace PlatinumView
         /// sender; nothing happens when nobody is subscribed.
         /// </summary>
         private void ackReceived(object sender, EventArgs ca) {
-            if (amx != null) amx(this, new EventArgs());
+            if (AckReceived != null) AckReceived(this, new EventArgs());
         }
         private void nackReceived(object sender, EventArgs ca) {
-            if (anr != null) anr(this, new EventArgs());
+            if (NackReceived != null) NackReceived(this, new EventArgs());
         }
 
         private void joysticksWereReleased(object sender, EventArgs e) {
-            if (aob != null) aob(this, new EventArgs());
+            if (JoysticksReleased != null) JoysticksReleased(this, new EventArgs());
         }
     }
 }
