@@ -36,12 +36,11 @@ namespace PlatinumView
                 }
 
                 bool dapAvailable = Boolean.Parse(values[2].ToString());
-                // This is an unboxing cast, so the bound value must be a boxed ushort. An int or a
-                // null throws here, and the converter then returns false.
-                ushort imagerType = (ushort)values[3];
+                // A null throws here, and the converter then returns false.
+                ushort imagerType = System.Convert.ToUInt16(values[3].ToString());
                 bool cutsMode = Boolean.Parse(values[4].ToString());
-                // Must be a boxed int holding the ExposureModeEnum value, or the cast throws.
-                int exposureMode = (int)values[5];
+                // Holds the ExposureModeEnum value.
+                int exposureMode = System.Convert.ToInt32(values[5]);
                 bool cassetteInChanging = Boolean.Parse(values[6].ToString());
                 bool testingMode = Boolean.Parse(values[7].ToString());
                 bool exposureInProgress = Boolean.Parse(values[8].ToString());

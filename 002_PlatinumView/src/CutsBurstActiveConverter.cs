@@ -35,11 +35,10 @@ namespace PlatinumView
                     cassetteInsertedAndAvailable = true;
                 }
                 bool dapAvailable = Boolean.Parse(values[2].ToString());
-                ushort imagerType = (ushort)values[3];
-                // A boxed ushort is required. For example, bursts of 1 keep the control off and
-                // bursts of 2 allow it.
-                ushort bursts = (ushort)values[4];
-                int exposureMode = (int)values[5];
+                ushort imagerType = System.Convert.ToUInt16(values[3].ToString());
+                // For example, bursts of 1 keep the control off and bursts of 2 allow it.
+                ushort bursts = System.Convert.ToUInt16(values[4]);
+                int exposureMode = System.Convert.ToInt32(values[5]);
                
 
                 if (dapAvailable && imagerType == 0 && bursts > 1)

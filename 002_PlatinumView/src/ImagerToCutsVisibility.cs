@@ -22,7 +22,7 @@ namespace PlatinumView
                 if (imagerType.HasValue)
                 {
                     int iT = imagerType ?? default(int);
-                    if (iT == (int)PlatinumEnums.ImagerTypeEnum.FDC)
+                    if (iT == PlatinumIDs.PlatinumImagers.drfCRCassettes)
                     {
                         visibility = Visibility.Visible;
                     }

@@ -22,7 +22,7 @@ namespace PlatinumView
         }
 
         public static readonly DependencyProperty AttachedObjectProperty = DependencyProperty.Register("AttachedObject", typeof(Object),
-                typeof(PlatinumItemButton), new FrameworkPropertyMetadata(typeof(Button)));
+                typeof(PlatinumItemButton), new FrameworkPropertyMetadata(null));
         public object AttachedObject
         {
             get

@@ -11,7 +11,7 @@ namespace PlatinumView
         public static readonly DependencyProperty AttachedObjectProperty = DependencyProperty.Register("AttachedObject",
             typeof(object),
             typeof(PlatinumItemToggleButton),
-            new FrameworkPropertyMetadata(typeof(RadioButton)));
+            new FrameworkPropertyMetadata(null));
 
         public event PropertyChangedEventHandler PropertyChanged;
 

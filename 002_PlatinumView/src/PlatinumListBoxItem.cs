@@ -24,7 +24,7 @@ namespace PlatinumView
 
         public static readonly DependencyProperty AttachedObjectProperty =
             DependencyProperty.Register("AttachedObject", typeof(object),
-            typeof(PlatinumListBoxItem), new FrameworkPropertyMetadata(typeof(ListBoxItem)));
+            typeof(PlatinumListBoxItem), new FrameworkPropertyMetadata(null));
 
         public object AttachedObject
         {

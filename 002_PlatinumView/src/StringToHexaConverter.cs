@@ -6,7 +6,7 @@ namespace PlatinumView
     /// <summary>
     /// Gives lowercase hex with no padding; e.g. "10" becomes "a" and "255" becomes "ff".
     /// </summary>
-    [ValueConversion(typeof(String), typeof(Byte))]
+    [ValueConversion(typeof(Byte), typeof(String))]
 	public class StringToHexaConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -19,8 +19,7 @@ namespace PlatinumView
             catch (Exception e)
             {
                 Console.WriteLine("TNullableConverter : " + PlatinumTools.getEntireExceptionMessage(e));
-                // The catch branch returns a ValidationResult object to the binding, not a string.
-                return new System.Windows.Controls.ValidationResult(false, "");
+                return System.Windows.DependencyProperty.UnsetValue;
             }
         }
 
@@ -38,12 +37,12 @@ namespace PlatinumView
                         try
                         {
                             // UInt16.Parse takes 0 to 65535; text out of range or not numeric
-                            // returns a failed ValidationResult.
+                            // gives UnsetValue, which the binding reports as a conversion error.
                             tmp = new Nullable<UInt16>(UInt16.Parse(userWord));                            
                         }
                         catch (Exception)
                         {
-                            return new System.Windows.Controls.ValidationResult(false, "");
+                            return System.Windows.DependencyProperty.UnsetValue;
                         }
                     }
                 }

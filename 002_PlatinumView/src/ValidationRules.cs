@@ -243,4 +243,22 @@ namespace PlatinumView
     {
         public TouchScreenScrollFactorValidationRule() : base(100, 300) { }
     }
+
+    class FPSValidationRule : CustomValidationRule
+    {
+        /// <summary>
+        /// DesiredFramerate is a UInt16 setting that becomes Timeline.DesiredFrameRate, which must
+        /// be above 0.
+        /// </summary>
+        public FPSValidationRule() : base(1, UInt16.MaxValue) { }
+    }
+
+    class TableRefreshValidationRule : CustomValidationRule
+    {
+        /// <summary>
+        /// TableRefresh is a UInt16 period in ms for the mover's position events; 0 would be the
+        /// unsubscribe value.
+        /// </summary>
+        public TableRefreshValidationRule() : base(1, UInt16.MaxValue) { }
+    }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using System.Windows.Controls;
-using PlatinumResources;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media.Animation;
@@ -138,19 +137,19 @@ namespace PlatinumView
 
             // The initial timers fire once after the hold delay; the short timers then repeat
             // until stopped.
-            initPlusTimer = new PlatinumTimer();
+            initPlusTimer = new PlatinumTimer(700);
             initPlusTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnPlusStayingPushed);
             initPlusTimer.AutoReset = false;
 
-            initMinusTimer = new PlatinumTimer();
+            initMinusTimer = new PlatinumTimer(700);
             initMinusTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnMinusStayingPushed);
             initMinusTimer.AutoReset = false;
 
-            shortPlusTimer = new PlatinumTimer();
+            shortPlusTimer = new PlatinumTimer(140);
             shortPlusTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnShortPlusTimerEvent);
             shortPlusTimer.AutoReset = true;
 
-            shortMinusTimer = new PlatinumTimer();
+            shortMinusTimer = new PlatinumTimer(140);
             shortMinusTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnShortMinusTimerEvent);
             shortMinusTimer.AutoReset = true;
 

@@ -1,0 +1,12 @@
+namespace PlatinumView
+{
+    /// <summary>
+    /// Table states shown by TableStateToBackgroundConverter (compared as int).
+    /// </summary>
+    public enum UserMode
+    {
+        Automated,
+        RemoteControlled,
+        ScanPlan
+    }
+}
