@@ -361,10 +361,10 @@ namespace PlatinumView
         public void selectItem(ScrollObject o, bool makeItVisible)
         {
             this.Selection = o;
-            // Only an entry below the current window scrolls it. That entry becomes the first
+            // An entry outside the current window scrolls it, and that entry becomes the first
             // shown. With index 1, 5 displayed and entry 7, the index becomes 7. A null o throws
             // here when makeItVisible is true.
-            if (makeItVisible && o.myStackIndex > MaximumElementsDisplayed + (MinimumScrollIndex - 1))
+            if (makeItVisible && (o.myStackIndex > MaximumElementsDisplayed + (MinimumScrollIndex - 1) || o.myStackIndex < MinimumScrollIndex))
             {
                 this.MinimumScrollIndex = o.myStackIndex;
                 checkScrollButtons();
