@@ -78,7 +78,7 @@ namespace PlatinumView
                 // below can be logged. The outer catch checks it for null in case this step itself
                 // fails.
                 myLogs = Logs.Instance;
-                myLogs.addLogEntry("PlatinumView is starting... updating setting files.", (int)LogLvl.LOG_INFORM);
+                myLogs.addLogEntry("PlatinumView is starting... updating setting files.", EventTypes.information);
                 // Three blank lines and a STARTING banner are written to every trace file so each
                 // run can be told apart from the previous one.
                 String tramage = System.Environment.NewLine + System.Environment.NewLine + System.Environment.NewLine + "STARTING ----------------------------------" + System.Environment.NewLine;
@@ -105,7 +105,7 @@ namespace PlatinumView
                 }
                 catch (Exception)
                 {
-                    myLogs.addLogEntry("Settings file is corrupted, trying to restore from copy file...", (int)LogLvl.LOG_CRITICAL);
+                    myLogs.addLogEntry("Settings file is corrupted, trying to restore from copy file...", EventTypes.error);
                     string settingsSaveFile = backupDirectory + "\\settings.xml";
                     // The backup is parsed before it is copied, so a corrupted backup throws here
                     // and never replaces the live file.
@@ -124,7 +124,7 @@ namespace PlatinumView
                 }
                 catch (Exception)
                 {
-                    myLogs.addLogEntry("Tomos settings file is not valid!", (int)LogLvl.LOG_CRITICAL);
+                    myLogs.addLogEntry("Tomos settings file is not valid!", EventTypes.error);
                     throw;
                 }
 
@@ -135,7 +135,7 @@ namespace PlatinumView
                 }
                 catch (Exception)
                 {
-                    myLogs.addLogEntry("Visuals file is corrupted, trying to restore from copy file...", (int)LogLvl.LOG_CRITICAL);
+                    myLogs.addLogEntry("Visuals file is corrupted, trying to restore from copy file...", EventTypes.error);
                     string visualsSaveFile = backupDirectory + "\\visuals.xml";
                     VisualSettingsConnexion.getParameters(visualsSaveFile);
                     PlatinumTools.copyFileTo(new FileInfo(visualsSaveFile), rootDirectory + "\\visuals.xml", true);
@@ -151,7 +151,7 @@ namespace PlatinumView
                 }
                 catch (Exception)
                 {
-                    myLogs.addLogEntry("Joysticks calibration file is corrupted, trying to restore from copy file...", (int)LogLvl.LOG_CRITICAL);
+                    myLogs.addLogEntry("Joysticks calibration file is corrupted, trying to restore from copy file...", EventTypes.error);
                     string joysticksSaveFile = backupDirectory + "\\joysticksCalibration.xml";
                     Joysticks.getCalibration(joysticksSaveFile);
                     PlatinumTools.copyFileTo(new FileInfo(joysticksSaveFile), joysticksCalibrationFile, true);
@@ -179,7 +179,7 @@ namespace PlatinumView
                 }
                 catch (Exception)
                 {
-                    myLogs.addLogEntry("Emergency workstations file is corrupted, trying to restore from copy file...", (int)LogLvl.LOG_CRITICAL);
+                    myLogs.addLogEntry("Emergency workstations file is corrupted, trying to restore from copy file...", EventTypes.error);
                     // Unlike the settings files, a failure to restore this file is only logged and
                     // startup continues.
                     try
@@ -195,7 +195,7 @@ namespace PlatinumView
                     }
                     catch (Exception)
                     {
-                        myLogs.addLogEntry("Emergency workstations - Unable to restore from copy file", (int)LogLvl.LOG_CRITICAL);
+                        myLogs.addLogEntry("Emergency workstations - Unable to restore from copy file", EventTypes.error);
                     }
                 }
 
@@ -211,7 +211,7 @@ namespace PlatinumView
                 }
                 catch (Exception)
                 {
-                    myLogs.addLogEntry("PlatinumAPRDataScript.sql file is corrupted, trying to restore from copy file...", (int)LogLvl.LOG_CRITICAL);
+                    myLogs.addLogEntry("PlatinumAPRDataScript.sql file is corrupted, trying to restore from copy file...", EventTypes.error);
                     try
                     {
                         string databaseScriptSaveFile = backupDirectory + "\\PlatinumAPRDataScript.sql";
@@ -223,7 +223,7 @@ namespace PlatinumView
                     catch (Exception)
                     {
                         // A failed restore of the script is logged and does not stop startup.
-                        myLogs.addLogEntry("Database script - Unable to restore from copy file", (int)LogLvl.LOG_CRITICAL);
+                        myLogs.addLogEntry("Database script - Unable to restore from copy file", EventTypes.error);
                     }
                 }
 
@@ -275,7 +275,7 @@ namespace PlatinumView
                     diskIsFullSynchrone();
                 }
 
-                myLogs.addLogEntry("Showing the UI, now...", (int)LogLvl.LOG_INFORM);
+                myLogs.addLogEntry("Showing the UI, now...", EventTypes.information);
                 distantConsole = OtherConsoleManager.Instance;
 
                 // Any "debug" argument raises the current user to Technicien. Comparing with
@@ -301,7 +301,7 @@ namespace PlatinumView
                 // myLogs is null when the failure happened before the logger was obtained.
                 if (myLogs != null)
                 {
-                    myLogs.addLogEntry("ET0 - Some settings files are corrupted, application cannot start - " + PlatinumTools.getEntireExceptionMessage(ex), (int)LogLvl.LOG_CRITICAL);
+                    myLogs.addLogEntry("ET0 - Some settings files are corrupted, application cannot start - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 }
                 ErrorWindow errwin = new ErrorWindow((int)Images.IconExit.WARNING, (int)ErrorWindow.windowMode.WarningCritical, "ET0 - Some settings files are corrupted, application cannot start - Please contact technical service.", "PlatinumView is unable to run", (int)DialogButtons.OK);
                 // The application closes when the operator acknowledges this window, since no
@@ -576,12 +576,12 @@ namespace PlatinumView
                 {
                     if (continueWithHardware == 0)
                     {
-                        myLogs.addLogEntry("Graphic card won't be used - returning to software mode", (int)LogLvl.LOG_INFORM);
+                        myLogs.addLogEntry("Graphic card won't be used - returning to software mode", EventTypes.information);
                         System.Windows.Media.RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;
                     }
                     else
                     {
-                        myLogs.addLogEntry("Using graphic card (tiers : " + continueWithHardware + ")", (int)LogLvl.LOG_INFORM);
+                        myLogs.addLogEntry("Using graphic card (tiers : " + continueWithHardware + ")", EventTypes.information);
                         System.Windows.Media.RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.Default;
                     }
                 }
@@ -928,7 +928,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("Error processing dynamic resources! - " + PlatinumTools.getEntireExceptionMessage(e), (int)LogLvl.LOG_CRITICAL);
+                myLogs.addLogEntry("Error processing dynamic resources! - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -1021,7 +1021,7 @@ namespace PlatinumView
             // exception. Only the log records it.
             e.Handled = true;
             string exception = PlatinumTools.getEntireExceptionMessage(e.Exception) + " - Stack trace : " + e.Exception.StackTrace + " - Target site : " + e.Exception.TargetSite + " - Source : " + e.Exception.Source;
-            myLogs.addLogEntry(exception, (int)LogLvl.LOG_CRITICAL);
+            myLogs.addLogEntry(exception, EventTypes.error);
         }
 
         private void diskIsFullMessage(object sender, EventArgs e)
@@ -1066,7 +1066,7 @@ namespace PlatinumView
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Refresh(() => {
                 if (myLogs != null)
                 {
-                    myLogs.addLogEntry("Unable to complete IO operation - " + PlatinumTools.getEntireExceptionMessage(e), (int)LogLvl.LOG_CRITICAL);
+                    myLogs.addLogEntry("Unable to complete IO operation - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                 }
                 ErrorWindow errwin;
                 if ((myLanguageSettings != null) && (myLanguageSettings.traductions.IOError != null))

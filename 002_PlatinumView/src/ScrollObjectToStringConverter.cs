@@ -40,7 +40,7 @@ namespace PlatinumView
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine("TrackToStringConverter : " + PlatinumTools.getEntireExceptionMessage(e));
+                    Console.WriteLine("ScrollObjectToStringConverter : " + PlatinumTools.getEntireExceptionMessage(e));
                     return null;
                 }
             }

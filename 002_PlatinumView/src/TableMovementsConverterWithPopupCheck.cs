@@ -33,7 +33,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                Console.WriteLine("TableMovementsConverter : " + PlatinumTools.getEntireExceptionMessage(e));
+                Console.WriteLine("TableMovementsConverterWithPopupCheck : " + PlatinumTools.getEntireExceptionMessage(e));
             }
             return result;
         }
