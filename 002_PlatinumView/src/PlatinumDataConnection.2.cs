@@ -31,7 +31,7 @@ namespace PlatinumView
         {
             // Pooling is off so every call opens a fresh physical connection; the command timeout
             // of 60 seconds applies to each statement.
-            string myConnection = "Pooling=false;Preload Reader=true;Server=" + myApp.settings.DBServerIP + ";Port=" + myApp.settings.DBPort + ";Database=" + myApp.settings.DBName + ";User ID=" + myApp.settings.DBLogin + ";Password=" + myApp.settings.DBPassword + ";CommandTimeout=60;";
+            string myConnection = "Pooling=false;Server=" + myApp.settings.DBServerIP + ";Port=" + myApp.settings.DBPort + ";Database=" + myApp.settings.DBName + ";User ID=" + myApp.settings.DBLogin + ";Password=" + myApp.settings.DBPassword + ";CommandTimeout=60;";
             // A null status means the database state is not known yet, so a connection is still
             // attempted; only an explicit false skips it.
             if (myApp.getDatabaseStatus() == null || Convert.ToBoolean(myApp.getDatabaseStatus()))
@@ -41,7 +41,7 @@ namespace PlatinumView
                     if (hasToCheckVersion)
                     {
                         //Only platinumLite computers don't have sql databases
-                        if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != (int)MULTICONSOLE_MODES.LITE)
+                        if (myApp.settings.multiconsoleMode == null || myApp.settings.multiconsoleMode != PlatinumIDs.MulticlientsModes.SlaveConsole)
                         {
                             // The version is read before comparing, so myCurrentVersion reflects
                             // the database as it is now, not a cached value.

@@ -12,7 +12,6 @@ using System.Threading;
 using System.Net.Mail;
 using System.Windows.Threading;
 using MathNet.Numerics.LinearAlgebra.Double;
-using MathNet.Numerics.LinearAlgebra.Generic;
 using System.Reflection;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -22,18 +21,16 @@ using System.Net;
 using System.Linq;
 using System.Management;
 using PlatinumView;
-using PlatinumIDs;
 using System.Diagnostics;
 using System.Windows.Media;
 using System.Windows.Media.TextFormatting;
-using PVCommon;
 
 namespace PlatinumView
 {
     /// <summary>
     /// Various tools for Platinumview
     /// </summary>
-    public class PlatinumTools
+    public partial class PlatinumTools
     {
         /// <summary>
         /// Axis identifiers used by the table hardware
@@ -1296,11 +1293,11 @@ namespace PlatinumView
             TomosAcquisition a = new TomosAcquisition(longDetectorSize, transDetectorSize);
             try
             {
-                line = line.Replace('.', ',');
+                // The metadata file writes decimals with a dot, whatever the console's culture.
                 string[] values = line.Split('\t');
-                a.columnPosition = Convert.ToDouble(values.ElementAt(0));
-                a.tubeIncidence = Convert.ToDouble(values.ElementAt(1));
-                a.setDetectorPosition(Convert.ToDouble(values.ElementAt(2)));
+                a.columnPosition = Convert.ToDouble(values.ElementAt(0), CultureInfo.InvariantCulture);
+                a.tubeIncidence = Convert.ToDouble(values.ElementAt(1), CultureInfo.InvariantCulture);
+                a.setDetectorPosition(Convert.ToDouble(values.ElementAt(2), CultureInfo.InvariantCulture));
                 a.focalPosition = PlatinumTools.ConvertToUnit(TableService.Instance.getCurrentTablePositions().focal, Units.Instance.mm);
                 a.mAs = CorrespondanceTables.Instance.lastRadioParameters.mAs;
                 a.id = nb;
@@ -2012,7 +2009,7 @@ namespace PlatinumView
                 WorkstationsImagerPair wip = new WorkstationsImagerPair(
                     new Workstation(icon,
                         new WorkstationID(Convert.ToInt32(gene), Convert.ToInt32(tablemode)),
-                        PlatinumModes.getResource(Convert.ToInt32(tablemode))), imagers);
+                        PlatinumIDs.PlatinumModes.getResource(Convert.ToInt32(tablemode))), imagers);
                 
                 ret.Add(wip);
             }

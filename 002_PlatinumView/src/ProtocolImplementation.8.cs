@@ -18,16 +18,16 @@ namespace PlatinumView
             // Codes not listed here are dropped without notice.
             foreach (Data position in positions)
             {
-                if (position.GetHCode() == (byte)HardwareTableEncoder.MOTOR_BY_ENCODER_RESET)
+                if (position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.moverStatus)
                 {
-                    if (aol != null)
+                    if (MoverStatusChanged != null)
                     {
-                        aol.Invoke(this, new IntEventArgs(position.GetField()), false);
+                        MoverStatusChanged.Invoke(this, new IntEventArgs(position.GetField()), false);
                     }
                 }
-                else if (position.GetHCode() == (byte)HardwareTableEncoder.EN_PROLONGATION || position.GetHCode() == (byte)HardwareTableEncoder.TILTED_ORIENTATION ||
-                    position.GetHCode() == (byte)HardwareTableEncoder.Z_RAW || position.GetHCode() == (byte)HardwareTableEncoder.TILT_RAW ||
-                    position.GetHCode() == (byte)HardwareTableEncoder.TILT_ANGLE || position.GetHCode() == (byte)HardwareTableEncoder.LIFTER_RAW)
+                else if (position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.longPanelPosition || position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.flatPanelPosition ||
+                    position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.columnPosition || position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.tiltingPosition ||
+                    position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.tubePosition || position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.lifterlPosition)
                 {
                     AxisPositions axisPosition = new AxisPositions(Convert.ToDouble(position.GetField()),
                         fromTableEncoderValuesToProtocolUnit(position.GetHCode()),
@@ -35,8 +35,8 @@ namespace PlatinumView
 
                     axisPositions.Add(axisPosition);
                 }
-                else if (position.GetHCode() == (byte)HardwareTableEncoder.COL_INCIDENCE_LATCH_POSITION || position.GetHCode() == (byte)HardwareTableEncoder.COL_EMISSION_LATCH_POSITION 
-                    || position.GetHCode() == (byte)HardwareTableEncoder.COL_LAT_LATCH_POSITION || position.GetHCode() == (byte)HardwareTableEncoder.COL_RADIAL_LATCH_POSITION)
+                else if (position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.focalEncoderValue || position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.transPanelEncoderValue 
+                    || position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.compressionForceEncoderValue || position.GetHCode() == (byte)BELVEVEXProtocol.TableEncoderValues.compressionPositionEncoderValue)
                 {
                     // Latch positions carry no protocol unit, unlike the axis positions above.
                     AxisPositions encoderLatch = new AxisPositions(Convert.ToDouble(position.GetField()),
@@ -48,14 +48,14 @@ namespace PlatinumView
             }
 
             // Both sets are published even when empty.
-            if (anb != null)
+            if (GetPositionsReceivedEvent != null)
             {
-                anb.Invoke(this, new HashSetArgs<AxisPositions>(axisPositions), false);
+                GetPositionsReceivedEvent.Invoke(this, new HashSetArgs<AxisPositions>(axisPositions), false);
             }
 
-            if (anc != null)
+            if (ADCValuesReceivedEvent != null)
             {
-                anc.Invoke(this, new HashSetArgs<AxisPositions>(encoderLatches));
+                ADCValuesReceivedEvent.Invoke(this, new HashSetArgs<AxisPositions>(encoderLatches));
             }
         }
 
@@ -87,16 +87,16 @@ namespace PlatinumView
             {
                 byte action = datas.ElementAt(pos++);
 
-                if (action == (byte)GetStatus.GET_MOVER_STATUS)
+                if (action == (byte)BELVEVEXProtocol.TableState.GetMoverStatus)
                 {
                     moverStatus = datas.ElementAt(pos);
 
-                    if (aol != null)
+                    if (MoverStatusChanged != null)
                     {
-                        aol.Invoke(this, new IntEventArgs(moverStatus), false);
+                        MoverStatusChanged.Invoke(this, new IntEventArgs(moverStatus), false);
                     }
                 }
-                else if (action == (byte)GetStatus.GET_GRID_POSITION)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetGridSupportPosition)
                 {
                     byte gridPos = datas.ElementAt(pos);
 
@@ -151,11 +151,11 @@ namespace PlatinumView
                             }
                     }
                 }
-                else if (action == (byte)GetStatus.GET_GRID_TYPE)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetGridType)
                 {
                     gridType = datas.ElementAt(pos);
                 }
-                else if (action == (byte)GetStatus.COLLIMATOR_FILTER)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetCollimatorFilter)
                 {
                     byte collimatorFilterFromHWToIHM = datas.ElementAt(pos);
 
@@ -165,16 +165,16 @@ namespace PlatinumView
                     try
                     {
                         int collimatorFilter = fromGetCollimatorFilterToIHM(collimatorFilterFromHWToIHM);
-                        if (anh != null)
+                        if (CollimatorFilterReceivedEvent != null)
                         {
-                            anh.Invoke(this, new IntEventArgs(collimatorFilter), false);
+                            CollimatorFilterReceivedEvent.Invoke(this, new IntEventArgs(collimatorFilter), false);
                         }
                     }
                     catch (Exception)
                     {
                     }
                 }
-                else if (action == (byte)GetStatus.GET_CAN_LIGHT_COLLIMATOR)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetCollimatorLightState)
                 {
                     byte lightedStatus = datas.ElementAt(pos);
 
@@ -204,14 +204,14 @@ namespace PlatinumView
 
                     // canLightCollimator is compared with null, so it is a nullable flag; no event
                     // goes out until a status has been seen at least once.
-                    if (canLightCollimator != null && ani != null)
+                    if (canLightCollimator != null && CollimatorLightEvent != null)
                     {
-                        ani.Invoke(this, new BoolEventArgs(lightedStatus == 1));
+                        CollimatorLightEvent.Invoke(this, new BoolEventArgs(lightedStatus == 1));
                     }
 
                 }
-                else if (action == (byte)GetStatus.READ_APE_PATIENT_SIZE || action == (byte)GetStatus.READ_APE_DISTANCE 
-                    || action == (byte)GetStatus.READ_APE_VALUE)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetCollimatorCrossPosition || action == (byte)BELVEVEXProtocol.TableState.GetCollimatorLongPosition 
+                    || action == (byte)BELVEVEXProtocol.TableState.GetCollimatorIrisPosition)
                 {
                     // Two-byte values consume an extra byte, so pos is bumped here and the loop's
                     // own increment then lands on the next action code. Forgetting this bump would
@@ -231,7 +231,7 @@ namespace PlatinumView
 
                     encoderLatches.Add(encoderLatch);
                 }
-                else if (action == (byte)GetStatus.UNLOAD_DISTANCE_OK)
+                else if (action == (byte)BELVEVEXProtocol.TableState.IsTrackingActivated)
                 {
                     // Only the value 1 sets the flag; any other value leaves allerRetour false,
                     // and the event is raised for every such entry.
@@ -242,12 +242,12 @@ namespace PlatinumView
                         allerRetour = true;
                     }
 
-                    if (ann != null)
+                    if (TableAlignmentEvent != null)
                     {
-                        ann.Invoke(this, new BoolEventArgs(allerRetour), false);
+                        TableAlignmentEvent.Invoke(this, new BoolEventArgs(allerRetour), false);
                     }
                 }
-                else if (action == (byte)GetStatus.READ_TEST_AND_EDITION_BUTTONS)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetCollimatorMode)
                 {
                     byte testDown = datas.ElementAt(pos);
 
@@ -262,26 +262,26 @@ namespace PlatinumView
                     byte testButton = Convert.ToByte(firstBits, 2);
                     byte editionButton = Convert.ToByte(lastBits, 2);
 
-                    if (anf != null)
+                    if (CollimatorModeReceivedEvent != null)
                     {
-                        anf.Invoke(this, new BoolEventArgs(editionButton == (byte)ButtonStatus.IS_DOWN), false);
+                        CollimatorModeReceivedEvent.Invoke(this, new BoolEventArgs(editionButton == (byte)ButtonStatus.IS_DOWN), false);
                     }
 
-                    if (ang != null)
+                    if (CollimatorKeyReceivedEvent != null)
                     {
-                        ang.Invoke(this, new BoolEventArgs(testButton == (byte)ButtonStatus.IS_DOWN));
+                        CollimatorKeyReceivedEvent.Invoke(this, new BoolEventArgs(testButton == (byte)ButtonStatus.IS_DOWN));
                     }
                 }
-                else if (action == (byte)GetStatus.GET_DETECTOR_POSITION)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetImagerType)
                 {
                     byte position = datas.ElementAt(pos);
 
-                    if (aom != null)
+                    if (MoverImagerChanged != null)
                     {
-                        aom.Invoke(this, new IntEventArgs(position), false);
+                        MoverImagerChanged.Invoke(this, new IntEventArgs(position), false);
                     }
                 }
-                else if (action == (byte)GetStatus.STATUS_FORBIDDEN_TABLE_MOVEMENTS_1)
+                else if (action == (byte)BELVEVEXProtocol.TableState.MovementsInhibition1)
                 {
                     byte movementsForbidden1FromHw = datas.ElementAt(pos);
 
@@ -303,7 +303,7 @@ namespace PlatinumView
                     movementsForbidden.tubeForbidden = movementsForbidden1Binary.ElementAt(2) == '1';
                     movementsForbidden.focalForbidden = movementsForbidden1Binary.ElementAt(1) == '1';
                 }
-                else if (action == (byte)GetStatus.STATUS_FORBIDDEN_TABLE_MOVEMENTS_2)
+                else if (action == (byte)BELVEVEXProtocol.TableState.MovementsInhibition2)
                 {
                     byte movementsForbidden2FromHw = datas.ElementAt(pos);
 
@@ -325,12 +325,12 @@ namespace PlatinumView
                     movementsForbidden.gridEjectForbidden = movementsForbidden2Binary.ElementAt(1) == '1';
                     movementsForbidden.cassetteEjectForbidden = movementsForbidden2Binary.ElementAt(0) == '1';
                 }
-                else if (action == (byte)GetStatus.COLLIMATOR_GIVEN_POSITION 
-                    || action == (byte)GetStatus.READ_POSITION_X_ENCODER || action == (byte)GetStatus.READ_POSITION_X_MOTOR 
-                    || action == (byte)GetStatus.READ_POSITION_T_1_BIS
-                    || action == (byte)GetStatus.READ_POSITION_T_2_BIS || action == (byte)GetStatus.READ_POSITION_T_3_BIS 
-                    || action == (byte)GetStatus.READ_POSITION_T_6_BIS || action == (byte)GetStatus.READ_POSITION_T_7_BIS 
-                    || action == (byte)GetStatus.READ_POSITION_T_8_BIS || action == (byte)GetStatus.READ_POSITION_T_9_BIS)
+                else if (action == (byte)BELVEVEXProtocol.TableState.GetCompressionForce 
+                    || action == (byte)BELVEVEXProtocol.TableState.GetLongitudinalPanelPosition || action == (byte)BELVEVEXProtocol.TableState.GetTransversalPanelPosition 
+                    || action == (byte)BELVEVEXProtocol.TableState.GetLifterPosition
+                    || action == (byte)BELVEVEXProtocol.TableState.GetTiltingPosition || action == (byte)BELVEVEXProtocol.TableState.GetColumnPosition 
+                    || action == (byte)BELVEVEXProtocol.TableState.GetFocalPosition || action == (byte)BELVEVEXProtocol.TableState.GetTubePosition 
+                    || action == (byte)BELVEVEXProtocol.TableState.GetSIDValue || action == (byte)BELVEVEXProtocol.TableState.GetFlatPanelPosition)
                 {
                     byte[] valueBytes = new byte[2];
 
@@ -351,14 +351,14 @@ namespace PlatinumView
 
             // Events are raised once after the whole packet is parsed, so listeners see a complete
             // set even if some entries were absent; the sets may be empty.
-            if (ane != null)
+            if (GetCollimatorPositionsReceivedEvent != null)
             {
-                ane.Invoke(this, new HashSetArgs<AxisPositions>(encoderLatches), false);
+                GetCollimatorPositionsReceivedEvent.Invoke(this, new HashSetArgs<AxisPositions>(encoderLatches), false);
             }
 
-            if (anb != null)
+            if (GetPositionsReceivedEvent != null)
             {
-                anb.Invoke(this, new HashSetArgs<AxisPositions>(axisPositions), false);
+                GetPositionsReceivedEvent.Invoke(this, new HashSetArgs<AxisPositions>(axisPositions), false);
             }
 
             // The grid status is always sent, with the defaults when the packet held no grid
@@ -366,29 +366,29 @@ namespace PlatinumView
             GridStatus gridStatus = new GridStatus();
             gridStatus.position = gridPosition;
             gridStatus.type = gridType;
-            if (aoc != null)
+            if (GridStatus != null)
             {
-                aoc.Invoke(this, new ObjectEventArgs<GridStatus>(gridStatus));
+                GridStatus.Invoke(this, new ObjectEventArgs<GridStatus>(gridStatus));
             }
 
-            if (any != null)
+            if (MovementsInhibited != null)
             {
-                any.Invoke(this, new ObjectEventArgs<MovementsForbidden>(movementsForbidden));
+                MovementsInhibited.Invoke(this, new ObjectEventArgs<MovementsForbidden>(movementsForbidden));
             }
 
             // Raised last, after all other state events, to signal the end of this packet's
             // processing.
-            if (anz != null)
+            if (TableInformationProcessed != null)
             {
-                anz.Invoke(this, new EventArgs());
+                TableInformationProcessed.Invoke(this, new EventArgs());
             }
         }
 
         private void consoleInformationReceived(System.Object sender, HashSetArgs<BytesData> e)
         {
-            if (aoa != null)
+            if (ConsoleInformationReceived != null)
             {
-                aoa.Invoke(this, e);
+                ConsoleInformationReceived.Invoke(this, e);
             }
         }
 
@@ -398,18 +398,18 @@ namespace PlatinumView
 
             foreach (Data dataReceived in datasReceived)
             {
-                if (dataReceived.GetHCode() == (byte)DetectorSupport.ORIENTATION)
+                if (dataReceived.GetHCode() == (byte)BELVEVEXProtocol.getDetectorInformation.DetectorOrientation)
                 {
                     // getAnswer is forwarded unchanged so the interface can tell a reply to its
                     // own request from a spontaneous change.
                     myInterface.detectorSupportOrientationChanged(dataReceived.GetField(), getAnswer);
                 }
-                else if (dataReceived.GetHCode() == (byte)DetectorSupport.PRESENCE)
+                else if (dataReceived.GetHCode() == (byte)BELVEVEXProtocol.getDetectorInformation.DetectorPresence)
                 {
                     // Presence is true only for a field value of exactly 1.
                     myInterface.detectorPresenceChanged(dataReceived.GetField() == 1, getAnswer);
                 }
-                else if (dataReceived.GetHCode() == (byte)DetectorSupport.POSITION)
+                else if (dataReceived.GetHCode() == (byte)BELVEVEXProtocol.getDetectorInformation.DetectorSupportPosition)
                 {
                     myInterface.detectorSupportPositionChanged(dataReceived.GetField(), getAnswer);
                 }
@@ -422,18 +422,18 @@ namespace PlatinumView
         /// </summary>
         public void setDetectorOrientation(int orientation)
         {
-            SetPacket setPacket = new SetPacket((int)FunctionHardcode.SET_DETECTOR_SUPPORT, 1);
-            setPacket.Add(new Data((int)DetectorSupport.ORIENTATION, orientation));
+            SetPacket setPacket = new SetPacket((int)BELVEVEXProtocol.PacketTypes.setDetectorPosition, 1);
+            setPacket.Add(new Data((int)BELVEVEXProtocol.setDetectorInformation.DetectorOrientation, orientation));
 
-            sendPacket(setPacket.getBytes(), (byte)PacketType.SET);
+            sendPacket(setPacket.getBytes(), (byte)BELVEVEXProtocol.PacketTypes.Acknowledge);
         }
 
         public void setDetectorPosition(int position)
         {
-            SetPacket setPacket = new SetPacket((int)FunctionHardcode.SET_DETECTOR_SUPPORT, 1);
-            setPacket.Add(new Data((int)DetectorSupport.POSITION, position));
+            SetPacket setPacket = new SetPacket((int)BELVEVEXProtocol.PacketTypes.setDetectorPosition, 1);
+            setPacket.Add(new Data((int)BELVEVEXProtocol.setDetectorInformation.DetectorSupportPosition, position));
 
-            sendPacket(setPacket.getBytes(), (byte)PacketType.SET);
+            sendPacket(setPacket.getBytes(), (byte)BELVEVEXProtocol.PacketTypes.Acknowledge);
         }
 
         private void tableDynamicStatusChanged(System.Object sender, HashSetArgs<Data> e)
@@ -442,18 +442,18 @@ namespace PlatinumView
 
             foreach (Data registeredData in dataFromTableDynamicStatus)
             {
-                if (registeredData.GetHCode() == (byte)DynamicStatus.MOTOR_ENCODER_RESET)
+                if (registeredData.GetHCode() == (byte)BELVEVEXProtocol.PlatinumStatus.MoVerStatus)
                 {
-                    if (aol != null)
+                    if (MoverStatusChanged != null)
                     {
-                        aol.Invoke(this, new IntEventArgs(registeredData.GetField()), true);
+                        MoverStatusChanged.Invoke(this, new IntEventArgs(registeredData.GetField()), true);
                     }
                 }
-                else if (registeredData.GetHCode() == (byte)DynamicStatus.GRID_POSITION)
+                else if (registeredData.GetHCode() == (byte)BELVEVEXProtocol.PlatinumStatus.ImagerType)
                 {
-                    if (aom != null)
+                    if (MoverImagerChanged != null)
                     {
-                        aom.Invoke(this, new IntEventArgs(registeredData.GetField()), true);
+                        MoverImagerChanged.Invoke(this, new IntEventArgs(registeredData.GetField()), true);
                     }
                 }
             }
@@ -466,7 +466,7 @@ namespace PlatinumView
 
             foreach (Data dataReceived in datasReceived)
             {
-                if (dataReceived.GetHCode() == (int)GetPositions.UIAFT_CO_LIMITS_STATUS)
+                if (dataReceived.GetHCode() == (int)BELVEVEXProtocol.GetPosition.areAxisAligned)
                 {
                     int UIAFTCollimatorAlignedFromTable = dataReceived.GetField();
                     bool uiaftCollimatorAligned = false;
@@ -475,12 +475,12 @@ namespace PlatinumView
                         uiaftCollimatorAligned = true;
                     }
 
-                    if (ann != null)
+                    if (TableAlignmentEvent != null)
                     {
-                        ann.Invoke(this, new BoolEventArgs(uiaftCollimatorAligned), true);
+                        TableAlignmentEvent.Invoke(this, new BoolEventArgs(uiaftCollimatorAligned), true);
                     }
                 }
-                else if (dataReceived.GetHCode() == (int)GetPositions.PAPS_STATUS)
+                else if (dataReceived.GetHCode() == (int)BELVEVEXProtocol.GetPosition.isEmergencyButtonPressed)
                 {
                     int ButtonAPSFromTable = dataReceived.GetField();
                     bool buttonAPSPressed = false;
@@ -490,12 +490,12 @@ namespace PlatinumView
                         buttonAPSPressed = true;
                     }
 
-                    if (ano != null)
+                    if (EmergencyButtonEvent != null)
                     {
-                        ano.Invoke(this, new BoolEventArgs(buttonAPSPressed), true);
+                        EmergencyButtonEvent.Invoke(this, new BoolEventArgs(buttonAPSPressed), true);
                     }
                 }
-                else if (dataReceived.GetHCode() == (int)GetPositions.INPUT_EVENTS)
+                else if (dataReceived.GetHCode() == (int)BELVEVEXProtocol.GetPosition.GetInputStatus)
                 {
                     // The field is split into 3 bytes and turned into one bit string before
                     // translation, so only its lower 24 bits take part.
@@ -513,32 +513,32 @@ namespace PlatinumView
             }
                         
             // Unlike the table state handler, an empty set is not published here.
-            if (anb != null && axisPositions.Count() > 0)
+            if (GetPositionsReceivedEvent != null && axisPositions.Count() > 0)
             {
-                anb.Invoke(this, new HashSetArgs<AxisPositions>(axisPositions), true);
+                GetPositionsReceivedEvent.Invoke(this, new HashSetArgs<AxisPositions>(axisPositions), true);
             }
 
             // Raised after all entries, even when the packet carried nothing usable.
-            if (aok != null)
+            if (GetPositionReceived != null)
             {
-                aok.Invoke(this, new EventArgs());
+                GetPositionReceived.Invoke(this, new EventArgs());
             }
         }
 
 
         private void currentCalibrationPositionsReceived(System.Object sender, HashSetArgs<Data> e)
         {
-            if (anu != null)
+            if (TablePositionsCalibrationReceived != null)
             {
-                anu.Invoke(this, e);
+                TablePositionsCalibrationReceived.Invoke(this, e);
             }
         }
 
         private void currentCalibrationSpeedsReceived(System.Object sender, HashSetArgs<Data> e)
         {
-            if (ant != null)
+            if (TableRampsSpeedsCalibrationReceived != null)
             {
-                ant.Invoke(this, e);
+                TableRampsSpeedsCalibrationReceived.Invoke(this, e);
             }
         }
 
@@ -560,9 +560,9 @@ namespace PlatinumView
                 ErrorInformation errorInformation = new ErrorInformation();
                 errorInformation.errorMessage = errMessage;
 
-                if (anq != null)
+                if (TableError != null)
                 {
-                    anq.Invoke(this, new ObjectEventArgs<ErrorInformation>(errorInformation));
+                    TableError.Invoke(this, new ObjectEventArgs<ErrorInformation>(errorInformation));
                 }
             }
         }
@@ -579,9 +579,9 @@ namespace PlatinumView
             }
 
             // An empty warning text raises nothing.
-            if (ans != null && !String.IsNullOrEmpty(warningMessage))
+            if (TableWarning != null && !String.IsNullOrEmpty(warningMessage))
             {
-                ans.Invoke(this, new StringEventArgs(warningMessage));
+                TableWarning.Invoke(this, new StringEventArgs(warningMessage));
             }
         }
 
@@ -610,7 +610,7 @@ namespace PlatinumView
                 byte action = datas.ElementAt(pos);
                 pos++;
 
-                if (action == (byte)GetKEBInfo.GET_SERIAL_NUMBER)
+                if (action == (byte)BELVEVEXProtocol.GetKEBInfoInfo.LifterTiltingLongPanel)
                 {
                     liftingDriveCode = datas.ElementAt(pos);
                     pos++;
@@ -620,7 +620,7 @@ namespace PlatinumView
 
                     ltDriveCode = datas.ElementAt(pos);
                 }
-                else if (action == (byte)GetKEBInfo.GET_WARNING_CODE)
+                else if (action == (byte)BELVEVEXProtocol.GetKEBInfoInfo.TubeColumnFlatPanel)
                 {
                     tubeDriveCode = datas.ElementAt(pos);
                     pos++;
@@ -650,14 +650,14 @@ namespace PlatinumView
                 ErrorInformation errorInformation = new ErrorInformation();
                 errorInformation.errorMessage = errorOutput;
 
-                if (anq != null)
+                if (TableError != null)
                 {
-                    anq.Invoke(this, new ObjectEventArgs<ErrorInformation>(errorInformation));
+                    TableError.Invoke(this, new ObjectEventArgs<ErrorInformation>(errorInformation));
                 }
             }
-            else if (!String.IsNullOrEmpty(warningOutput) && ans != null)
+            else if (!String.IsNullOrEmpty(warningOutput) && TableWarning != null)
             {
-                ans.Invoke(this, new StringEventArgs(warningOutput));
+                TableWarning.Invoke(this, new StringEventArgs(warningOutput));
             }
         }
     }
