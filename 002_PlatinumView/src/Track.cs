@@ -1,13 +1,11 @@
-using System;
-
 namespace PlatinumView
 {
     /// <summary>
-    /// One MP3 of the player's list: its file path and the name shown in the scroll.
+    /// An audio file of the music player: its full path and the name shown in the list
     /// </summary>
     public class Track
     {
-        public String path;
-        public String displayName;
+        public string path;
+        public string displayName;
     }
 }
