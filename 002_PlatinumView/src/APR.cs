@@ -101,6 +101,7 @@ namespace PlatinumView
             doseLevel = apr.doseLevel;
             viewPosition = apr.viewPosition;
             patientPosition = apr.patientPosition;
+            patientPositionDetails = apr.patientPositionDetails;
             tableAPRid = apr.tableAPRid;
             gridPresence = apr.gridPresence;
             collimatorXAperture = apr.collimatorXAperture;

@@ -125,7 +125,7 @@ namespace PlatinumView
             catch (Exception e)
             {
                 myLogs.addLogEntry("APR page cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(e),
-                    Logs.LOG_VERBOSE_LEVEL.ERROR);
+                    EventTypes.error);
             }
         }
 
@@ -201,7 +201,7 @@ namespace PlatinumView
                 // Patient sizes are connected here. NORMAL is selected by default, and
                 // initProtocolsStructure reads this collection.
                 patientSelector.connectToDB(PlatinumIDs.PatientTypes.getDBResources(myConn.getPatientTypes()));
-                patientSelector.selectById(PlatinumIDs.PatientTypes.NORMAL);
+                patientSelector.selectById(PlatinumIDs.PatientTypes.normal);
             }
         }
 
@@ -522,7 +522,7 @@ namespace PlatinumView
             catch (Exception e)
             {
                 myLogs.addLogEntry("APR editor cannot connect widgets - " + PlatinumTools.getEntireExceptionMessage(e),
-                    Logs.LOG_VERBOSE_LEVEL.ERROR);
+                    EventTypes.error);
             }
         }
 
@@ -562,7 +562,7 @@ namespace PlatinumView
                     {
                         // Tomography and tomosynthesis workstations additionally accept only table
                         // APRs whose tube is set and equal to 0.
-                        if (ws.myID.tableMode == (int)WORKSTATION_MODE.RAD_TOMO || ws.myID.tableMode == (int)WORKSTATION_MODE.RAD_TOMOSYNTHESIS)
+                        if (ws.myID.tableMode == PlatinumIDs.PlatinumModes.Tomography || ws.myID.tableMode == PlatinumIDs.PlatinumModes.Tomosynthesis)
                         {
                             if (!(tblApr.tube.HasValue && tblApr.tube == 0))
                             {
@@ -754,14 +754,14 @@ namespace PlatinumView
                     else
                     {
                         myLogs.addLogEntry("Cannot connect widgets if Correspondance tables are not filled!",
-                            Logs.LOG_VERBOSE_LEVEL.ERROR);
+                            EventTypes.error);
                     }
                 }
             }
             catch (Exception e)
             {
                 myLogs.addLogEntry("Unable to handle BDD update (apr page) - " +
-                    PlatinumTools.getEntireExceptionMessage(e), Logs.LOG_VERBOSE_LEVEL.ERROR);
+                    PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -908,8 +908,8 @@ namespace PlatinumView
                                 }
                                 // Tomography values are restored only for tomography or
                                 // tomosynthesis contexts, and only when a scan count was stored.
-                                if ((myProtocol.examContext.tableMode == (int)WORKSTATION_MODE.RAD_TOMO ||
-                                    myProtocol.examContext.tableMode == (int)WORKSTATION_MODE.RAD_TOMOSYNTHESIS) && settings.nbScans.HasValue)
+                                if ((myProtocol.examContext.tableMode == PlatinumIDs.PlatinumModes.Tomography ||
+                                    myProtocol.examContext.tableMode == PlatinumIDs.PlatinumModes.Tomosynthesis) && settings.nbScans.HasValue)
                                 {
                                     StepInterval = Convert.ToUInt16(PlatinumTools.ConvertToUnit(settings.scanInterval, Units.Instance.mm));
                                     ScanAngle = Convert.ToUInt16(PlatinumTools.ConvertToUnit(settings.scanAngle, Units.Instance.degrees));
@@ -938,7 +938,7 @@ namespace PlatinumView
                 // retry cannot loop, because a retried id equals the selection and stops the
                 // retry.
                 myLogs.addLogEntry("Unable to display this patient size!" + 
-                    PlatinumTools.getEntireExceptionMessage(e), Logs.LOG_VERBOSE_LEVEL.ERROR);
+                    PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                 if (patientSelector.Selection !=  null && !patientSelector.Selection.myId.Equals(patientId))
                     displayPatient(patientSelector.Selection.myId);
                 setTextBlockContent(resultLabel, "Unable to display " + patientId + " patient size!");
@@ -1290,7 +1290,7 @@ namespace PlatinumView
         /// </summary>
         private void updateModeDisplay(Int32 WSNewMode, Int32? WSOldMode)
         {
-            if (WSNewMode == (Int32)WORKSTATION_MODE.RAD_TOMO)
+            if (WSNewMode == PlatinumIDs.PlatinumModes.Tomography)
             {
                 this.tomoHide1.Visibility = Visibility.Collapsed;
                 this.tomoHide2.Visibility = Visibility.Collapsed;
@@ -1300,7 +1300,7 @@ namespace PlatinumView
                 this.tomosynthesisHide.Visibility = Visibility.Visible;
                 this.fluoroGroupBox.Header = "Tomography";
             }
-            else if (WSNewMode == (Int32)WORKSTATION_MODE.RAD_TOMOSYNTHESIS)
+            else if (WSNewMode == PlatinumIDs.PlatinumModes.Tomosynthesis)
             {
                 this.tomoHide1.Visibility = Visibility.Collapsed;
                 this.tomoHide2.Visibility = Visibility.Collapsed;
@@ -1323,11 +1323,11 @@ namespace PlatinumView
             // RAD_TOMOSYNTHESIS mode on its own is enough.
             if (!WSOldMode.HasValue ||
                 (WSNewMode == 1) != (WSOldMode == 1)
-                || (WSNewMode != (Int32)WORKSTATION_MODE.RAD_TOMO && WSNewMode != (Int32)WORKSTATION_MODE.RAD_TOMOSYNTHESIS) &&
-                WSOldMode == (Int32)WORKSTATION_MODE.RAD_TOMO
-                || WSOldMode == (Int32)WORKSTATION_MODE.RAD_TOMOSYNTHESIS
-                || (WSNewMode == (Int32)WORKSTATION_MODE.RAD_TOMO || WSNewMode == (Int32)WORKSTATION_MODE.RAD_TOMOSYNTHESIS) &&
-                (WSOldMode != (Int32)WORKSTATION_MODE.RAD_TOMO && WSOldMode != (Int32)WORKSTATION_MODE.RAD_TOMOSYNTHESIS))
+                || (WSNewMode != PlatinumIDs.PlatinumModes.Tomography && WSNewMode != PlatinumIDs.PlatinumModes.Tomosynthesis) &&
+                WSOldMode == PlatinumIDs.PlatinumModes.Tomography
+                || WSOldMode == PlatinumIDs.PlatinumModes.Tomosynthesis
+                || (WSNewMode == PlatinumIDs.PlatinumModes.Tomography || WSNewMode == PlatinumIDs.PlatinumModes.Tomosynthesis) &&
+                (WSOldMode != PlatinumIDs.PlatinumModes.Tomography && WSOldMode != PlatinumIDs.PlatinumModes.Tomosynthesis))
             {
                 this.updateTableAPR();
             }
@@ -1474,7 +1474,7 @@ namespace PlatinumView
                 myProtocol = new APRProtocol((APRProtocol)it.AttachedObject);
                 // Shows the NORMAL size first. The previous workstation is read afterwards, before
                 // the selectors are reconnected to the protocol's detector.
-                displayPatient(PlatinumIDs.PatientTypes.NORMAL);
+                displayPatient(PlatinumIDs.PatientTypes.normal);
                 APRName.Text = myProtocol.englishName;
                 protocolIDLabel.Text = myProtocol.id + "";
                 comboBoxSelection(lateralityCombo, myProtocol.laterality);
@@ -1525,7 +1525,7 @@ namespace PlatinumView
                     catch (Exception ee)
                     {
                         setTextBlockContent(resultLabel, "Failed to save protocol - " + ee.Message);
-                        myLogs.addLogEntry(PlatinumTools.getEntireExceptionMessage(ee), Logs.LOG_VERBOSE_LEVEL.ERROR);
+                        myLogs.addLogEntry(PlatinumTools.getEntireExceptionMessage(ee), EventTypes.error);
                     }
                 }
             }
@@ -1551,7 +1551,7 @@ namespace PlatinumView
                     catch (Exception ee)
                     {
                         setTextBlockContent(resultLabel, "Failed to update protocol - " + ee.Message);
-                        myLogs.addLogEntry(PlatinumTools.getEntireExceptionMessage(ee), Logs.LOG_VERBOSE_LEVEL.ERROR);
+                        myLogs.addLogEntry(PlatinumTools.getEntireExceptionMessage(ee), EventTypes.error);
                     }
                 }
             }
@@ -1792,7 +1792,7 @@ namespace PlatinumView
             }
             // Tomography settings also need the table connection, which supplies their angles and
             // times.
-            if (workstationSelector.Selection.myId.tableMode == (int)WORKSTATION_MODE.RAD_TOMO || workstationSelector.Selection.myId.tableMode == (int)WORKSTATION_MODE.RAD_TOMOSYNTHESIS)
+            if (workstationSelector.Selection.myId.tableMode == PlatinumIDs.PlatinumModes.Tomography || workstationSelector.Selection.myId.tableMode == PlatinumIDs.PlatinumModes.Tomosynthesis)
             {
                 if (!tableReady)
                 {
@@ -1868,7 +1868,7 @@ namespace PlatinumView
                             catch (Exception ee)
                             {
                                 setTextBlockContent(resultLabel, "Failed to delete protocol");
-                                myLogs.addLogEntry(PlatinumTools.getEntireExceptionMessage(ee), Logs.LOG_VERBOSE_LEVEL.ERROR);
+                                myLogs.addLogEntry(PlatinumTools.getEntireExceptionMessage(ee), EventTypes.error);
                             }
                         }
                     };
@@ -1975,7 +1975,7 @@ namespace PlatinumView
                     {
                         if (result.myParam == MSG_KEYS.MB_YES)
                         {
-                            myLogs.addLogEntry("Running generator protocols test", Logs.LOG_VERBOSE_LEVEL.SYSTEM);
+                            myLogs.addLogEntry("Running generator protocols test", EventTypes.information);
                             myProtocolsList = new LinkedList<TestAPR>();
                             foreach (APRProtocol proto in myConn.getAllProtocolsSettings())
                             {
@@ -2009,7 +2009,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("Unable to end test - " + PlatinumTools.getEntireExceptionMessage(ex), Logs.LOG_VERBOSE_LEVEL.ERROR);
+                myLogs.addLogEntry("Unable to end test - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 testEnded();
             }
         }
@@ -2029,7 +2029,7 @@ namespace PlatinumView
             }
             else
             {
-                myLogs.addLogEntry("Test ended succesfully", Logs.LOG_VERBOSE_LEVEL.SYSTEM);
+                myLogs.addLogEntry("Test ended succesfully", EventTypes.information);
                 testEnded();
             }
         }
@@ -2098,7 +2098,7 @@ namespace PlatinumView
                     }
                     catch (Exception ex)
                     {
-                        myLogs.addLogEntry("Unable to end test - " + PlatinumTools.getEntireExceptionMessage(ex), Logs.LOG_VERBOSE_LEVEL.ERROR);
+                        myLogs.addLogEntry("Unable to end test - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                         testEnded();
                     }
                 }
@@ -2228,7 +2228,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("Unable to extend settings to all patient sizes - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LOG_VERBOSE_LEVEL.ERROR);
+                myLogs.addLogEntry("Unable to extend settings to all patient sizes - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                 setTextBlockContent(resultLabel, "Unable to extend settings to all patient sizes!");
             }
         }
@@ -2469,7 +2469,7 @@ namespace PlatinumView
 
         /*********Widgets on/off depending on database availability info *********/
         public static readonly DependencyProperty ActiveButtonsColorProperty =
-            DependencyProperty.Register("Active Buttons Color", typeof(Brush), typeof(APRPage));
+            DependencyProperty.Register("ActiveButtonsColor", typeof(Brush), typeof(APRPage));
         public Brush ActiveButtonsColor
         {
             get { return (Brush)GetValue(ActiveButtonsColorProperty); }
@@ -2656,6 +2656,10 @@ namespace PlatinumView
         /// </summary>
         private int myMode = -1;
         /// <summary>
+        /// The editor's modes held in myMode (-1 before the first setMode)
+        /// </summary>
+        private enum SAVE_MODE { APR_DISPLAY_MODE, APR_SELECTED_MODE, NEW_APR_MODE, NEW_ADVANCED_APR_MODE, APR_MODIFY_MODE }
+        /// <summary>
         /// APR processor reference for switch mode (to go back to main screen)
         /// </summary>
         private Window1 myMainWindow;
@@ -2718,7 +2722,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                Logs.Instance.addLogEntry("Unable to dispose (" + typeof(APRPage).Name + ") - " + PlatinumTools.getEntireExceptionMessage(e), Logs.LOG_VERBOSE_LEVEL.ERROR);
+                Logs.Instance.addLogEntry("Unable to dispose (" + typeof(APRPage).Name + ") - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
         /// <summary>

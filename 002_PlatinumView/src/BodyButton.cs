@@ -8,7 +8,7 @@ namespace PlatinumView
 
         // Using a DependencyProperty as the backing store for GeometryPath.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty GeometryPathProperty =
-            DependencyProperty.Register("GeometryPath", typeof(string), typeof(BodyButton), new FrameworkPropertyMetadata(typeof(Button)));
+            DependencyProperty.Register("GeometryPath", typeof(string), typeof(BodyButton), new FrameworkPropertyMetadata());
 
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 

@@ -46,7 +46,7 @@ namespace PlatinumView {
             } catch (Exception e) {
                 myLogs.addLogEntry(
                     "DatabaseManagementPage cannot initialize! - " + PlatinumTools.getEntireExceptionMessage(e),
-                    (int)Logs.logEntryImportanceLevel.IMPORTANCE_HIGH
+                    EventTypes.error
                 );
             }
         }
@@ -167,7 +167,7 @@ namespace PlatinumView {
             } catch (Exception e2) {
                 myLogs.addLogEntry(
                     "Unable to backup database - " + PlatinumTools.getEntireExceptionMessage(e2),
-                    (int)Logs.logEntryImportanceLevel.IMPORTANCE_HIGH
+                    EventTypes.error
                 );
                 // Closing again covers the case where the sequence test threw before the close
                 // above ran.
@@ -194,7 +194,7 @@ namespace PlatinumView {
                     5000,
                     new BackgroundWorkerTimerChecked.DoWorkDelegate(backupDatabase),
                     new BackgroundWorkerTimerChecked.WorkEndedDelegate(backupDatabaseEnded),
-                    (o) => { myLogs.addLogEntry("Unable to start database backup thread", (int)Logs.logEntryImportanceLevel.IMPORTANCE_HIGH); }
+                    (o) => { myLogs.addLogEntry("Unable to start database backup thread", EventTypes.error); }
                 )) {
                     myBackupWork.start(); // Start backup in a separate thread
                 }
@@ -217,12 +217,12 @@ namespace PlatinumView {
             if (e.Error != null) {
                 myLogs.addLogEntry(
                     "Database backup failed : " + PlatinumTools.getEntireExceptionMessage(e.Error),
-                    (int)Logs.logEntryImportanceLevel.IMPORTANCE_HIGH
+                    EventTypes.error
                 );
                 restoreStatus.Text = "Backup failed - " + e.Error.Message;
             } else {
                 restoreStatus.Text = "Backup successful";
-                myLogs.addLogEntry("Database backup succesfull", (int)Logs.logEntryImportanceLevel.IMPORTANCE_INFO);
+                myLogs.addLogEntry("Database backup succesfull", EventTypes.information);
                 this.checkDatabaseBackups();
             }
             DatabaseManager.Instance.setAllConnectionsStatus(false);
@@ -259,7 +259,7 @@ namespace PlatinumView {
                 } catch (Exception e2) {
                     myLogs.addLogEntry(
                         "Database backup - Could not stop postgres service : " + PlatinumTools.getEntireExceptionMessage(e2),
-                        (int)Logs.logEntryImportanceLevel.IMPORTANCE_HIGH
+                        EventTypes.error
                     );
                     throw new Exception("Could not stop postgres service - Please backup database manually.");
                 }
@@ -279,7 +279,7 @@ namespace PlatinumView {
                 } catch (Exception e2) {
                     myLogs.addLogEntry(
                         "Database backup - Could not restart postgres service : " + PlatinumTools.getEntireExceptionMessage(e2),
-                        (int)Logs.logEntryImportanceLevel.IMPORTANCE_HIGH
+                        EventTypes.error
                     );
                     // Tells the rest of the application the database is unavailable, since the
                     // service state after a failed start is unknown.
@@ -355,7 +355,7 @@ namespace PlatinumView {
                             5000,
                             this.restoreDatabase,
                             this.databaseRestored,
-                            (o) => { myLogs.addLogEntry("Unable to start database restore thread", (int)Logs.logEntryImportanceLevel.IMPORTANCE_HIGH); }
+                            (o) => { myLogs.addLogEntry("Unable to start database restore thread", EventTypes.error); }
                         )) {
                             myRestoreWork.start();
                         }
@@ -379,7 +379,7 @@ namespace PlatinumView {
                             5000,
                             this.restoreAndRecreateDatabase,
                             this.databaseRestored,
-                            (o) => { myLogs.addLogEntry("Unable to start database restore and recreate thread", (int)Logs.logEntryImportanceLevel.IMPORTANCE_HIGH); }
+                            (o) => { myLogs.addLogEntry("Unable to start database restore and recreate thread", EventTypes.error); }
                         )) {
                             myRestoreWork.start();
                         }
@@ -400,7 +400,7 @@ namespace PlatinumView {
                 5000,
                 this.testScriptSanity,
                 this.scriptTestEnded,
-                (o) => { myLogs.addLogEntry("Unable to start script sanity test thread", (int)Logs.logEntryImportanceLevel.IMPORTANCE_HIGH); }
+                (o) => { myLogs.addLogEntry("Unable to start script sanity test thread", EventTypes.error); }
             )) {
                 myRestoreWork.start();
             }

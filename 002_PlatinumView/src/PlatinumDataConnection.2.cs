@@ -60,7 +60,7 @@ namespace PlatinumView
                                     // answer ends the application through ShutdownException.
                                     if (result.myParam == 2)
                                     {
-                                        myLogs.addLogEntry("Downgrading database from version " + myCurrentVersion + " to " + requiredVersion, (int)LOG_TYPE.VERSION_MANAGEMENT);
+                                        myLogs.addLogEntry("Downgrading database from version " + myCurrentVersion + " to " + requiredVersion, EventTypes.information);
                                         bool status = true;
 
                                         //Start by modifying the APR script
@@ -134,13 +134,13 @@ namespace PlatinumView
                                             }
                                             catch (Exception ex)
                                             {
-                                                myLogs.addLogEntry("Unable to delete XML DB tags for downgrade procedure - " + PlatinumTools.getEntireExceptionMessage(ex), (int)LOG_TYPE.ERROR_LEVEL_1);
+                                                myLogs.addLogEntry("Unable to delete XML DB tags for downgrade procedure - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                                                 status = false;
                                             }
                                         }
                                         else
                                         {
-                                            myLogs.addLogEntry("Downgrade procedure impossible - Modified script doesn't exist!", (int)LOG_TYPE.ERROR_LEVEL_1);
+                                            myLogs.addLogEntry("Downgrade procedure impossible - Modified script doesn't exist!", EventTypes.error);
                                             status = false;
                                         }
 
@@ -161,13 +161,13 @@ namespace PlatinumView
                                                 // counts as regenerated.
                                                 if (!scriptModified.Equals(scriptOriginal))
                                                 {
-                                                    myLogs.addLogEntry("Downgrade procedure impossible - Base script has already been regenerated!", (int)LOG_TYPE.ERROR_LEVEL_1);
+                                                    myLogs.addLogEntry("Downgrade procedure impossible - Base script has already been regenerated!", EventTypes.error);
                                                     status = false;
                                                 }
                                             }
                                             else
                                             {
-                                                myLogs.addLogEntry("Downgrade procedure impossible - Unable to check base script regeneration!", (int)LOG_TYPE.ERROR_LEVEL_1);
+                                                myLogs.addLogEntry("Downgrade procedure impossible - Unable to check base script regeneration!", EventTypes.error);
                                                 status = false;
                                             }
                                         }
@@ -184,7 +184,7 @@ namespace PlatinumView
                                             }
                                             catch (Exception ex)
                                             {
-                                                myLogs.addLogEntry("Unable to downgrade database! - " + PlatinumTools.getEntireExceptionMessage(ex), (int)LOG_TYPE.ERROR_LEVEL_1);
+                                                myLogs.addLogEntry("Unable to downgrade database! - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                                                 // A failed restore and a failed precheck both end in
                                                 // downgradeFailed, so callers see one outcome
                                                 // whichever step failed.
@@ -204,7 +204,7 @@ namespace PlatinumView
 
                             else //Database needs an upgrade
                             {
-                                myLogs.addLogEntry("Upgrading database from version " + myCurrentVersion + " to " + requiredVersion, (int)LOG_TYPE.VERSION_MANAGEMENT);
+                                myLogs.addLogEntry("Upgrading database from version " + myCurrentVersion + " to " + requiredVersion, EventTypes.information);
                                 try
                                 {
                                     // If the upgrade throws, the script and database are rebuilt
@@ -214,7 +214,7 @@ namespace PlatinumView
                                 }
                                 catch (Exception ex)
                                 {
-                                    myLogs.addLogEntry("Unable to upgrade database - script file is corrupted! - Recreating database and script file" + PlatinumTools.getEntireExceptionMessage(ex), (int)LOG_TYPE.ERROR_LEVEL_1);
+                                    myLogs.addLogEntry("Unable to upgrade database - script file is corrupted! - Recreating database and script file" + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                                     try
                                     {
                                         //Recreate the script and the database
@@ -223,7 +223,7 @@ namespace PlatinumView
                                     catch (Exception ex2)
                                     {
                                         //No failure management available here since nothing works anyway
-                                        myLogs.addLogEntry(PlatinumTools.getEntireExceptionMessage(ex2), (int)LOG_TYPE.ERROR_LEVEL_1);
+                                        myLogs.addLogEntry(PlatinumTools.getEntireExceptionMessage(ex2), EventTypes.error);
                                     }
                                 }
                             }

@@ -70,7 +70,7 @@ namespace PlatinumView
 			}
 			catch (Exception e)
 			{
-				myLogs.addLogEntry("Malformed database script file found! - " + PlatinumTools.getEntireExceptionMessage(e), (byte)PlatinumModes.log_states.sys_error_state);
+				myLogs.addLogEntry("Malformed database script file found! - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
 				throw new InvalidDBScriptException("Malformed database script file!");
 			}
 
@@ -112,7 +112,7 @@ namespace PlatinumView
 				}
 				catch (Exception e)
 				{
-					myLogs.addLogEntry("Incorrect database script content found! - " + PlatinumTools.getEntireExceptionMessage(e), (byte)PlatinumModes.log_states.sys_error_state);
+					myLogs.addLogEntry("Incorrect database script content found! - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
 					throw new InvalidDBScriptException("Incorrect database script content!");
 				}
 			}
@@ -177,7 +177,7 @@ namespace PlatinumView
 			if (myApp.settings.multiconsoleMode != (ushort)PlatinumModes.multiconsole.osr_rf)
 			{
 				if (!testOnly)
-					myLogs.addLogEntry("Running database update from modified script", (byte)PlatinumModes.log_states.sys_debug_state);
+					myLogs.addLogEntry("Running database update from modified script", EventTypes.information);
 
 				try
 				{
@@ -245,7 +245,7 @@ namespace PlatinumView
 					runAutomaticSequenceIDTest(false);
 
 					if (!testOnly)
-						myLogs.addLogEntry("Upgrade procedure was succesfull on test database - Going on with Platinum database ", (byte)PlatinumModes.log_states.sys_debug_state);
+						myLogs.addLogEntry("Upgrade procedure was succesfull on test database - Going on with Platinum database ", EventTypes.information);
 					else if (ScriptTestSucceeded != null)
 						ScriptTestSucceeded(this, new BoolEventArgs(true));
 					closeDBConnexion();
@@ -264,7 +264,7 @@ namespace PlatinumView
 					if (!testOnly)
 					{
 						restoreDatabaseToInitialRevision();
-						myLogs.addLogEntry("Upgrading database from version " + myCurrentVersion + " to " + requiredVersion, (byte)PlatinumModes.log_states.sys_debug_state);
+						myLogs.addLogEntry("Upgrading database from version " + myCurrentVersion + " to " + requiredVersion, EventTypes.information);
 						updateDatabaseVersion(myCurrentVersion, requiredVersion);
 					}
 
@@ -279,13 +279,13 @@ namespace PlatinumView
 						TestDatabaseDropped(this, new EventArgs());
 
 					if (!testOnly)
-						myLogs.addLogEntry("Database succesfully restored from script!", (byte)PlatinumModes.log_states.sys_debug_state);
+						myLogs.addLogEntry("Database succesfully restored from script!", EventTypes.information);
 				}
 				catch (InvalidDBScriptException e)
 				{
 					if (!testOnly)
 						myLogs.addLogEntry("Unable to restore database from script file! Isolating corrupted script file now... - "
-							+ PlatinumTools.getEntireExceptionMessage(e), (byte)PlatinumModes.log_states.sys_error_state);
+							+ PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
 
 					// Whatever step failed, the connection is first pointed back at the real
 					// database and its version reread. The recovery branch then decides from what
@@ -315,7 +315,7 @@ namespace PlatinumView
 							{
 								// update from version forwards
 								isolateDBScriptFile(true);
-								myLogs.addLogEntry("Upgrading database from version " + myCurrentVersion + " to " + requiredVersion, (byte)PlatinumModes.log_states.sys_debug_state);
+								myLogs.addLogEntry("Upgrading database from version " + myCurrentVersion + " to " + requiredVersion, EventTypes.information);
 								updateDatabaseVersion(myCurrentVersion, requiredVersion);
 								runAutomaticSequenceIDTest(true);
 							}
@@ -328,7 +328,7 @@ namespace PlatinumView
 							else
 							{
 								myLogs.addLogEntry("Platinum View cannot use a more recent database cluster backup - Current cluster : "
-									+ myCurrentVersion + " ; Needed cluster : " + requiredVersion + ". Resetting database content! Please check corrupted script files for manual correction...", (byte)PlatinumModes.log_states.sys_debug_state);
+									+ myCurrentVersion + " ; Needed cluster : " + requiredVersion + ". Resetting database content! Please check corrupted script files for manual correction...", EventTypes.information);
 								resetDatabaseContent();
 							}
 						}
@@ -370,7 +370,7 @@ namespace PlatinumView
 					else
 					{
 						myLogs.addLogEntry("Unable to restore database from script file! - "
-							+ PlatinumTools.getEntireExceptionMessage(e), (byte)PlatinumModes.log_states.sys_error_state);
+							+ PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
 
 						throw new DBException("Unable to restore database from script file.");
 					}
@@ -413,7 +413,7 @@ namespace PlatinumView
 			}
 			catch (Exception e)
 			{
-				myLogs.addLogEntry("Malformed database script file found! - " + PlatinumTools.getEntireExceptionMessage(e), (byte)PlatinumModes.log_states.sys_error_state);
+				myLogs.addLogEntry("Malformed database script file found! - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
 
 				if (!isUsingTestDatabase)
 				{
@@ -493,7 +493,7 @@ namespace PlatinumView
 			{
 				if (!File.Exists(rootPath + "\\pgsql\\bin\\pg_dump.exe"))
 				{
-					myLogs.addLogEntry("Unable to find pg_dump.exe in : " + rootPath + "\\pgsql\\bin directory", (byte)PlatinumModes.log_states.sys_error_state);
+					myLogs.addLogEntry("Unable to find pg_dump.exe in : " + rootPath + "\\pgsql\\bin directory", EventTypes.error);
 					if (OriginalScriptRecreationSucceeded != null)
 						OriginalScriptRecreationSucceeded(this, new BoolEventArgs(false));
 				}
@@ -524,14 +524,14 @@ namespace PlatinumView
 						System.Diagnostics.Process proc = System.Diagnostics.Process.Start(procInfo);
 						proc.EnableRaisingEvents = true;
 						proc.Exited += new EventHandler(tempBatchDelete);
-						myLogs.addLogEntry("Original script file succesfully recreated!", (byte)PlatinumModes.log_states.sys_debug_state);
+						myLogs.addLogEntry("Original script file succesfully recreated!", EventTypes.information);
 
 						if (OriginalScriptRecreationSucceeded != null)
 							OriginalScriptRecreationSucceeded(this, new BoolEventArgs(true));
 					}
 					catch (Exception e)
 					{
-						myLogs.addLogEntry("unable to recreate original script file! - " + PlatinumTools.getEntireExceptionMessage(e), (byte)PlatinumModes.log_states.sys_error_state);
+						myLogs.addLogEntry("unable to recreate original script file! - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
 						if (OriginalScriptRecreationSucceeded != null)
 							OriginalScriptRecreationSucceeded(this, new BoolEventArgs(false));
 					}
@@ -626,28 +626,28 @@ namespace PlatinumView
 					// never lowered. With max 57 and sequence 40 it becomes 58.
 					if (maxProtocolID > origProtocolSequenceID)
 					{
-						myLogs.addLogEntry("Protocol sequence ID correction : from " + origProtocolSequenceID + " to " + (maxProtocolID + 1), (byte)PlatinumModes.log_states.sys_error_state);
+						myLogs.addLogEntry("Protocol sequence ID correction : from " + origProtocolSequenceID + " to " + (maxProtocolID + 1), EventTypes.error);
 						origProtocolSequenceID = (maxProtocolID + 1);
 						setSequenceValue("protocol_sequence", origProtocolSequenceID);
 					}
 
 					if (maxProcedureID > origProcedureSequenceID)
 					{
-						myLogs.addLogEntry("Procedure sequence ID correction : from " + origProcedureSequenceID + " to " + (maxProcedureID + 1), (byte)PlatinumModes.log_states.sys_error_state);
+						myLogs.addLogEntry("Procedure sequence ID correction : from " + origProcedureSequenceID + " to " + (maxProcedureID + 1), EventTypes.error);
 						origProcedureSequenceID = (maxProcedureID + 1);
 						setSequenceValue("procedure_sequence", origProcedureSequenceID);
 					}
 
 					if (maxSettingID > origSettingSequenceID)
 					{
-						myLogs.addLogEntry("Setting sequence ID correction : from " + origSettingSequenceID + " to " + (maxSettingID + 1), (byte)PlatinumModes.log_states.sys_error_state);
+						myLogs.addLogEntry("Setting sequence ID correction : from " + origSettingSequenceID + " to " + (maxSettingID + 1), EventTypes.error);
 						origSettingSequenceID = (maxSettingID + 1);
 						setSequenceValue("setting_sequence", origSettingSequenceID);
 					}
 
 					if (maxTableSettingID > origTableSettingSequenceID)
 					{
-						myLogs.addLogEntry("Table APR sequence ID correction : from " + origTableSettingSequenceID + " to " + (maxTableSettingID + 1), (byte)PlatinumModes.log_states.sys_error_state);
+						myLogs.addLogEntry("Table APR sequence ID correction : from " + origTableSettingSequenceID + " to " + (maxTableSettingID + 1), EventTypes.error);
 						origTableSettingSequenceID = (maxTableSettingID + 1);
 						setSequenceValue("table_setting_sequence", origTableSettingSequenceID);
 					}
@@ -796,7 +796,7 @@ namespace PlatinumView
 			}
 			catch (Exception e)
 			{
-				myLogs.addLogEntry("Unable to complete sequence ID test - " + PlatinumTools.getEntireExceptionMessage(e), (byte)PlatinumModes.log_states.sys_error_state);
+				myLogs.addLogEntry("Unable to complete sequence ID test - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
 				// The restore here mirrors the success path, so a failed test also leaves no test
 				// rows behind and the sequences where they started. The failure is then raised as
 				// InvalidDBScriptException so that the caller's script-recovery branch handles it.
@@ -810,7 +810,7 @@ namespace PlatinumView
 				if (isUsingTestDatabase && SequenceTestSucceeded != null)
 					SequenceTestSucceeded(this, new BoolEventArgs(false));
 
-				myLogs.addLogEntry("Sequence IDs test failed - " + PlatinumTools.getEntireExceptionMessage(e), (byte)PlatinumModes.log_states.sys_error_state);
+				myLogs.addLogEntry("Sequence IDs test failed - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
 				throw new InvalidDBScriptException("Sequence IDs test failed");
 			}
 		}
@@ -883,7 +883,7 @@ namespace PlatinumView
 						runCurrentVersionRegisteredQueries();
 						if (!isUsingTestDatabase)
 						{
-							myLogs.addLogEntry("Database successfully restored to initial revision.", (byte)PlatinumModes.log_states.sys_debug_state);
+							myLogs.addLogEntry("Database successfully restored to initial revision.", EventTypes.information);
 							if (InitialScriptSuccessfulOnDatabase != null)
 								InitialScriptSuccessfulOnDatabase(this, new BoolEventArgs(true));
 						}

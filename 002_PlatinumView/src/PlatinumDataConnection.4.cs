@@ -162,7 +162,7 @@ namespace PlatinumView
                 {
                     // Any failure is reported as a malformed script: file access errors, a
                     // statement rejected by the server, or a lost connection.
-                    myLogs.addLogEntry("Malformed base BDD script - " + PlatinumTools.getEntireExceptionMessage(ex), (int)LogWriter.Priority.ERROR);
+                    myLogs.addLogEntry("Malformed base BDD script - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                     // The inner exception is logged but not attached to this one, so callers see
                     // only the script type.
                     throw new InvalidDBScriptException("Malformed database BASE script file!");
@@ -230,7 +230,7 @@ namespace PlatinumView
                     {
                         // Failure is reported through the log and the return value, not by
                         // throwing.
-                        myLogs.addLogEntry("Unable to connect to database - " + PlatinumTools.getEntireExceptionMessage(e), (int)LogWriter.Priority.ERROR);
+                        myLogs.addLogEntry("Unable to connect to database - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
                         //Fire event to handle automatic reconnection
                         if (DatabaseConnectFailure != null)
                         {
@@ -415,7 +415,7 @@ namespace PlatinumView
                 // Case where the connection to the data base were lost ! (PostgreSQL service stopped - big emergency - lost everything !)
                 if (e.Message.Contains("Connection is broken") || e.InnerException is IOException)
                 {
-                    myLogs.addLogEntry("Database connection was lost during runtime!", (int)LogWriter.Priority.ERROR);
+                    myLogs.addLogEntry("Database connection was lost during runtime!", EventTypes.error);
                     if (DatabaseConnectFailure != null)
                     {
                         // Raised before rethrowing, so reconnection handling starts even if the
@@ -449,7 +449,7 @@ namespace PlatinumView
                 // Case where the connection to the data base were lost ! (PostgreSQL service stopped - big emergency - lost everything !)
                 if (e.Message.Contains("Connection is broken") || e.InnerException is IOException)
                 {
-                    myLogs.addLogEntry("Database connection was lost during runtime!", (int)LogWriter.Priority.ERROR);
+                    myLogs.addLogEntry("Database connection was lost during runtime!", EventTypes.error);
                     if (DatabaseConnectFailure != null)
                     {
                         this.DatabaseConnectFailure(this, new EventArgs());
@@ -577,7 +577,7 @@ namespace PlatinumView
                 string idTableMode = "tomography";
                 // Only the tomosynthesis mode changes the filter. Every other mode value reads the
                 // 'tomography' protocols.
-                if (platinumMode == (int)PlatinumIDs.PlatinumModes.Mode.TOMOSYNTHESIS) 
+                if (platinumMode == PlatinumIDs.PlatinumModes.Tomosynthesis) 
                 {
                     idTableMode = "tomosynthesis"; 
                 }

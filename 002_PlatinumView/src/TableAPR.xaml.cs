@@ -179,7 +179,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("Table APR page cannot initialize! - "+PlatinumTools.getEntireExceptionMessage(ex), TraceLevel.error);
+                myLogs.addLogEntry("Table APR page cannot initialize! - "+PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -209,7 +209,7 @@ namespace PlatinumView
             }
             catch (Exception err)
             {
-                myLogs.addLogEntry("Unable to handle BDD update (table apr page) - " + PlatinumTools.getEntireExceptionMessage(err), TraceLevel.error);
+                myLogs.addLogEntry("Unable to handle BDD update (table apr page) - " + PlatinumTools.getEntireExceptionMessage(err), EventTypes.error);
             }
         }
 
@@ -268,8 +268,8 @@ namespace PlatinumView
         /// </summary>
         private void reinitComboItems()
         {
-            // nbMaxItems ends equal to the number of choices added below, nine in all, and caps
-            // how many recorders the page allows. SID is not among these choices.
+            // nbMaxItems ends equal to the number of choices added below, ten in all, and caps
+            // how many recorders the page allows.
             nbMaxItems = 0;
             lock (itemsLock)
             {
@@ -277,51 +277,56 @@ namespace PlatinumView
                 // keep their own lists.
                 items = new HashSet<PlatinumComboBoxItem<ushort>>();
                 PlatinumComboBoxItem<ushort> itemEm = new PlatinumComboBoxItem<ushort>();
-                itemEm.AttachedObject = GeneratorConfigDirectAccess.Configuration.Rotary;
+                itemEm.AttachedObject = TableService.getAxis().column;
                 itemEm.Content = "Column";
                 items.Add(itemEm);
 
                 #region Adding in combo boxes
                 nbMaxItems++;
                 PlatinumComboBoxItem<ushort> itemRotational = new PlatinumComboBoxItem<ushort>();
-                itemRotational.AttachedObject = GeneratorConfigDirectAccess.Configuration.Rotational;
+                itemRotational.AttachedObject = TableService.getAxis().tilting;
                 itemRotational.Content = "Tilting";
                 items.Add(itemRotational);
                 nbMaxItems++;
                 PlatinumComboBoxItem<ushort> itemLifter = new PlatinumComboBoxItem<ushort>();
-                itemLifter.AttachedObject = GeneratorConfigDirectAccess.Configuration.Vertical;
+                itemLifter.AttachedObject = TableService.getAxis().lifter;
                 itemLifter.Content = "Lifter";
                 items.Add(itemLifter);
                 nbMaxItems++;
                 PlatinumComboBoxItem<ushort> item3 = new PlatinumComboBoxItem<ushort>();
-                item3.AttachedObject = GeneratorConfigDirectAccess.Configuration.Focal;
+                item3.AttachedObject = TableService.getAxis().sfd;
                 item3.Content = "Focal";
                 items.Add(item3);
                 nbMaxItems++;
                 PlatinumComboBoxItem<ushort> itemIncidence = new PlatinumComboBoxItem<ushort>();
-                itemIncidence.AttachedObject = GeneratorConfigDirectAccess.Configuration.TubeIncidence;
+                itemIncidence.AttachedObject = TableService.getAxis().tube;
                 itemIncidence.Content = "Tube incidence";
                 items.Add(itemIncidence);
                 nbMaxItems++;
                 PlatinumComboBoxItem<ushort> itemCrossCol = new PlatinumComboBoxItem<ushort>();
-                itemCrossCol.AttachedObject = GeneratorConfigDirectAccess.Configuration.CrossCol;
+                itemCrossCol.AttachedObject = TableService.getAxis().transversalPanel;
                 itemCrossCol.Content = "Transversal panel";
                 items.Add(itemCrossCol);
                 nbMaxItems++;
                 PlatinumComboBoxItem<ushort> boite = new PlatinumComboBoxItem<ushort>();
-                boite.AttachedObject = GeneratorConfigDirectAccess.Configuration.LongCol;
+                boite.AttachedObject = TableService.getAxis().longitudinalPanel;
                 boite.Content = "Longitudinal panel";
                 items.Add(boite);
                 nbMaxItems++;
                 PlatinumComboBoxItem<ushort> longcol = new PlatinumComboBoxItem<ushort>();
-                longcol.AttachedObject = GeneratorConfigDirectAccess.Configuration.LongCoolBlade;
+                longcol.AttachedObject = TableService.getAxis().collimatorLong;
                 longcol.Content = "Longitudinal collimator blades";
                 items.Add(longcol);
                 nbMaxItems++;
                 PlatinumComboBoxItem<ushort> crosscol = new PlatinumComboBoxItem<ushort>();
-                crosscol.AttachedObject = GeneratorConfigDirectAccess.Configuration.CrossColBlade;
+                crosscol.AttachedObject = TableService.getAxis().collimatorCross;
                 crosscol.Content = "Transversal collimator blades";
                 items.Add(crosscol);
+                nbMaxItems++;
+                PlatinumComboBoxItem<ushort> sid = new PlatinumComboBoxItem<ushort>();
+                sid.AttachedObject = TableService.getAxis().SID;
+                sid.Content = "SID";
+                items.Add(sid);
                 nbMaxItems++;
 
                 #endregion
@@ -501,15 +506,15 @@ namespace PlatinumView
                 // Adds one recorder per axis, each preselected. Every call runs
                 // axisSelectionChanged, so each axis leaves the pool before the next recorder
                 // clones it. Values arrive afterwards through tableAxisReceived.
-                addAxisRecorder(items, GeneratorConfigDirectAccess.Configuration.CrossColBlade);
-                addAxisRecorder(items, GeneratorConfigDirectAccess.Configuration.LongCoolBlade);
-                addAxisRecorder(items, GeneratorConfigDirectAccess.Configuration.Rotary);
-                addAxisRecorder(items, GeneratorConfigDirectAccess.Configuration.Vertical);
-                addAxisRecorder(items, GeneratorConfigDirectAccess.Configuration.LongCol);
-                addAxisRecorder(items, GeneratorConfigDirectAccess.Configuration.Focal);
-                addAxisRecorder(items, GeneratorConfigDirectAccess.Configuration.Rotational);
-                addAxisRecorder(items, GeneratorConfigDirectAccess.Configuration.CrossCol);
-                addAxisRecorder(items, GeneratorConfigDirectAccess.Configuration.TubeIncidence);
+                addAxisRecorder(items, TableService.getAxis().collimatorCross);
+                addAxisRecorder(items, TableService.getAxis().collimatorLong);
+                addAxisRecorder(items, TableService.getAxis().column);
+                addAxisRecorder(items, TableService.getAxis().lifter);
+                addAxisRecorder(items, TableService.getAxis().longitudinalPanel);
+                addAxisRecorder(items, TableService.getAxis().sfd);
+                addAxisRecorder(items, TableService.getAxis().tilting);
+                addAxisRecorder(items, TableService.getAxis().transversalPanel);
+                addAxisRecorder(items, TableService.getAxis().tube);
                 // With all nine axes registered the count reaches nbMaxItems and the add/register
                 // panel is hidden.
                 if (axisGrid.Children.Count >= nbMaxItems)
@@ -519,7 +524,7 @@ namespace PlatinumView
             }
             catch(Exception err)
             {
-                myLogs.addLogEntry("Unable to register current Table configuration - " +PlatinumTools.getEntireExceptionMessage(err), TraceLevel.error);
+                myLogs.addLogEntry("Unable to register current Table configuration - " +PlatinumTools.getEntireExceptionMessage(err), EventTypes.error);
             }
         }
 
@@ -541,7 +546,7 @@ namespace PlatinumView
             }
             catch (Exception err)
             {
-                myLogs.addLogEntry("Unable to add an axis in Table APR page - " + PlatinumTools.getEntireExceptionMessage(err), TraceLevel.error);
+                myLogs.addLogEntry("Unable to add an axis in Table APR page - " + PlatinumTools.getEntireExceptionMessage(err), EventTypes.error);
             }
         }
 
@@ -641,7 +646,7 @@ namespace PlatinumView
             }
             catch(Exception err)
             {
-                myLogs.addLogEntry("Unable to remove an axis in Table APR page - " + PlatinumTools.getEntireExceptionMessage(err), TraceLevel.error);
+                myLogs.addLogEntry("Unable to remove an axis in Table APR page - " + PlatinumTools.getEntireExceptionMessage(err), EventTypes.error);
             }
         }
 
@@ -695,7 +700,7 @@ namespace PlatinumView
             }
             catch(Exception err)
             {
-                myLogs.addLogEntry("Unable to change axis selection in Table APR page - " + PlatinumTools.getEntireExceptionMessage(err), TraceLevel.error);
+                myLogs.addLogEntry("Unable to change axis selection in Table APR page - " + PlatinumTools.getEntireExceptionMessage(err), EventTypes.error);
             }
         }
 
@@ -732,7 +737,7 @@ namespace PlatinumView
                         }
                         catch (Exception err)
                         {
-                            myLogs.addLogEntry("Unable to update table positions - " + PlatinumTools.getEntireExceptionMessage(err), TraceLevel.error);
+                            myLogs.addLogEntry("Unable to update table positions - " + PlatinumTools.getEntireExceptionMessage(err), EventTypes.error);
                         }
                     }));
         }
@@ -858,25 +863,25 @@ namespace PlatinumView
                             if (cbi != null)
                             {
                                 ushort axisId = cbi.AttachedObject;
-                                if (axisId == GeneratorConfigDirectAccess.Configuration.CrossColBlade)
+                                if (axisId == TableService.getAxis().collimatorCross)
                                     myTableAPR.transversalCollimator = Convert.ToDouble(axis.currentValue.Content);
-                                else if (axisId == GeneratorConfigDirectAccess.Configuration.LongCoolBlade)
+                                else if (axisId == TableService.getAxis().collimatorLong)
                                     myTableAPR.longitudinalCollimator = Convert.ToDouble(axis.currentValue.Content);
-                                else if (axisId == GeneratorConfigDirectAccess.Configuration.Rotary)
+                                else if (axisId == TableService.getAxis().column)
                                     myTableAPR.column = Convert.ToDouble(axis.currentValue.Content);
-                                else if (axisId == GeneratorConfigDirectAccess.Configuration.Vertical)
+                                else if (axisId == TableService.getAxis().lifter)
                                     myTableAPR.lifterValue = Convert.ToDouble(axis.currentValue.Content);
-                                else if (axisId == GeneratorConfigDirectAccess.Configuration.Focal)
+                                else if (axisId == TableService.getAxis().sfd)
                                     myTableAPR.focal = Convert.ToDouble(axis.currentValue.Content);
-                                else if (axisId == GeneratorConfigDirectAccess.Configuration.Rotational)
+                                else if (axisId == TableService.getAxis().tilting)
                                     myTableAPR.tiltingValue = Convert.ToDouble(axis.currentValue.Content);
-                                else if (axisId == GeneratorConfigDirectAccess.Configuration.CrossCol)
+                                else if (axisId == TableService.getAxis().transversalPanel)
                                     myTableAPR.panelIO = Convert.ToDouble(axis.currentValue.Content);
-                                else if (axisId == GeneratorConfigDirectAccess.Configuration.LongCol)
+                                else if (axisId == TableService.getAxis().longitudinalPanel)
                                     myTableAPR.panelHF = Convert.ToDouble(axis.currentValue.Content);
-                                else if (axisId == GeneratorConfigDirectAccess.Configuration.TubeIncidence)
+                                else if (axisId == TableService.getAxis().tube)
                                     myTableAPR.tube = Convert.ToDouble(axis.currentValue.Content);
-                                else if (axisId == GeneratorConfigDirectAccess.Configuration.SID)
+                                else if (axisId == TableService.getAxis().SID)
                                     myTableAPR.sid = Convert.ToDouble(axis.currentValue.Content);
 
                             }
@@ -897,7 +902,7 @@ namespace PlatinumView
                 catch (Exception err)
                 {
                     setTextBlockContent(resultLabel, "Failed to save table APR");
-                    myLogs.addLogEntry("Failed to save table APR - " + PlatinumTools.getEntireExceptionMessage(err), TraceLevel.error);
+                    myLogs.addLogEntry("Failed to save table APR - " + PlatinumTools.getEntireExceptionMessage(err), EventTypes.error);
                 }
             }
             else if (myMode == 3||myMode == 4)//Button to go in edit mode
@@ -927,33 +932,32 @@ namespace PlatinumView
                     // the pool, so the combo boxes stay exclusive.
                     axisGrid.Children.Clear();
                     if (myTableAPR.column.HasValue)
-                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.column), GeneratorConfigDirectAccess.Configuration.Rotary);
+                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.column), TableService.getAxis().column);
                     if (myTableAPR.focal.HasValue)
-                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.focal), GeneratorConfigDirectAccess.Configuration.Focal);
+                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.focal), TableService.getAxis().sfd);
                     if (myTableAPR.lifterValue.HasValue)
-                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.lifterValue), GeneratorConfigDirectAccess.Configuration.Vertical);
+                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.lifterValue), TableService.getAxis().lifter);
                     if (myTableAPR.longitudinalCollimator.HasValue)
-                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.longitudinalCollimator), GeneratorConfigDirectAccess.Configuration.LongCoolBlade);
+                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.longitudinalCollimator), TableService.getAxis().collimatorLong);
                     if (myTableAPR.panelHF.HasValue)
-                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.panelHF), GeneratorConfigDirectAccess.Configuration.LongCol);
+                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.panelHF), TableService.getAxis().longitudinalPanel);
                     if (myTableAPR.panelIO.HasValue)
-                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.panelIO), GeneratorConfigDirectAccess.Configuration.CrossCol);
+                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.panelIO), TableService.getAxis().transversalPanel);
                     if (myTableAPR.tiltingValue.HasValue)
-                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.tiltingValue), GeneratorConfigDirectAccess.Configuration.Rotational);
+                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.tiltingValue), TableService.getAxis().tilting);
                     if (myTableAPR.transversalCollimator.HasValue)
-                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.transversalCollimator), GeneratorConfigDirectAccess.Configuration.CrossColBlade);
+                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.transversalCollimator), TableService.getAxis().collimatorCross);
                     if (myTableAPR.tube.HasValue)
-                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.tube), GeneratorConfigDirectAccess.Configuration.TubeIncidence);
+                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.tube), TableService.getAxis().tube);
 
                     if (myTableAPR.colfilter == null)
                         collimatorFilterSelector.selectById(noCollimatorFilterID);
                     else
                         collimatorFilterSelector.selectById("" + Convert.ToInt32(myTableAPR.colfilter));
 
-                    // A stored sid is shown on a Focal recorder, since SID is not among the axis
-                    // choices.
+                    // A stored sid is shown on its SID recorder, so saving keeps it as sid.
                     if (myTableAPR.sid!=null)
-                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.sid), GeneratorConfigDirectAccess.Configuration.Focal);
+                        addAxisRecorder(items, Convert.ToDouble(myTableAPR.sid), TableService.getAxis().SID);
 
                     // In edit mode addSingleAxisPanel is collapsed, so this container shows
                     // without its add and register buttons.
@@ -1134,7 +1138,7 @@ namespace PlatinumView
                             catch (Exception err)
                             {
                                 setTextBlockContent(resultLabel, "Failed to delete table APR");
-                                myLogs.addLogEntry("Failed to delete table APR - " + PlatinumTools.getEntireExceptionMessage(err), TraceLevel.error);
+                                myLogs.addLogEntry("Failed to delete table APR - " + PlatinumTools.getEntireExceptionMessage(err), EventTypes.error);
                             }
                         }
                     };
@@ -1354,7 +1358,7 @@ namespace PlatinumView
                     {
                         foreach (AxisRecorder axisrec in axisGrid.Children)
                         {
-                            if (axisrec.getMode() == AxisRecorder.ALIGNMENT_MODE)
+                            if (axisrec.getMode() == 2) // edit mode: the recorder follows the live position
                             {
                                 noAlignment = false;
                                 break;

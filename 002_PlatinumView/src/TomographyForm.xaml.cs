@@ -353,7 +353,7 @@ namespace PlatinumView
 			examTypeCombo.SelectedIndex = 0;
 			
 			// Refresh data worker init
-			myRefreshWorker = new BackgroundWorkerTimerChecked(5000,sendParametersEvent, null, delegate { myLogs.addLogEntry("Unable to start tomo refresh thread", Logs.ERROR);});
+			myRefreshWorker = new BackgroundWorkerTimerChecked(5000,sendParametersEvent, null, delegate { myLogs.addLogEntry("Unable to start tomo refresh thread", EventTypes.error);});
 			myRefreshWorker.start();
 			
 			// Configurations and database handling
@@ -419,7 +419,7 @@ namespace PlatinumView
 			}
 			catch(Exception ex) 
 			{
-				myLogs.addLogEntry("Unable to handle BDD update (tomography page) - "+PlatinumTools.getEntireExceptionMessage(ex), Logs.ERROR);
+				myLogs.addLogEntry("Unable to handle BDD update (tomography page) - "+PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
 			}
 		}
 
@@ -616,7 +616,7 @@ namespace PlatinumView
 				}
 				catch(Exception exception) 
 				{
-					myLogs.addLogEntry("Tomography refresh exception : "+PlatinumTools.getEntireExceptionMessage(exception), Logs.ERROR);
+					myLogs.addLogEntry("Tomography refresh exception : "+PlatinumTools.getEntireExceptionMessage(exception), EventTypes.error);
 				}
 			}
 		}
@@ -634,7 +634,7 @@ namespace PlatinumView
 			patientSelector.myCaption.Text = myApp.myLanguageSettings.traductions.patientSelector;
 			volumeTitle.Content = myApp.myLanguageSettings.traductions.tomosAmplitude;
 			
-			if(myTableManager.getCurrentTableMode() == PlatinumIDs.TableModes.TOMOSYNTHESIS_MODE) 
+			if(myTableManager.getCurrentTableMode() == PlatinumIDs.PlatinumModes.Tomosynthesis) 
 			{
 				tomoProtoLabel.Content = myApp.myLanguageSettings.traductions.tomosProtocols.ToUpper();
 			}
@@ -654,7 +654,7 @@ namespace PlatinumView
 			if(myApp.currentUserIdentification == PlatinumIDs.UserIdentification.RADIOLOGIST || 
 			   myApp.currentUserIdentification == PlatinumIDs.UserIdentification.PHYSICIST) 
 			{
-				if(myTableManager.getCurrentTableMode() == PlatinumIDs.TableModes.TOMOSYNTHESIS_MODE) 
+				if(myTableManager.getCurrentTableMode() == PlatinumIDs.PlatinumModes.Tomosynthesis) 
 				{
 					tomosExamTypePanel.Visibility = Visibility.Visible;
 					tomosMetalPanel.Visibility = Visibility.Visible;
@@ -662,13 +662,13 @@ namespace PlatinumView
 					return;
 				}
 			}
-			if(myTableManager.getCurrentTableMode() == PlatinumIDs.TableModes.TOMOSYNTHESIS_MODE) 
+			if(myTableManager.getCurrentTableMode() == PlatinumIDs.PlatinumModes.Tomosynthesis) 
 			{
 				tomosExamTypePanel.Visibility = Visibility.Collapsed;
 				tomosMetalPanel.Visibility = Visibility.Visible;
 				metalField.Visibility = Visibility.Visible;
 			}
-			else if(myTableManager.getCurrentTableMode() == PlatinumIDs.TableModes.GROUND_MODE) 
+			else if(myTableManager.getCurrentTableMode() == PlatinumIDs.PlatinumModes.Tomography) 
 			{
 				tomosExamTypePanel.Visibility = Visibility.Collapsed;
 				tomosMetalPanel.Visibility = Visibility.Collapsed;
@@ -902,7 +902,7 @@ namespace PlatinumView
 						TOD = Convert.ToUInt16(bilt.initialTOD.axisPosition/bilt.initialTOD.unit.myMultiplyFactor);
 						// Slice count and interval come from the APR only outside tomosynthesis
 						// mode.
-						if(myTableManager.getCurrentTableMode() != PlatinumIDs.TableModes.TOMOSYNTHESIS_MODE) 
+						if(myTableManager.getCurrentTableMode() != PlatinumIDs.PlatinumModes.Tomosynthesis) 
 						{
 							NbSlices = Convert.ToUInt16(bilt.nbScans);
 							StepInterval = Convert.ToUInt16(bilt.scanInterval.axisPosition/bilt.scanInterval.unit.myMultiplyFactor);
@@ -1159,7 +1159,7 @@ namespace PlatinumView
 				}
 				catch(Exception exception) 
 				{
-					myLogs.addLogEntry("Unable to handle tomography drawings - "+PlatinumTools.getEntireExceptionMessage(exception), Logs.ERROR);
+					myLogs.addLogEntry("Unable to handle tomography drawings - "+PlatinumTools.getEntireExceptionMessage(exception), EventTypes.error);
 				}
 			}
 		}
@@ -1245,7 +1245,7 @@ namespace PlatinumView
 				Int32? imageType = null;
 				Boolean? hasMetal = null;
 				UnitValue thickness = null;
-				if(myTableManager.getCurrentTableMode() == PlatinumIDs.TableModes.TOMOSYNTHESIS_MODE) 
+				if(myTableManager.getCurrentTableMode() == PlatinumIDs.PlatinumModes.Tomosynthesis) 
 				{
 					PlatinumComboBoxItem<int> examtypeItem = (PlatinumComboBoxItem<int>)examTypeCombo.SelectedItem;
 					imageType = examtypeItem.AttachedObject;
@@ -1528,8 +1528,8 @@ namespace PlatinumView
 				Protocol protocol = selection.myObject as Protocol;
 				Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | TomographyForm | Control | protocolSelected("+protocol.myId+")");
 				// Only ground and tomosynthesis protocols are passed on to RestoreTomographyAPR.
-				if(protocol.myContext.tableMode == PlatinumIDs.TableModes.GROUND_MODE
-				  || protocol.myContext.tableMode == PlatinumIDs.TableModes.TOMOSYNTHESIS_MODE) // Tomography
+				if(protocol.myContext.tableMode == PlatinumIDs.PlatinumModes.Tomography
+				  || protocol.myContext.tableMode == PlatinumIDs.PlatinumModes.Tomosynthesis) // Tomography
 				{
 					if(RestoreTomographyAPR != null) { RestoreTomographyAPR(this, new ObjectEventArgs<Protocol>(protocol)); }
 				}

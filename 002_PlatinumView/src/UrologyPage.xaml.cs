@@ -180,7 +180,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("Unable to handle BDD update (urology page) - " + PlatinumTools.getEntireExceptionMessage(e), LogsLevel.Error);
+                myLogs.addLogEntry("Unable to handle BDD update (urology page) - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -580,7 +580,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("Unable to draw urology table - " + PlatinumTools.getEntireExceptionMessage(e), LogsLevel.Error);
+                myLogs.addLogEntry("Unable to draw urology table - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 

@@ -190,10 +190,10 @@ namespace PlatinumView
                 // never runs with focal 0.
                 if (TOD >= 0 && TOD < focal)
                 {
-                    // The coverage is scaled by (focal - TOD - distanceST) / focal and shown
-                    // divided by 10. Example: focal 1800, TOD 20, distanceST 50 and length 1210
-                    // give half 581.5, coverage 1163 and a display of 116.
-                    double halfCoverage = Convert.ToDouble((focal - (TOD + myApp.settings.distanceST)) * (totalImageSize / 2) / focal);
+                    // The coverage is scaled by (focal - TOD - distanceST) / focal, the TOD in
+                    // centimetres taken × 10, and shown divided by 10. Example: focal 1800, TOD 20,
+                    // distanceST 50 and length 1210 give half 521.0, coverage 1042 and a display of 104.
+                    double halfCoverage = Convert.ToDouble((focal - ((TOD * 10) + myApp.settings.distanceST)) * (totalImageSize / 2) / focal);
                     uint coverage = Convert.ToUInt32(2 * halfCoverage);
                     stepsValue.Content = Math.Round(Convert.ToDouble(coverage / 10d));
                 }
@@ -220,7 +220,7 @@ namespace PlatinumView
             }
             myMainWindow = mainWindow;
             myInterface = myMainWindow.getInterface();
-            myAxis = myInterface.getAxis();
+            myAxis = TableService.getAxis();
 
             myProcessManager.Add(mainProcess);
 
@@ -520,13 +520,13 @@ namespace PlatinumView
                 }
                 else
                 {
-                    myLogs.addLogEntry("Unable to retrieve distanceST setting! Unable to start stitching...", (int)LogType.ERROR_LOG);
+                    myLogs.addLogEntry("Unable to retrieve distanceST setting! Unable to start stitching...", EventTypes.error);
                     calculateProcedureButton.SetResourceReference(Button.BackgroundProperty, "grayColorDynamic");
                 }
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("Unable to refresh extracourse stitching test - " + PlatinumTools.getEntireExceptionMessage(ex), (int)LogType.ERROR_LOG);
+                myLogs.addLogEntry("Unable to refresh extracourse stitching test - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 calculateProcedureButton.SetResourceReference(Button.BackgroundProperty, "grayColorDynamic");
             }
         }
@@ -684,7 +684,7 @@ namespace PlatinumView
                 mainProcess.resetProcessTimer();
                 if (mainProcess.getAnswer((int)TableAnswers.STITCHING_INCORRECT_COLLIMATOR))
                 {
-                    myLogs.addLogEntry("Unable to set in automatic collimator mode (stitching init process)", (int)LogType.ERROR_LOG);
+                    myLogs.addLogEntry("Unable to set in automatic collimator mode (stitching init process)", EventTypes.error);
                 }
                 mainProcess.resetPossibleAnswers();
                 mainProcess.addPossibleAnswer((int)TableAnswers.ACKNOWLEDGE);
@@ -703,7 +703,7 @@ namespace PlatinumView
                 mainProcess.resetProcessTimer();
                 if (mainProcess.getAnswer((int)TableAnswers.STITCHING_INCORRECT_COLLIMATOR))
                 {
-                    myLogs.addLogEntry("Unable to set in automatic collimator mode (stitching init process)", (int)LogType.ERROR_LOG);
+                    myLogs.addLogEntry("Unable to set in automatic collimator mode (stitching init process)", EventTypes.error);
                 }
                 // On a Compact with a cassette imager, the cradle position is also sent.
                 if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)MachineType.Compact && myTableManager.currentImagerType ==(ushort)TableService.detectorTypeEnum.WITH_CASSETTE)
