@@ -53,7 +53,7 @@ namespace PlatinumView
         {
             // The worker calls generateParametersChangedEvent, which loops forever. The 5000 value
             // and the start failure handler belong to BackgroundWorkerTimerChecked.
-            this.myRefreshWorker = new BackgroundWorkerTimerChecked(5000, this.generateParametersChangedEvent, null, o => { this.myLogs.addLogEntry("Unable to start generator parameters changed check thread", (int)Logs.logVerboseLevels.error); });
+            this.myRefreshWorker = new BackgroundWorkerTimerChecked(5000, this.generateParametersChangedEvent, null, o => { this.myLogs.addLogEntry("Unable to start generator parameters changed check thread", EventTypes.error); });
             this.myRefreshWorker.start();
             // Generator and table services are only wired once the application reports that
             // service subscription succeeded. Until then myGeneratorManager, myLogs and
@@ -190,7 +190,7 @@ namespace PlatinumView
                 }
                 catch (Exception e2)
                 {
-                    this.myLogs.addLogEntry("Refresh protocol loaded exception : " + PlatinumTools.getEntireExceptionMessage(e2), (int)(Logs.logVerboseLevels.error));
+                    this.myLogs.addLogEntry("Refresh protocol loaded exception : " + PlatinumTools.getEntireExceptionMessage(e2), (int)(EventTypes.error));
                 }
             }
         }
@@ -286,7 +286,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                this.myLogs.addLogEntry("Unable to build selectables - " + PlatinumTools.getEntireExceptionMessage(e), (int)Logs.logVerboseLevels.error);
+                this.myLogs.addLogEntry("Unable to build selectables - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
@@ -295,7 +295,7 @@ namespace PlatinumView
         DatabaseID databaseIDs;
 
 
-        public void updateDatabasePart(Platinum.FocalSpots dbSpots, Platinum.ExposureTechniques dbExpos, Platinum.FluoroABS dbABS, Platinum.FluoroModes dbFModes, Platinum.Magnifications dbMAG, Platinum.FilmScreens dbFS, Platinum.Workstations dbWS, Platinum.FluoroCurve dbABSCurve, Platinum.FluoroCurve dbToRadCurve, Platinum.FluoroDose dbDose)
+        public void updateDatabasePart(FocalSpots dbSpots, ExposureTechniques dbExpos, FluoroABS dbABS, FluoroModes dbFModes, Magnifications dbMAG, FilmScreens dbFS, Workstations dbWS, FluoroCurve dbABSCurve, FluoroCurve dbToRadCurve, FluoroDose dbDose)
         {
             databaseIDs = new DatabaseID(dbSpots, dbExpos, dbABS, dbFModes, dbMAG, dbFS, dbWS, dbABSCurve, dbToRadCurve, dbDose);
             if (generatorIDs != null)
@@ -597,7 +597,7 @@ foreach (FluoroModesID mode in geneb)
         private static HashSet<string> getSelectables(CorrespondanceEnabled set)
         {
             HashSet<string> selectables = new HashSet<string>();
-            if ((set == null) || (set.isEnabled == true))
+            if ((set != null) && (set.isEnabled == true))
             {
                 foreach (var item in set)
                 {
@@ -1428,7 +1428,7 @@ foreach (FluoroModesID mode in geneb)
             }
             catch (Exception e2)
             {
-                this.myLogs.addLogEntry("Couldn't fill correspondance tables - Database or generator not ready" + PlatinumTools.getEntireExceptionMessage(e2), (int)Logs.logVerboseLevels.error);
+                this.myLogs.addLogEntry("Couldn't fill correspondance tables - Database or generator not ready" + PlatinumTools.getEntireExceptionMessage(e2), EventTypes.error);
             }
         }
 
@@ -1441,6 +1441,11 @@ foreach (FluoroModesID mode in geneb)
             if (this.databaseIDs != null)
             {
                 this.databaseIDs.myWS = ws;
+            }
+            else
+            {
+                // First database load: the database side holds the generator values the database stores.
+                this.updateDatabasePart(PlatinumDataConnection.getGenFocalSpots(), PlatinumDataConnection.getGenExposureTechniques(), PlatinumDataConnection.getGenFluoroscopyABS(), PlatinumDataConnection.getGenFluoroscopyModes(), PlatinumDataConnection.getGenMagnifications(), PlatinumTools.getFilmScreensInstance(), ws, PlatinumDataConnection.getGenCurves(), PlatinumDataConnection.getGenCurves(), PlatinumDataConnection.getGenDoses());
             }
             if (this.generatorIDs != null)
             {
@@ -1462,26 +1467,26 @@ foreach (FluoroModesID mode in geneb)
             {
                 if (infos == null)
                 {
-                    myGeneratorManager.sendDetectorUpdate((int)(GeneratorService.detectorOrientationConstants.off));
+                    myGeneratorManager.sendDetectorUpdate((int)(Indico100Protocol.ReceptorOrientation.Unknown));
                     return;
                 }
                 // An absent detector, or one that is not positioned, is reported as off.
                 // Orientations other than cover and uncover send nothing.
-                if ((infos.position != (int)(GeneratorService.bucketPositionConstants.positioned)) || (infos.presence != true))
+                if ((infos.position != (int)(BELVEVEXProtocol.DetectorPositionData.Inserted)) || (infos.presence != true))
                 {
-                    myGeneratorManager.sendDetectorUpdate((int)(GeneratorService.detectorOrientationConstants.off));
+                    myGeneratorManager.sendDetectorUpdate((int)(Indico100Protocol.ReceptorOrientation.Unknown));
                     return;
                 }
                 else
-                    if (infos.orientation == (int)(GeneratorService.detectorOrientationConstants.cover))
+                    if (infos.orientation == (int)(Indico100Protocol.ReceptorOrientation.Portrait))
                     {
-                        myGeneratorManager.sendDetectorUpdate((int)(GeneratorService.detectorOrientationConstants.cover));
+                        myGeneratorManager.sendDetectorUpdate((int)(Indico100Protocol.ReceptorOrientation.Portrait));
                         return;
                     }
                     else
-                        if (infos.orientation == (int)(GeneratorService.detectorOrientationConstants.uncover))
+                        if (infos.orientation == (int)(Indico100Protocol.ReceptorOrientation.Landscape))
                         {
-                            myGeneratorManager.sendDetectorUpdate((int)(GeneratorService.detectorOrientationConstants.uncover));
+                            myGeneratorManager.sendDetectorUpdate((int)(Indico100Protocol.ReceptorOrientation.Landscape));
                             return;
                         }
             }

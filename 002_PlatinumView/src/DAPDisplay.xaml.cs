@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using System.Timers;
 using System.Windows.Threading;
-using PlatinumTable;
 
 namespace PlatinumView
 {
@@ -140,11 +139,11 @@ namespace PlatinumView
         /// </summary>
         private void synchrone_Settings()
         {
-            if (myApp.settings.dosimetryMode == Mode.TUBE_OUTPUT)
+            if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.DAP)
             {
                 dapPanel.Visibility = Visibility.Visible;
             }
-            else if (myApp.settings.dosimetryMode == Mode.K_AIR)
+            else if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.AK)
             {
                 dapPanel.Visibility = Visibility.Collapsed;
             }
@@ -160,7 +159,7 @@ namespace PlatinumView
                 if (AreaUnit.Equals(u.myID))
                 {
                     // In K_AIR mode the area unit is always none, whatever unit the settings name.
-                    if (myApp.settings.dosimetryMode == Mode.K_AIR)
+                    if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.AK)
                     {
                         myAreaUnit = Units.Instance.none;
                     }
@@ -255,7 +254,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("Unable to display cumulative DAP value : " + ex.getEntireExceptionMessage(), LogMessageGravity.WARNING);
+                myLogs.addLogEntry("Unable to display cumulative DAP value : " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -275,7 +274,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("Unable to add cumulative DAP value : " + ex.getEntireExceptionMessage(), LogMessageGravity.WARNING);
+                myLogs.addLogEntry("Unable to add cumulative DAP value : " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -304,7 +303,7 @@ namespace PlatinumView
                 }
 
                 double newValue = 0;
-                if (myApp.settings.dosimetryMode == Mode.K_AIR)
+                if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.AK)
                 {
                     if (initialValue != null)
                     {
@@ -339,7 +338,7 @@ namespace PlatinumView
         /// </summary>
         private double getTranslatedValue(DoseValue value)
         {
-            if (myApp.settings.dosimetryMode == Mode.K_AIR)
+            if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.AK)
             {
                 TableService ts = TableService.Instance;
                 // Table data is used only when the connection is up, the axes are aligned and the
@@ -409,7 +408,7 @@ namespace PlatinumView
                         cumulativeDAP.Visibility = Visibility.Collapsed;
                         ratePanel.Visibility = Visibility.Visible;
                         double newValue = 0;
-                        if (myApp.settings.dosimetryMode == Mode.K_AIR)
+                        if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.AK)
                         {
                             // The time ratio divides: value 6 with time factors 1 (source) and 60
                             // (target) gives 6 / 60 = 0.1.
@@ -432,7 +431,7 @@ namespace PlatinumView
                         cumulativeDAP.Visibility = Visibility.Visible;
                         ratePanel.Visibility = Visibility.Collapsed;
                         double newValue = 0;
-                        if (myApp.settings.dosimetryMode == Mode.K_AIR)
+                        if (myApp.settings.dosimetryMode == PlatinumIDs.DosimetricOptions.AK)
                         {
                             newValue = valAir
                                 * ((myDoseUnit.myMultiplyFactor) / val.doseUnit.myMultiplyFactor);
@@ -450,7 +449,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("Unable to display current DAP value : " + ex.getEntireExceptionMessage(), LogMessageGravity.WARNING);
+                myLogs.addLogEntry("Unable to display current DAP value : " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 

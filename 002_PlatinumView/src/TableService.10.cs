@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceProcess;
 using System.Windows.Forms;
-using ilaUnitLib;
 using System.Net.Cache;
-using PlatinumSharedClasses;
 
 namespace PlatinumView
 {
@@ -16,7 +14,7 @@ namespace PlatinumView
     {
         /// <summary>
         /// Switches to direct mode right away. It does nothing unless the table is aligned. Every
-        /// exit reports to asg: the exam ID on success, null on cancel.
+        /// exit reports to ContextLoadedEvent: the exam ID on success, null on cancel.
         /// </summary>
         public void loadDirectModeContextImmediatly(ImagerExamID w)
         {
@@ -44,9 +42,9 @@ namespace PlatinumView
                     if (myContextLoadingProcess.getAnswer((int)Sender.Arm)) //Process canceled
                     {
                         //eventhandler process canceled
-                        if (asg != null)
+                        if (ContextLoadedEvent != null)
                         {
-                            asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                            ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
                         }
 
                         myContextLoadingProcess.endOfProcess();
@@ -56,7 +54,7 @@ namespace PlatinumView
                         myContextLoadingProcess.resetPossibleAnswers();
                         myContextLoadingProcess.addPossibleAnswer((int)Sender.Arm); // Process canceled
                         myContextLoadingProcess.addPossibleAnswer((int)Sender.PlugControlReplay); // Direct Mode Loading
-                        myProtocol.setAxisAlignment((int)ilaUnitLib.Axis.Row2);
+                        myProtocol.setAxisAlignment(BELVEVEXProtocol.GenericPacket.releaseAlignments);
                     }
                 });
 
@@ -65,30 +63,30 @@ namespace PlatinumView
                 {
                     if (myContextLoadingProcess.getAnswer((int)Sender.PlugControlReplay))
                     {
-                        if (asg != null)
+                        if (ContextLoadedEvent != null)
                         {
-                            asg(this, new ObjectEventArgs<ImagerExamID>(w));
+                            ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(w));
                         }
                     }
                     else if (myContextLoadingProcess.getAnswer((int)Sender.Arm)
-                        && asg != null)
+                        && ContextLoadedEvent != null)
                     {
-                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                        ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
                     }
                     myContextLoadingProcess.endOfProcess();
                 });
 
                 // The end handler clears the loading flag. On cancellation it also reports null,
-                // so asg may be raised twice on one cancel.
-                myContextLoadingProcess.executeCompositeCommands(myProcessCommands, "loadDirectModeContextImmediatly (Table)", endProcess:
+                // so ContextLoadedEvent may be raised twice on one cancel.
+                myContextLoadingProcess.executeCompositeCommands(myProcessCommands, "loadDirectModeContextImmediatly (Table)", toExecuteWhenEnded:
                 new PlatinumProcess.BoolExecute((cancelled) =>
                 {
                     isLoadingWorkstation = false;
 
                     if (cancelled
-                        && asg != null)
+                        && ContextLoadedEvent != null)
                     {
-                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                        ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
                     }
                 }));
             }
@@ -124,7 +122,7 @@ namespace PlatinumView
             }
             catch(Exception eee)
             {
-                myLogs.addLogEntry("Unable to load URO preset - " + PlatinumTools.getEntireExceptionMessage(eee), (int)Importance.High);
+                myLogs.addLogEntry("Unable to load URO preset - " + PlatinumTools.getEntireExceptionMessage(eee), EventTypes.error);
             }
         }
 
@@ -155,9 +153,9 @@ namespace PlatinumView
         private void contextLoadingFailure()
         {
             //The loading fails but the IT needs to be reactivated
-            if (asg != null)
+            if (ContextLoadedEvent != null)
             {
-                asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
             }
 
             myContextLoadingProcess.endOfProcess();
@@ -278,7 +276,7 @@ namespace PlatinumView
                                         myProcessInner,
                                         "loadContext inner process getAPRProcess URO (TableService)",
                                         myContextLoadingProcess, false,
-                                        endOfInnerProcess: myProcessInner.getEndProcess()
+                                        toExecuteWhenEnded: myProcessInner.getEndProcess()
                                     );
                                 }
                                 else
@@ -330,9 +328,9 @@ namespace PlatinumView
 
                             //The URO preset could not even be executed
                             if (restoreIfUROPresetExecutionFails
-                                && ast != null)
+                                && UROPresetFailed != null)
                             {
-                                ast(this, new EventArgs());
+                                UROPresetFailed(this, new EventArgs());
                             }
                         }
                     });
@@ -381,9 +379,9 @@ namespace PlatinumView
                                 myProcessInner.addPossibleAnswer((int)Sender.Arm);                 // Machine not allowed to move
                                 myProcessInner.addPossibleAnswer((int)Sender.PlugControlReplay);   // Direct Mode Loading
 
-                                if (ash != null)
+                                if (SwitchToDirectMode != null)
                                 {
-                                    ash(this, new EventArgs());
+                                    SwitchToDirectMode(this, new EventArgs());
                                 }
                             });
 
@@ -396,19 +394,19 @@ namespace PlatinumView
                                 if (myProcessInner.getAnswer((int)Sender.LoadingCancelled))             // Process canceled
                                 {
                                     //eventhandler process canceled
-                                    if (asn != null)
+                                    if (WorkstationLoadingCancelled != null)
                                     {
-                                        asn(this, new EventArgs());
+                                        WorkstationLoadingCancelled(this, new EventArgs());
                                     }
 
                                     myProcessInner.endOfProcess(true);
                                 }
                                 else if (myProcessInner.getAnswer((int)Sender.Arm))                     // Machine not allowed to move
                                 {
-                                    if (asg != null)
+                                    if (ContextLoadedEvent != null)
                                     {
                                         //eventhandler machine not allowed to move
-                                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                                        ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
                                     }
 
                                     myProcessInner.endOfProcess(true);
@@ -431,7 +429,7 @@ namespace PlatinumView
                                 myProcessInner,
                                 "loadContext inner process - switch direct mode (TableService)",
                                 myContextLoadingProcess, false,
-                                endOfInnerProcess: myProcessInner.getEndProcess()
+                                toExecuteWhenEnded: myProcessInner.getEndProcess()
                             );
                         }
                         //Load Other Mode - from direct mode
@@ -447,7 +445,7 @@ namespace PlatinumView
                                 myProcessInner,
                                 "loadContext inner process - alignment (TableService)",
                                 myContextLoadingProcess, false,
-                                endOfInnerProcess: myProcessInner.getEndProcess()
+                                toExecuteWhenEnded: myProcessInner.getEndProcess()
                             );
                         }
                         else
@@ -507,9 +505,9 @@ namespace PlatinumView
                     else
                     {
                         //eventhandler clÃ´ture chargement contexte
-                        if (asg != null)
+                        if (ContextLoadedEvent != null)
                         {
-                            asg(this, new ObjectEventArgs<ImagerExamID>(w));
+                            ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(w));
                         }
                         myContextLoadingProcess.endOfProcess();
                     }
@@ -517,23 +515,23 @@ namespace PlatinumView
 
                 // The end handler always clears isLoadingWorkstation. On cancellation it reports a
                 // null exam ID, so listeners can re-enable the UI.
-                myContextLoadingProcess.executeCompositeCommands(myProcessCommands, "loadContext (Table)", endProcess:
+                myContextLoadingProcess.executeCompositeCommands(myProcessCommands, "loadContext (Table)", toExecuteWhenEnded:
                 new PlatinumProcess.BoolExecute((cancelled) =>
                 {
                     isLoadingWorkstation = false;
                     if (cancelled
-                    && asg != null)
+                    && ContextLoadedEvent != null)
                     {
-                        asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                        ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
                     }
                 }));
             }
             else
             {
                 //eventhandler not aligned report
-                if (asg != null)
+                if (ContextLoadedEvent != null)
                 {
-                    asg(this, new ObjectEventArgs<ImagerExamID>(null));
+                    ContextLoadedEvent(this, new ObjectEventArgs<ImagerExamID>(null));
                 }
             }
         }
@@ -554,7 +552,7 @@ namespace PlatinumView
                 myProtocol.forbidPrepPress(true, myApp.myLanguageSettings.traductions.prepForbiddenStitchTomo);
             }
             else if (!contextLoaded
-                && myApp.currentUserIdentification != (int)Identification.SuperAdmin)
+                && myApp.currentUserIdentification != PlatinumIDs.UserIdentification.DEVELOPER)
             {
                 myProtocol.forbidPrepPress(true, myApp.myLanguageSettings.traductions.prepForbiddenContextNotLoaded);
             }
@@ -571,7 +569,7 @@ namespace PlatinumView
         private void updateScopyForbidden()
         {
             if (!contextLoaded
-                && myApp.currentUserIdentification != (int)Identification.SuperAdmin)
+                && myApp.currentUserIdentification != PlatinumIDs.UserIdentification.DEVELOPER)
             {
                 myProtocol.forbidScopyPress(true, myApp.myLanguageSettings.traductions.prepForbiddenContextNotLoaded);
             }
@@ -628,20 +626,20 @@ namespace PlatinumView
             updatePrepForbidden();
         }
         /// <summary>
-        /// Row2 is set to 0 degrees. Row1 moves only if the column is outside the flat panel
+        /// Tilting is set to 0 degrees. The column moves only if it is outside the flat panel
         /// calibration range, and then only to the nearest limit, in mm.
         /// </summary>
         public void setVerticalAlignment()
         {
             HashSet<AxisPositions> myCommands = new HashSet<AxisPositions>();
-            myCommands.Add(new AxisPositions(0, Units.Instance.degrees, (ushort)Axis.Row2));
+            myCommands.Add(new AxisPositions(0, Units.Instance.degrees, BELVEVEXProtocol.IHMAxis.tilting));
             if (PlatinumTools.ConvertToUnit(myLastTablePositions.Column, Units.Instance.mm) > PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.maxPosition, Units.Instance.mm))
             {
-                myCommands.Add(new AxisPositions(PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.maxPosition, Units.Instance.mm), Units.Instance.mm, (ushort)Axis.Row1));
+                myCommands.Add(new AxisPositions(PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.maxPosition, Units.Instance.mm), Units.Instance.mm, BELVEVEXProtocol.IHMAxis.column));
             }
             else if (PlatinumTools.ConvertToUnit(myLastTablePositions.Column, Units.Instance.mm) < PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.minPosition, Units.Instance.mm))
             {
-                myCommands.Add(new AxisPositions(PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.minPosition, Units.Instance.mm), Units.Instance.mm, (ushort)Axis.Row1));
+                myCommands.Add(new AxisPositions(PlatinumTools.ConvertToUnit(myTableCalibration.flatPanelCalibration.minPosition, Units.Instance.mm), Units.Instance.mm, BELVEVEXProtocol.IHMAxis.column));
             }
             
             setTableAPR(myCommands.ToArray(), null, null, null, null);
@@ -653,8 +651,8 @@ namespace PlatinumView
         public void setVerticalAlignment(AxisPositions column)
         {
             HashSet<AxisPositions> myCommands = new HashSet<AxisPositions>();
-            myCommands.Add(new AxisPositions(0, Units.Instance.degrees, (ushort)Axis.Row2));
-            myCommands.Add(new AxisPositions(column.axisPosition, column.unit, (ushort)Axis.Row1));
+            myCommands.Add(new AxisPositions(0, Units.Instance.degrees, BELVEVEXProtocol.IHMAxis.tilting));
+            myCommands.Add(new AxisPositions(column.axisPosition, column.unit, BELVEVEXProtocol.IHMAxis.column));
             
             setTableAPR(myCommands.ToArray(), null, null, null, null);
         }
@@ -670,33 +668,33 @@ namespace PlatinumView
             myContextLoadingProcess.addPossibleAnswer((int)Sender.Arm);                             // Process canceled
             switch (mode)
             {
-                case (int)TableMode.Prep:
+                case (int)PlatinumIDs.PlatinumModes.Tracking:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.Table);                   // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Standard, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus, imager);
                     break;
-                case (int)TableMode.DirectMode:
+                case (int)PlatinumIDs.PlatinumModes.Direct:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.Table);                   // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Standard, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus, imager);
                     break;
-                case (int)TableMode.Scopy:
+                case (int)PlatinumIDs.PlatinumModes.Stitching:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.ScopyLoaded);             // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Scopy, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus, imager);
                     break;
-                case (int)TableMode.ScopyVascular:
+                case (int)PlatinumIDs.PlatinumModes.Tomography:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.ScopyVascularLoaded);     // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.ScopyVascular, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus, imager);
                     break;
-                case (int)TableMode.Vertical:
+                case (int)PlatinumIDs.PlatinumModes.None:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.VerticalLoaded);          // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Vertical, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.MoVerSuspensionStatus, imager);
                     break;
-                case (int)TableMode.Urology:
+                case (int)PlatinumIDs.PlatinumModes.Urology:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.UrologyLoaded);           // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Urology, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.URO, imager);
                     break;
-                case (int)TableMode.Tomo:
+                case (int)PlatinumIDs.PlatinumModes.Tomosynthesis:
                     myContextLoadingProcess.addPossibleAnswer((int)Sender.TomoLoaded);              // Workstation loaded
-                    myProtocol.SetPlatinumStatus((int)PlatinumStatus.Tomo, imager);
+                    myProtocol.SetPlatinumStatus(BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus, imager);
                     break;
                 default:
                     break;
@@ -719,7 +717,7 @@ namespace PlatinumView
             }
             catch (Exception t)
             {
-                myLogs.addLogEntry("TableService setTablePosition - " + PlatinumTools.getEntireExceptionMessage(t), (int)Importance.High);
+                myLogs.addLogEntry("TableService setTablePosition - " + PlatinumTools.getEntireExceptionMessage(t), EventTypes.error);
             }
         }
 
@@ -732,15 +730,14 @@ namespace PlatinumView
         {
             // Returns the limit that was crossed, scaled into the unit of axis. Example: axis in
             // mm, max 1.2 in a unit with factor 1, mm factor 1000: 1.2 * (1000 / 1) = 1200 mm. The
-            // min branch below scales with the max limit's factor, not the min limit's, so both
-            // limits are expected to share one unit.
+            // min branch scales with the min limit's own factor.
             if (axis.axisPosition / axis.unit.myMultiplyFactor > axisMaxCalibration.axisPosition / axisMaxCalibration.unit.myMultiplyFactor)
             {
                 return axisMaxCalibration.axisPosition * (axis.unit.myMultiplyFactor / axisMaxCalibration.unit.myMultiplyFactor);
             }
             else if (axis.axisPosition / axis.unit.myMultiplyFactor < axisMinCalibration.axisPosition / axisMinCalibration.unit.myMultiplyFactor)
             {
-                return axisMinCalibration.axisPosition * (axis.unit.myMultiplyFactor / axisMaxCalibration.unit.myMultiplyFactor);
+                return axisMinCalibration.axisPosition * (axis.unit.myMultiplyFactor / axisMinCalibration.unit.myMultiplyFactor);
             }
             return axis.axisPosition;
         }
@@ -773,7 +770,7 @@ namespace PlatinumView
         /// Runs the position sequence on the socket process manager, which is separate from context
         /// loading, so it can run outside a context load.
         /// </summary>
-        public void setAPR(AxisPositions[] set, int? collimatorFilter, int sender, bool? gridIsNeeded, bool withWorkspaceCorrection)
+        public void setAPR(AxisPositions[] set, int? collimatorFilter = null, int sender = 0, bool? gridIsNeeded = null, bool withWorkspaceCorrection = false)
         {
             Queue<PlatinumProcess.Execute> myCommands = getAPRProcess(set, collimatorFilter, gridIsNeeded, sender, mySocketProcessManager, withWorkspaceCorrection);
 

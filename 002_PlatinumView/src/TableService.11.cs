@@ -326,7 +326,7 @@ namespace PlatinumView
                             oldMin.axisPosition = -oldMin.axisPosition;                                                                   
                             // Codes 1 and 6 are not rejected when out of range. The value from
                             // checkTableCalibrationValue is written back into the axis, which is
-                            // then reported through ass.
+                            // then reported through TableAPRModified.
                             double newMin = checkTableCalibrationValue(axPos, oldMin, myTableCalibration.panelIOCalibration.centerMaxMeasuredPosition);
                             if (axPos.axisPosition != newMin)
                             {
@@ -490,12 +490,12 @@ namespace PlatinumView
                     #endregion
                 }
             }
-            // ass is raised only if some value was altered or dropped and the whole set is still
+            // TableAPRModified is raised only if some value was altered or dropped and the whole set is still
             // accepted.
             if (modify)
             {
-                if (reussite && ass != null)
-                    ass(this, new System.EventArgs());
+                if (reussite && TableAPRModified != null)
+                    TableAPRModified(this, new System.EventArgs());
             }
             return reussite;
         }
@@ -511,11 +511,11 @@ namespace PlatinumView
                     process.addPossibleAnswer(105);
                 if (cancelled)
                 {
-                    if (aso != null)
-                        aso(this, new System.EventArgs());
+                    if (TableAPRCancelled != null)
+                        TableAPRCancelled(this, new System.EventArgs());
                 }
-                else if (aqm != null)
-                    aqm(this, new BoolEventArgs(false));
+                else if (TableAPRSucceeded != null)
+                    TableAPRSucceeded(this, new BoolEventArgs(false));
                 if (!withWorkspaceCorrection)
                     process.next();
             });

@@ -6,14 +6,10 @@ using System.Windows.Threading;
 using System.Net.Sockets;
 using System.Collections.Concurrent;
 using System.Windows.Controls;
-using PlatinumProcess;
 using System.Xml.Serialization;
 
-using myPackage = PlatinumInformations;
-using MenuPackage = PlatinumInformations;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
-using WaveLibMixer;
 using System.Management;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
@@ -34,7 +30,7 @@ namespace PlatinumView
         /// cancellation. sender decides which workstation gets the result in the last step: 1
         /// reports to the BELVEVEX side, 3 to the WS side, and 0 is what setTableAPR passes.
         /// </summary>
-        Queue<Execute> completeSetPositionProcess(Queue<Execute> cmd, PlatinumProtocol.AxisPositions[] prepo, int sender, PlatinumProcess.PlatinumProcess toUse, bool withWorkspaceCorrection)
+        Queue<PlatinumProcess.Execute> completeSetPositionProcess(Queue<PlatinumProcess.Execute> cmd, AxisPositions[] prepo, int sender, PlatinumProcess toUse, bool withWorkspaceCorrection)
         {
             // Holds the outcome code checked by the last steps. 24 means the position was reached,
             // 25 means NOK, and 36 means mover status error. The start value 15 matches neither
@@ -43,42 +39,42 @@ namespace PlatinumView
             int lastResult = 15;
             currentSetPositionProcess = toUse;
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetProcessTimer();
                 isLoadingTableAPR = true;
 
-                if (ApplyTableAPREnded != null)
-                    ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(true));
+                if (aqx != null)
+                    aqx(this, new BoolEventArgs(true));
 
                 toUse.resetPossibleAnswers();
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_3);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_4);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_5);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_6);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_3);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_4);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_5);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_6);
 
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_8);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_11);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_10);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_8);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_7);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_11);
+                toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_10);
 
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.SERVER_ABORT);
+                toUse.addPossibleAnswer((int)msgID.SERVER_ABORT);
 
                 askForMoverStatus();
 
                 toUse.startProcessTimeout(6000);
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetProcessTimer();
 
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.SERVER_ABORT))
+                if (toUse.getAnswer((int)msgID.SERVER_ABORT))
                 {
-                    myLogs.addLogEntry("Could not load APR because of missing refresh info", LogLevel.Error);
+                    myLogs.addLogEntry("Could not load APR because of missing refresh info", EventTypes.error);
 
-                    if (ApplyTableAPREnded != null)
-                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                    if (aqx != null)
+                        aqx(this, new BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -92,29 +88,29 @@ namespace PlatinumView
                 // SpecialExam and PatientMode-style modes keep their own value, except
                 // SpecialExam, which leaves the field null, and a null field means the cancel path
                 // resets the special exam instead.
-                if (currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.PatientMode
-                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.Maintenance
-                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.PEPatientMode
-                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.PEMaintenance
-                    && currentMoverStatus != (ushort)PlatinumProtocol.Protocol.moverStatus.SpecialExam)
+                if (currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.URO
+                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerSuspensionStatus
+                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus
+                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus
+                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.Normal;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus;
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Maintenance)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerSuspensionStatus)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.Maintenance;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerSuspensionStatus;
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PatientMode)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.URO)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.PatientMode;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.URO;
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PEPatientMode)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.PEPatientMode;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus;
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PEMaintenance)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus)
                 {
-                    statusToRestoreIfAPRCanceled = (int)PlatinumProtocol.Protocol.moverStatus.Cassette;
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus;
                 }
 
                 toUse.resetPossibleAnswers();
@@ -122,34 +118,34 @@ namespace PlatinumView
                 // Normal, and the next step answers MOVER_STATUS_4 by switching to Cassette again.
                 // That round trip seems to be what re-enters the mode cleanly. SpecialExam skips
                 // the switch entirely.
-                if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Cassette)
+                if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus)
                 {
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_4);
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_4);
+                    toUse.addPossibleAnswer((int)msgID.NOK);
 
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus);
                 }
-                else if (currentMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.SpecialExam)
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus)
                 {
                     toUse.next();
                 }
                 else
                 {
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7);
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_7);
+                    toUse.addPossibleAnswer((int)msgID.NOK);
 
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Cassette);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus);
                 }
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (toUse.getAnswer((int)msgID.NOK))
                 {
-                    myLogs.addLogEntry("Impossble to change mover status - APR process", LogLevel.Error);
+                    myLogs.addLogEntry("Impossble to change mover status - APR process", EventTypes.error);
 
-                    if (ApplyTableAPREnded != null)
-                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                    if (aqx != null)
+                        aqx(this, new BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -157,7 +153,7 @@ namespace PlatinumView
 
                 // MOVER_STATUS_PENDING is not registered in this step, so this branch only fires
                 // if the process reports it by some other route.
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_PENDING))
+                if (toUse.getAnswer((int)msgID.MOVER_STATUS_PENDING))
                 {
                     toUse.next();
                     return;
@@ -165,35 +161,35 @@ namespace PlatinumView
 
                 // This is the second half of the Cassette round trip. Registered answers are kept,
                 // so the next step still sees NOK as well as MOVER_STATUS_7.
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_4))
+                if (toUse.getAnswer((int)msgID.MOVER_STATUS_4))
                 {
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7);
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_7);
+                    toUse.addPossibleAnswer((int)msgID.NOK);
 
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Cassette);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus);
                     return;
                 }
 
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_7))
+                if (toUse.getAnswer((int)msgID.MOVER_STATUS_7))
                     toUse.next();
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (toUse.getAnswer((int)msgID.NOK))
                 {
-                    myLogs.addLogEntry("Impossible to change mover status - APR process", LogLevel.Error);
+                    myLogs.addLogEntry("Impossible to change mover status - APR process", EventTypes.error);
 
-                    if (ApplyTableAPREnded != null)
-                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                    if (aqx != null)
+                        aqx(this, new BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
                 }
                 toUse.resetPossibleAnswers();
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.JOYSTICK_NO_MOVEMENT_ALLOWED);
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.SERVER_ABORT);
+                toUse.addPossibleAnswer((int)msgID.NOK);
+                toUse.addPossibleAnswer((int)msgID.JOYSTICK_NO_MOVEMENT_ALLOWED);
+                toUse.addPossibleAnswer((int)msgID.SERVER_ABORT);
                 toUse.startProcessTimeout(5000);
 
                 // The release is simulated before the position is sent. The next step clears it
@@ -202,18 +198,18 @@ namespace PlatinumView
                 setTablePosition(prepo);
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetProcessTimer();
                 myProtocol.simulateMoveReleased(false);
 
-                if (ApplyTableAPREnded != null)
-                    ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                if (aqx != null)
+                    aqx(this, new BoolEventArgs(false));
 
                 // If the move is rejected, the saved mode is restored first. That restore's answer
                 // then re-enters the following step, which does not see PENDING and so ends the
                 // process in error. Without a saved mode, the process ends here with an error.
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.SERVER_ABORT) || toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (toUse.getAnswer((int)msgID.SERVER_ABORT) || toUse.getAnswer((int)msgID.NOK))
                 {
                     if (statusToRestoreIfAPRCanceled != null)
                     {
@@ -221,7 +217,7 @@ namespace PlatinumView
                         ushort toRestore = Convert.ToUInt16(statusToRestoreIfAPRCanceled);
                         toUse.resetPossibleAnswers();
                         toUse.addPossibleAnswer(TableTools.getMoverStatusAnswer(toRestore));
-                        toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                        toUse.addPossibleAnswer((int)msgID.NOK);
                         setMoverStatus(toRestore);
                         statusToRestoreIfAPRCanceled = null;
                         return;
@@ -235,47 +231,47 @@ namespace PlatinumView
                 toUse.next();
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 // MOVER_STATUS_PENDING signals that the table is waiting for a move press. In the
                 // NOT_INITIALIZED test state the press is simulated. Otherwise the UI is asked to
                 // show the press request, but only when askForMovePress is set.
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_PENDING))
+                if (toUse.getAnswer((int)msgID.MOVER_STATUS_PENDING))
                 {
                     myProtocol.resetMoveCommands();
                     toUse.resetPossibleAnswers();
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITION_REACHED);
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_ERROR);
+                    toUse.addPossibleAnswer((int)msgID.TABLE_POSITION_REACHED);
+                    toUse.addPossibleAnswer((int)msgID.NOK);
+                    toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_ERROR);
 
-                    if (myAPRTestStatus == APRTestStatus.NOT_INITIALIZED)
+                    if (myAPRTestStatus == 0)
                     {
                         myProtocol.simulateMovePressed();
                     }
-                    else if (ApplyTableAPRAskingForMovePress != null && askForMovePress)
-                       ApplyTableAPRAskingForMovePress(this, new PlatinumInformations.BoolEventArgs(true), false);
+                    else if (WaitingForMovePressed != null && askForMovePress)
+                       WaitingForMovePressed(this, new BoolEventArgs(true), false);
                     return;
                 }
 
                 setPositionError(sender, false, withWorkspaceCorrection, toUse);
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
-                if(ApplyTableAPRAskingForMovePress != null && askForMovePress)
-                    ApplyTableAPRAskingForMovePress(this, new PlatinumInformations.BoolEventArgs(false), false);
+                if(WaitingForMovePressed != null && askForMovePress)
+                    WaitingForMovePressed(this, new BoolEventArgs(false), false);
 
                 // On a mover error with no saved mode, the step waits for the ACK of
                 // resetSpecialExam. That ACK re-enters the next step, which has no ACK branch.
                 // lastResult is 36 either way.
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_ERROR))
+                if (toUse.getAnswer((int)msgID.MOVER_STATUS_ERROR))
                 {
                     lastResult = 36;
 
                     if (statusToRestoreIfAPRCanceled == null)
                     {
                         toUse.resetPossibleAnswers();
-                        toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                        toUse.addPossibleAnswer((int)msgID.ACK);
                         myProtocol.resetSpecialExam();
                         return;
                     }
@@ -284,7 +280,7 @@ namespace PlatinumView
                     return;
                 }
 
-                if (toUse.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (toUse.getAnswer((int)msgID.NOK))
                 {
                     lastResult = 25;
                     toUse.next();
@@ -295,14 +291,14 @@ namespace PlatinumView
                 toUse.next();
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 // If the user is still physically pressing move, the step waits for APR_FORBIDDEN
                 // instead of advancing. A simulated press is cleared right away.
                 if (isMovePressed && !myProtocol.moveSimulated)
                 {
                     toUse.resetPossibleAnswers();
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.APR_FORBIDDEN);
+                    toUse.addPossibleAnswer((int)msgID.APR_FORBIDDEN);
                 }
                 else
                 {
@@ -311,7 +307,7 @@ namespace PlatinumView
                 }
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 // The mode put aside for the move is restored. The field is cleared so that
                 // nextProcessEnd does not restore it a second time.
@@ -320,7 +316,7 @@ namespace PlatinumView
                     ushort toRestore = Convert.ToUInt16(statusToRestoreIfAPRCanceled);
                     toUse.resetPossibleAnswers();
                     toUse.addPossibleAnswer(TableTools.getMoverStatusAnswer(toRestore));
-                    toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    toUse.addPossibleAnswer((int)msgID.NOK);
                     setMoverStatus(toRestore);
                     statusToRestoreIfAPRCanceled = null;
                     return;
@@ -331,14 +327,14 @@ namespace PlatinumView
 
             // The table positions are reread after the move, so the stored positions match the
             // table before the result is reported.
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetPossibleAnswers();
-                toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITIONS);
+                toUse.addPossibleAnswer((int)msgID.TABLE_POSITIONS);
                 askForTablePositions();
             }));
 
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetPossibleAnswers();
                 // Failures found during the move are reported only now, after the mode has been
@@ -355,15 +351,15 @@ namespace PlatinumView
                     // With workspace correction, the step waits for OAC_LOADING_DONE instead of
                     // advancing itself.
                     if (withWorkspaceCorrection)
-                        toUse.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.OAC_LOADING_DONE);
+                        toUse.addPossibleAnswer((int)msgID.OAC_LOADING_DONE);
 
-                    if (ApplyTableAPRFinished != null)
-                        ApplyTableAPRFinished(this, new PlatinumInformations.BoolEventArgs(true));
+                    if (TableAPRSucceeded != null)
+                        TableAPRSucceeded(this, new BoolEventArgs(true));
                     if (!withWorkspaceCorrection)
                         toUse.next();
                 }
             }));
-            cmd.Enqueue(new Execute(() =>
+            cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 toUse.resetPossibleAnswers();
                 // A pending stitching request from BELVEVEX is answered here even when sender is not 1,
@@ -375,27 +371,27 @@ namespace PlatinumView
                         myBELVEVEXProtocol.sendSetPositionResult(true);
                 }
                 else if (sender == 3 && isAllowedToInitiateWSPacket() && myRennotoProtocol != null)
-                    myRennotoProtocol.sendSetPositionResult(false);
+                    myRennotoProtocol.sendSetPositionResult(false, null);
                 // APR_SUCCESS is pushed to myProcessManager so that any process waiting on the APR
                 // can continue.
-                myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.APR_SUCCESS);
+                myProcessManager.newAnswerReceived((int)msgID.APR_SUCCESS);
                 toUse.endOfProcess(false);
             }));
 
             // Runs when the process ends. On cancel it undoes every side effect the steps may have
             // left: the move press, the UI prompt, and the mode change. It then reports the error
             // with the cancelled flag set.
-            toUse.nextProcessEnd = new BoolExecute((cancelled) =>
+            toUse.nextProcessEnd = new PlatinumProcess.BoolExecute((cancelled) =>
             {
                 isLoadingTableAPR = false;
                 if (cancelled)
                 {
-                    if (ApplyTableAPREnded != null)
-                        ApplyTableAPREnded(this, new PlatinumInformations.BoolEventArgs(false));
+                    if (aqx != null)
+                        aqx(this, new BoolEventArgs(false));
                     myProtocol.resetMoveCommands();
                     myProtocol.simulateMoveReleased(false);
-                    if (ApplyTableAPRAskingForMovePress != null)
-                        ApplyTableAPRAskingForMovePress(this, new PlatinumInformations.BoolEventArgs(false), false);
+                    if (WaitingForMovePressed != null)
+                        WaitingForMovePressed(this, new BoolEventArgs(false), false);
 
                     // No saved mode means the move started from SpecialExam, or the mode was
                     // already restored, so the special exam is reset instead.
@@ -428,7 +424,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService setGridPosition - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService setGridPosition - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -441,7 +437,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService setDynamicAnticollision - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService setDynamicAnticollision - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -454,11 +450,11 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService centerPanel - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService centerPanel - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
-        public void setTouchScreenCommands(PlatinumProtocol.TouchScreenTableCommands pos)
+        public void setTouchScreenCommands(TouchScreenTableCommands pos)
         {
 
             try
@@ -467,7 +463,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService setTouchScreenCommands - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService setTouchScreenCommands - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -475,11 +471,11 @@ namespace PlatinumView
         /// Joystick jogs are forwarded to the table only while the APR test is in AUTOLEARN.
         /// Otherwise they are ignored.
         /// </summary>
-        public void setCommandsPositionEvent(object sender, PlatinumInformations.CommandsPositionEventArgs pos)
+        public void setCommandsPositionEvent(object sender, CommandsPositionEventArgs pos)
         {
-            if (myAPRTestStatus == APRTestStatus.AUTOLEARN)
+            if (myAPRTestStatus == 1)
             {
-                PlatinumProtocol.CommandsPosition myPos = pos.myParam;
+                CommandsPosition myPos = pos.myParam;
 
                 try
                 {
@@ -487,7 +483,7 @@ namespace PlatinumView
                 }
                 catch (Exception ex)
                 {
-                    myLogs.addLogEntry("TableService joystick setCommandsPositionEvent callback - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                    myLogs.addLogEntry("TableService joystick setCommandsPositionEvent callback - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 }
             }
         }
@@ -511,14 +507,14 @@ namespace PlatinumView
 
             // The APR test is stopped only in the NOT_INITIALIZED state, the same state in which
             // move presses are simulated.
-            if (myAPRTestStatus == APRTestStatus.NOT_INITIALIZED)
+            if (myAPRTestStatus == 0)
                 stopAPRTest();
 
             resetMoveCommands();
             isLoadingTableAPR = false;
 
-            if (sockClosed != null) 
-                sockClosed(this, new PlatinumInformations.BoolEventArgs(inError));
+            if (arb != null) 
+                arb(this, new BoolEventArgs(inError));
 
             updateDRXGeneratorStatus();
             // Pressed states are cleared so that no exposure or scopy request stays latched across
@@ -527,7 +523,7 @@ namespace PlatinumView
             prepPressedChanged(false, false);
             // SOCKET_CLOSED is pushed so that waiting processes can stop instead of hanging until
             // their timeout.
-            myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.SOCKET_CLOSED);
+            myProcessManager.newAnswerReceived((int)msgID.SOCKET_CLOSED);
         }
 
         /// <summary> 
@@ -538,7 +534,7 @@ namespace PlatinumView
         {
             areBELVEVEXCommunicationsClosed = true;
 
-            if (BELVEVEXConnexionFailed != null) BELVEVEXConnexionFailed(this, new PlatinumInformations.BoolEventArgs(inError));
+            if (arc != null) arc(this, new BoolEventArgs(inError));
         }
 
         /// <summary>
@@ -551,7 +547,7 @@ namespace PlatinumView
             areCommunicationsClosed = true;
             areProcessCommunicationsClosed = true;
 
-            if (connexionOpening != null) connexionOpening(this, EventArgs.Empty);
+            if (arm != null) arm(this, EventArgs.Empty);
 
             updateDRXGeneratorStatus();
         }
@@ -563,10 +559,10 @@ namespace PlatinumView
         {
             areBELVEVEXCommunicationsClosed = true;
 
-            if (BELVEVEXConnexionOpening != null) BELVEVEXConnexionOpening(this, EventArgs.Empty);
+            if (arn != null) arn(this, EventArgs.Empty);
         }
 
-        private void WSHardwareCommunicationChanged(object sender, PlatinumInformations.BoolEventArgs e)
+        private void WSHardwareCommunicationChanged(object sender, BoolEventArgs e)
         {
             areRennotoHardwareCommunicationsEstablished = e.myParam;
 
@@ -575,7 +571,7 @@ namespace PlatinumView
                 areRennotoCommunicationsClosed = true;
                 Console.WriteLine("WS process communication closed");
                 // A WS link loss raises the BELVEVEX opening event, not a WS one.
-                if (BELVEVEXConnexionOpening != null) BELVEVEXConnexionOpening(this, EventArgs.Empty);
+                if (arn != null) arn(this, EventArgs.Empty);
             }
         }
         /// <summary>
@@ -587,7 +583,7 @@ namespace PlatinumView
             // Communications are marked open before the startup commands run, because those
             // commands send over the socket. Process communications stay closed until the last
             // startup step.
-            myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.SOCKET_OPENED);
+            myProcessManager.newAnswerReceived((int)msgID.SOCKET_OPENED);
             areCommunicationsClosed = false;
             mySocketProcessManager.executeCompositeCommands(startupCommands, "sendStartupCommands (Table)", (cancelled) => isSendingStartupSequence = false);
         }
@@ -599,7 +595,7 @@ namespace PlatinumView
         {
             areBELVEVEXCommunicationsClosed = false;
 
-            if (BELVEVEXConnexionOpened != null) BELVEVEXConnexionOpened(this, EventArgs.Empty);
+            if (are != null) are(this, EventArgs.Empty);
         }
         #endregion
 
@@ -610,20 +606,20 @@ namespace PlatinumView
         /// given. Flip needs both axes. When filterTableAPR rejects the set, only the queued
         /// settings run and the process then ends without moving.
         /// </summary>
-        public void setTableAPR(PlatinumProtocol.AxisPositions[] set, bool? horizontalFlip, bool? verticalFlip, int? collimatorFilter, bool? gridNeeded, bool withWorkspaceCorrection)
+        public void setTableAPR(AxisPositions[] set, bool? horizontalFlip, bool? verticalFlip, int? collimatorFilter, bool? gridNeeded, bool withWorkspaceCorrection = false)
         {
-            Queue<Execute> commandQueue;
+            Queue<PlatinumProcess.Execute> commandQueue;
 
-            commandQueue = new Queue<Execute>();
+            commandQueue = new Queue<PlatinumProcess.Execute>();
             if (collimatorFilter != null)
                 commandQueue.Enqueue(() => {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
                     setCollimatorFilter(Convert.ToInt32(collimatorFilter)); });
             if (horizontalFlip != null && verticalFlip != null)
                 commandQueue.Enqueue(() => {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
                     myProtocol.setImageFlip(Convert.ToBoolean(horizontalFlip), Convert.ToBoolean(verticalFlip)); });
             addGridParkPreset(gridNeeded, mySocketProcessManager, ref commandQueue);
 
@@ -651,7 +647,7 @@ namespace PlatinumView
         private void moverCommunicationEstablishmentFailed()
         {
             isSendingStartupSequence = false;
-            myLogs.addLogEntry("Unable to complete table startup sequence, closing communications now...", LogLevel.Error);
+            myLogs.addLogEntry("Unable to complete table startup sequence, closing communications now...", EventTypes.error);
             mySocketProcessManager.endOfProcess();
             myProtocol.closeCommunications();
         }
@@ -667,24 +663,24 @@ namespace PlatinumView
         private void buildStartupCommands()
         {
 
-            startupCommands = new Queue<Execute>();
+            startupCommands = new Queue<PlatinumProcess.Execute>();
 
-            startupCommands.Enqueue(new Execute(() => 
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() => 
             { 
                 isSendingStartupSequence = true;
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_CALIBRATION_PARAMETERS_1);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.TABLE_CALIBRATION_PARAMETERS_1);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
 
                 myProtocol.askForCalibrationParametersPositions1(); 
             }));
 
-            startupCommands.Enqueue(new Execute(() => 
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() => 
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -693,70 +689,70 @@ namespace PlatinumView
                 // All four calibration requests expect TABLE_CALIBRATION_PARAMETERS_1 as the
                 // answer ID.
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_CALIBRATION_PARAMETERS_1);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.TABLE_CALIBRATION_PARAMETERS_1);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
 
                 myProtocol.askForCalibrationParametersPositions2(); 
             }));
 
-            startupCommands.Enqueue(new Execute(() => 
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() => 
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_CALIBRATION_PARAMETERS_1);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.TABLE_CALIBRATION_PARAMETERS_1);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 myProtocol.askForCalibrationParametersRampsAndSpeeds1(); 
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_CALIBRATION_PARAMETERS_1);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.TABLE_CALIBRATION_PARAMETERS_1);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 myProtocol.askForCalibrationParametersRampsAndSpeeds2(); 
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.MOVER_STATUS_START);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.MOVER_STATUS_START);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
 
                 myProtocol.AskForMoverStatus();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -768,25 +764,25 @@ namespace PlatinumView
                 // initialMoverStatus is expected to come from the status answer of the step
                 // before. A table found in Cassette, PatientMode or SpecialExam is switched back
                 // to Normal.
-                if (initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Cassette
-                    || initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.PatientMode
-                    || initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.SpecialExam)
+                if (initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus
+                    || initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.URO
+                    || initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus);
                 }
                 else
                     mySocketProcessManager.next();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -794,11 +790,11 @@ namespace PlatinumView
 
                 // A table in Repair has its axis limits expanded. Only that path produces an ACK,
                 // and the next step reacts to it by setting Normal.
-                if (initialMoverStatus == (ushort)PlatinumProtocol.Protocol.moverStatus.Repair)
+                if (initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerCalibrationStatus)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
                     myProtocol.ExpandRepairAllAxisLimits(1);
                 }
@@ -806,11 +802,11 @@ namespace PlatinumView
                     mySocketProcessManager.next();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -818,47 +814,47 @@ namespace PlatinumView
 
                 // ACK here also comes from the Normal switch in the step two before, which then
                 // sets Normal a second time.
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.ACK))
+                if (mySocketProcessManager.getAnswer((int)msgID.ACK))
                 {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
                     
-                    setMoverStatus((ushort)PlatinumProtocol.Protocol.moverStatus.Normal);
+                    setMoverStatus((ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerRadioStatus);
                 }
                 else
                     mySocketProcessManager.next();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 setDynamicAnticollision(Convert.ToBoolean(myApp.settings.TableAnticol));
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 int flipMode = Convert.ToInt32(myApp.settings.flipMode);
 
@@ -876,11 +872,11 @@ namespace PlatinumView
                 myProtocol.setImageFlip(horizontal, vertical);
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -891,8 +887,8 @@ namespace PlatinumView
                 if (myApp.settings.defaultCollimatorFilter == null || myApp.settings.defaultCollimatorFilter != 0)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
                     setCollimatorFilter(Convert.ToInt32(myApp.settings.defaultCollimatorFilter));
 
@@ -900,60 +896,60 @@ namespace PlatinumView
                 else mySocketProcessManager.next();
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITIONS);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.TABLE_POSITIONS);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 askForStartupInformations();
             }));
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.DEVICE_INFORMATION);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.DEVICE_INFORMATION);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 askForDeviceInformationPacket();
             }));
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
 
                 sendTrackingForbidden();
             }));
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -961,72 +957,72 @@ namespace PlatinumView
 
                 // The SFD and cassette autoeject setting applies only to the IMAGING_TABLE machine
                 // type. Other types skip this step.
-                if(Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.IMAGING_TABLE)
+                if(Convert.ToUInt16(myApp.settings.MachineType) == 2)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.ACK);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.ACK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
 
                     bool eject = Convert.ToBoolean(myApp.settings.CassetteAutoeject);
 
-                    sendSFDInformation(eject);
+                    sendSFDInformation(eject, null, null);
                 }
                 else mySocketProcessManager.next();
             }));
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
-                if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.IMAGING_TABLE)
+                if (Convert.ToUInt16(myApp.settings.MachineType) == 2)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.CASSETE_INFORMATION);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.CASSETE_INFORMATION);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
                     askForCassetteInformation();
                 }
-                else if(Convert.ToUInt16(myApp.settings.MachineType) == (ushort)PlatinumProtocol.Protocol.Machine.SPOT)
+                else if(Convert.ToUInt16(myApp.settings.MachineType) == 3)
                 {
                     mySocketProcessManager.resetPossibleAnswers();
                     // SPOT reuses the CASSETE_INFORMATION answer ID for its detector request.
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.CASSETE_INFORMATION);
-                    mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.CASSETE_INFORMATION);
+                    mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                     mySocketProcessManager.startProcessTimeout(3000);
                     askForDetectorInformation();
                 }
                 else mySocketProcessManager.next();
             }));
-            startupCommands.Enqueue(new Execute(() => 
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() => 
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
                 }
 
                 mySocketProcessManager.resetPossibleAnswers();
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.EVENT_SUBSCRIPTION_CONFIRMATION);
-                mySocketProcessManager.addPossibleAnswer((int)PlatinumProtocol.Protocol.msgID.NOK);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.EVENT_SUBSCRIPTION_CONFIRMATION);
+                mySocketProcessManager.addPossibleAnswer((int)msgID.NOK);
                 mySocketProcessManager.startProcessTimeout(3000);
                 // The subscription is sent last, so events start only once the table is fully set
                 // up. TableRefresh is passed as the refresh setting.
                 myProtocol.subscribeToPlatinumEvents(true, Convert.ToUInt16(myApp.settings.TableRefresh));
             }));
 
-            startupCommands.Enqueue(new Execute(() =>
+            startupCommands.Enqueue(new PlatinumProcess.Execute(() =>
             {
                 mySocketProcessManager.resetProcessTimer();
 
-                if (mySocketProcessManager.getAnswer((int)PlatinumProtocol.Protocol.msgID.NOK))
+                if (mySocketProcessManager.getAnswer((int)msgID.NOK))
                 {
                     moverCommunicationEstablishmentFailed();
                     return;
@@ -1038,7 +1034,7 @@ namespace PlatinumView
                 isSendingStartupSequence = false;
                 areProcessCommunicationsClosed = false;
 
-                if (connexionOpened != null) connexionOpened(this, EventArgs.Empty);
+                if (ard != null) ard(this, EventArgs.Empty);
 
                 updateDRXGeneratorStatus();
             }));
@@ -1052,8 +1048,8 @@ namespace PlatinumView
 
         private void tablePositionReached(object sender, EventArgs ca)
         {
-            myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.TABLE_POSITION_REACHED);
-            if (setTableAPRFinished != null) setTableAPRFinished(this, EventArgs.Empty);
+            myProcessManager.newAnswerReceived((int)msgID.TABLE_POSITION_REACHED);
+            if (aqs != null) aqs(this, EventArgs.Empty);
         }
 
         public void simulateMovePressed()
@@ -1100,15 +1096,15 @@ namespace PlatinumView
             if (myDetectorInformation.orientation == null || (myDetectorInformation.orientation != orientation ))
             {
                 myDetectorInformation.orientation = orientation;
-                if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.HORIZONTAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
-                else if (myDetectorInformation.orientation == ((ushort)PlatinumProtocol.DetectorInformation.orientationValue.VERTICAL)) myProcessManager.newAnswerReceived((int)PlatinumProtocol.Protocol.msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
+                if (myDetectorInformation.orientation == ((ushort)BELVEVEXProtocol.DetectorOrientationData.Landscape)) myProcessManager.newAnswerReceived((int)msgID.DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL);
+                else if (myDetectorInformation.orientation == ((ushort)BELVEVEXProtocol.DetectorOrientationData.Portrait)) myProcessManager.newAnswerReceived((int)msgID.DETECTOR_SUPPORT_ORIENTATION_VERTICAL);
 
-                if (DetectorOrientationChanged != null) DetectorOrientationChanged(this, new PlatinumInformations.IntEventArgs(orientation));
+                if (DetectorSupportOrientationChanged != null) DetectorSupportOrientationChanged(this, new IntEventArgs(orientation));
             }
 
         }
 
-        public void startUROExam(ushort speed, PlatinumProtocol.UnitValue centerPosition)
+        public void startUROExam(ushort speed, UnitValue centerPosition)
         {
             try
             {
@@ -1116,7 +1112,7 @@ namespace PlatinumView
             }
             catch (Exception ex)
             {
-                myLogs.addLogEntry("TableService startUROExam - " + PlatinumTools.getEntireExceptionMessage(ex), LogLevel.Error);
+                myLogs.addLogEntry("TableService startUROExam - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
             }
         }
 
@@ -1129,11 +1125,11 @@ namespace PlatinumView
 
                 DAPSettingsUpdates currentDAPParam = CorrespondanceTables.Instance.lastDAPParameters;
 
-                PlatinumProtocol.DoseValue dapValue;
+                DoseValue dapValue;
                 // With no DAP recorded, a zero dose is sent so that the exposure report still goes
                 // out.
                 if (currentDAPParam == null || currentDAPParam.DapLastExposure == null)
-                    dapValue = new PlatinumProtocol.DoseValue(PlatinumProtocol.Units.Instance.uGy, PlatinumProtocol.Units.Instance.s, PlatinumProtocol.Units.Instance.m2, 0.0);
+                    dapValue = new DoseValue(Units.Instance.uGy, Units.Instance.s, Units.Instance.m2, 0.0);
                 else dapValue = currentDAPParam.DapLastExposure;
 
                 myRennotoProtocol.sendLastExposureParameters(currentRadioParam.kVp, currentRadioParam.mA, currentRadioParam.mAs,currentRadioParam.ms, dapValue);

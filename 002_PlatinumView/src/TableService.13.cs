@@ -118,9 +118,9 @@ namespace PlatinumView
             if (this.myDetectorInformation.presence == null || this.myDetectorInformation.presence != present)
             {
                 this.myDetectorInformation.presence = present;
-                if (aqa != null)
+                if (DetectorSupportPresenceChanged != null)
                 {
-                    aqa(this, new BoolEventArgs(present));
+                    DetectorSupportPresenceChanged(this, new BoolEventArgs(present));
                 }
             }
         }
@@ -141,9 +141,9 @@ namespace PlatinumView
                     myProcessManager.newAnswerReceived(90);
                 }
 
-                if (aqc != null)
+                if (DetectorSupportPositionChanged != null)
                 {
-                    aqc(this, new IntEventArgs(position));
+                    DetectorSupportPositionChanged(this, new IntEventArgs(position));
                 }
             }
         }
@@ -261,9 +261,9 @@ namespace PlatinumView
             if (inWaitingState)
             {
                 inWaitingState = false;
-                if (asc != null)
+                if (TableAnswered != null)
                 {
-                    asc(this, new BoolEventArgs(true));
+                    TableAnswered(this, new BoolEventArgs(true));
                 }
             }
         }
@@ -271,10 +271,18 @@ namespace PlatinumView
         private void ackReceived(Object sender, System.EventArgs ca)
         {
             myProcessManager.newAnswerReceived(23, false);
-            if (aqd != null)
+            if (TableAckReceived != null)
             {
-                aqd(this, new System.EventArgs());
+                TableAckReceived(this, new System.EventArgs());
             }
+        }
+
+        /// <summary>
+        /// A critical table warning cancels a running tomography (ProtocolImplementation.TomographyCancelled).
+        /// </summary>
+        private void tableCancelsTomography(object sender, EventArgs e)
+        {
+            cancelTomography(false);
         }
 
         /// <summary>
@@ -322,26 +330,26 @@ namespace PlatinumView
         {
             if (tomosynthesisExamType == null)
             {
-                myLogs.addLogEntry("Tomosynthesis exam type not set!", (int)LogType.ERROR);
+                myLogs.addLogEntry("Tomosynthesis exam type not set!", EventTypes.error);
                 throw new Exception("Tomosynthesis exam type not set!");
             }
             if (hasMetal == null)
             {
-                myLogs.addLogEntry("Tomosynthesis : has metal option not set!", (int)LogType.ERROR);
+                myLogs.addLogEntry("Tomosynthesis : has metal option not set!", EventTypes.error);
                 throw new Exception("Tomosynthesis metal option not set!");
             }
             if (thickness == null)
             {
-                myLogs.addLogEntry("Tomosynthesis : thickness not set!", (int)LogType.ERROR);
+                myLogs.addLogEntry("Tomosynthesis : thickness not set!", EventTypes.error);
                 throw new Exception("Tomosynthesis thickness not set!");
             }
             // A calibration needs the last kVp to be a multiple of kvStep and the collimator to be
             // in auto mode. For example, with kvStep 5, 70 kV passes and 72 kV throws.
-            if (tomosynthesisExamType == (int)TomosynthesisExamType.CALIBRATION)
+            if (tomosynthesisExamType == PlatinumIDs.TomosExamTypes.ReferenceCalibration)
             {
                 if (!PlatinumTools.isMultiple(CorrespondanceTables.Instance.lastRadioParameters.kVp, myApp.tomosSettings.kvStep) || isInCollimatorAutoMode == false)
                 {
-                    myLogs.addLogEntry("Unable to process the tomos reference calibration : incorrect kV (" + CorrespondanceTables.Instance.lastRadioParameters.kVp + " with kvStep = " + myApp.tomosSettings.kvStep + ") or collimator in manual mode!", (int)LogType.ERROR);
+                    myLogs.addLogEntry("Unable to process the tomos reference calibration : incorrect kV (" + CorrespondanceTables.Instance.lastRadioParameters.kVp + " with kvStep = " + myApp.tomosSettings.kvStep + ") or collimator in manual mode!", EventTypes.error);
                     throw new Exception("Unable to process the tomos reference calibration");
                 }
             }
@@ -470,9 +478,9 @@ namespace PlatinumView
                             mySocketProcessManager.addPossibleAnswer(6);
                             mySocketProcessManager.addPossibleAnswer(1);
                             mySocketProcessManager.addPossibleAnswer(4);
-                            if (asd != null)
+                            if (WaitingForMovePressed != null)
                             {
-                                asd(this, new BoolEventArgs(true), false);
+                                WaitingForMovePressed(this, new BoolEventArgs(true), false);
                             }
                         });
 
@@ -500,9 +508,9 @@ namespace PlatinumView
                             }
                             else if(mySocketProcessManager.getAnswer(1))
                             {
-                                if (asd != null)
+                                if (WaitingForMovePressed != null)
                                 {
-                                    asd(this, new BoolEventArgs(false), false);
+                                    WaitingForMovePressed(this, new BoolEventArgs(false), false);
                                 }
                                 // Answer 1 hides the prompt and waits only for 32. Unless 32
                                 // comes, the next step carries on toward exposure.
@@ -528,9 +536,9 @@ namespace PlatinumView
                                 mySocketProcessManager.addPossibleAnswer(4);
                                 mySocketProcessManager.addPossibleAnswer(77);
                                 forbidExamsPrepPressTomo(false);
-                                if (asd != null)
+                                if (WaitingForMovePressed != null)
                                 {
-                                    asd(this, new BoolEventArgs(false), false);
+                                    WaitingForMovePressed(this, new BoolEventArgs(false), false);
                                 }
                             }
                         });
@@ -565,9 +573,9 @@ namespace PlatinumView
                             forbidExamsPrepPressTomo(true);
                             if (currentMoverStatus == 10)
                             {
-                                if (asv != null)
+                                if (ProcessingTomosynthesis != null)
                                 {
-                                    asv(this, new EventArgs());
+                                    ProcessingTomosynthesis(this, new EventArgs());
                                 }
                                 mySocketProcessManager.addPossibleAnswer(76);
                                 mySocketProcessManager.addPossibleAnswer(12);
@@ -604,7 +612,7 @@ namespace PlatinumView
                             {
                                 if(mySocketProcessManager.getAnswer(12))
                                 {
-                                    myLogs.addLogEntry("Tomos file creation timed out - trying to download even though", (int)LogType.ERROR);
+                                    myLogs.addLogEntry("Tomos file creation timed out - trying to download even though", EventTypes.error);
                                 }
 
                                 //Retrieve tomos file
@@ -636,9 +644,9 @@ namespace PlatinumView
                             }
                             if (cancelled)
                             {
-                                if (asd != null)
+                                if (WaitingForMovePressed != null)
                                 {
-                                    asd(this, new BoolEventArgs(false), false);
+                                    WaitingForMovePressed(this, new BoolEventArgs(false), false);
                                 }
                                 myProtocol.resetSpecialExam();
                             }
@@ -663,15 +671,15 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
-                myLogs.addLogEntry("TableService startTomographyExam - " + PlatinumTools.getEntireExceptionMessage(e), (int)LogType.ERROR);
+                myLogs.addLogEntry("TableService startTomographyExam - " + PlatinumTools.getEntireExceptionMessage(e), EventTypes.error);
             }
         }
 
         public void TESTS_displayMoveQuery(bool display)
         {
-            if (asd != null)
+            if (WaitingForMovePressed != null)
             {
-                asd(this, new BoolEventArgs(display), false);
+                WaitingForMovePressed(this, new BoolEventArgs(display), false);
             }
         }
 
@@ -700,9 +708,9 @@ namespace PlatinumView
 
         private void ADCReceived(object sender, HashSetArgs<AxisPositions> positions)
         {
-            if (aqk != null)
+            if (ADCValuesReceived != null)
             {
-                aqk(this, positions);
+                ADCValuesReceived(this, positions);
             }
         }
     }

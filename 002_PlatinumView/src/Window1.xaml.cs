@@ -8,7 +8,6 @@ using System.Drawing;
 using System.IO;
 using System.Resources;
 using System.Windows.Threading;
-using IdentityManagement;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using System.Windows.Input;
@@ -100,7 +99,7 @@ namespace PlatinumView
         LayoutUpdated += new EventHandler(Window_LayoutUpdated);
 
         // Maintenance users also get the automated tests window.
-        if (myApp.currentUserIdentification == (byte)UserType.MAINTENANCE)
+        if (myApp.currentUserIdentification == PlatinumIDs.UserIdentification.TECHNICIAN)
         {
             AutomatedTests tests = new AutomatedTests();
             tests.Show();
@@ -133,7 +132,7 @@ namespace PlatinumView
                 // size back.
                 if(initialWidth != myApp.settings.resolutionWidth || initialHeight != myApp.settings.resolutionHeight)
                 {
-                    ErrorWindow resolution = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK_CANCEL, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "Keep this new resolution? (Without answer after 10s, previous resolution will be restored)", "Screen resolution changed", PopupWindow.WIDTH_AUTO);
+                    ErrorWindow resolution = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, "Keep this new resolution? (Without answer after 10s, previous resolution will be restored)", "Screen resolution changed", ErrorWindow.PopupKinds.Modal);
                     PlatinumTimer timer = new PlatinumTimer();
                     timer.Interval = 10000;
                     timer.AutoReset = false;
@@ -152,7 +151,7 @@ namespace PlatinumView
                                                       {
                                                           // Only a confirmed change becomes the new baseline
                                                           // for later comparisons.
-                                                          if (result.myParam == (int)ErrorWindow.PopupType.TYPE_OK_CANCEL)
+                                                          if (result.myParam == ErrorWindow.Results.Yes)
                                                           {
                                                               timer.Stop();
                                                               initialWidth = Convert.ToUInt16(myApp.settings.resolutionWidth);
@@ -185,7 +184,7 @@ namespace PlatinumView
             // cannot happen in the constructor.
             base.OnSourceInitialized(e);
             HwndSource source = PresentationSource.FromVisual(this) as HwndSource;
-            USBDetector.Instance.registerForDeviceChange(source);
+            DriveDetector.Instance.registerForDeviceChange(source);
         }
 
 
@@ -222,7 +221,7 @@ namespace PlatinumView
 
         private void tryKillPostgresInstances()
         {
-            myLogs.addLogEntry("Trying to kill postgres processes...", (int)Logs.type.VARIABLE);
+            myLogs.addLogEntry("Trying to kill postgres processes...", EventTypes.information);
             System.Diagnostics.Process[] procs = System.Diagnostics.Process.GetProcesses();
             foreach (System.Diagnostics.Process proc in procs)
             {
@@ -233,7 +232,7 @@ namespace PlatinumView
                         proc.Kill();
                         proc.WaitForExit(6000);
 
-                        myLogs.addLogEntry("A postgres process was killed at application startup!", (int)Logs.type.IMPORTANT);
+                        myLogs.addLogEntry("A postgres process was killed at application startup!", EventTypes.error);
                     }
                     catch (Exception) { }
                 }
@@ -254,8 +253,8 @@ namespace PlatinumView
         {
             if (myApp.isDatabaseFound())
             {
-                myLogs.addLogEntry("ET111 : " + myApp.myLanguageSettings.traductions.tableError111, (int)Logs.type.IMPORTANT);
-                ErrorWindow popup = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET111 : " + myApp.myLanguageSettings.traductions.tableError111, "PlatinumView encountered a problem", PopupWindow.WIDTH_AUTO);
+                myLogs.addLogEntry("ET111 : " + myApp.myLanguageSettings.traductions.tableError111, EventTypes.error);
+                ErrorWindow popup = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.UnableToStart, "ET111 : " + myApp.myLanguageSettings.traductions.tableError111, "PlatinumView encountered a problem", ErrorWindow.PopupKinds.Modal);
 
                 popup.ResultAvailable += delegate(Object win, IntEventArgs result)
                 {
@@ -335,7 +334,7 @@ namespace PlatinumView
         {
             PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, (Refresh)(() =>
             {
-                myLogs.addLogEntry("Display changed! Detected connected screens : " + System.Windows.Forms.Screen.AllScreens.Count(), (int)Logs.type.VARIABLE);
+                myLogs.addLogEntry("Display changed! Detected connected screens : " + System.Windows.Forms.Screen.AllScreens.Count(), EventTypes.information);
                 // Moves an existing collimator window only; it is never created here.
                 if (Convert.ToBoolean(myApp.settings.CollimatorDisplaysSecondScreen) && System.Windows.Forms.Screen.AllScreens.Count() >= 2 && this.collimatorWindow != null)
                 {
@@ -693,7 +692,7 @@ namespace PlatinumView
                     }
                     catch (Exception ex)
                     {
-                        myLogs.addLogEntry("Unable to reach postgres distant windows service - Unable to start software! - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.type.IMPORTANT);
+                        myLogs.addLogEntry("Unable to reach postgres distant windows service - Unable to start software! - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                     }
 
                     System.Threading.Thread.Sleep(3000);
@@ -703,8 +702,8 @@ namespace PlatinumView
 
                 if (!connectionSucceed)
                 {
-                    myLogs.addLogEntry("ET85 : " + myApp.myLanguageSettings.traductions.tableError85, (int)Logs.type.IMPORTANT);
-                    ErrorWindow popup = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET85 : " + myApp.myLanguageSettings.traductions.tableError85, "PlatinumView encountered an error", PopupWindow.WIDTH_AUTO);
+                    myLogs.addLogEntry("ET85 : " + myApp.myLanguageSettings.traductions.tableError85, EventTypes.error);
+                    ErrorWindow popup = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.UnableToStart, "ET85 : " + myApp.myLanguageSettings.traductions.tableError85, "PlatinumView encountered an error", ErrorWindow.PopupKinds.Modal);
 
                     popup.ResultAvailable += delegate(Object win, IntEventArgs result)
                     {
@@ -750,7 +749,7 @@ namespace PlatinumView
                         }
                         catch (Exception ex)
                         {
-                            myLogs.addLogEntry("Unable to change CF writting cache setting - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.type.IMPORTANT);
+                            myLogs.addLogEntry("Unable to change CF writting cache setting - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                         }
 
                         info.FileName = "enableWriteFilter.cmd";
@@ -768,13 +767,13 @@ namespace PlatinumView
                         }
                         catch (Exception ex)
                         {
-                            myLogs.addLogEntry("Could not restart console after filter update - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.type.IMPORTANT);
+                            myLogs.addLogEntry("Could not restart console after filter update - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                         }
                     };
                 }
                 catch (Exception ex)
                 {
-                    myLogs.addLogEntry("Could not modify console filter status - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.type.IMPORTANT);
+                    myLogs.addLogEntry("Could not modify console filter status - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 }
             }));
         }
@@ -787,11 +786,11 @@ namespace PlatinumView
                 string fbwfStatus = FBWF_Class.SJJEMS.FBWFAPI.FBWFStatus(null);
                 if (!fbwfStatus.Equals("11"))
                 {
-                    ErrorWindow sgbdStatus = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK_CANCEL, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET159 : " + myApp.myLanguageSettings.traductions.tableError159, myApp.myLanguageSettings.traductions.Information, PopupWindow.WIDTH_AUTO);
+                    ErrorWindow sgbdStatus = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Info, "ET159 : " + myApp.myLanguageSettings.traductions.tableError159, myApp.myLanguageSettings.traductions.Information, ErrorWindow.PopupKinds.Modal);
 
                     sgbdStatus.ResultAvailable += delegate(Object win, IntEventArgs result)
                     {
-                        if (result.myParam == (int)PopupLabeledIntResult.ResultType.OK_CHOICE)
+                        if (result.myParam == ErrorWindow.Results.Yes)
                         {
                             // Accepting enables the filter, which ends in a machine restart.
                             changeFilterStatus(this, new BoolEventArgs(true));
@@ -815,7 +814,7 @@ namespace PlatinumView
             string serviceName = myApp.settings.DatabaseServiceName;
 
             //Mode esclave : connexion au serveur maître
-            if (myApp.settings.multiconsoleMode == (ushort)Settings.MulticonsoleMode.TREATMENT_CONSOLE)
+            if (myApp.settings.multiconsoleMode == PlatinumIDs.MulticlientsModes.SlaveConsole)
             {
                 this.manager = DatabaseManager.Instance;
                 databaseSlaveConnection();
@@ -841,7 +840,7 @@ namespace PlatinumView
                     }
                     else
                     {
-                        ErrorWindow sgbdWorking = new ErrorWindow(ErrorWindow.PopupType.TYPE_UNCLOSABLE, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET86 : " + myApp.myLanguageSettings.traductions.tableError86, "PlatinumView is starting...", PopupWindow.WIDTH_LARGE);
+                        ErrorWindow sgbdWorking = new ErrorWindow(ErrorWindow.Buttons.None, ErrorWindow.Icons.Info, "ET86 : " + myApp.myLanguageSettings.traductions.tableError86, "PlatinumView is starting...", ErrorWindow.PopupKinds.NonModal);
 
                         try
                         {
@@ -854,7 +853,7 @@ namespace PlatinumView
                                 // path.
                                 if (svc.Status != ServiceControllerStatus.Running)
                                 {
-                                    myLogs.addLogEntry("ET86 : " + myApp.myLanguageSettings.traductions.tableError86, (int)Logs.type.IMPORTANT);
+                                    myLogs.addLogEntry("ET86 : " + myApp.myLanguageSettings.traductions.tableError86, EventTypes.error);
 
                                     PopupWindowsManager.Instance.displayWindow(sgbdWorking);
                                     svc.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 0, 20));
@@ -865,9 +864,9 @@ namespace PlatinumView
                         catch (System.ServiceProcess.TimeoutException)
                         {
                             PopupWindowsManager.Instance.tryClosePopup(sgbdWorking);
-                            myLogs.addLogEntry("ET87 : " + myApp.myLanguageSettings.traductions.tableError87 + "Postgres service failed to start", (int)Logs.type.IMPORTANT);
+                            myLogs.addLogEntry("ET87 : " + myApp.myLanguageSettings.traductions.tableError87 + "Postgres service failed to start", EventTypes.error);
 
-                            ErrorWindow sgbdProblem = new ErrorWindow(ErrorWindow.PopupType.TYPE_UNCLOSABLE, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET87 : " + myApp.myLanguageSettings.traductions.tableError87, "PlatinumView encountered an error", PopupWindow.WIDTH_LARGE);
+                            ErrorWindow sgbdProblem = new ErrorWindow(ErrorWindow.Buttons.None, ErrorWindow.Icons.UnableToStart, "ET87 : " + myApp.myLanguageSettings.traductions.tableError87, "PlatinumView encountered an error", ErrorWindow.PopupKinds.NonModal);
                             PopupWindowsManager.Instance.displayWindow(sgbdProblem);
 
 
@@ -882,7 +881,7 @@ namespace PlatinumView
                                 if (File.Exists(pidFile))
                                 {
                                     PlatinumTools.deleteFile(pidFile);
-                                    myLogs.addLogEntry("PID file deleted!", (int)Logs.type.IMPORTANT);
+                                    myLogs.addLogEntry("PID file deleted!", EventTypes.error);
                                 }
 
                                 // Stray postgres or pg_ctl processes can hold the cluster files or
@@ -903,7 +902,7 @@ namespace PlatinumView
                             }
                             catch (Exception ex)
                             {
-								myLogs.addLogEntry("PlatinumView failed to load database - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.type.IMPORTANT);
+								myLogs.addLogEntry("PlatinumView failed to load database - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                                 PopupWindowsManager.Instance.tryClosePopup(sgbdProblem);
                                 string backupPath = myApp.rootDirectory + @"\databaseBackup";
                                 string originalDataPath = myApp.rootDirectory + @"\pgsql\" + myApp.settings.DatabaseClusterDirectory;
@@ -916,15 +915,15 @@ namespace PlatinumView
                                 // aside before being replaced.
                                 if (Directory.Exists(backupPath) && Directory.Exists(originalDataPath))
                                 {
-                                    myLogs.addLogEntry("ET88 : " + myApp.myLanguageSettings.traductions.tableError88, (int)Logs.type.IMPORTANT);
-                                    ErrorWindow restore = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK_CANCEL, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET88 : " + myApp.myLanguageSettings.traductions.tableError88, "Database restore", PopupWindow.WIDTH_AUTO);
+                                    myLogs.addLogEntry("ET88 : " + myApp.myLanguageSettings.traductions.tableError88, EventTypes.error);
+                                    ErrorWindow restore = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, "ET88 : " + myApp.myLanguageSettings.traductions.tableError88, "Database restore", ErrorWindow.PopupKinds.Modal);
                                     restore.ResultAvailable += delegate(Object pop, IntEventArgs result)
                                     {
-                                        if (result.myParam == (int)PopupLabeledIntResult.ResultType.OK_CHOICE)
+                                        if (result.myParam == ErrorWindow.Results.Yes)
                                         {
                                             try
                                             {
-                                                myLogs.addLogEntry("SGBD Failure : restoring from cluster backup...", (int)Logs.type.IMPORTANT);
+                                                myLogs.addLogEntry("SGBD Failure : restoring from cluster backup...", EventTypes.error);
                                                 stopPostgresService();
                                                 using (ServiceController restoreSvc = new ServiceController(myApp.settings.DatabaseServiceName))
                                                 {
@@ -967,7 +966,7 @@ namespace PlatinumView
                                                         // continues with it.
                                                         try
                                                         {
-                                                            myLogs.addLogEntry("SGBD cluster succesfully restored! Restoring from scripts now...", (int)Logs.type.IMPORTANT);
+                                                            myLogs.addLogEntry("SGBD cluster succesfully restored! Restoring from scripts now...", EventTypes.error);
                                                             PlatinumDataConnection restoreConnection = DatabaseManager.Instance.getDatabaseConnection(false);
                                                             try
                                                             {
@@ -990,7 +989,7 @@ namespace PlatinumView
                                             }
                                             catch (Exception ex2)
                                             {
-                                                myLogs.addLogEntry("Could not restore postgres database : " + PlatinumTools.getEntireExceptionMessage(ex2), (int)Logs.type.IMPORTANT);
+                                                myLogs.addLogEntry("Could not restore postgres database : " + PlatinumTools.getEntireExceptionMessage(ex2), EventTypes.error);
                                                 // Any failure during copy or restart ends in the
                                                 // no-database state rather than retrying.
                                                 databaseFailure();
@@ -1013,9 +1012,9 @@ namespace PlatinumView
                         catch (Exception ex)
                         {
                             // In case postgres service is not existing
-                            myLogs.addLogEntry("ET89 : " + myApp.myLanguageSettings.traductions.tableError89 + " - Could not find postgres service : " + myApp.settings.DatabaseServiceName + " - Starting without database now", (int)Logs.type.IMPORTANT);
+                            myLogs.addLogEntry("ET89 : " + myApp.myLanguageSettings.traductions.tableError89 + " - Could not find postgres service : " + myApp.settings.DatabaseServiceName + " - Starting without database now", EventTypes.error);
 
-                            ErrorWindow noSGBD = new ErrorWindow(ErrorWindow.PopupType.TYPE_OK, (int)PopupLabeledIntResult.ResultType.OK_CHOICE, "ET89 : " + myApp.myLanguageSettings.traductions.tableError89, "PlatinumView encountered an error", PopupWindow.WIDTH_AUTO);
+                            ErrorWindow noSGBD = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.UnableToStart, "ET89 : " + myApp.myLanguageSettings.traductions.tableError89, "PlatinumView encountered an error", ErrorWindow.PopupKinds.Modal);
 
                             noSGBD.ResultAvailable += delegate(Object win, IntEventArgs result)
                             {
@@ -1049,7 +1048,7 @@ namespace PlatinumView
                                 }
                                 catch (Exception ex)
                                 {
-                                    myLogs.addLogEntry("Unable to check database is up-to-date - " + PlatinumTools.getEntireExceptionMessage(ex), (int)Logs.type.IMPORTANT);
+                                    myLogs.addLogEntry("Unable to check database is up-to-date - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                                     databaseFailure();
                                 }
                             }
