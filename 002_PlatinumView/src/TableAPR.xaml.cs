@@ -1358,7 +1358,7 @@ namespace PlatinumView
                     {
                         foreach (AxisRecorder axisrec in axisGrid.Children)
                         {
-                            if (axisrec.getMode() == 2) // edit mode: the recorder follows the live position
+                            if (axisrec.getMode() == AxisRecorder.ALIGNMENT_MODE)
                             {
                                 noAlignment = false;
                                 break;
