@@ -879,6 +879,16 @@ namespace PlatinumView
             public const int DEVELOPER = 2;
         }
 
+        /// <summary>
+        /// Answers the tomography page's process waits for after a table APR (the numbers
+        /// TomosTests posts for the same table events: 24 APR loaded, 36 APR cancelled).
+        /// </summary>
+        public static class Status
+        {
+            public const int APR_END = 24;
+            public const int APR_CANCEL = 36;
+        }
+
         public static class ViewPositions
         {
             public const string anteriorPosterior = "AP";

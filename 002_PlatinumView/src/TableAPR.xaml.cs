@@ -415,8 +415,8 @@ namespace PlatinumView
         /// </summary>
         private void checkUrologyStatus()
         {
-            // While the mover reports a vertebral-rod status, the add/register panel is disabled.
-            if (myTable.currentMoverStatus == TableValue.VertebralRodAcknowledge || myTable.currentMoverStatus == TableValue.RunVertebralRod)
+            // While the mover is in its urology (vertebral rod) status, the add/register panel is disabled.
+            if (myTable.currentMoverStatus == BELVEVEXProtocol.SetMoVerStatus.URO)
             {
                 noAxisError.IsEnabled = false;
                 Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | TableAPR | View | noAxisError.IsEnabled = false");

@@ -166,7 +166,7 @@ namespace PlatinumView
 					scanSpeed.Current = value;
 					// Only in TOMOGRAPHY status do the allowed angles depend on speed, focal and
 					// TOD. STEP_TOMO keeps the fixed angle list.
-					if(myTableManager.currentMoverStatus == PlatinumIDs.Status.TOMOGRAPHY) { updateScanAngles(); }
+					if(myTableManager.currentMoverStatus == BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus) { updateScanAngles(); }
 				}
 			}
 			get
@@ -468,7 +468,7 @@ namespace PlatinumView
 		private void synchrone_Status(Int32 newStatus)
 		{
 			// Layout
-			if(newStatus == PlatinumIDs.Status.TOMOGRAPHY)
+			if(newStatus == BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus)
 			{
 				sliceField.Visibility = Visibility.Collapsed;
 				intervalLayout.Visibility = Visibility.Collapsed;
@@ -484,7 +484,7 @@ namespace PlatinumView
 				firstLine.Children.Add(scanDurationPanel);
 				secondLine.Children.Add(scanAnglePanel);
 			}
-			else if(newStatus == PlatinumIDs.Status.STEP_TOMO)
+			else if(newStatus == BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus)
 			{
 				sliceField.Visibility = Visibility.Visible;
 				intervalLayout.Visibility = Visibility.Visible;
@@ -498,7 +498,7 @@ namespace PlatinumView
 			checkTomosExamTypeAvailability();
 			
 			// Actions
-			if(newStatus != PlatinumIDs.Status.STEP_TOMO && newStatus != PlatinumIDs.Status.TOMOGRAPHY
+			if(newStatus != BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus && newStatus != BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus
 			   && newStatus != 7) 
 			{
 				cancelExam(false);
@@ -506,8 +506,8 @@ namespace PlatinumView
 			// oldStatus is null before the first status, so the first status never counts as a
 			// switch between the two tomography modes. A switch cancels the prepared exam because
 			// the angle rules differ between them.
-			if((oldStatus == PlatinumIDs.Status.STEP_TOMO && newStatus == PlatinumIDs.Status.TOMOGRAPHY) 
-			   || (oldStatus == PlatinumIDs.Status.TOMOGRAPHY && newStatus == PlatinumIDs.Status.STEP_TOMO)) 
+			if((oldStatus == BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus && newStatus == BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus) 
+			   || (oldStatus == BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus && newStatus == BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus)) 
 			{
 				cancelExam(false);
 				updateScanAngles();
@@ -1435,7 +1435,7 @@ namespace PlatinumView
 		{
 			// Only TOMOGRAPHY gets a constrained angle list and STEP_TOMO the fixed one. Other
 			// statuses keep the current list, which is still re-validated.
-			if(myTableManager.currentMoverStatus == PlatinumIDs.Status.TOMOGRAPHY) 
+			if(myTableManager.currentMoverStatus == BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus) 
 			{
 				if(overloadedFocal != null) 
 				{
@@ -1447,7 +1447,7 @@ namespace PlatinumView
 					scanAngles = PlatinumTools.getScanAngles(ScanSpeed, Convert.ToUInt16(Math.Round(focal.axisPosition/focal.unit.myMultiplyFactor)), TOD);
 				}
 			}
-			else if(myTableManager.currentMoverStatus == PlatinumIDs.Status.STEP_TOMO) 
+			else if(myTableManager.currentMoverStatus == BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus) 
 			{
 				scanAngles = PlatinumTools.getScanAngles();
 			}

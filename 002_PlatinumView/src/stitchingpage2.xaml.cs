@@ -364,7 +364,7 @@ namespace PlatinumView
             }
 
             //Refresh sur l'ensemble des signaux de sécurité si la machine Compact est sélectionnée
-            if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)MachineType.Compact)
+            if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)TableService_Sdk.MachineType.Type.SURROUND)
             {
                 myTableManager.askForCassetteInformation();
             }
@@ -706,9 +706,9 @@ namespace PlatinumView
                     myLogs.addLogEntry("Unable to set in automatic collimator mode (stitching init process)", EventTypes.error);
                 }
                 // On a Compact with a cassette imager, the cradle position is also sent.
-                if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)MachineType.Compact && myTableManager.currentImagerType ==(ushort)TableService.detectorTypeEnum.WITH_CASSETTE)
+                if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)TableService_Sdk.MachineType.Type.SURROUND && myTableManager.currentImagerType ==(ushort)TableService.detectorTypeEnum.WITH_CASSETTE)
                 {
-                    myTableManager.sendSFDInformation(null, (ushort)PlatinumIDs.CassetteCraddlePositions.POINT_0, null);
+                    myTableManager.sendSFDInformation(null, (ushort)BELVEVEXProtocol.CassettePositionValues.Out, null);
                 }
                 mainProcess.endOfProcess();
             });
@@ -759,7 +759,7 @@ namespace PlatinumView
                         // Leaving stitching mode cancels the exam and clears the focal warning.
                         // tableInStitching is updated after the test so that the transition is
                         // handled once.
-                        if (tableInStitching && e.myParam != (int)MoverStatus.STITCHING)
+                        if (tableInStitching && e.myParam != BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus)
                         {
                             previousFocalWarningState = false;
                             //Bouchon pour affichage de l'icone sur le bus
@@ -769,7 +769,7 @@ namespace PlatinumView
                             }
                             cancelExam();
                         }
-                        tableInStitching = (e.myParam == (int)MoverStatus.STITCHING);
+                        tableInStitching = (e.myParam == BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus);
                     }));
         }
 
@@ -1001,15 +1001,15 @@ namespace PlatinumView
         private bool cassetteInserted()
         {
             bool cassettePresent = true;
-            if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)MachineType.Compact)
+            if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)TableService_Sdk.MachineType.Type.SURROUND)
             {
                 cassettePresent = false;
                 if (myTableManager.myCassetteInformation != null && myTableManager.myCassetteInformation.cassettePresent != null)
                 {
                     if ((((bool)myTableManager.myCassetteInformation.cassettePresent) == true) &&
                         myTableManager.myCassetteInformation.cassettePosition != null &&
-                        myTableManager.myCassetteInformation.cassettePosition != (int)CassetteCraddlePositions.UNKNOWN &&
-                        myTableManager.myCassetteInformation.cassettePosition != (int)CassetteCraddlePositions.NONE &&
+                        myTableManager.myCassetteInformation.cassettePosition != (int)BELVEVEXProtocol.CassettePositionValues.None &&
+                        myTableManager.myCassetteInformation.cassettePosition != (int)BELVEVEXProtocol.CassettePositionValues.Out &&
                         myTableManager.myCassetteInformation.cassetteXSize != null)
                     {
                         cassettePresent = true;
@@ -1021,20 +1021,20 @@ namespace PlatinumView
 
         /// <summary>
         /// Machines other than Platinum always report a detector. A Platinum needs a present
-        /// detector that is at neither NONE nor X_2.
+        /// detector that is neither at None nor Ejected.
         /// </summary>
         private bool detectorInserted()
         {
             bool detectorPresent = true;
-            if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)MachineType.Platinum)
+            if (Convert.ToUInt16(myApp.settings.MachineType) == (ushort)TableService_Sdk.MachineType.Type.LITE)
             {
                 detectorPresent = false;
                 if (myTableManager.getDetectorInformation() != null && myTableManager.getDetectorInformation().presence != null)
                 {
                     if (((bool)myTableManager.getDetectorInformation().presence) == true &&
                         myTableManager.getDetectorInformation().position != null &&
-                        myTableManager.getDetectorInformation().position != (int)PlatinumSeriesDetectorPositions.NONE &&
-                        myTableManager.getDetectorInformation().position != (int)PlatinumSeriesDetectorPositions.X_2)
+                        myTableManager.getDetectorInformation().position != (int)BELVEVEXProtocol.DetectorPositionData.None &&
+                        myTableManager.getDetectorInformation().position != (int)BELVEVEXProtocol.DetectorPositionData.Ejected)
                     {
                         detectorPresent = true;
                     }
@@ -1523,7 +1523,7 @@ namespace PlatinumView
                     // cassette size seen then becomes the required size.
                     // cassetteInformationReceived then allows exposures only while a cassette of
                     // that same X size is present. Standard machines and DR imagers are left out.
-                    if (Convert.ToUInt16(myApp.settings.MachineType) != (ushort)MachineType.Standard)
+                    if (Convert.ToUInt16(myApp.settings.MachineType) != (ushort)TableService_Sdk.MachineType.Type.NORLENEX)
                     {
                         if (myTableManager.currentImagerType != (ushort)TableService.detectorTypeEnum.DR && lastCassetteInfo != null && lastCassetteInfo.cassetteXSize != null && myCurrentStep == 1)
                         {
