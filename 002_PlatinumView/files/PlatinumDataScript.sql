@@ -3,6 +3,17 @@
 -- restore: a statement ends with ';' (a function body with 'plpgsql;'), lines starting with '--' are skipped.
 -- Later changes made from the pages are journaled in PlatinumAPRDataScript.sql and replayed after this script.
 
+-- A setting id is unique over SETTING and every table inheriting it (triggers at the end). It comes first:
+-- the script runner joins a statement with a following function body into one command.
+CREATE OR REPLACE FUNCTION CheckPKSetting() RETURNS trigger AS $$
+BEGIN
+IF EXISTS (SELECT 1 FROM SETTING WHERE idSetting = NEW.idSetting) THEN
+RAISE EXCEPTION 'setting id % already exists', NEW.idSetting;
+END IF;
+RETURN NEW;
+END;
+$$ LANGUAGE plpgsql;
+
 CREATE TABLE VERSION (
 idVersion INT NOT NULL,
 CONSTRAINT pk_version PRIMARY KEY (idVersion));
@@ -438,15 +449,7 @@ bodyPositionDetails VARCHAR(255),
 CONSTRAINT pk_tradSetting PRIMARY KEY (fk_idLanguage, fk_idSetting),
 CONSTRAINT fk_idLanguage FOREIGN KEY (fk_idLanguage) REFERENCES LANGUAGE(idLanguage));
 
--- A setting id is unique over SETTING and every table inheriting it
-CREATE OR REPLACE FUNCTION CheckPKSetting() RETURNS trigger AS $$
-BEGIN
-IF EXISTS (SELECT 1 FROM SETTING WHERE idSetting = NEW.idSetting) THEN
-RAISE EXCEPTION 'setting id % already exists', NEW.idSetting;
-END IF;
-RETURN NEW;
-END;
-$$ LANGUAGE plpgsql;
+-- Ids of SETTING and of the tables inheriting it stay unique (function CheckPKSetting, first in this script)
 CREATE TRIGGER CheckPKScopySetting BEFORE INSERT ON SCOPY_SETTING FOR EACH ROW EXECUTE PROCEDURE CheckPKSetting ();
 CREATE TRIGGER CheckPKTomographySetting BEFORE INSERT ON TOMOGRAPHY_SETTING FOR EACH ROW EXECUTE PROCEDURE CheckPKSetting ();
 
