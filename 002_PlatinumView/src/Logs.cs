@@ -1008,7 +1008,7 @@ namespace PlatinumView
                                 if (att.Name.Equals(id) && att.InnerXml.Equals(myDatabaseVersion))
                                 {
                                     found = true;
-                                    elem.InnerXml = elem.InnerXml + sqlMessage;
+                                    elem.InnerText = elem.InnerText + sqlMessage;
                                     PlatinumTools.saveXML(xmlDoc, myAPRScriptPath);
                                 }
                             }
