@@ -322,6 +322,7 @@ namespace PlatinumView
             }
             catch (Exception e)
             {
+                dr.Close();
                 // Every read or conversion failure, including failures in the nested protocol
                 // query, is turned into a DBException that carries the full message chain.
                 throw new DBException("Unable to return procedures hashset! - " + PlatinumTools.getEntireExceptionMessage(e));

@@ -647,6 +647,7 @@ namespace PlatinumView
             }
             catch (Exception exc)
             {
+                dr.Close();
                 throw new DBException("Unable to get protocols hashset!" + PlatinumTools.getEntireExceptionMessage(exc));
             }
         }
