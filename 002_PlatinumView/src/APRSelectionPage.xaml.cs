@@ -561,6 +561,14 @@ namespace PlatinumView
             updateProtocolColor();
         }
         /// <summary>
+        /// Body parts, procedures and protocols can be chosen only while the main page allows it
+        /// (this page shown and the table ready).
+        /// </summary>
+        public void setModeSelectionEnabled(bool enabled)
+        {
+            normalFrame.IsEnabled = enabled;
+        }
+        /// <summary>
         /// Public entry that uses the same dispatched handler CurrentSettingsSameAsGeneAPR is wired
         /// to.
         /// </summary>

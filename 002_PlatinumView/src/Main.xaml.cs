@@ -431,7 +431,7 @@ namespace PlatinumView
 
                 ipCamera = new RTSPPlayer(cameraDisplayArea, videoZoomed);
 
-                examFrame.Navigate(myAPRSelectionPage);
+                showExamPage(myAPRSelectionPage, APR_SELECTION_DISPLAYED);
 
                 // Queued: Window1 keeps this page (getInterface) only once the constructor returns.
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Refresh(endOfInitialization));
@@ -475,6 +475,8 @@ namespace PlatinumView
         {
             currentStatus = status;
             examFrame.Navigate(page);
+            // 1 while the frame shows the APR selection page
+            APRFrameStatus = (status == APR_SELECTION_DISPLAYED) ? 1 : 0;
         }
 
         private void aprRestoreQuery(object sender, ObjectEventArgs<GeneratorAPR> e)
