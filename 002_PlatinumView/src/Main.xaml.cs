@@ -430,6 +430,7 @@ namespace PlatinumView
                 distantConsole.IsSleeping += consoleSleeping;
 
                 ipCamera = new RTSPPlayer(cameraDisplayArea, videoZoomed);
+                ipCamera.readStream();
 
                 examFrame.Navigate(myAPRSelectionPage);
 
