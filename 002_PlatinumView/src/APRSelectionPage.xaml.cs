@@ -136,7 +136,7 @@ namespace PlatinumView
                 protocolsList.ItemSelected += new PlatinumScroll.ItemSelectedHandler(protocolSelected);
 
                 // Generator setting
-                suspensionNotUsed = myTableService.suspensionUsed;
+                suspensionNotUsed = !myTableService.suspensionUsed;
                 myCorrespondanceTables.CurrentSettingsSameAsGeneAPR += new CorrespondanceTables.CurrentSettingsSameAsGeneAPRHandler(generatorPresetSucceeded);
                 currentProcedureName = "";
                 
@@ -1234,6 +1234,14 @@ namespace PlatinumView
         private void displayBodyParts_Click(object sender, RoutedEventArgs e)
         {
             resetDisplay();
+        }
+        /// <summary>
+        /// Called by Main (setCorrectAPRSelectionEnabled): body parts, procedures, protocols and
+        /// selectors can be chosen only while enabled.
+        /// </summary>
+        public void setModeSelectionEnabled(bool enabled)
+        {
+            normalFrame.IsEnabled = enabled;
         }
         #region Destroying page
         /// <summary>
