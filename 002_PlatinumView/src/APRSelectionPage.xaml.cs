@@ -1247,10 +1247,6 @@ namespace PlatinumView
         /// Called by Main (setCorrectAPRSelectionEnabled): body parts, procedures, protocols and
         /// selectors can be chosen only while enabled.
         /// </summary>
-        public void setModeSelectionEnabled(bool enabled)
-        {
-            normalFrame.IsEnabled = enabled;
-        }
         #region Destroying page
         /// <summary>
         /// Only the database connection is disposed, and only when disposing is true. The finalizer
