@@ -1243,10 +1243,6 @@ namespace PlatinumView
         {
             resetDisplay();
         }
-        /// <summary>
-        /// Called by Main (setCorrectAPRSelectionEnabled): body parts, procedures, protocols and
-        /// selectors can be chosen only while enabled.
-        /// </summary>
         #region Destroying page
         /// <summary>
         /// Only the database connection is disposed, and only when disposing is true. The finalizer
