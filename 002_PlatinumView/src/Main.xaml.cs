@@ -528,6 +528,25 @@ namespace PlatinumView
                     showExamPage(myAPRSelectionPage, APR_SELECTION_DISPLAYED);
             }));
         }
+
+        /// <summary>
+        /// The pages reached from the main screen: each one's back button shows Main again.
+        /// Administration is entered through the password page.
+        /// </summary>
+        private void administrationButton_Click(object sender, RoutedEventArgs e)
+        {
+            myMainWindow.ShowPasswordFrame();
+        }
+
+        private void communicationsButton_Click(object sender, RoutedEventArgs e)
+        {
+            myMainWindow.ShowComChainFrame();
+        }
+
+        private void playerButton_Click(object sender, RoutedEventArgs e)
+        {
+            myMainWindow.ShowPlayerFrame();
+        }
         #endregion
 
         #region workstation and detector selection
