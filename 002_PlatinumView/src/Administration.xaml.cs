@@ -52,6 +52,7 @@ namespace PlatinumView {
 
         private App myApp;
         private PlatinumTimer dapTestTimer = new PlatinumTimer();
+        private PlatinumTimer generatorTestTimer = new PlatinumTimer();
 
 
         public Administration(Window1 mainWindow){
@@ -84,6 +85,11 @@ namespace PlatinumView {
                 dapTestTimer.AutoReset = false;
                 dapTestTimer.Interval = 30000;
                 dapTestTimer.Elapsed += new System.Timers.ElapsedEventHandler(dapTestFailed);
+                // Same one-shot 30 s deadline for the generator configuration test: without a
+                // reply the window is unlocked and the test reported as failed.
+                generatorTestTimer.AutoReset = false;
+                generatorTestTimer.Interval = 30000;
+                generatorTestTimer.Elapsed += new System.Timers.ElapsedEventHandler(generatorTestFailed);
 
                 try {
                     // The white "UNKNOWN" defaults are set before the query. If the code matches
@@ -311,6 +317,7 @@ namespace PlatinumView {
                             myLogs.addLogEntry("Couldn't register generator test results in a XML file" + PlatinumTools.getEntireExceptionMessage(exc), 1);
                         }
                     } finally {
+                        generatorTestTimer.Stop();
                         myMainWindow.IsEnabled = true;
                         Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | Administration | View | myMainWindow.IsEnabled = true");
                     }
@@ -363,7 +370,7 @@ namespace PlatinumView {
         private void defineGeneratorConfigurationButton_Click(object sender, RoutedEventArgs e) {
             Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | Administration | Control | defineGeneratorConfigurationButton_Click");
             // The test runs only after OK. The window is locked before the request and unlocked
-            // when the AvailableWorkstations reply is handled.
+            // when the AvailableWorkstations reply is handled or the timeout fires.
             ErrorWindow win = new ErrorWindow(ErrorWindow.Buttons.YesNo, ErrorWindow.Icons.Attention, "Please close each generator client software now. Regular generator errors or warnings that may occur must also be fixed before running this test, otherwise results could be wrong. Continue?", "Warning", ErrorWindow.PopupKinds.Modal);
             win.ResultAvailable += new ErrorWindow.ResultAvailableHandler((object winsender, IntEventArgs result) => {
                 if (result.myParam == ErrorWindow.Results.Yes) {
@@ -371,6 +378,7 @@ namespace PlatinumView {
                     myMainWindow.IsEnabled = false;
                     Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | Administration | View | myMainWindow.IsEnabled = false");
                     myGeneratorManager.runConfigurationTest();
+                    generatorTestTimer.Start();
                 }
             });
             PopupWindowsManager.Instance.displayWindow(win);
@@ -487,7 +495,7 @@ namespace PlatinumView {
         }
 
         /// <summary>
-        /// Only the timer is released, and only on the disposing path. Failures are logged and not
+        /// Only the timers are released, and only on the disposing path. Failures are logged and not
         /// thrown.
         /// </summary>
         protected virtual void Dispose(bool disposing) {
@@ -496,6 +504,7 @@ namespace PlatinumView {
                     if (dapTestTimer != null) {
                         dapTestTimer.Dispose();
                     }
+                    generatorTestTimer.Dispose();
                 }
             } catch (Exception e) {
                 Logs.Instance.addLogEntry("Unable to dispose (Administration) - " + PlatinumTools.getEntireExceptionMessage(e), 1);
