@@ -264,8 +264,8 @@ namespace PlatinumView
                     bg.RunWorkerAsync(settings.belvevexIP);
                 }
 
-                // The disk-full handler is registered before the initial check below, so a full
-                // disk is reported whether it is detected now or later.
+                // Logs raises NotEnoughHDDSpace only while it is being built (above), before this
+                // handler exists, so a disk full at startup is reported by the check below.
                 myLogs.NotEnoughHDDSpace += new Logs.NotEnoughHDDSpaceHandler(diskIsFullMessage);
                 // The default frame rate of Timeline can only be overridden once per process, and
                 // it must happen before animations are created. That is why it is set here and not

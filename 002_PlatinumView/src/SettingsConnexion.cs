@@ -277,8 +277,10 @@ namespace PlatinumView {
         /// Thrown when anything happens.
         /// </exception>
         public void setParameters(VariousSettings parameters) {
-            // Uses the instance's file path and eraseOld set to true.
+            // Uses the instance's file path and eraseOld set to true. The save happens before the
+            // reload, so updateSettings reads the new values.
             setParameters(parameters, mySettingsPath, true);
+            myApp.updateSettings();
         }
 
         /// <summary>
@@ -761,9 +763,6 @@ namespace PlatinumView {
                 // replaced in a single save. An exception thrown earlier leaves the file
                 // unchanged.
                 PlatinumTools.saveXML(xmlDoc, path);
-
-                // Reload PlatScan internal settings
-                myApp.updateSettings();
             }
             catch (DirectoryNotFoundException) {
                 // The folder created is always mySettingsDirectory, whatever path was passed in.

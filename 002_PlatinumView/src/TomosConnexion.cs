@@ -11,8 +11,6 @@ namespace PlatinumView
     /// </summary>
     public class TomosConnexion
     {
-        private App myApp;
-
         /// <summary>
         /// These defaults hold only until the constructor runs, which replaces both with the
         /// application's current directory.
@@ -27,9 +25,6 @@ namespace PlatinumView
         {
             mySettingsDirectory = PlatinumTools.getCurrentDirectory();
             mySettingsPath = mySettingsDirectory + "\\tomosSettings.xml";
-            // Taken once here, so setParameters can ask the application to reload its settings
-            // after a save.
-            myApp = ((App)System.Windows.Application.Current);
         }
 
         /// <summary>
@@ -122,10 +117,9 @@ namespace PlatinumView
                 PlatinumTools.writeParameter<string>("volume_Z_size_mm", parameters.volume_Z_size_mm.ToString(ci), myXmlDoc, eraseOld);
                 PlatinumTools.writeParameter<string>("volume_Z_binning", parameters.volume_Z_binning.ToString(ci), myXmlDoc, eraseOld);
 
+                // The only caller is the install merge at startup, which loads the tomos settings
+                // right after: nothing is reloaded here.
                 PlatinumTools.saveXML(myXmlDoc, path);
-                // Runs only after the save succeeded, so the application reloads values that are
-                // already on disk.
-                myApp.updateSettings();
             }
             catch (DirectoryNotFoundException)
             {

@@ -21,7 +21,7 @@ namespace Tests.PlatinumView.A
     }
 
     // The files App.OnStartup reads from the program's folder (PlatinumTools.getCurrentDirectory), shipped with
-    // PlatinumView. SettingsConnexion and TomosConnexion hold an App field: Mono cannot load them.
+    // PlatinumView. SettingsConnexion holds an App field: Mono cannot load it.
     public class VisualSettingsTests
     {
         static readonly string dir = RunFolder.prepare();
