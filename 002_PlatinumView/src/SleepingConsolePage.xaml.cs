@@ -48,6 +48,8 @@ namespace PlatinumView
 
                 this.distantConsole.DistantConsoleError += new OtherConsoleManager.DistantConsoleErrorHandler(this.distantConsoleError);
                 this.distantConsole.DistantConsoleSuccess += new OtherConsoleManager.DistantConsoleSuccessHandler(this.distantConsoleSuccess);
+                // The other console answers that it sleeps once its joysticks are released.
+                this.distantConsole.SleepAnswerReceived += (s, answer) => this.wakeReceived(answer.myParam);
                 // Applies the current language once now; SettingsChanged only covers later
                 // changes.
                 this.synchrone_Settings();
