@@ -120,17 +120,14 @@ namespace PlatinumView
                 //Settings Tomo
                 try
                 {
+                    // The tomo settings have no backup fallback. A failure is logged and rethrown,
+                    // which stops startup through the outer catch.
                     tomosSettings = PlatinumTools.getTomosSettings();
                 }
                 catch (Exception)
                 {
-                    // Restored from its filesBackup copy like the general settings; an unreadable
-                    // copy stops startup through the outer catch.
                     myLogs.addLogEntry("Tomos settings file is not valid!", EventTypes.error);
-                    string tomosSaveFile = backupDirectory + "\\tomosSettings.xml";
-                    TomosConnexion.getParameters(tomosSaveFile);
-                    PlatinumTools.copyFileTo(new FileInfo(tomosSaveFile), rootDirectory + "\\tomosSettings.xml", true);
-                    tomosSettings = PlatinumTools.getTomosSettings();
+                    throw;
                 }
 
                 //Réglages de la couleur du texte
