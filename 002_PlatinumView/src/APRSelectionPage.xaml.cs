@@ -136,7 +136,7 @@ namespace PlatinumView
                 protocolsList.ItemSelected += new PlatinumScroll.ItemSelectedHandler(protocolSelected);
 
                 // Generator setting
-                suspensionNotUsed = myTableService.suspensionUsed;
+                suspensionNotUsed = !myTableService.suspensionUsed;
                 myCorrespondanceTables.CurrentSettingsSameAsGeneAPR += new CorrespondanceTables.CurrentSettingsSameAsGeneAPRHandler(generatorPresetSucceeded);
                 currentProcedureName = "";
                 
@@ -559,6 +559,14 @@ namespace PlatinumView
         {
             tablePresetOK = success;
             updateProtocolColor();
+        }
+        /// <summary>
+        /// Body parts, procedures and protocols can be chosen only while the main page allows it
+        /// (this page shown and the table ready).
+        /// </summary>
+        public void setModeSelectionEnabled(bool enabled)
+        {
+            normalFrame.IsEnabled = enabled;
         }
         /// <summary>
         /// Public entry that uses the same dispatched handler CurrentSettingsSameAsGeneAPR is wired
