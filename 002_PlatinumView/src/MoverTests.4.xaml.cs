@@ -935,7 +935,7 @@ namespace PlatinumView
                         // The expected answers are reset for each test so that only the done
                         // answer sent by executeTestEnded lets the sequence move on.
                         myTestsProcess.resetPossibleAnswers();
-                        myTestsProcess.addPossibleAnswer(0x00);
+                        myTestsProcess.addPossibleAnswer(PlatinumProcess.Answers.done);
                         using (BackgroundWorker executeTestWorker = new BackgroundWorker())
                         {
                             executeTestWorker.DoWork += new DoWorkEventHandler(this.executeTest);

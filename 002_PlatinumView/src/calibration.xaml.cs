@@ -132,11 +132,6 @@ namespace PlatinumView
         private Window1 myMainWindow;
 
         private PlatinumProcess myMainProcess = new PlatinumProcess(true);
-        /// <summary>
-        /// Answer this page posts to its own process once the calibration parameters are shown
-        /// (the table's calibration parameters answer number).
-        /// </summary>
-        private const int GET_CALIBRATION_PARAMETERS = 7;
         
       
 
@@ -293,7 +288,7 @@ namespace PlatinumView
                     myMainProcess.resetPossibleAnswers();
                     // calibrationParametersReceived reports this answer through newAnswerReceived.
                     // It does so only when every grid accepted its parameters.
-                    myMainProcess.addPossibleAnswer(GET_CALIBRATION_PARAMETERS);
+                    myMainProcess.addPossibleAnswer(PlatinumProcess.GET_CALIBRATION_PARAMETERS);
 
                     // Sent after the expected answer is registered, so a reply arriving quickly is
                     // still matched.
@@ -677,7 +672,7 @@ namespace PlatinumView
                                     // calibration mode. This is set only after every grid accepted
                                     // its data.
                                     tableInCalibrationMode = true;
-                                    myMainProcess.newAnswerReceived(GET_CALIBRATION_PARAMETERS, true);
+                                    myMainProcess.newAnswerReceived(PlatinumProcess.GET_CALIBRATION_PARAMETERS, true);
                                 
                                 }
                                 catch (Exception lException)
