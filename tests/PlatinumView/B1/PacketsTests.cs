@@ -1,0 +1,71 @@
+using System;
+using System.Linq;
+using PV = PlatinumView;
+using Xunit;
+
+namespace Tests.PlatinumView.B1
+{
+    // Mover frame values as SetPacket writes them and the decoders read them (TableTools), and the
+    // answers TableService's processes wait for. (SetPacket/GetPacket/SetWSPacket.getBytes name Logs,
+    // whose App field Mono cannot load, so the frames are checked through the code they call.)
+    public class PacketsTests
+    {
+        [Fact]
+        public void ThreeByteValuesAreBigEndianTwosComplementAndReadBack()
+        {
+            Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFE }, PV.TableTools.toSignedBytes(-2));
+            Assert.Equal(new byte[] { 0x00, 0x01, 0x2C }, PV.TableTools.toSignedBytes(300));
+            Assert.Equal(-2, PV.TableTools.toInt32(new byte[] { 52, 4, 48, 0xFF, 0xFF, 0xFE }, 3, 3));
+            Assert.Equal(300, PV.TableTools.toInt32(new byte[] { 0x00, 0x01, 0x2C }));
+            Assert.Equal(-8388608, PV.TableTools.toInt32(PV.TableTools.toSignedBytes(-8388608)));
+        }
+
+        [Fact]
+        public void OneByteJogValuesKeepTheSignedByteRange()
+        {
+            Assert.Equal(0x80, PV.TableTools.toSignedByte(-128));
+            Assert.Equal(0xFF, PV.TableTools.toSignedByte(-1));
+            Assert.Equal(127, PV.TableTools.toSignedByte(127));
+            // 128 has no signed byte: sent as 0x80 it would be -128, full speed the other way
+            Assert.ThrowsAny<Exception>(() => PV.TableTools.toSignedByte(128));
+            Assert.ThrowsAny<Exception>(() => PV.TableTools.toSignedByte(-129));
+        }
+
+        [Fact]
+        public void JoysticksCountAsReleasedOnlyWithAxesAtZeroAndButtonsUp()
+        {
+            // jog frame: type 55, length, then (code, value) pairs; code 23 holds the buttons (1 = up)
+            Assert.True(PV.TableTools.areJoysticksReleased(new byte[] { 55, 4, 4, 0, 23, 31 }));
+            Assert.False(PV.TableTools.areJoysticksReleased(new byte[] { 55, 4, 4, 0xFD, 23, 31 }));
+            Assert.False(PV.TableTools.areJoysticksReleased(new byte[] { 55, 4, 4, 0, 23, 30 }));
+            Assert.ThrowsAny<Exception>(() => PV.TableTools.areJoysticksReleased(new byte[] { 56, 0 }));
+        }
+
+        [Fact]
+        public void PingAndWorkstationFramesHaveTheirHeadersAndAnswers()
+        {
+            Assert.Equal(new byte[] { 127, 9, 0, 0, 0, 0, 0, 0, 0, 0, 2 }, new PV.PingPacket(2).getBytes());
+
+            var ws = new PV.SetWSPacket(PV.SetWSPacket.SubType.EVENT, 1);
+            ws.Add(1, 1);
+            Assert.Equal(new byte[] { 1 }, ws.ToArray());
+            Assert.Single(ws.getRequiredAnswers());
+            // an update (type 0) waits for its own echo and for both acknowledges <100,1> and <100,2>
+            var upd = new PV.SetWSPacket(5, 0).getRequiredAnswers();
+            Assert.Equal(new byte[] { 5, 100, 100 }, upd.Select(a => a.requiredID).OrderBy(i => i).ToArray());
+            Assert.Equal(new byte?[] { null, 1, 2 }, upd.Select(a => a.data).OrderBy(d => d).ToArray());
+        }
+
+        [Fact]
+        public void EveryModeStatusPostsItsOwnAnswer()
+        {
+            // calibration (3) and radio (4) as TableService.9 waits for them
+            Assert.Equal(30, PV.TableTools.getMoverStatusAnswer(3));
+            Assert.Equal(3, PV.TableTools.getMoverStatusAnswer(4));
+            // the mode statuses 3..10 must not share an answer, or a context load would take one mode for another
+            var answers = Enumerable.Range(3, 8).Select(s => PV.TableTools.getMoverStatusAnswer((ushort)s)).ToList();
+            Assert.Equal(answers.Count, answers.Distinct().Count());
+            Assert.DoesNotContain(PV.TableTools.getMoverStatusAnswer(null), answers);
+        }
+    }
+}
