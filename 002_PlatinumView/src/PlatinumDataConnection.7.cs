@@ -726,9 +726,7 @@ namespace PlatinumView
                 using (var cmd = new NpgsqlCommand(query, myConnection))
                 {
                     getExecuteNonQuery(cmd);
-                    // journaled like the statements they enclose: not for the test database nor the sequence test
-                    if (!isUsingTestDatabase && !isRunningIDTest)
-                        saveQuery(query, v);
+                    saveQuery(query, v);
                 }
             }
         }
@@ -740,9 +738,7 @@ namespace PlatinumView
                 using (var cmd = new NpgsqlCommand(query, myConnection))
                 {
                     getExecuteNonQuery(cmd);
-                    // journaled like the statements they enclose: not for the test database nor the sequence test
-                    if (!isUsingTestDatabase && !isRunningIDTest)
-                        saveQuery(query, v);
+                    saveQuery(query, v);
                 }
             }
         }
@@ -754,9 +750,7 @@ namespace PlatinumView
                 using (var cmd = new NpgsqlCommand(query, myConnection))
                 {
                     getExecuteNonQuery(cmd);
-                    // journaled like the statements they enclose: not for the test database nor the sequence test
-                    if (!isUsingTestDatabase && !isRunningIDTest)
-                        saveQuery(query, v);
+                    saveQuery(query, v);
                 }
             }
         }

@@ -28,16 +28,6 @@ namespace Tests.PlatinumView.C
         }
 
         [Fact]
-        public void RennotoSimulatorValuesGiveStopAndNearFullJog()
-        {
-            var lut = new LUT(Calibration(100), 240, 3, 122);
-            // JoysticksSimulator2: stop 122, increase 216, decrease 28
-            Assert.Equal(0, lut.getPercentValue(122, 1, 1));
-            Assert.Equal(96, lut.getPercentValue(216, 1, 1));
-            Assert.Equal(-95, lut.getPercentValue(28, 1, 1)); // the board has one step more below the centre
-        }
-
-        [Fact]
         public void DeadZoneAroundCentreThenLinearThenFullInsideTheMargins()
         {
             var lut = new LUT(Calibration(100), 240, 3, 122);

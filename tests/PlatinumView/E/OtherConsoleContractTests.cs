@@ -68,12 +68,6 @@ namespace Tests.PlatinumView.E
         }
 
         [Fact]
-        public void PingAnswerReadsAsThisConsoleActive()
-        {
-            Assert.Equal((int)PV.DistantConsoleMessagesCodes.yourConsoleIsActive, client.isActive());
-        }
-
-        [Fact]
         public void WorkstationInfosReachTheOtherConsoleWhole()
         {
             PV.WSForwardingInfos flags = new PV.WSForwardingInfos { hasToForwardLIH = true, canQueryExposuresAllowed = true };

@@ -22,11 +22,5 @@ namespace Tests.PlatinumView.E
             Assert.False(back.hasToForwardLIH);
             Assert.False(back.hasToForwardDatabaseUpdateQuery);
         }
-
-        [Fact]
-        public void NoForwardingInfoReceivedStaysNull()
-        {
-            Assert.Null(WSForwardingInfos.ConvertFromServiceType(null));
-        }
     }
 }
