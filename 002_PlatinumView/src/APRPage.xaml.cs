@@ -117,6 +117,8 @@ namespace PlatinumView
                 myTableManager.SocketConnexionEstablished += new TableService.socketConnexionEstablishedHandler(tableHardwareCommunicationEstablished);
                 myTableManager.SocketConnexionFailed += new TableService.socketConnexionFailedHandler(tableHardwareCommunicationFailed);
                 tableReady = myTableManager.isProcessConnectionInitiated();
+                // The other console forbids (or allows again) the MAG buttons
+                OtherConsoleManager.Instance.forbiddenMAGEvent += new OtherConsoleManager.forbiddenMAGEventHandler(lockMAG);
                 // The database connection must exist before synchrone_correspondanceTables, which
                 // queries myConn for every selector.
                 synchrone_BDDConnection();

@@ -428,6 +428,21 @@ namespace PlatinumView
                 myGeneratorManager.GeneratorHardwareCommunicationsEstablished += generatorHardwareCommunicationsEstablished;
                 myGeneratorManager.GeneratorHardwareCommunicationsFailed += generatorHardwareCommunicationsFailed;
                 distantConsole.IsSleeping += consoleSleeping;
+                // What the table, the generator and the other console report for the main screen
+                myTableManager.BELVEVEXStartsStitching += BELVEVEXStartsStitching;
+                myTableManager.BELVEVEXAbortsStitching += BELVEVEXAbortsStitching;
+                myTableManager.SwitchToDirectMode += switchToDirectMode;
+                myTableManager.WaitingForMovePressed += waitingForMovePressed;
+                myTableManager.UnresettableError += tableUnresettableError;
+                myTableManager.ImagerTypeReceived += imagerTypeReceived;
+                myTableManager.DetectorSupportPresenceChanged += detectorSupportPresenceChanged;
+                myTableManager.CollimatorAutoKeyMode += collimatorAutoKeyMode;
+                myGeneratorManager.GeneratorIsInError += generatorIsInError;
+                distantConsole.SimulateCurrentConsoleSleep += (s, e) => consoleSleeping(s, new BoolEventArgs(true));
+                distantConsole.MulticonsoleConfigurationProblem += multiconsoleConfigurationProblem;
+                distantConsole.distantConsoleInitializationEnded += distantConsoleInitializationEnded;
+                distantConsole.forbiddenMAGEvent += forbiddenMAG;
+                distantConsole.XRLockedEvent += XRLocked;
 
                 ipCamera = new RTSPPlayer(cameraDisplayArea, videoZoomed);
                 ipCamera.readStream();
@@ -707,6 +722,148 @@ namespace PlatinumView
         private void generatorHardwareCommunicationsFailed(object sender, BoolEventArgs e)
         {
             PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { generatorReady = false; }));
+        }
+        #endregion
+
+        #region table, generator and other console reports
+        /// <summary>
+        /// The BELVEVEX starts a stitching exam: the stitching page takes its steps, direction and
+        /// TOD, and the stitching context TableService chose for it (toLoad) is loaded.
+        /// </summary>
+        private void BELVEVEXStartsStitching(object sender, ObjectEventArgs<BELVEVEXStitching> e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                if (myStitchingPage == null)
+                    return;
+                showExamPage(myStitchingPage, STITCHING_DISPLAYED);
+                myStitchingPage.loadStitchingAPR(e.myParam);
+                tryLoadingUniqueContext(e.myParam.toLoad);
+            }));
+        }
+
+        /// <summary>
+        /// The BELVEVEX aborts its plan: the stitching is cancelled and the tracking context
+        /// TableService gives is loaded again.
+        /// </summary>
+        private void BELVEVEXAbortsStitching(object sender, ObjectEventArgs<ImagerExamContext> e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                if (myStitchingPage != null)
+                    myStitchingPage.cancelExam();
+                showExamPage(myAPRSelectionPage, APR_SELECTION_DISPLAYED);
+                tryLoadingUniqueContext(e.myParam);
+            }));
+        }
+
+        /// <summary>
+        /// A direct mode context is loaded on an aligned table: the alignments are released, as
+        /// loadDirectModeContextImmediatly does, and the table's alignment report ends the wait.
+        /// </summary>
+        private void switchToDirectMode(object sender, EventArgs e)
+        {
+            myTableManager.setInDirectMode();
+        }
+
+        /// <summary>
+        /// Shows, while the table waits for the move press, how to go on: the alignments
+        /// instructions when the press aligns the axes, the table APR ones otherwise.
+        /// </summary>
+        private void waitingForMovePressed(object sender, BoolEventArgs e, bool concernsAlignment)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                if (movePressWindow != null)
+                    PopupWindowsManager.Instance.tryClosePopup(movePressWindow);
+                movePressWindow = null;
+                if (!e.myParam)
+                    return;
+                LangModel lang = myApp.myLanguageSettings.traductions;
+                movePressWindow = concernsAlignment
+                    ? new ErrorWindow(ErrorWindow.Buttons.None, ErrorWindow.Icons.Info, lang.tableAlignmentsInstructions, lang.tableAlignmentsInstructionsTitle, ErrorWindow.PopupKinds.NonModal)
+                    : new ErrorWindow(ErrorWindow.Buttons.None, ErrorWindow.Icons.Info, lang.tableAPRInstructions, lang.tableAPRInstructionsTitle, ErrorWindow.PopupKinds.NonModal);
+                PopupWindowsManager.Instance.displayWindow(movePressWindow);
+            }));
+        }
+        private ErrorWindow movePressWindow;
+
+        /// <summary>
+        /// A table error the operator cannot reset from here (ETxxx : text).
+        /// </summary>
+        private void tableUnresettableError(object sender, StringEventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                errorErrorWindow = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, e.myParam, myApp.myLanguageSettings.traductions.tableErrorMessageTitle, ErrorWindow.PopupKinds.Modal);
+                PopupWindowsManager.Instance.displayWindow(errorErrorWindow);
+            }));
+        }
+
+        /// <summary>
+        /// A generator error. A latching one holds the generator until the operator acknowledges
+        /// it: the OK of the popup sends the acknowledge (GeneratorService.fatalErrorAcknowledge).
+        /// </summary>
+        private void generatorIsInError(object sender, GeneratorErrorArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                ErrorWindow geneError = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, e.message, myApp.myLanguageSettings.traductions.geneErrorMessageTitle, ErrorWindow.PopupKinds.Modal);
+                if (e.latching)
+                    geneError.ResultAvailable += (win, result) => { myGeneratorManager.fatalErrorAcknowledge(); };
+                PopupWindowsManager.Instance.displayWindow(geneError);
+            }));
+        }
+
+        private void imagerTypeReceived(object sender, IntEventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { myImagerType = e.myParam; }));
+        }
+
+        private void detectorSupportPresenceChanged(object sender, BoolEventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { detectorPresent = e.myParam; }));
+        }
+
+        private void collimatorAutoKeyMode(object sender, BoolEventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { tableAutoKeyCollimatorMode = e.myParam; }));
+        }
+
+        /// <summary>
+        /// Both consoles are set up the same way (both in control, or both on the same
+        /// workstation).
+        /// </summary>
+        private void multiconsoleConfigurationProblem(object sender, EventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                PopupWindowsManager.Instance.displayWindow(new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, myApp.myLanguageSettings.traductions.distantConsoleConfigurationError, "PlatinumView encountered a problem", ErrorWindow.PopupKinds.Modal));
+            }));
+        }
+
+        /// <summary>
+        /// Once the first handshake with the other console has ended, its workstation link, MAG
+        /// and X-ray locks are asked for (each sender does nothing when the link is not up).
+        /// </summary>
+        private void distantConsoleInitializationEnded(object sender, EventArgs e)
+        {
+            distantConsole.askIfWorkstationCommunicationEstablished();
+            distantConsole.askIfMAGForbidden();
+            distantConsole.askForXRLocked();
+        }
+
+        private void forbiddenMAG(object sender, BoolEventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { BELVEVEX_MAGLocked = e.myParam; }));
+        }
+
+        /// <summary>
+        /// The other console locks (or frees) the X-rays of this one.
+        /// </summary>
+        private void XRLocked(object sender, BoolEventArgs e)
+        {
+            myGeneratorManager.forbidXRays(e.myParam);
         }
         #endregion
 

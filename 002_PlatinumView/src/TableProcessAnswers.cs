@@ -55,8 +55,10 @@ namespace PlatinumView
         public const int ImagerLoaded = 67;
         // Nothing in the tree posts these yet
         public const int PlugControl = 215;
-        public const int PlugControlReplay = 216;
         public const int UROExamStarted = 217;
+        // Direct mode reached: the table's alignment report, which comes once the alignments are
+        // released (TableService.tableAlignmentReceived)
+        public const int PlugControlReplay = PlatinumTools.ProtocolMessages.TABLE_ALIGNMENT;
 
         public static readonly int Table = TableTools.getMoverStatusAnswer(BELVEVEXProtocol.GetMoverStatus.MoVerRadioStatus);
         public static readonly int ScopyLoaded = TableTools.getMoverStatusAnswer(BELVEVEXProtocol.GetMoverStatus.MoVerStitchingStatus);
