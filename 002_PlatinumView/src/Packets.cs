@@ -132,14 +132,6 @@ namespace PlatinumView
     /* This packet is used only by the ORTHO application. It can send small messages to the X-ray table */
     public class SetWSPacket : LinkedList<byte>
     {
-        /// <summary>
-        /// Packet IDs: EVENT is the detector-in-use event (ID 11, cf. RennotoProtocolImplementation.selectWirelessDetector).
-        /// </summary>
-        public static class SubType
-        {
-            public const byte EVENT = 11;
-        }
-
         private byte m_Type;
         private byte m_ID;
 

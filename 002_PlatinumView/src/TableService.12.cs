@@ -88,9 +88,9 @@ namespace PlatinumView
                 // SpecialExam and PatientMode-style modes keep their own value, except
                 // SpecialExam, which leaves the field null, and a null field means the cancel path
                 // resets the special exam instead.
-                if (currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.URO
+                if (currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus
                     && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerSuspensionStatus
-                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus
+                    && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.URO
                     && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus
                     && currentMoverStatus != (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus)
                 {
@@ -100,13 +100,13 @@ namespace PlatinumView
                 {
                     statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerSuspensionStatus;
                 }
-                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.URO)
-                {
-                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.URO;
-                }
                 else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus)
                 {
                     statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus;
+                }
+                else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.URO)
+                {
+                    statusToRestoreIfAPRCanceled = (int)BELVEVEXProtocol.SetMoVerStatus.URO;
                 }
                 else if (currentMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomosynthesisStatus)
                 {
@@ -765,7 +765,7 @@ namespace PlatinumView
                 // before. A table found in Cassette, PatientMode or SpecialExam is switched back
                 // to Normal.
                 if (initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerAPRStatus
-                    || initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.URO
+                    || initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerStitchingStatus
                     || initialMoverStatus == (ushort)BELVEVEXProtocol.SetMoVerStatus.MoVerTomoStatus)
                 {
                     mySocketProcessManager.resetPossibleAnswers();

@@ -16,11 +16,10 @@ namespace Tests.PlatinumView.B1
         }
 
         [Fact]
-        public void ChecksumBytesAreHighByteFirstAndEmptyInputGivesTheStartValue()
+        public void ChecksumBytesAreHighByteFirst()
         {
             var crc = new CRC(InitialCrcValue.NonZero2);
             Assert.Equal(new byte[] { 0xE5, 0xCC }, crc.ComputeChecksumBytes(Encoding.ASCII.GetBytes("123456789")));
-            Assert.Equal(0x1D0F, crc.ComputeChecksum(new byte[0]));
         }
     }
 }

@@ -46,7 +46,7 @@ namespace Tests.PlatinumView.B1
         {
             Assert.Equal(new byte[] { 127, 9, 0, 0, 0, 0, 0, 0, 0, 0, 2 }, new PV.PingPacket(2).getBytes());
 
-            var ws = new PV.SetWSPacket(PV.SetWSPacket.SubType.EVENT, 1);
+            var ws = new PV.SetWSPacket(PV.RennotoProtocol.PacketIDs.Detector, PV.RennotoProtocol.PacketTypes.Event);
             ws.Add(1, 1);
             Assert.Equal(new byte[] { 1 }, ws.ToArray());
             Assert.Single(ws.getRequiredAnswers());
