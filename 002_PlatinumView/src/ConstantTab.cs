@@ -155,15 +155,4 @@ namespace PlatinumView
         /// </summary>
         public const int waitInitGrid2 = 99;
     }
-
-    /// <summary>
-    /// Projector image flips of settings.flipMode, as TableService sends them to the mover.
-    /// </summary>
-    public enum ProjectorImageFlips
-    {
-        Both_Flips = 0,
-        Horizontal_Flip = 1,
-        Vertical_Flip = 2,
-        No_Flips = 3
-    }
 }

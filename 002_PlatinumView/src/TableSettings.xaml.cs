@@ -155,10 +155,10 @@ namespace PlatinumView
                     // checked makes an out-of-range conversion throw rather than wrap, which lands
                     // in the catch below.
                     HashSet<PlatinumComboBoxItem<int>> flips = new HashSet<PlatinumComboBoxItem<int>> {
-                        new PlatinumComboBoxItem<int>() { AttachedObject = checked((int)ProjectorImageFlips.No_Flips), Content = "Normal"},
-                        new PlatinumComboBoxItem<int>() { AttachedObject = checked((int)ProjectorImageFlips.Both_Flips), Content = "Both inverted"},
-                        new PlatinumComboBoxItem<int>() { AttachedObject = checked((int)ProjectorImageFlips.Horizontal_Flip), Content = "Horizontal inversion"},
-                        new PlatinumComboBoxItem<int>() { AttachedObject = checked((int)ProjectorImageFlips.Vertical_Flip), Content = "Vertical inversion"}
+                        new PlatinumComboBoxItem<int>() { AttachedObject = checked((int)PlatinumIDs.StaticFlips.normal), Content = "Normal"},
+                        new PlatinumComboBoxItem<int>() { AttachedObject = checked((int)PlatinumIDs.StaticFlips.reversedBoth), Content = "Both inverted"},
+                        new PlatinumComboBoxItem<int>() { AttachedObject = checked((int)PlatinumIDs.StaticFlips.reversedHorizontal), Content = "Horizontal inversion"},
+                        new PlatinumComboBoxItem<int>() { AttachedObject = checked((int)PlatinumIDs.StaticFlips.reversedVertical), Content = "Vertical inversion"}
                     };
                     foreach (var flip in flips) { flipsSelection.Items.Add(flip); }
                     // Index 0 is the first item the loop above added.
