@@ -525,11 +525,7 @@ namespace PlatinumView
                 if (e.myParam)
                     showExamPage(mySleepingConsolePage, SLEEPING_DISPLAYED);
                 else
-                {
-                    // The wake has arrived: the sleeping page's answer timeout is stopped.
-                    mySleepingConsolePage?.wakeReceived(false);
                     showExamPage(myAPRSelectionPage, APR_SELECTION_DISPLAYED);
-                }
             }));
         }
 

@@ -48,7 +48,8 @@ namespace PlatinumView
 
                 this.distantConsole.DistantConsoleError += new OtherConsoleManager.DistantConsoleErrorHandler(this.distantConsoleError);
                 this.distantConsole.DistantConsoleSuccess += new OtherConsoleManager.DistantConsoleSuccessHandler(this.distantConsoleSuccess);
-                // The other console answers that it sleeps once its joysticks are released.
+                // The other console's answer to the wake request: true while it waits for its
+                // joysticks to be released, false once it has answered (the wake follows).
                 this.distantConsole.SleepAnswerReceived += (s, answer) => this.wakeReceived(answer.myParam);
                 // Applies the current language once now; SettingsChanged only covers later
                 // changes.
