@@ -428,6 +428,8 @@ namespace PlatinumView
                 myGeneratorManager.GeneratorHardwareCommunicationsEstablished += generatorHardwareCommunicationsEstablished;
                 myGeneratorManager.GeneratorHardwareCommunicationsFailed += generatorHardwareCommunicationsFailed;
                 distantConsole.IsSleeping += consoleSleeping;
+                // The other console reports this one active against its configuration: it behaves as asleep.
+                distantConsole.SimulateCurrentConsoleSleep += (s, a) => consoleSleeping(s, new BoolEventArgs(true));
 
                 ipCamera = new RTSPPlayer(cameraDisplayArea, videoZoomed);
                 ipCamera.readStream();
