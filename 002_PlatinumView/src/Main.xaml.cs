@@ -428,6 +428,8 @@ namespace PlatinumView
                 myGeneratorManager.GeneratorHardwareCommunicationsEstablished += generatorHardwareCommunicationsEstablished;
                 myGeneratorManager.GeneratorHardwareCommunicationsFailed += generatorHardwareCommunicationsFailed;
                 distantConsole.IsSleeping += consoleSleeping;
+                // The other console reports this one active against its configuration: it behaves as asleep.
+                distantConsole.SimulateCurrentConsoleSleep += (s, a) => consoleSleeping(s, new BoolEventArgs(true));
 
                 ipCamera = new RTSPPlayer(cameraDisplayArea, videoZoomed);
                 ipCamera.readStream();
@@ -525,11 +527,7 @@ namespace PlatinumView
                 if (e.myParam)
                     showExamPage(mySleepingConsolePage, SLEEPING_DISPLAYED);
                 else
-                {
-                    // The wake has arrived: the sleeping page's answer timeout is stopped.
-                    mySleepingConsolePage?.wakeReceived(false);
                     showExamPage(myAPRSelectionPage, APR_SELECTION_DISPLAYED);
-                }
             }));
         }
 
