@@ -615,9 +615,9 @@ namespace PlatinumView
                 (int)BELVEVEXProtocol.JogMovements.JOGTilting,
                 (int)BELVEVEXProtocol.JogMovements.JOGColumn,
                 (int)BELVEVEXProtocol.JogMovements.JOGCollimatorIris,
-                (int)BELVEVEXProtocol.JogMovements.JOGCollimatorCross,
-                (int)BELVEVEXProtocol.JogMovements.JOGCollimatorLong,
-                (int)BELVEVEXProtocol.JogMovements.JOGCompressor,
+                (int)BELVEVEXProtocol.JogMovements.JOGTube,
+                (int)BELVEVEXProtocol.JogMovements.JOGSID,
+                (int)BELVEVEXProtocol.JogMovements.JOGFlatPanel,
                 (int)BELVEVEXProtocol.JogMovements.ButtonsCommands
             };
         }
