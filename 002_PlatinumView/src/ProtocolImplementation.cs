@@ -181,22 +181,23 @@ namespace PlatinumView
         public enum GridPositions : byte
         {
             NO_GRID_MOUNTED = 0,
-            INTERNAL_GRID = 1,
-            EXTERNAL_GRID = 2,
+            EXTERNAL_GRID = 1,
+            INTERNAL_GRID = 2,
             FWS_GRID = 3,
             SLOT_1 = 4,
             SLOT_2 = 5
         }
 
         /// <summary>
-        /// Grid support position byte as the table state reports it (item GetGridSupportPosition).
+        /// Grid support position byte as the table state reports it (item GetGridSupportPosition),
+        /// with the values of TableStateGridSupportStatus that the mover (MoverMock) sends.
         /// </summary>
         public enum HardwareGridPositions : byte
         {
-            EXTERNAL_GRID = 0,
-            SLOT_1 = 1,
-            FILTER = 2,
-            SLOT_2 = 3
+            EXTERNAL_GRID = TableStateGridSupportStatus.gridOut,
+            SLOT_1 = TableStateGridSupportStatus.gridInPositionForXRays,
+            FILTER = TableStateGridSupportStatus.waitGridInPositionForXRays,
+            SLOT_2 = TableStateGridSupportStatus.gridParked
         }
 
         /// <summary>
