@@ -122,12 +122,12 @@ namespace PlatinumView
         /// </summary>
         public ushort? currentImagerType = null;
         /// <summary>
-        /// Values of currentImagerType: 0 cassette, 2 wireless DR detector (1 is the image intensifier).
+        /// Values of currentImagerType, those of PlatinumIDs.PlatinumImagers (stitchingpage2 names them here).
         /// </summary>
         public enum detectorTypeEnum : ushort
         {
-            WITH_CASSETTE = 0,
-            DR = 2
+            WITH_CASSETTE = PlatinumIDs.PlatinumImagers.drfCRCassettes,
+            DR = PlatinumIDs.PlatinumImagers.wifi
         }
 
         /// <summary>
