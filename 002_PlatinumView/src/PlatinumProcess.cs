@@ -31,7 +31,7 @@ namespace PlatinumView
         {
             public const int done = 0;
         }
-        public const int GET_CALIBRATION_PARAMETERS = 7;
+        public const int GET_CALIBRATION_PARAMETERS = msgID.TABLE_CALIBRATION_PARAMETERS_1;
 
         BoolExecute whenProcessEnds;
         public BoolExecute nextProcessEnd;
