@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
@@ -59,14 +58,9 @@ namespace PlatinumView
         /// </summary>
         private static void registerRemoteType(string uri)
         {
-            // An IPC channel is reached from this machine only; it is registered without the
-            // remoting security layer, which Mono's channel does not offer.
             IpcServerChannel serverChannel = new IpcServerChannel(channelName(uri));
             ChannelServices.RegisterChannel(serverChannel, false);
             RemotingConfiguration.RegisterWellKnownServiceType(typeof(InstanceProxy), uri, WellKnownObjectMode.Singleton);
-
-            Process process = Process.GetCurrentProcess();
-            process.Exited += delegate { ChannelServices.UnregisterChannel(serverChannel); };
         }
 
         /// <summary>
@@ -76,27 +70,14 @@ namespace PlatinumView
         {
             IpcClientChannel clientChannel = new IpcClientChannel();
             ChannelServices.RegisterChannel(clientChannel, false);
-            try
-            {
-                InstanceProxy proxy = Activator.GetObject(typeof(InstanceProxy), "ipc://" + channelName(uri) + "/" + uri) as InstanceProxy;
-                if (proxy != null)
-                {
-                    proxy.SetCommandLineArgs(InstanceProxy.IsFirstInstance, InstanceProxy.CommandLineArgs);
-                }
-            }
-            finally
-            {
-                ChannelServices.UnregisterChannel(clientChannel);
-            }
+            InstanceProxy proxy = (InstanceProxy)Activator.GetObject(typeof(InstanceProxy), "ipc://" + channelName(uri) + "/" + uri);
+            proxy.SetCommandLineArgs(InstanceProxy.IsFirstInstance, InstanceProxy.CommandLineArgs);
+            ChannelServices.UnregisterChannel(clientChannel);
         }
 
         private static void waitOrTimerCallback(object state, bool timedOut)
         {
-            EventHandler<InstanceCallbackEventArgs> callback = state as EventHandler<InstanceCallbackEventArgs>;
-            if (callback == null)
-            {
-                return;
-            }
+            EventHandler<InstanceCallbackEventArgs> callback = (EventHandler<InstanceCallbackEventArgs>)state;
             callback(state, new InstanceCallbackEventArgs(InstanceProxy.IsFirstInstance, InstanceProxy.CommandLineArgs));
         }
     }
