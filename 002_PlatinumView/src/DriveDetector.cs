@@ -185,8 +185,6 @@ namespace PlatinumView
         /// <param name="source">the main window's handle source</param>
         public void registerForDeviceChange(HwndSource source)
         {
-            if (source == null)
-                return;
             try
             {
                 DEV_BROADCAST_DEVICEINTERFACE filter = new DEV_BROADCAST_DEVICEINTERFACE();

@@ -117,8 +117,6 @@ namespace PlatinumView
                 PlatinumTools.writeParameter<string>("volume_Z_size_mm", parameters.volume_Z_size_mm.ToString(ci), myXmlDoc, eraseOld);
                 PlatinumTools.writeParameter<string>("volume_Z_binning", parameters.volume_Z_binning.ToString(ci), myXmlDoc, eraseOld);
 
-                // The only caller is the install merge at startup, which loads the tomos settings
-                // right after: nothing is reloaded here.
                 PlatinumTools.saveXML(myXmlDoc, path);
             }
             catch (DirectoryNotFoundException)
