@@ -379,9 +379,20 @@ namespace PlatinumView
         }
 
 
+        /// <summary>
+        /// Acts on the command-line arguments of this start or of a later start handed on by the
+        /// single-instance manager: "debug" gives the technician level, as at the first start.
+        /// </summary>
         static public void ApendArgs(string[] args)
         {
-
+            App app = (App)Application.Current;
+            foreach (string s in args ?? new string[0])
+            {
+                if (s.Equals("debug") && app.currentUserIdentification < PlatinumIDs.UserIdentification.TECHNICIAN)
+                {
+                    app.loggedAs(PlatinumIDs.UserIdentification.TECHNICIAN);
+                }
+            }
         }
 
         #endregion
