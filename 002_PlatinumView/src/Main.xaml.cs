@@ -438,11 +438,12 @@ namespace PlatinumView
                 myTableManager.DetectorSupportPresenceChanged += detectorSupportPresenceChanged;
                 myTableManager.CollimatorAutoKeyMode += collimatorAutoKeyMode;
                 myGeneratorManager.GeneratorIsInError += generatorIsInError;
-                distantConsole.SimulateCurrentConsoleSleep += (s, e) => consoleSleeping(s, new BoolEventArgs(true));
                 distantConsole.MulticonsoleConfigurationProblem += multiconsoleConfigurationProblem;
                 distantConsole.distantConsoleInitializationEnded += distantConsoleInitializationEnded;
                 distantConsole.forbiddenMAGEvent += forbiddenMAG;
                 distantConsole.XRLockedEvent += XRLocked;
+                // The other console reports this one active against its configuration: it behaves as asleep.
+                distantConsole.SimulateCurrentConsoleSleep += (s, a) => consoleSleeping(s, new BoolEventArgs(true));
 
                 ipCamera = new RTSPPlayer(cameraDisplayArea, videoZoomed);
                 ipCamera.readStream();
@@ -540,11 +541,7 @@ namespace PlatinumView
                 if (e.myParam)
                     showExamPage(mySleepingConsolePage, SLEEPING_DISPLAYED);
                 else
-                {
-                    // The wake has arrived: the sleeping page's answer timeout is stopped.
-                    mySleepingConsolePage?.wakeReceived(false);
                     showExamPage(myAPRSelectionPage, APR_SELECTION_DISPLAYED);
-                }
             }));
         }
 
