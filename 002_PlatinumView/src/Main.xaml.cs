@@ -433,7 +433,9 @@ namespace PlatinumView
                 myTableManager.BELVEVEXAbortsStitching += BELVEVEXAbortsStitching;
                 myTableManager.SwitchToDirectMode += switchToDirectMode;
                 myTableManager.WaitingForMovePressed += waitingForMovePressed;
+                myTableManager.TableError += tableError;
                 myTableManager.UnresettableError += tableUnresettableError;
+                myTableManager.TableWarning += tableWarning;
                 myTableManager.ImagerTypeReceived += imagerTypeReceived;
                 myTableManager.DetectorSupportPresenceChanged += detectorSupportPresenceChanged;
                 myTableManager.CollimatorAutoKeyMode += collimatorAutoKeyMode;
@@ -786,6 +788,20 @@ namespace PlatinumView
         private ErrorWindow movePressWindow;
 
         /// <summary>
+        /// A table error the operator resets: until the OK, TableService keeps reporting the table
+        /// in error to the generator (tableErrorDisplayed).
+        /// </summary>
+        private void tableError(object sender, StringEventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                errorErrorWindow = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, e.myParam, myApp.myLanguageSettings.traductions.tableErrorMessageTitle, ErrorWindow.PopupKinds.Modal);
+                errorErrorWindow.ResultAvailable += (win, result) => { myTableManager.resetError(); };
+                PopupWindowsManager.Instance.displayWindow(errorErrorWindow);
+            }));
+        }
+
+        /// <summary>
         /// A table error the operator cannot reset from here (ETxxx : text).
         /// </summary>
         private void tableUnresettableError(object sender, StringEventArgs e)
@@ -794,6 +810,18 @@ namespace PlatinumView
             {
                 errorErrorWindow = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, e.myParam, myApp.myLanguageSettings.traductions.tableErrorMessageTitle, ErrorWindow.PopupKinds.Modal);
                 PopupWindowsManager.Instance.displayWindow(errorErrorWindow);
+            }));
+        }
+
+        /// <summary>
+        /// Why the table refuses what was asked (WTxxx : text).
+        /// </summary>
+        private void tableWarning(object sender, StringEventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                warningErrorWindow = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Info, e.myParam, myApp.myLanguageSettings.traductions.tableErrorMessageTitle, ErrorWindow.PopupKinds.Modal);
+                PopupWindowsManager.Instance.displayWindow(warningErrorWindow);
             }));
         }
 
