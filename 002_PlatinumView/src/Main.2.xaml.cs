@@ -37,7 +37,12 @@ namespace PlatinumView
                 myMainProcess.addPossibleAnswer(35);
                 myMainProcess.addPossibleAnswer(5);
                 myMainProcess.addPossibleAnswer(58);
-                myTableManager.loadContext(toRestore.myContext);
+                // A urology APR carries the table preset the urology page chose (column side,
+                // posture) in tableAPRid: it takes the place of the default URO preset.
+                if (toRestore.myContext.tableMode == 5)
+                    myTableManager.loadUrologyContext(toRestore.myContext, toRestore.tableAPRid);
+                else
+                    myTableManager.loadContext(toRestore.myContext);
             });
 
             // Answers are checked in the fixed order 35, 5, 58, and the first match decides.
