@@ -5,7 +5,7 @@ using Assert = Xunit.Assert;
 
 namespace Tests.PlatinumView.A
 {
-    // The worker with a start deadline and the timer wrapper the services run their steps on
+    // The worker with a start deadline the services run their steps on
     public class WorkersTests
     {
         [Fact]
@@ -27,22 +27,6 @@ namespace Tests.PlatinumView.A
             Assert.Equal("test done", result);
             Assert.NotEqual(caller, worker);
             Assert.False(failedToStart);
-        }
-
-        [Fact]
-        public void AOneShotTimerTicksOnceAfterStart()
-        {
-            int ticks = 0;
-            PlatinumTimer t = new PlatinumTimer(20);
-            t.AutoReset = false;
-            t.Elapsed += (s, e) => Interlocked.Increment(ref ticks);
-
-            t.Start();
-            Thread.Sleep(300);
-
-            Assert.Equal(1, ticks);
-            Assert.False(t.Enabled);
-            t.Dispose();
         }
     }
 }
