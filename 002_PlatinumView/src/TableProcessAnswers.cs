@@ -53,9 +53,10 @@ namespace PlatinumView
         public const int Arm = 1;
         public const int LoadingCancelled = 4;
         public const int ImagerLoaded = 67;
-        // Nothing in the tree posts these yet
+        // Nothing in the tree posts this yet
         public const int PlugControl = 215;
-        public const int UROExamStarted = 217;
+        // The mover acknowledges the URO exam set (type 14) as any command
+        public const int UROExamStarted = PlatinumTools.ProtocolMessages.COMMAND_ACK;
         // Direct mode reached: the table's alignment report, which comes once the alignments are
         // released (TableService.tableAlignmentReceived)
         public const int PlugControlReplay = PlatinumTools.ProtocolMessages.TABLE_ALIGNMENT;
