@@ -39,7 +39,7 @@ namespace PlatinumView
                 myMainProcess.addPossibleAnswer(58);
                 // A urology APR carries the table preset the urology page chose (column side,
                 // posture) in tableAPRid: it takes the place of the default URO preset.
-                if (toRestore.myContext.tableMode == 5)
+                if (toRestore.myContext.tableMode == PlatinumIDs.PlatinumModes.Urology)
                     myTableManager.loadUrologyContext(toRestore.myContext, toRestore.tableAPRid);
                 else
                     myTableManager.loadContext(toRestore.myContext);
