@@ -47,7 +47,6 @@ namespace PlatinumView
         private GeneratorService myGeneratorManager = GeneratorService.Instance;
         private CorrespondanceTables myCorrespondanceTables = CorrespondanceTables.Instance;
         private PlatinumProcess myMainProcess = new PlatinumProcess(true);
-        private bool totalMute = false;
 
         /// <summary>
         /// What the exam frame shows, as getStatus reports it: the other console's service and the
@@ -953,7 +952,6 @@ namespace PlatinumView
         /// </summary>
         public void setTotalMute(bool mute)
         {
-            totalMute = mute;
             System.Windows.Controls.MediaElement player = myApp.getMediaPlayer();
             if (player != null)
                 player.IsMuted = mute;
