@@ -387,7 +387,6 @@ namespace PlatinumView
 
                 InitializeComponent();
 
-                // Nothing restricts the values until the generator reports what it accepts.
                 PPSAvailability = new HashSet<string>();
                 MasAvailability = new HashSet<string>();
                 FKvAvailability = new HashSet<string>();
