@@ -7,6 +7,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Forms.Integration;
 using System.ComponentModel;
 using System.ServiceModel;
+using FBWF_Class;
 using System.Linq;
 using System.Windows.Threading;
 
