@@ -933,11 +933,6 @@ namespace PlatinumView
             return myWidgetsVisibility;
         }
 
-        public Axis getAxis()
-        {
-            return TableService.getAxis();
-        }
-
         /// <summary>
         /// While a stitching runs, the workstation and the detector cannot be changed.
         /// </summary>
