@@ -10,10 +10,6 @@ using System.Xml;
 namespace PlatinumView
 {
     /// <summary>
-    /// Helpers for encoding, decoding and formatting table packets. Multi-byte writers and readers
-    /// differ in byte order, so check each one before pairing a writer with a reader.
-    /// </summary>
-    /// <summary>
     /// Mover status values (BELVEVEXProtocol.GetMoverStatus) as getMoverStatusAnswer names them.
     /// </summary>
     public enum MotorStatus : ushort
@@ -30,6 +26,10 @@ namespace PlatinumView
         STOPPING_FORWARD_LIMIT = 10
     }
 
+    /// <summary>
+    /// Helpers for encoding, decoding and formatting table packets. Multi-byte writers and readers
+    /// differ in byte order, so check each one before pairing a writer with a reader.
+    /// </summary>
     public static class TableTools
     {
         /// <summary>
