@@ -1716,11 +1716,9 @@ namespace PlatinumView
 
                 byte[] array = new byte[nb];
                 int x = 0;
-                String resultString = "";
                 for (int z = index; z < index + nb; z++)
                 {
                     array[x] = original[z];
-                    resultString += System.Convert.ToString(array[x]);
                     x++;
                 }
 
