@@ -16,17 +16,5 @@ namespace PlatinumView
         public static readonly DependencyProperty CurrentVerticalOffsetProperty =
             DependencyProperty.Register("CurrentVerticalOffset", typeof(double), typeof(AnimatableScrollViewer),
                 new PropertyMetadata(0.0, (d, e) => ((AnimatableScrollViewer)d).ScrollToVerticalOffset((double)e.NewValue)));
-
-        public double CurrentHorizontalOffset
-        {
-            get { return (double)GetValue(CurrentHorizontalOffsetProperty); }
-            set { SetValue(CurrentHorizontalOffsetProperty, value); }
-        }
-
-        public double CurrentVerticalOffset
-        {
-            get { return (double)GetValue(CurrentVerticalOffsetProperty); }
-            set { SetValue(CurrentVerticalOffsetProperty, value); }
-        }
     }
 }
