@@ -9,8 +9,8 @@ namespace PlatinumView
     public static class msgID
     {
         public const int ACK = 0;
-        public const int NOK = 12;
-        public const int TABLE_CALIBRATION_PARAMETERS_1 = 7;
+        public const int NOK = PlatinumTools.ProtocolMessages.COMMAND_ERROR;
+        public const int TABLE_CALIBRATION_PARAMETERS_1 = PlatinumTools.ProtocolMessages.RECORD_TABLE_RAMPS_SPEEDS;
         public const int APR_SUCCESS = 11;
         public const int DEVICE_INFORMATION = 14;
         public const int SOCKET_OPENED = 18;
