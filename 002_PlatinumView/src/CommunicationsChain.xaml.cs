@@ -165,8 +165,8 @@ namespace PlatinumView
             typeof(Nullable<int>), typeof(CommunicationsChain));
 
         /// <summary>
-        /// Stored, traced and reported through updateError like the other codes, but it toggles no
-        /// button.
+        /// Stored and traced like the other codes, but it toggles no button and updateError leaves it
+        /// out: with no workstation (workstationType 0) it stays at 2.
         /// </summary>
         public Nullable<int> BELVEVEXSocketConnexionFailed
         {
@@ -565,6 +565,28 @@ namespace PlatinumView
                     if(result.myParam == 2)
                     {
                         myTableManager.restartCommunications();
+                    }
+                };
+                PopupWindowsManager.Instance.displayWindow(val1);
+            }
+        }
+
+        private void BELVEVEXConnexionButton_Click(object sender, RoutedEventArgs e)
+        {
+            Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | CommunicationsChain | Control | BELVEVEXConnexionButton_Click");
+            // As with the table: a failed workstation link is reopened directly, and any other
+            // state asks before restarting (closing the BELVEVEX socket restarts it).
+            if (BELVEVEXSocketConnexionFailed == 1)
+            {
+                myTableManager.openWorkstationCommunications();
+            }
+            else
+            {
+                ErrorWindow val1 = new ErrorWindow(2, 0, myApp.myLanguageSettings.traductions.restartBELVEVEXValidation, myApp.myLanguageSettings.traductions.restartValidationTitle,5);
+                val1.ResultAvailable += (object win, IntEventArgs result)=>{
+                    if(result.myParam == 2)
+                    {
+                        myTableManager.closeBELVEVEXCommunications();
                     }
                 };
                 PopupWindowsManager.Instance.displayWindow(val1);

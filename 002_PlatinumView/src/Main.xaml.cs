@@ -403,6 +403,8 @@ namespace PlatinumView
 
                 distantConsole = OtherConsoleManager.Instance;
                 myComPage = mainWindow.getComPage();
+                // The button that opens the communications page is red while one of its links is in error, green when all are OK.
+                myComPage.CommunicationsInError += (s, a) => communicationsButton.Background = (System.Windows.Media.Brush)new InErrorToBackgroundConverter().Convert(a.myParam, null, null, null);
 
                 myAPRSelectionPage = new APRSelectionPage();
                 myAPRSelectionPage.RestoreAPR += aprRestoreQuery;
