@@ -140,9 +140,6 @@ namespace PlatinumView
 
         void WSConnectEnded(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A failed Bind ends WSConnect with isConnecting still set; clear it so restartSocket can retry.
-            if (e.Error != null)
-                isConnecting = false;
         }
         
         private void listenTheSocket()

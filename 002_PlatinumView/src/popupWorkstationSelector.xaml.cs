@@ -304,7 +304,7 @@ namespace PlatinumView
                 if (Selectionnables != null)
                     if (WorkstationID.Contains(Selectionnables, wsID))
                     {
-                        myIndex = index;
+                        myIndex = 0;
                         Selection = pair;
                         currentItemCaption.Content = Selection.myId;
                     }

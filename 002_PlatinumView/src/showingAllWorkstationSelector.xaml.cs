@@ -288,12 +288,11 @@ namespace PlatinumView
         }
 
         /// <summary>
-        /// Selection must be set first, because the constructor leaves it null. The database
-        /// index of a workstation is its gene id.
+        /// Selection must be set first, because the constructor leaves it null.
         /// </summary>
         public int getDBIndexSelection()
         { 
-            return Selection.myId.geneID;
+            return Convert.ToInt32(Selection.myId);
         }
 
         /// <summary>
