@@ -20,15 +20,17 @@ namespace Tests.PlatinumView.A
         {
             string name = "PVTests" + Guid.NewGuid().ToString("N");
             ManualResetEvent received = new ManualResetEvent(false);
-            string[] args = null;
-            Assert.True(ApplicationInstanceManager.CreateSingleInstance(name, (s, e) => { args = e.CommandLineArgs; received.Set(); }));
+            InstanceCallbackEventArgs handed = null;
+            Assert.True(ApplicationInstanceManager.CreateSingleInstance(name, (s, e) => { handed = e; received.Set(); }));
 
             AppDomain second = AppDomain.CreateDomain("second", null, AppDomain.CurrentDomain.SetupInformation);
             second.SetData("name", name);
             second.DoCallBack(startAgain);
             Assert.False((bool)second.GetData("first"));
             Assert.True(received.WaitOne(5000));
-            Assert.Equal(Environment.GetCommandLineArgs(), args);
+            // both domains share the process's arguments: "not the first" is what only the second start has
+            Assert.False(handed.IsFirstInstance);
+            Assert.Equal(Environment.GetCommandLineArgs(), handed.CommandLineArgs);
             AppDomain.Unload(second);
         }
     }
