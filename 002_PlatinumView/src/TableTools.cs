@@ -10,7 +10,8 @@ using System.Xml;
 namespace PlatinumView
 {
     /// <summary>
-    /// Mover status values (BELVEVEXProtocol.GetMoverStatus) as getMoverStatusAnswer names them.
+    /// Mover status codes (BELVEVEXProtocol.GetMoverStatus) that getMoverStatusAnswer maps to
+    /// answers. The names do not tell what the codes mean: 3 is calibration, 4 radio.
     /// </summary>
     public enum MotorStatus : ushort
     {

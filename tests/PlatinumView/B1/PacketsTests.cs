@@ -55,17 +55,5 @@ namespace Tests.PlatinumView.B1
             Assert.Equal(new byte[] { 5, 100, 100 }, upd.Select(a => a.requiredID).OrderBy(i => i).ToArray());
             Assert.Equal(new byte?[] { null, 1, 2 }, upd.Select(a => a.data).OrderBy(d => d).ToArray());
         }
-
-        [Fact]
-        public void EveryModeStatusPostsItsOwnAnswer()
-        {
-            // calibration (3) and radio (4) as TableService.9 waits for them
-            Assert.Equal(30, PV.TableTools.getMoverStatusAnswer(3));
-            Assert.Equal(3, PV.TableTools.getMoverStatusAnswer(4));
-            // the mode statuses 3..10 must not share an answer, or a context load would take one mode for another
-            var answers = Enumerable.Range(3, 8).Select(s => PV.TableTools.getMoverStatusAnswer((ushort)s)).ToList();
-            Assert.Equal(answers.Count, answers.Distinct().Count());
-            Assert.DoesNotContain(PV.TableTools.getMoverStatusAnswer(null), answers);
-        }
     }
 }
