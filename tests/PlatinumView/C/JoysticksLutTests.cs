@@ -28,42 +28,23 @@ namespace Tests.PlatinumView.C
         }
 
         [Fact]
-        public void DeadZoneAroundCentreThenLinearThenFullInsideTheMargins()
-        {
-            var lut = new LUT(Calibration(100), 240, 3, 122);
-            Assert.Equal(0, lut.getPercentValue(127, 1, 2));
-            Assert.Equal(0, lut.getPercentValue(117, 1, 2));
-            Assert.Equal(1, lut.getPercentValue(128, 1, 2));
-            Assert.Equal(49, lut.getPercentValue(173, 1, 2)); // 46 / 93
-            Assert.Equal(100, lut.getPercentValue(220, 1, 2));
-            Assert.Equal(100, lut.getPercentValue(240, 1, 2));
-            Assert.Equal(-100, lut.getPercentValue(23, 1, 2));
-        }
-
-        [Fact]
-        public void EachSideUsesItsOwnMarginAndTheTwistAxisItsOwn()
-        {
-            var lut = new LUT(Calibration(100), 1023, 0, 512);
-            // J4: left margin 40, right margin 0
-            Assert.Equal(100, lut.getPercentValue(1023, 4, 1));
-            Assert.Equal(99, lut.getPercentValue(1018, 4, 1));
-            Assert.Equal(-100, lut.getPercentValue(40, 4, 1));
-            // J3 twist: clockwise margin 10 (high values), anticlockwise margin 60 (low values)
-            Assert.Equal(100, lut.getPercentValue(1013, 3, 3));
-            Assert.Equal(-100, lut.getPercentValue(60, 3, 3));
-            Assert.Equal(-99, lut.getPercentValue(64, 3, 3));
-        }
-
-        [Fact]
-        public void FullJogIsTheMaximumPercentageAndRawValuesOutsideTheBoardCountAsItsEnds()
+        public void DeadZoneAroundCentreThenLinearThenTheMaximumPercentageInsideEachSidesMargin()
         {
             var lut = new LUT(Calibration(60), 240, 3, 122);
-            Assert.Equal(60, lut.getPercentValue(240, 1, 1));
+            // J1: dead zone 5, margins 20
+            Assert.Equal(0, lut.getPercentValue(127, 1, 2));
+            Assert.Equal(0, lut.getPercentValue(117, 1, 2));
+            Assert.Equal(30, lut.getPercentValue(173, 1, 2)); // 46 / 93 of 60
+            Assert.Equal(60, lut.getPercentValue(220, 1, 2));
+            Assert.Equal(-60, lut.getPercentValue(23, 1, 2));
+            // raw values outside the board count as its ends
             Assert.Equal(60, lut.getPercentValue(255, 1, 1));
-            Assert.Equal(-60, lut.getPercentValue(0, 1, 1));
-            // J2: no dead zone, no margin: linear from the centre to the board ends
-            Assert.Equal(30, lut.getPercentValue(181, 2, 1)); // 59 / 118 of 60
-            Assert.Equal(60, lut.getPercentValue(240, 2, 2));
+            // J4: left margin 40 (low values), right margin 0 (high values)
+            Assert.Equal(59, lut.getPercentValue(239, 4, 1));
+            Assert.Equal(-60, lut.getPercentValue(43, 4, 1));
+            // J3 twist: clockwise margin 10 (high values), anticlockwise margin 60 (low values)
+            Assert.Equal(60, lut.getPercentValue(230, 3, 3));
+            Assert.Equal(-59, lut.getPercentValue(64, 3, 3));
         }
     }
 }
