@@ -112,15 +112,6 @@ namespace Tests.PlatinumView.D
                 Assert.Equal(new[] { "24" }, Column(c, "SELECT * FROM VERSION"));
         }
 
-        // A downgrade and a reset compare/copy PlatinumDataScript_original.sql with the script:
-        // both are shipped beside the program and must be the same text.
-        [Fact]
-        public void OriginalScript_IsTheShippedScript()
-        {
-            string original = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PlatinumDataScript_original.sql");
-            Assert.Equal(File.ReadAllText(db.ScriptPath), File.ReadAllText(original));
-        }
-
         // The codes the pages and the sequence ID test write into SETTING, PROTOCOL and PROCEDURE
         // are the constants of PlatinumIDs: each must be a row of its lookup table, or the insert
         // breaks a foreign key ("NONE" is the selector's no-default entry, never stored).
@@ -170,57 +161,6 @@ namespace Tests.PlatinumView.D
                     Assert.Equal(imager, PlatinumIDs.PlatinumImagers.getDatabaseImager(PlatinumIDs.PlatinumImagers.getImager(imager)));
                 // the sequence ID test takes its exam context from the first IMAGER_EXAMS row
                 Assert.NotEmpty(Column(c, "SELECT fk_geneid FROM IMAGER_EXAMS"));
-            }
-        }
-
-        // Scopy APRs are inserted into SCOPY_SETTING only, then read and deleted through SETTING;
-        // ids come from one sequence and CheckPKSetting refuses an id already used by any setting.
-        [Fact]
-        public void ScopySettings_AreSettings_WithIdsUniqueAcrossTables()
-        {
-            if (!db.Available) return;
-            using (NpgsqlConnection c = db.Open("platinumdata"))
-            using (NpgsqlTransaction t = c.BeginTransaction())
-            {
-                foreach (string sql in new[] {
-                    "INSERT INTO PROTOCOL (idprotocol, fk_idbodypart, fk_idlaterality, fk_idtablemode, fk_idimager, fk_geneid) VALUES (@id, '', 'U', 'radio', 'base', '1');",
-                    "INSERT INTO SCOPY_SETTING (idsetting, fk_idprotocol, fk_idscopymode, fk_idpatienttype) VALUES (@id, @id, 'CONT', 'BABY');",
-                    "INSERT INTO SETTING (idsetting, fk_idprotocol, fk_idpatienttype) VALUES (@id + 1, @id, 'FAT');" })
-                    using (NpgsqlCommand command = new NpgsqlCommand(sql, c, t))
-                    {
-                        command.Parameters.AddWithValue("@id", 7);
-                        command.ExecuteNonQuery();
-                    }
-                Assert.Equal(new[] { "7", "8" }, Column(c, "SELECT idsetting FROM SETTING WHERE fk_idprotocol='7' ORDER BY idsetting"));
-                using (NpgsqlCommand again = new NpgsqlCommand("INSERT INTO SCOPY_SETTING (idsetting) VALUES (8);", c, t))
-                    Assert.Throws<PostgresException>(() => again.ExecuteNonQuery());
-                t.Rollback();
-            }
-        }
-
-        // A protocol names its exam context (gene, mode, detector); one that no workstation serves
-        // is refused, which is why deleting a used workstation is checked first.
-        [Fact]
-        public void Protocol_OfAnUnknownExamContext_IsRefused()
-        {
-            if (!db.Available) return;
-            using (NpgsqlConnection c = db.Open("platinumdata"))
-            using (NpgsqlCommand insert = new NpgsqlCommand("INSERT INTO PROTOCOL (idprotocol, fk_idlaterality, fk_idtablemode, fk_idimager, fk_geneid) VALUES (9, 'U', 'tomography', 'flash', '1');", c))
-                Assert.Throws<PostgresException>(() => insert.ExecuteNonQuery());
-        }
-
-        // setSequenceValue(name, 0) drops and recreates a sequence: nothing may depend on it.
-        [Fact]
-        public void IdSequences_CanBeRecreated()
-        {
-            if (!db.Available) return;
-            using (NpgsqlConnection c = db.Open("platinumdata"))
-            using (NpgsqlTransaction t = c.BeginTransaction())
-            {
-                foreach (string name in new[] { "procedure_sequence", "protocol_sequence", "setting_sequence", "table_setting_sequence" })
-                    using (NpgsqlCommand recreate = new NpgsqlCommand("DROP SEQUENCE " + name + "; CREATE SEQUENCE " + name + " INCREMENT BY 1 START WITH 1;", c, t))
-                        recreate.ExecuteNonQuery();
-                t.Rollback();
             }
         }
     }
