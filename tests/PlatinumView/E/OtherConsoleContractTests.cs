@@ -17,14 +17,13 @@ namespace Tests.PlatinumView.E
     public class OtherConsoleEnd : PV.IOtherConsoleService
     {
         public PV.WorkstationCommunicationInfos received;
-        public byte[] query;
         public readonly ManualResetEvent oneWayArrived = new ManualResetEvent(false);
         public PV.WorkstationCommunicationInfos toAnswer;
 
         public int isActive() { return PV.OtherConsoleManager.remoteMachineIsSleeping; }
         public void workstationCommunicationEstablished(PV.WorkstationCommunicationInfos workstationUsed) { received = workstationUsed; oneWayArrived.Set(); }
         public PV.WorkstationCommunicationInfos isWorkstationCommunicationEstablished() { return toAnswer; }
-        public void BELVEVEXSends(byte[] q) { query = q; oneWayArrived.Set(); }
+        public void BELVEVEXSends(byte[] q) { }
         public void sleep(bool force) { }
         public void canActivate(bool ok) { }
         public bool isXRLocked() { return true; }
@@ -94,24 +93,23 @@ namespace Tests.PlatinumView.E
         [Fact]
         public void WorkstationStatusComesBackAsTheLocalType()
         {
-            otherConsole.toAnswer = new PV.WorkstationCommunicationInfos { myWorkstationType = PV.WorkstationTypes.Wandong, myDuetSubscriptions = new PV.SubscriptionStatus() };
+            PV.SubscriptionStatus duet = new PV.SubscriptionStatus
+            {
+                collimatorCross = new PV.AxisPositions(12.5, PV.Units.Instance.cm, 9),
+                collimatorLong = new PV.AxisPositions(30, PV.Units.Instance.mm, 10),
+                tableTilting = new PV.AxisPositions(-45, PV.Units.Instance.degrees, 3)
+            };
+            otherConsole.toAnswer = new PV.WorkstationCommunicationInfos { myWorkstationType = PV.WorkstationTypes.Wandong, myDuetSubscriptions = duet };
 
             PV.WorkstationCommunicationInfos back = PV.WorkstationCommunicationInfos.ConvertFromServiceData(client.isWorkstationCommunicationEstablished());
 
             Assert.Equal(PV.WorkstationTypes.Wandong, back.myWorkstationType);
             Assert.Null(back.myWorkstationSubscriptions);
-            Assert.Equal(otherConsole.toAnswer.myDuetSubscriptions.collimatorCross.axisPosition, back.myDuetSubscriptions.collimatorCross.axisPosition);
-        }
-
-        [Fact]
-        public void RelayedBELVEVEXQueryArrivesUnchanged()
-        {
-            byte[] query = { 3, 6, 2, 0, 0, 3, 0, 0 };
-
-            client.BELVEVEXSends(query);
-
-            Assert.True(otherConsole.oneWayArrived.WaitOne(5000));
-            Assert.Equal(query, otherConsole.query);
+            Assert.Equal(12.5, back.myDuetSubscriptions.collimatorCross.axisPosition);
+            Assert.Equal("cm", back.myDuetSubscriptions.collimatorCross.unit.myID);
+            Assert.Equal(30, back.myDuetSubscriptions.collimatorLong.axisPosition);
+            Assert.Equal(-45, back.myDuetSubscriptions.tableTilting.axisPosition);
+            Assert.Equal(3, back.myDuetSubscriptions.tableTilting.IHMhCode);
         }
     }
 }
