@@ -82,6 +82,15 @@ namespace PlatinumView
             myTableService.DetectorSupportPresenceChanged += getDetectorOrientation;
             myTableService.DetectorSupportOrientationChanged += getDetectorOrientation;
             myTableService.DetectorSupportPositionChanged += getDetectorOrientation;
+            // The generator part at start is the configuration the last generator test saved in generatorConfiguration.xml.
+            try
+            {
+                this.setGeneratorCorrespondanceIDs(this, new ObjectEventArgs<GeneratorWorkstationsConfiguration>(new GeneratorConfigurationSettings().getParameters()));
+            }
+            catch (Exception e2)
+            {
+                this.myLogs.addLogEntry("Couldn't read the generator configuration - " + PlatinumTools.getEntireExceptionMessage(e2), EventTypes.error);
+            }
         }
 
         /// <summary>
