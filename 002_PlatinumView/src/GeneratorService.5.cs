@@ -102,7 +102,7 @@ namespace PlatinumView
                 // step sees its own workstation name rather than the last one enumerated.
                 workstations.Enqueue(delegate
                 {
-                    this.myState = STATE_LOADING_CONFIG;
+                    this.myState = 7;
 
                     this.myProcessManager.resetProcessTimer();
                     this.myProcessManager.resetPossibleAnswers();
@@ -282,7 +282,7 @@ namespace PlatinumView
             {
                 this.generatorHardwareCommunicationsEstablished(false);
 
-                this.myState = STATE_IDLE;
+                this.myState = 0;
 
                 if (!this.watchdogTimer.Enabled)
                 {
@@ -1032,7 +1032,7 @@ namespace PlatinumView
             {
                 this.watchdogTimer.Start();
             }
-            this.myState = STATE_IDLE;
+            this.myState = 0;
 
             this.waitingForLatchingHMIAck = null;
 

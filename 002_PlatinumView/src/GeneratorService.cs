@@ -21,6 +21,10 @@ namespace PlatinumView
         private bool hasToRefreshAll, postMasQuery;
         private int myRefreshThreadID;
         private bool isScopyPressed, isPrepPressed, wasECReceived;
+        /// <summary>
+        /// Parameter events and the EC answer go through only in 0 (operational) and 6 (workstation
+        /// or APR being loaded); 5 is the DAP test at start, 7 the capability probe.
+        /// </summary>
         private int myState;
         private Logs myLogs;
         private TableService myTableManager;
@@ -109,17 +113,6 @@ namespace PlatinumView
         /// </summary>
         public enum readingValueConstants { exDap = 12, fluoroDAP = 56 }
 
-        /// <summary>
-        /// Values of myState: parameter events and the EC answer go through only in 0 (operational)
-        /// and 6 (workstation or APR being loaded); 5 is the DAP test at start, 7 the capability probe.
-        /// </summary>
-        private const int STATE_IDLE = 0;
-        private const int STATE_LOADING_CONFIG = 7;
-        private static class ePlatinumViewState
-        {
-            public const int offline = 0;
-            public const int aprSending = 6;
-        }
         #endregion
         #region Internal PlatinumView Events
         /// <summary>

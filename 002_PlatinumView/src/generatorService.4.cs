@@ -379,7 +379,7 @@ namespace PlatinumView
                     hasToRefreshFluoro = false;
 
                     GeneratorHardwareCommunicationsFailed?.Invoke(this, new BoolEventArgs(false));
-                    myState = ePlatinumViewState.aprSending;
+                    myState = 6;
                     // When SetAPR reports it could not send, the process is moved on at once
                     // instead of waiting for the timeout, and the next step then finds no good
                     // answer.
@@ -460,7 +460,7 @@ namespace PlatinumView
                         APRLoaded?.Invoke(this, new BoolEventArgs(false));
                     }
                     hasToRefreshAll = true;
-                    myState = ePlatinumViewState.offline;
+                    myState = 0;
                 });
             }
             else
@@ -567,7 +567,7 @@ namespace PlatinumView
                     hasToRefreshFluoro = false;
 
                     GeneratorHardwareCommunicationsFailed?.Invoke(this, new BoolEventArgs(false));
-                    myState = ePlatinumViewState.aprSending;
+                    myState = 6;
                     if (!_serialPortObject.SetAPR(radio, workstationID))
                     {
                         myProcessManager.next();
@@ -601,7 +601,7 @@ namespace PlatinumView
                         APRLoaded?.Invoke(this, new BoolEventArgs(false));
                     }
                     hasToRefreshAll = true;
-                    myState = ePlatinumViewState.offline;
+                    myState = 0;
                 });
             }
             else
