@@ -262,6 +262,29 @@ namespace PlatinumView
         private int APRFrameStatusCopy;
 
         /// <summary>
+        /// What the stitching page and the sleeping console page ask the main screen to show: the
+        /// focal position warning during a stitching, the grid information of the loaded step, and
+        /// the wait for the other console's answer.
+        /// </summary>
+        public bool stitchingFocalWarning
+        {
+            get { return (bool)GetValue(stitchingFocalWarningProperty); }
+            set { SetValue(stitchingFocalWarningProperty, value); onPropertyChanged("stitchingFocalWarning", value); }
+        }
+
+        public bool gridInformationDisplayed
+        {
+            get { return (bool)GetValue(gridInformationDisplayedProperty); }
+            set { SetValue(gridInformationDisplayedProperty, value); onPropertyChanged("gridInformationDisplayed", value); }
+        }
+
+        public bool loadingDisplayed
+        {
+            get { return (bool)GetValue(loadingDisplayedProperty); }
+            set { SetValue(loadingDisplayedProperty, value); onPropertyChanged("loadingDisplayed", value); }
+        }
+
+        /// <summary>
         /// The availability and visibility sets raise no PropertyChanged and write no trace. If the
         /// same instance is assigned again after being changed in place, the dependency property
         /// sees no change, so bindings are not refreshed.
@@ -359,6 +382,9 @@ namespace PlatinumView
         public static readonly DependencyProperty isDAPEnabledProperty = DependencyProperty.Register("isDAPEnabled", typeof(bool), typeof(Main));
         public static readonly DependencyProperty IrisEnabledProperty = DependencyProperty.Register("IrisEnabled", typeof(bool), typeof(Main));
         public static readonly DependencyProperty APRFrameStatusProperty = DependencyProperty.Register("APRFrameStatus", typeof(int), typeof(Main));
+        public static readonly DependencyProperty stitchingFocalWarningProperty = DependencyProperty.Register("stitchingFocalWarning", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty gridInformationDisplayedProperty = DependencyProperty.Register("gridInformationDisplayed", typeof(bool), typeof(Main));
+        public static readonly DependencyProperty loadingDisplayedProperty = DependencyProperty.Register("loadingDisplayed", typeof(bool), typeof(Main));
         public static readonly DependencyProperty PPSAvailabilityProperty = DependencyProperty.Register("PPSAvailability", typeof(HashSet<string>), typeof(Main));
         public static readonly DependencyProperty MasAvailabilityProperty = DependencyProperty.Register("MasAvailability", typeof(HashSet<string>), typeof(Main));
         public static readonly DependencyProperty FKvAvailabilityProperty = DependencyProperty.Register("FKvAvailability", typeof(HashSet<string>), typeof(Main));
@@ -472,7 +498,10 @@ namespace PlatinumView
                 myUrologyPage.RestoreUrologyAPR += urologyAPRRestoreQuery;
                 myStitchingPage = new StitchingPage2(myMainWindow);
                 myStitchingPage.StartStitchingAPRExam += stitchingAPRRestoreQuery;
+                myStitchingPage.StitchingFocalWarning += (s, a) => PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { stitchingFocalWarning = a.myParam; }));
+                myStitchingPage.DisplayGridInformation += (s, a) => PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { gridInformationDisplayed = a.myParam; }));
                 mySleepingConsolePage = new SleepingConsolePage(myMainWindow);
+                mySleepingConsolePage.DisplayLoading += (s, a) => PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { loadingDisplayed = a.myParam; }));
 
                 synchrone_BDDContent();
             }
