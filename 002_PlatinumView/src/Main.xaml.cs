@@ -465,6 +465,13 @@ namespace PlatinumView
                 myTableManager.DetectorSupportPresenceChanged += detectorSupportPresenceChanged;
                 myTableManager.CollimatorAutoKeyMode += collimatorAutoKeyMode;
                 myGeneratorManager.GeneratorIsInError += generatorIsInError;
+                myGeneratorManager.MaxScopyDurationReached += maxScopyDurationReached;
+                myGeneratorManager.ScopyEmitted += scopyEmitted;
+                myGeneratorManager.StartupDAPTestProcessing += startupDAPTestProcessing;
+                myCorrespondanceTables.UpdateFluoroTimer += updateFluoroTimer;
+                myCorrespondanceTables.FluoroParametersUpdated += updateFluoroTimer;
+                myCorrespondanceTables.DAPParametersUpdated += DAPParametersUpdated;
+                myCorrespondanceTables.DAPRateValue += DAPRateValue;
                 distantConsole.MulticonsoleConfigurationProblem += multiconsoleConfigurationProblem;
                 distantConsole.distantConsoleInitializationEnded += distantConsoleInitializationEnded;
                 distantConsole.forbiddenMAGEvent += forbiddenMAG;
@@ -918,6 +925,96 @@ namespace PlatinumView
         {
             myGeneratorManager.forbidXRays(e.myParam);
         }
+
+        /// <summary>
+        /// The fluoroscopy times: the current run and the cumulated time, in minutes and seconds.
+        /// </summary>
+        private void updateFluoroTimer(object sender, ObjectEventArgs<FluoroSettingsUpdates> e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                fluoroTimer.CurrentMn = e.myParam.currentMn;
+                fluoroTimer.CurrentS = e.myParam.currentSec;
+                fluoroTimer.CumulMn = e.myParam.cumulMn;
+                fluoroTimer.CumulS = e.myParam.cumulSec;
+            }));
+        }
+
+        private void fluoroTimer_resetPushed(object sender, RoutedEventArgs e)
+        {
+            myCorrespondanceTables.fluoroResetQuery();
+        }
+
+        /// <summary>
+        /// The last exposure's DAP and the DAP accumulated by the generator.
+        /// </summary>
+        private void DAPParametersUpdated(object sender, ObjectEventArgs<DAPSettingsUpdates> e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                dapDisplay.displayCurrentValue(e.myParam.DapLastExposure);
+                dapDisplay.displayCumulativeValue(e.myParam.DapAccumulated);
+            }));
+        }
+
+        /// <summary>
+        /// The DAP rate during fluoroscopy.
+        /// </summary>
+        private void DAPRateValue(object sender, ObjectEventArgs<DoseValue> e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { dapDisplay.displayCurrentValue(e.myParam); }));
+        }
+
+        private void dapDisplay_resetPushed(object sender, RoutedEventArgs e)
+        {
+            myCorrespondanceTables.DAPResetQuery();
+            dapDisplay.resetDisplay();
+        }
+
+        /// <summary>
+        /// Past the longest fluoroscopy run the generator reports it on every refresh until the
+        /// fluoroscopy stops: the operator is told once a run.
+        /// </summary>
+        private void maxScopyDurationReached(object sender, EventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                if (limitAlreadyReached)
+                    return;
+                limitAlreadyReached = true;
+                PopupWindowsManager.Instance.displayWindow(new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, myApp.myLanguageSettings.traductions.maxFluoroDurationReached, myApp.myLanguageSettings.traductions.fluoroTimerTitle, ErrorWindow.PopupKinds.Modal));
+            }));
+        }
+
+        private void scopyEmitted(object sender, BoolEventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                if (e.myParam)
+                    limitAlreadyReached = false;
+            }));
+        }
+
+        /// <summary>
+        /// While the generator tests its DAP at start, the DAP cannot be reset and the operator is
+        /// told the DAP warms up.
+        /// </summary>
+        private void startupDAPTestProcessing(object sender, BoolEventArgs e)
+        {
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() =>
+            {
+                isDAPTestBeingProcessedUsed = e.myParam;
+                dapDisplay.IsEnabled = !isDAPTestBeingProcessedUsed;
+                if (dapWarmupWindow != null)
+                    PopupWindowsManager.Instance.tryClosePopup(dapWarmupWindow);
+                dapWarmupWindow = null;
+                if (!isDAPTestBeingProcessedUsed)
+                    return;
+                dapWarmupWindow = new ErrorWindow(ErrorWindow.Buttons.None, ErrorWindow.Icons.Info, myApp.myLanguageSettings.traductions.dapWarmup, myApp.myLanguageSettings.traductions.dapWarmupTitle, ErrorWindow.PopupKinds.NonModal);
+                PopupWindowsManager.Instance.displayWindow(dapWarmupWindow);
+            }));
+        }
+        private ErrorWindow dapWarmupWindow;
         #endregion
 
         #region members other pages call
