@@ -71,7 +71,6 @@ namespace PlatinumView
                 {
                     // The arguments went to the first instance: this one ends here, and opens no
                     // window.
-                    StartupUri = null;
                     this.Shutdown();
                     return;
                 }
@@ -294,8 +293,9 @@ namespace PlatinumView
                 // the window has started loading.
                 cursorUpdate();
 
-                // WPF opens the StartupUri window after OnStartup returns; the catch below clears
-                // it, so Window1 is only opened when every step above has succeeded.
+                // WPF opens the StartupUri window after OnStartup returns; it is set only here, so
+                // Window1 is only opened when every step above has succeeded.
+                StartupUri = new Uri("Window1.xaml", UriKind.Relative);
                 base.OnStartup(e);
             }
             catch (Exception ex)
@@ -305,7 +305,6 @@ namespace PlatinumView
                 {
                     myLogs.addLogEntry("ET0 - Some settings files are corrupted, application cannot start - " + PlatinumTools.getEntireExceptionMessage(ex), EventTypes.error);
                 }
-                StartupUri = null;
                 ErrorWindow errwin = new ErrorWindow(ErrorWindow.Buttons.OK, ErrorWindow.Icons.Attention, "ET0 - Some settings files are corrupted, application cannot start - Please contact technical service.", "PlatinumView is unable to run", ErrorWindow.PopupKinds.Modal);
                 // The application closes when the operator acknowledges this window, since no
                 // usable settings are loaded.
