@@ -485,6 +485,10 @@ namespace PlatinumView
             {
                 MainInitialized(this, new EventArgs());
             }
+
+            // The handshake with the other console starts once this page listens to its answers.
+            if (myApp.settings.multiconsoleMode != 0)
+                distantConsole.startDistantConsoleCommunication();
         }
         #endregion
 

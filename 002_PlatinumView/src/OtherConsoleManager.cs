@@ -60,7 +60,6 @@ namespace PlatinumView
                 // warning when the worker thread cannot be created.
                 myConsoleThread = new BackgroundWorkerTimerChecked(5000, sendReceive, sendReceiveEnded, delegate(Object o) { myLogs.addLogEntry("Unable to create distant console thread", EventTypes.error); });
                 myConsoleThread.start();
-                startDistantConsoleCommunication();
             }
         }
 
