@@ -475,6 +475,9 @@ namespace PlatinumView
                 mySleepingConsolePage = new SleepingConsolePage(myMainWindow);
 
                 synchrone_BDDContent();
+                // A console that starts inactive (multiconsoleMode 2) shows the sleeping page and its wake button.
+                if (!myTableManager.isTableActive())
+                    showExamPage(mySleepingConsolePage, SLEEPING_DISPLAYED);
             }
             catch (Exception ex)
             {
