@@ -492,6 +492,10 @@ namespace PlatinumView
             // The handshake with the other console starts once this page listens to its answers.
             if (myApp.settings.multiconsoleMode != 0)
                 distantConsole.startDistantConsoleCommunication();
+            // The table, generator and joysticks links open as the communications page's buttons open them.
+            myTableManager.openCommunications();
+            myGeneratorManager.InitializeGeneratorServiceConnexion();
+            Joysticks.Instance.openPort();
         }
         #endregion
 
