@@ -725,7 +725,7 @@ namespace PlatinumView
 
         private void generatorHardwareCommunicationsEstablished(object sender, EventArgs e)
         {
-            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { generatorReady = true; }));
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { generatorReady = true; isDAPEnabled = myGeneratorManager.isDAPEnabled(); }));
         }
 
         private void generatorHardwareCommunicationsFailed(object sender, BoolEventArgs e)
