@@ -97,7 +97,8 @@ namespace PlatinumView
             {
                 this.statusLabel.Content="";
                 this.myLogs.addLogEntry("User entered joysticks calibration page", EventTypes.information);
-                defaultCalibration =  myJoysticksManager.getCurrentJoysticksCalibration();
+                // Until the joysticks link has loaded a calibration, the one in joysticksCalibration.xml is shown.
+                defaultCalibration =  myJoysticksManager.getCurrentJoysticksCalibration() ?? myJoysticksManager.getCalibration();
                 this.setCurrentConfiguration();
             }
             catch (Exception exp)
