@@ -89,6 +89,8 @@ namespace PlatinumView
                 myLogs.writeTrace(tramage);
                 myLogs.writeWorkstationTrace(tramage);
                 myLogs.writeUITrace(tramage);
+                // The disk's SMART attributes are written to the log once per start.
+                SmartDataReader smartDataReader = SmartDataReader.Instance;
 
                 //affectation des réglages par défaut issus d'un installeur - s'il y en a un
                 updateSettingsFileAfterInstall();
