@@ -25,9 +25,6 @@ namespace PlatinumView
         private ManagementEventWatcher insertWatcher;
         private ManagementEventWatcher removeWatcher;
 
-        private const int WM_DEVICECHANGE = 0x0219;
-        private const int DBT_DEVICEARRIVAL = 0x8000;
-        private const int DBT_DEVICEREMOVECOMPLETE = 0x8004;
         private const int DBT_DEVTYP_DEVICEINTERFACE = 5;
         private const int DEVICE_NOTIFY_WINDOW_HANDLE = 0;
         private const int DEVICE_NOTIFY_ALL_INTERFACE_CLASSES = 4;
@@ -44,10 +41,6 @@ namespace PlatinumView
 
         [DllImport("user32.dll", SetLastError = true)]
         private static extern IntPtr RegisterDeviceNotification(IntPtr hRecipient, IntPtr notificationFilter, int flags);
-
-        // last camera state told to the subscribers, so the WMI watchers and the window messages
-        // announce one plug or unplug once
-        private bool? cameraConnected = null;
 
         private static DriveDetector theInstance;
         private App myApp = ((App)System.Windows.Application.Current);
@@ -129,9 +122,9 @@ namespace PlatinumView
                 ManagementBaseObject mo = (ManagementBaseObject)e.NewEvent["TargetInstance"];
                 // A substring test: any hub whose DeviceID contains the configured camera ID
                 // counts as the camera.
-                if (mo["DeviceID"].ToString().Contains(myApp.settings.CameraWindowsID))
+                if (mo["DeviceID"].ToString().Contains(myApp.settings.CameraWindowsID)  && USBCameraConnected!=null)
                 {
-                    cameraStateChanged(true, mo);
+                    USBCameraConnected(this, new ObjectEventArgs<ManagementBaseObject>(mo));
                 }
             }
             catch (Exception ex)
@@ -150,9 +143,9 @@ namespace PlatinumView
             try
             {
                 ManagementBaseObject mo = (ManagementBaseObject)e.NewEvent["TargetInstance"];
-                if (mo["DeviceID"].ToString().Contains(myApp.settings.CameraWindowsID))
+                if (mo["DeviceID"].ToString().Contains(myApp.settings.CameraWindowsID)  && USBCameraDisconnected!=null)
                 {
-                    cameraStateChanged(false, mo);
+                    USBCameraDisconnected(this, new ObjectEventArgs<ManagementBaseObject>(mo));
                 }
             }
             catch (Exception ex)
@@ -162,25 +155,7 @@ namespace PlatinumView
         }
 
         /// <summary>
-        /// Raise USBCameraConnected / USBCameraDisconnected once for a change of the camera state
-        /// </summary>
-        private void cameraStateChanged(bool connected, ManagementBaseObject mo)
-        {
-            lock (locker)
-            {
-                if (cameraConnected == connected)
-                    return;
-                cameraConnected = connected;
-            }
-            if (connected && USBCameraConnected != null)
-                USBCameraConnected(this, new ObjectEventArgs<ManagementBaseObject>(mo));
-            else if (!connected && USBCameraDisconnected != null)
-                USBCameraDisconnected(this, new ObjectEventArgs<ManagementBaseObject>(mo));
-        }
-
-        /// <summary>
-        /// Ask Windows to send every device interface arrival / removal to the main window, and
-        /// check the camera on each of them (the WMI watchers only poll every two seconds)
+        /// Ask Windows to send every device interface arrival / removal to the main window
         /// </summary>
         /// <param name="source">the main window's handle source</param>
         public void registerForDeviceChange(HwndSource source)
@@ -194,28 +169,11 @@ namespace PlatinumView
                 Marshal.StructureToPtr(filter, buffer, false);
                 RegisterDeviceNotification(source.Handle, buffer, DEVICE_NOTIFY_WINDOW_HANDLE | DEVICE_NOTIFY_ALL_INTERFACE_CLASSES);
                 Marshal.FreeHGlobal(buffer);
-                source.AddHook(deviceChangeHook);
             }
             catch (Exception ex)
             {
                 myLogs.addLogEntry("Unable to register for device changes - " + PlatinumTools.getEntireExceptionMessage(ex), 1);
             }
-        }
-
-        private IntPtr deviceChangeHook(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
-        {
-            if (msg == WM_DEVICECHANGE && (wParam.ToInt32() == DBT_DEVICEARRIVAL || wParam.ToInt32() == DBT_DEVICEREMOVECOMPLETE))
-            {
-                try
-                {
-                    cameraStateChanged(isUSBCameraConnected(), null);
-                }
-                catch (Exception ex)
-                {
-                    myLogs.addLogEntry("Unable to check USB camera after a device change - " + PlatinumTools.getEntireExceptionMessage(ex), 1);
-                }
-            }
-            return IntPtr.Zero;
         }
 
         /// <summary>
