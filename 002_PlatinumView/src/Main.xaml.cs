@@ -513,6 +513,9 @@ namespace PlatinumView
                 mySleepingConsolePage.DisplayLoading += (s, a) => PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { loadingDisplayed = a.myParam; }));
 
                 synchrone_BDDContent();
+                // A console that starts inactive (multiconsoleMode 2) shows the sleeping page and its wake button.
+                if (!myTableManager.isTableActive())
+                    showExamPage(mySleepingConsolePage, SLEEPING_DISPLAYED);
             }
             catch (Exception ex)
             {
@@ -523,6 +526,14 @@ namespace PlatinumView
             {
                 MainInitialized(this, new EventArgs());
             }
+
+            // The handshake with the other console starts once this page listens to its answers.
+            if (myApp.settings.multiconsoleMode != 0)
+                distantConsole.startDistantConsoleCommunication();
+            // The table, generator and joysticks links open as the communications page's buttons open them.
+            myTableManager.openCommunications();
+            myGeneratorManager.InitializeGeneratorServiceConnexion();
+            Joysticks.Instance.openPort();
         }
         #endregion
 
@@ -752,7 +763,7 @@ namespace PlatinumView
 
         private void generatorHardwareCommunicationsEstablished(object sender, EventArgs e)
         {
-            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { generatorReady = true; }));
+            PlatinumTools.UIThreadExecution(DispatcherPriority.Normal, new Refresh(() => { generatorReady = true; isDAPEnabled = myGeneratorManager.isDAPEnabled(); }));
         }
 
         private void generatorHardwareCommunicationsFailed(object sender, BoolEventArgs e)
