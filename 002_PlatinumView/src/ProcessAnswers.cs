@@ -35,7 +35,7 @@ namespace PlatinumView
         /// <summary>
         /// Answers TableService posts for the mover's messages (the numbers its other processes
         /// wait for: 23 command ack, 12 error or timeout, 7 calibration parameters, 61 collimator
-        /// filter, 87/88 cassette in/out, 16 alignment, 29 tomography done).
+        /// filter, 87/88 cassette in/out, 16 alignment, 29 tomography done, 32 error reset).
         /// </summary>
         public static class ProtocolMessages
         {
@@ -47,8 +47,9 @@ namespace PlatinumView
             public const byte CASSETTE_REMOVED = 88;
             public const byte TABLE_ALIGNMENT = 16;
             public const byte TOMOGRAPHY_FINISHED = 29;
-            // No process of the tree waits for these two
-            public const byte RESET_ERROR = 207;
+            // Table error reset by the operator (a running tomography is cancelled on it)
+            public const byte RESET_ERROR = 32;
+            // Reply to a positions request (packet 3)
             public const byte GET_POSITION = 208;
         }
     }

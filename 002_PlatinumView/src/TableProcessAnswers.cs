@@ -17,19 +17,26 @@ namespace PlatinumView
         public const int SOCKET_CLOSED = 19;
         public const int TABLE_POSITION_REACHED = 24;
         public const int MOVER_STATUS_START = 26;
-        // Mover waiting for the move press (joystick), as TableService.9 waits for it
-        public const int MOVER_STATUS_PENDING = 30;
-        public const int TABLE_POSITIONS = 38;
-        // Detector support orientation 0 and 1 (TableService.5 waits 86 after 0, 85 after 1)
+        // The answer of PlatinumProcess.next(): the step before passed the move on (no status
+        // switch needed, or the preset armed)
+        public const int MOVER_STATUS_PENDING = 15;
+        // Reply to a positions request (packet 3)
+        public const int TABLE_POSITIONS = PlatinumTools.ProtocolMessages.GET_POSITION;
+        // Detector support orientation 0 (portrait) and 1 (landscape)
         public const int DETECTOR_SUPPORT_ORIENTATION_HORIZONTAL = 86;
         public const int DETECTOR_SUPPORT_ORIENTATION_VERTICAL = 85;
         public const int OAC_LOADING_DONE = 105;
-        // Nothing in the tree posts these yet
-        public const int SERVER_ABORT = 210;
-        public const int JOYSTICK_NO_MOVEMENT_ALLOWED = 211;
-        public const int APR_FORBIDDEN = 212;
-        public const int CASSETE_INFORMATION = 213;
-        public const int EVENT_SUBSCRIPTION_CONFIRMATION = 214;
+        // No answer in time (process timeout)
+        public const int SERVER_ABORT = NOK;
+        // Preset armed by the mover (128, 1, 7): it waits for the move press
+        public const int JOYSTICK_NO_MOVEMENT_ALLOWED = 11;
+        // Move press pressed or released
+        public const int APR_FORBIDDEN = 62;
+        // Reply to the cassette (packet 25) or detector (packet 29) request, answered as any
+        // awaited reply
+        public const int CASSETE_INFORMATION = ACK;
+        // Acknowledge of the event subscription (packet 2), answered as any awaited reply
+        public const int EVENT_SUBSCRIPTION_CONFIRMATION = ACK;
 
         public static readonly int MOVER_STATUS_ERROR = TableTools.getMoverStatusAnswer(BELVEVEXProtocol.GetMoverStatus.MoVerErrorStatus);
         public static readonly int MOVER_STATUS_3 = TableTools.getMoverStatusAnswer(3);
@@ -53,8 +60,8 @@ namespace PlatinumView
         public const int Arm = 1;
         public const int LoadingCancelled = 4;
         public const int ImagerLoaded = 67;
-        // Nothing in the tree posts this yet
-        public const int PlugControl = 215;
+        // No answer in time (process timeout)
+        public const int PlugControl = PlatinumTools.ProtocolMessages.COMMAND_ERROR;
         // The mover acknowledges the URO exam set (type 14) as any command
         public const int UROExamStarted = PlatinumTools.ProtocolMessages.COMMAND_ACK;
         // Direct mode reached: the table's alignment report, which comes once the alignments are

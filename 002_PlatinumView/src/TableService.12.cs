@@ -151,8 +151,8 @@ namespace PlatinumView
                     return;
                 }
 
-                // MOVER_STATUS_PENDING is not registered in this step, so this branch only fires
-                // if the process reports it by some other route.
+                // MOVER_STATUS_PENDING is the answer of the step before's next(): SpecialExam
+                // needs no status switch.
                 if (toUse.getAnswer((int)msgID.MOVER_STATUS_PENDING))
                 {
                     toUse.next();
@@ -293,8 +293,8 @@ namespace PlatinumView
 
             cmd.Enqueue(new PlatinumProcess.Execute(() =>
             {
-                // If the user is still physically pressing move, the step waits for APR_FORBIDDEN
-                // instead of advancing. A simulated press is cleared right away.
+                // If the user is still physically pressing move, the step waits for its release
+                // (APR_FORBIDDEN) instead of advancing. A simulated press is cleared right away.
                 if (isMovePressed && !myProtocol.moveSimulated)
                 {
                     toUse.resetPossibleAnswers();
