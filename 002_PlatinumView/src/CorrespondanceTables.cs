@@ -59,6 +59,7 @@ namespace PlatinumView
             // service subscription succeeded. Until then myGeneratorManager, myLogs and
             // myTableService stay null.
             myApp.ServiceSubscriptionOK += new App.ServiceSubscriptionOKHandler(this.widgetsDependance_InitInstanciations);
+            myApp.DatabaseFound += new App.DatabaseFoundHandler(this.widgetsDependance_BDDConnection);
         }
 
         private void widgetsDependance_InitInstanciations(object sender, EventArgs e)
@@ -82,6 +83,25 @@ namespace PlatinumView
             myTableService.DetectorSupportPresenceChanged += getDetectorOrientation;
             myTableService.DetectorSupportOrientationChanged += getDetectorOrientation;
             myTableService.DetectorSupportPositionChanged += getDetectorOrientation;
+        }
+
+        /// <summary>
+        /// The database part of the tables is built once the database is found.
+        /// </summary>
+        private void widgetsDependance_BDDConnection(object sender, EventArgs e)
+        {
+            if (myApp.isDatabaseFound())
+            {
+                PlatinumDataConnection dataBase = DatabaseManager.Instance.getDatabaseConnection(false);
+                try
+                {
+                    this.setDatabaseCorrespondanceIDs(dataBase.getWorkstations());
+                }
+                finally
+                {
+                    DatabaseManager.Instance.closeDatabaseConnection(dataBase);
+                }
+            }
         }
 
         /// <summary>
@@ -1448,7 +1468,6 @@ foreach (FluoroModesID mode in geneb)
             }
             else
             {
-                // First database load: the database side holds the generator values the database stores.
                 this.updateDatabasePart(PlatinumDataConnection.getGenFocalSpots(), PlatinumDataConnection.getGenExposureTechniques(), PlatinumDataConnection.getGenFluoroscopyABS(), PlatinumDataConnection.getGenFluoroscopyModes(), PlatinumDataConnection.getGenMagnifications(), PlatinumTools.getFilmScreensInstance(), ws, PlatinumDataConnection.getGenCurves(), PlatinumDataConnection.getGenCurves(), PlatinumDataConnection.getGenDoses());
             }
             if (this.generatorIDs != null)
