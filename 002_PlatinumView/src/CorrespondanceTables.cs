@@ -79,10 +79,6 @@ namespace PlatinumView
             myGeneratorManager.XRaysEnded += new GeneratorService.XRaysEndedHandler(XREnded);
             myLogs = Logs.Instance;
             myTableService = TableService.Instance;
-            // The generator hears of each change of the table's detector as it hears an answer to ARO?
-            myTableService.DetectorSupportPresenceChanged += getDetectorOrientation;
-            myTableService.DetectorSupportOrientationChanged += getDetectorOrientation;
-            myTableService.DetectorSupportPositionChanged += getDetectorOrientation;
         }
 
         /// <summary>

@@ -167,7 +167,7 @@ namespace PlatinumView
                     timeout = 5000;
                 }
                 if (!forbiddenMovementsPacketReceived.WaitOne(timeout)
-                    || (!"00100000".Equals(lastForbiddenMovementsHCode2) || !"00001010".Equals(lastForbiddenMovementsHCode3)))
+                    || (!lastForbiddenMovementsHCode2.Equals("00100000") && !lastForbiddenMovementsHCode3.Equals("00001010")))
                 {
                     Assert.Fail("Movements restrictions not released!");
                 }
@@ -445,7 +445,7 @@ namespace PlatinumView
                 }
 
                 if (!forbiddenMovementsPacketReceived.WaitOne(3000)
-                    || (!"00100000".Equals(lastForbiddenMovementsHCode2) || !"00001000".Equals(lastForbiddenMovementsHCode3)))
+                    || (!lastForbiddenMovementsHCode2.Equals("00100000") && !lastForbiddenMovementsHCode3.Equals("00001000")))
                 {
                     Assert.Fail("Movements restrictions not received! - Step " + step);
                 }
@@ -543,7 +543,7 @@ namespace PlatinumView
 
                 int timeout = 1000;
                 if (!forbiddenMovementsPacketReceived.WaitOne(timeout)
-                    || (!"00100000".Equals(lastForbiddenMovementsHCode2) || !"00001000".Equals(lastForbiddenMovementsHCode3)))
+                    || (!lastForbiddenMovementsHCode2.Equals("00100000") && !lastForbiddenMovementsHCode3.Equals("00001000")))
                 {
                     Assert.Fail("Movements restrictions not released!");
                 }

@@ -190,7 +190,7 @@ namespace PlatinumView
 
         /// <summary>
         /// Grid support position byte as the table state reports it (item GetGridSupportPosition),
-        /// with the values of TableStateGridSupportStatus that the mover (MoverMock) sends.
+        /// in the values of TableStateGridSupportStatus.
         /// </summary>
         public enum HardwareGridPositions : byte
         {
