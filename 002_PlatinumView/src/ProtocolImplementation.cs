@@ -319,9 +319,9 @@ namespace PlatinumView
 		private TouchScreenTableCommands myLastTouchControls;
 		/// <summary>
 		/// Timer that drives the acknowledgement wait. The expiry count is kept separately in
-		/// nbAckTimerEnded.
+		/// nbAckTimerEnded. Replaced by each connect; this first instance is never started.
 		/// </summary>
-		private PlatinumTimer myAckTimer;
+		private PlatinumTimer myAckTimer = new PlatinumTimer();
 		private bool watchdogProcedureStarted = false;
 		private bool hasToSimulateRelease = false;
 		/// <summary>
