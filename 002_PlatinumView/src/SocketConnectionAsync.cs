@@ -1716,14 +1716,16 @@ namespace PlatinumView
 
                 byte[] array = new byte[nb];
                 int x = 0;
+                String resultString = "";
                 for (int z = index; z < index + nb; z++)
                 {
                     array[x] = original[z];
+                    resultString += System.Convert.ToString(array[x]);
                     x++;
                 }
 
                 type = System.Convert.ToUInt16(intTypeString);
-                resultInt = TableTools.toInt32(array);
+                resultInt = System.Convert.ToInt32(resultString);
 
                 size -= 1 + nb;
                 index += nb;
