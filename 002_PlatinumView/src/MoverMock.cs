@@ -1333,6 +1333,8 @@ namespace PlatinumView
                             break;
 
                         case 14:
+                        case 49: // Console information
+                        case 60: // Error details request
                             this.sendAck();
                             break;
 
