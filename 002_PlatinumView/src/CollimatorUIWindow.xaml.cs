@@ -579,8 +579,6 @@ namespace PlatinumView
 				originHorizontalOffset = null;
 				originVerticalOffset = null;
 			}
-			// Handling the preview press also marks the matching bubbling press as handled.
-			e.Handled = true;
 		}
 		private void invertColumns(bool toZeroDegrees)
 		{
