@@ -469,13 +469,13 @@ namespace PlatinumView
                             }
                         });
 
-                        // Step 4 asks the operator whether to start the movement. The position
-                        // reached goes ahead, 4 cancels and 1 leads to a second prompt.
+                        // Step 4 asks the operator whether to start the movement. Answer 6 goes
+                        // ahead, 4 cancels and 1 leads to a second prompt.
                         commandsQueue.Enqueue(delegate
                         {
                             //Called only if table can begin tomo => need reset of possible answers
                             mySocketProcessManager.resetPossibleAnswers();
-                            mySocketProcessManager.addPossibleAnswer((int)msgID.TABLE_POSITION_REACHED);
+                            mySocketProcessManager.addPossibleAnswer(6);
                             mySocketProcessManager.addPossibleAnswer(1);
                             mySocketProcessManager.addPossibleAnswer(4);
                             if (WaitingForMovePressed != null)
@@ -495,7 +495,7 @@ namespace PlatinumView
                             }
                             mySocketProcessManager.resetPossibleAnswers();
 
-                            if (mySocketProcessManager.getAnswer((int)msgID.TABLE_POSITION_REACHED))
+                            if (mySocketProcessManager.getAnswer(6))
                             {
                                 mySocketProcessManager.next();
                             }
