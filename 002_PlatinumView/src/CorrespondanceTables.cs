@@ -59,6 +59,7 @@ namespace PlatinumView
             // service subscription succeeded. Until then myGeneratorManager, myLogs and
             // myTableService stay null.
             myApp.ServiceSubscriptionOK += new App.ServiceSubscriptionOKHandler(this.widgetsDependance_InitInstanciations);
+            myApp.DatabaseFound += new App.DatabaseFoundHandler(this.widgetsDependance_BDDConnection);
         }
 
         private void widgetsDependance_InitInstanciations(object sender, EventArgs e)
@@ -78,10 +79,6 @@ namespace PlatinumView
             myGeneratorManager.XRaysEnded += new GeneratorService.XRaysEndedHandler(XREnded);
             myLogs = Logs.Instance;
             myTableService = TableService.Instance;
-            // The generator hears of each change of the table's detector as it hears an answer to ARO?
-            myTableService.DetectorSupportPresenceChanged += getDetectorOrientation;
-            myTableService.DetectorSupportOrientationChanged += getDetectorOrientation;
-            myTableService.DetectorSupportPositionChanged += getDetectorOrientation;
             // The generator part at start is the configuration the last generator test saved in generatorConfiguration.xml.
             try
             {
@@ -90,6 +87,25 @@ namespace PlatinumView
             catch (Exception e2)
             {
                 this.myLogs.addLogEntry("Couldn't read the generator configuration - " + PlatinumTools.getEntireExceptionMessage(e2), EventTypes.error);
+            }
+        }
+
+        /// <summary>
+        /// The database part of the tables is built once the database is found.
+        /// </summary>
+        private void widgetsDependance_BDDConnection(object sender, EventArgs e)
+        {
+            if (myApp.isDatabaseFound())
+            {
+                PlatinumDataConnection dataBase = DatabaseManager.Instance.getDatabaseConnection(false);
+                try
+                {
+                    this.setDatabaseCorrespondanceIDs(dataBase.getWorkstations());
+                }
+                finally
+                {
+                    DatabaseManager.Instance.closeDatabaseConnection(dataBase);
+                }
             }
         }
 
@@ -1457,7 +1473,6 @@ foreach (FluoroModesID mode in geneb)
             }
             else
             {
-                // First database load: the database side holds the generator values the database stores.
                 this.updateDatabasePart(PlatinumDataConnection.getGenFocalSpots(), PlatinumDataConnection.getGenExposureTechniques(), PlatinumDataConnection.getGenFluoroscopyABS(), PlatinumDataConnection.getGenFluoroscopyModes(), PlatinumDataConnection.getGenMagnifications(), PlatinumTools.getFilmScreensInstance(), ws, PlatinumDataConnection.getGenCurves(), PlatinumDataConnection.getGenCurves(), PlatinumDataConnection.getGenDoses());
             }
             if (this.generatorIDs != null)

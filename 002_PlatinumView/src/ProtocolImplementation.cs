@@ -190,7 +190,7 @@ namespace PlatinumView
 
         /// <summary>
         /// Grid support position byte as the table state reports it (item GetGridSupportPosition),
-        /// with the values of TableStateGridSupportStatus that the mover (MoverMock) sends.
+        /// in the values of TableStateGridSupportStatus.
         /// </summary>
         public enum HardwareGridPositions : byte
         {
@@ -319,9 +319,9 @@ namespace PlatinumView
 		private TouchScreenTableCommands myLastTouchControls;
 		/// <summary>
 		/// Timer that drives the acknowledgement wait. The expiry count is kept separately in
-		/// nbAckTimerEnded.
+		/// nbAckTimerEnded. Replaced by each connect; this first instance is never started.
 		/// </summary>
-		private PlatinumTimer myAckTimer;
+		private PlatinumTimer myAckTimer = new PlatinumTimer();
 		private bool watchdogProcedureStarted = false;
 		private bool hasToSimulateRelease = false;
 		/// <summary>
