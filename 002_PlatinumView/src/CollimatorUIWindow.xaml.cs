@@ -579,6 +579,9 @@ namespace PlatinumView
 				originHorizontalOffset = null;
 				originVerticalOffset = null;
 			}
+			// Raised by the container's Pressed (a direct event, from a press no child handled), so
+			// marking it handled takes no press from the children.
+			e.Handled = true;
 		}
 		private void invertColumns(bool toZeroDegrees)
 		{
