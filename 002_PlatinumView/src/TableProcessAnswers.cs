@@ -15,7 +15,7 @@ namespace PlatinumView
         public const int DEVICE_INFORMATION = 14;
         public const int SOCKET_OPENED = 18;
         public const int SOCKET_CLOSED = 19;
-        // Position reached by the held move (128, 1, 0), as the tomography's move prompt waits for it
+        // Position reached by the held move (128, 1, 0)
         public const int TABLE_POSITION_REACHED = 6;
         public const int MOVER_STATUS_START = 26;
         // The answer of PlatinumProcess.next(): the step before passed the move on (no status
