@@ -16,7 +16,8 @@ namespace PlatinumView
 
         /// <summary>
         /// Raised after every state change. It carries true when at least one of the generator,
-        /// joystick, table or database links is not OK, so the host can flag this page.
+        /// joystick, table or database links is not OK, or the workstation link failed, so the host
+        /// can flag this page.
         /// </summary>
         public delegate void CommunicationsInErrorHandler(object sender, BoolEventArgs e);
         public event CommunicationsInErrorHandler CommunicationsInError;
@@ -165,8 +166,8 @@ namespace PlatinumView
             typeof(Nullable<int>), typeof(CommunicationsChain));
 
         /// <summary>
-        /// Stored and traced like the other codes, but it toggles no button and updateError leaves it
-        /// out: with no workstation (workstationType 0) it stays at 2.
+        /// Stored, traced and reported through updateError like the other codes (there only 1, a
+        /// failed link, counts: with no workstation, workstationType 0, it stays at 2).
         /// </summary>
         public Nullable<int> BELVEVEXSocketConnexionFailed
         {
@@ -459,6 +460,13 @@ namespace PlatinumView
 
             // Only an explicit true counts here; null does not.
             if (SGBDConnexionFailed == true)
+            {
+                isOneConnexionOnError = true;
+            }
+
+            // Only a failed workstation link counts: 2 is also the state of a console without a
+            // workstation (workstationType 0).
+            if (BELVEVEXSocketConnexionFailed == 1)
             {
                 isOneConnexionOnError = true;
             }
