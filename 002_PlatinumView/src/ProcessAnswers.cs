@@ -1,8 +1,9 @@
 namespace PlatinumView
 {
     // Answer codes posted to PlatinumProcess.newAnswerReceived and waited for with addPossibleAnswer /
-    // getAnswer. One process may wait for codes of several tables at once, so the values must not
-    // overlap; 12 is what a process timeout posts.
+    // getAnswer. Codes of one meaning share a value (ACK, CASSETE_INFORMATION and
+    // EVENT_SUBSCRIPTION_CONFIRMATION are 0; NOK, SERVER_ABORT and Sender.PlugControl are 12, what a
+    // process timeout posts); codes one process waits for together must not overlap.
 
     /// <summary>
     /// Answers of the stitching page's processes coming from the table (23, 24 and 25 as in
@@ -34,8 +35,9 @@ namespace PlatinumView
     {
         /// <summary>
         /// Answers TableService posts for the mover's messages (the numbers its other processes
-        /// wait for: 23 command ack, 12 error or timeout, 7 calibration parameters, 61 collimator
-        /// filter, 87/88 cassette in/out, 16 alignment, 29 tomography done, 32 error reset).
+        /// wait for: 23 command ack, 12 process timeout (a table error posts 1), 7 calibration
+        /// parameters, 61 collimator filter, 87/88 cassette in/out, 16 alignment, 29 tomography
+        /// done, 32 error reset).
         /// </summary>
         public static class ProtocolMessages
         {

@@ -11,7 +11,8 @@ namespace PlatinumView
         public const int ACK = 0;
         public const int NOK = PlatinumTools.ProtocolMessages.COMMAND_ERROR;
         public const int TABLE_CALIBRATION_PARAMETERS_1 = PlatinumTools.ProtocolMessages.RECORD_TABLE_RAMPS_SPEEDS;
-        public const int APR_SUCCESS = 11;
+        // Positioning ended on the position (setPositionError posts 25 failed, 36 cancelled)
+        public const int APR_SUCCESS = TableAnswers.STITCHING_APR_SUCCEEDED;
         public const int DEVICE_INFORMATION = 14;
         public const int SOCKET_OPENED = 18;
         public const int SOCKET_CLOSED = 19;
