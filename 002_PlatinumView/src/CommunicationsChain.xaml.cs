@@ -435,8 +435,9 @@ namespace PlatinumView
         }
 
         /// <summary>
-        /// Example: generator 0, joysticks 2, table 0 and database false give true, because 2 is
-        /// not OK. If all three codes are 0 and the database is false, the result is false.
+        /// Raises CommunicationsInError with true when the generator, joystick or table code is
+        /// not 0 (null included), the database flag is true or the workstation code is 1 (failed
+        /// link); with false otherwise.
         /// </summary>
         private void updateError()
         {
@@ -583,7 +584,8 @@ namespace PlatinumView
         {
             Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | CommunicationsChain | Control | BELVEVEXConnexionButton_Click");
             // As with the table: a failed workstation link is reopened directly, and any other
-            // state asks before restarting (closing the BELVEVEX socket restarts it).
+            // state asks first; on confirmation the BELVEVEX socket is closed and restarted, for
+            // workstationType 1 only (closeBELVEVEXCommunications does nothing for other types).
             if (BELVEVEXSocketConnexionFailed == 1)
             {
                 myTableManager.openWorkstationCommunications();

@@ -42,6 +42,7 @@ namespace PlatinumView
         private SleepingConsolePage mySleepingConsolePage;
         private UrologyPage myUrologyPage;
         ErrorWindow warningErrorWindow, errorErrorWindow;
+        private ErrorWindow dapWarmupWindow;
         private App myApp = (App)Application.Current;
         private Logs myLogs = Logs.Instance;
         private TableService myTableManager = TableService.Instance;
@@ -430,7 +431,7 @@ namespace PlatinumView
                 distantConsole = OtherConsoleManager.Instance;
                 myComPage = mainWindow.getComPage();
                 // The button that opens the communications page is red while one of its links is in error, green when all are OK.
-                myComPage.CommunicationsInError += (s, a) => communicationsButton.Background = (System.Windows.Media.Brush)new InErrorToBackgroundConverter().Convert(a.myParam, null, null, null);
+                myComPage.CommunicationsInError += (s, a) => communicationsButton.SetResourceReference(Button.BackgroundProperty, a.myParam ? "redColor" : "greenColorDynamic");
 
                 myAPRSelectionPage = new APRSelectionPage();
                 myAPRSelectionPage.RestoreAPR += aprRestoreQuery;
@@ -1027,7 +1028,6 @@ namespace PlatinumView
                 PopupWindowsManager.Instance.displayWindow(dapWarmupWindow);
             }));
         }
-        private ErrorWindow dapWarmupWindow;
         #endregion
 
         #region members other pages call
