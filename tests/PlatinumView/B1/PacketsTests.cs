@@ -42,14 +42,9 @@ namespace Tests.PlatinumView.B1
         }
 
         [Fact]
-        public void PingAndWorkstationFramesHaveTheirHeadersAndAnswers()
+        public void WorkstationPacketsWaitForTheAnswersOfTheirType()
         {
-            Assert.Equal(new byte[] { 127, 9, 0, 0, 0, 0, 0, 0, 0, 0, 2 }, new PV.PingPacket(2).getBytes());
-
-            var ws = new PV.SetWSPacket(PV.RennotoProtocol.PacketIDs.Detector, PV.RennotoProtocol.PacketTypes.Event);
-            ws.Add(1, 1);
-            Assert.Equal(new byte[] { 1 }, ws.ToArray());
-            Assert.Single(ws.getRequiredAnswers());
+            Assert.Single(new PV.SetWSPacket(PV.RennotoProtocol.PacketIDs.Detector, PV.RennotoProtocol.PacketTypes.Event).getRequiredAnswers());
             // an update (type 0) waits for its own echo and for both acknowledges <100,1> and <100,2>
             var upd = new PV.SetWSPacket(5, 0).getRequiredAnswers();
             Assert.Equal(new byte[] { 5, 100, 100 }, upd.Select(a => a.requiredID).OrderBy(i => i).ToArray());

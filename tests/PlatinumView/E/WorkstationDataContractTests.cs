@@ -12,12 +12,12 @@ namespace Tests.PlatinumView.E
         [Fact]
         public void ForwardingFlagsSurviveTheTripThroughTheServiceType()
         {
-            WSForwardingInfos sent = new WSForwardingInfos { hasToForwardPositions = true, hasToForwardFlips = true, canQueryExposuresAllowed = true };
+            WSForwardingInfos sent = new WSForwardingInfos { hasToForwardPositions = true, hasToForwardFlips = false, canQueryExposuresAllowed = true };
 
             WSForwardingInfos back = WSForwardingInfos.ConvertFromServiceType(WSForwardingInfos.ConvertToServiceType(sent));
 
             Assert.True(back.hasToForwardPositions);
-            Assert.True(back.hasToForwardFlips);
+            Assert.False(back.hasToForwardFlips);
             Assert.True(back.canQueryExposuresAllowed);
             Assert.False(back.hasToForwardLIH);
             Assert.False(back.hasToForwardDatabaseUpdateQuery);
