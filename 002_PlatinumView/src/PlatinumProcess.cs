@@ -87,14 +87,14 @@ namespace PlatinumView
         /// </summary>
         private Dispatcher hostThread;
 
-        /// <summary>
-        /// Constructor (True : next command (answer) can be executed using the current Dispatcher thread) 
-        /// </summary>
-        /// <param name="useUIThread"></param>
         public PlatinumProcess() : this(false)
         {
         }
 
+        /// <summary>
+        /// Constructor (True : next command (answer) can be executed using the current Dispatcher thread) 
+        /// </summary>
+        /// <param name="useUIThread"></param>
         public PlatinumProcess(bool useUIThread)
         {
             if (useUIThread)
