@@ -1082,13 +1082,15 @@ namespace PlatinumView
         }
 
         /// <summary>
-        /// Silences (or gives back) every sound of the console.
+        /// Silences (or gives back) every sound of the console: the mixer's temporary mute, which
+        /// restores the operator's own mute setting afterwards.
         /// </summary>
         public void setTotalMute(bool mute)
         {
-            System.Windows.Controls.MediaElement player = myApp.getMediaPlayer();
-            if (player != null)
-                player.IsMuted = mute;
+            if (mute)
+                PlatinumVolumeMixer.Instance.playerMute();
+            else
+                PlatinumVolumeMixer.Instance.restoreWavMute();
         }
 
         public DatabaseInformation getDatabaseInformation()
