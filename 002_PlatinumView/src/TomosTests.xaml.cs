@@ -219,7 +219,7 @@ namespace PlatinumView
                             myMainProcess.addPossibleAnswer(36);
                             myMainProcess.addPossibleAnswer(19);
 
-                            myTableManager.setAPR(positionHashSet.ToArray(), null, 0, null, false);
+                            myTableManager.setAPR(positionHashSet.ToArray());
                         });
                         cq.Enqueue(() =>
                         {
@@ -236,7 +236,7 @@ namespace PlatinumView
                                 myMainProcess.addPossibleAnswer(19);
                                 myMainProcess.addPossibleAnswer(65);
 
-                                myTableManager.setAPR(positionHashSetBis.ToArray(), null, 0, null, false);
+                                myTableManager.setAPR(positionHashSetBis.ToArray());
                             }
                             else
                             {
@@ -288,7 +288,7 @@ namespace PlatinumView
                                 // between two positions.
                                 myTableManager.forbidExamsPrepPressTomo(true);
 
-                                myTableManager.setAPR(currentPosition.ToArray(), null, 0, null, false);
+                                myTableManager.setAPR(currentPosition.ToArray());
                             });
 
                             cq.Enqueue(() =>
@@ -401,7 +401,7 @@ namespace PlatinumView
             // currentPosition is null until the first image step has run.
             if (currentPosition != null)
             {
-                myTableManager.setAPR(currentPosition.ToArray(), null, 0, null, false);
+                myTableManager.setAPR(currentPosition.ToArray());
             }
         }
 
