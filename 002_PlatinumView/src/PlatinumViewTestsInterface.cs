@@ -295,7 +295,7 @@ namespace PlatinumView
             // Only the first APR of the set is used; which element comes first in a HashSet is not
             // defined by its contents.
             HashSet<AxisPositions> axis = PlatinumTools.getPositionHashset(tableAPRs.First());
-            TableService.Instance.setAPR(axis.ToArray(), null, 0, null, false);
+            TableService.Instance.setAPR(axis.ToArray(), null, 0);
             return true;
         }
 
