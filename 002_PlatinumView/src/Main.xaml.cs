@@ -42,7 +42,7 @@ namespace PlatinumView
         private SleepingConsolePage mySleepingConsolePage;
         private UrologyPage myUrologyPage;
         ErrorWindow warningErrorWindow, errorErrorWindow;
-        private ErrorWindow dapWarmupWindow;
+        private ErrorWindow dapWarmupWindow, movePressWindow;
         private App myApp = (App)Application.Current;
         private Logs myLogs = Logs.Instance;
         private TableService myTableManager = TableService.Instance;
@@ -834,7 +834,6 @@ namespace PlatinumView
                 PopupWindowsManager.Instance.displayWindow(movePressWindow);
             }));
         }
-        private ErrorWindow movePressWindow;
 
         /// <summary>
         /// A table error the operator resets: until the OK, TableService keeps reporting the table
