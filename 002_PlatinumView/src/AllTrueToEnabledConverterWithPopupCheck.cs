@@ -23,7 +23,7 @@ namespace PlatinumView
                 if (popupFirstElement != null)
                 {
                     // Compares the text of both values; a null second value throws and the result
-                    // becomes null.
+                    // becomes false.
                     string popupInMotion = (values[0]).ToString();
                     string currentPopup = (values[1]).ToString();
 
@@ -52,8 +52,8 @@ namespace PlatinumView
             catch (Exception e)
             {
                 Console.WriteLine("AllTrueToEnabledConverterWithPopupCheck : " + PlatinumTools.getEntireExceptionMessage(e));
-                // Returns null rather than false, so the binding gets no boolean.
-                return null;
+                // Returns false so the control stays disabled.
+                return false;
             }
         }
 
