@@ -812,6 +812,7 @@ namespace PlatinumView
                     buffer[1] = 4;//len
                     buffer[2] = 30;//Param type is BEAMFILTERSELECT
                     TableTools.fill(ref buffer, 3, filterNumber, 3);
+                    Array.Resize(ref buffer, 6);
                 }
                 mock.SendToPlatinumView(buffer);
             }
