@@ -135,8 +135,8 @@ namespace PlatinumView
                         myRestartProcess.resetProcessTimer();
                         myRestartProcess.resetPossibleAnswers();
 
-                        // Answer 19 starts the file backup on a worker; answer 12 only re-enables
-                        // the page and nothing is backed up.
+                        // Answer 19 starts the file backup on a worker; answer 12 reopens what the
+                        // first command closed and re-enables the page, and nothing is backed up.
                         if (myRestartProcess.getAnswer(19))
                         {
                             BackgroundWorkerTimerChecked backupThread = new BackgroundWorkerTimerChecked(5 * 1000, new BackgroundWorkerTimerChecked.DoWorkDelegate(backupFiles), new BackgroundWorkerTimerChecked.WorkEndedDelegate(backupFilesEnded), (o) =>
@@ -150,6 +150,7 @@ namespace PlatinumView
                         }
                         else if (myRestartProcess.getAnswer(12))
                         {
+                            TableService.Instance.openCommunications();
                             this.IsEnabled = true;
                         }
 
@@ -376,9 +377,13 @@ namespace PlatinumView
                         catch (Exception zipError)
                         {
                             myLogs.addLogEntry("Unable to zip backup files - " + PlatinumTools.getEntireExceptionMessage(zipError), 1);
-                            // Thrown inside the LogsStopped handler, so it reaches whoever raises
-                            // that event rather than the catch below.
-                            throw new Exception("Unable to zip backup files, please pick them manually");
+                            // Shown on the status label, since this runs inside the LogsStopped
+                            // handler rather than the catch below.
+                            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Refresh(() =>
+                            {
+                                statusLabel.Text = "Unable to zip backup files, please pick them manually";
+                            }));
+                            return;
                         }
 
                         try
@@ -436,7 +441,11 @@ namespace PlatinumView
                         catch (Exception deleteError)
                         {
                             myLogs.addLogEntry("Unable to delete downloaded files - " + PlatinumTools.getEntireExceptionMessage(deleteError), 1);
-                            throw new Exception("Files zipped correctly, but couldn't be deleted then. Please proceed manually.");
+                            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Refresh(() =>
+                            {
+                                statusLabel.Text = "Files zipped correctly, but couldn't be deleted then. Please proceed manually.";
+                            }));
+                            return;
                         }
 
                         this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Refresh(() =>
