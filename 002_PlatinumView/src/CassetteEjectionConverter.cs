@@ -15,7 +15,7 @@ namespace PlatinumView
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            bool cassetteEject = true;
+            bool cassetteEject = false;
             try
             {
                 // Set true when the key is null or equals the no-cassette key, so this flag is
@@ -51,7 +51,7 @@ namespace PlatinumView
                 Console.WriteLine("CassetteEjectionConverter : " + PlatinumTools.getEntireExceptionMessage(ex));
             }
             // Reached only when an exception was caught, so a bad or short binding leaves eject
-            // enabled.
+            // disabled.
             return cassetteEject;
         }
 
