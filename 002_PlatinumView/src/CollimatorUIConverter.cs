@@ -15,7 +15,7 @@ namespace PlatinumView
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            bool enableUI = true;
+            bool enableUI = false;
             try
             {
                 bool dapAvailable = Boolean.Parse(values[0].ToString());
@@ -39,7 +39,7 @@ namespace PlatinumView
             {
                 Console.WriteLine("CollimatorUIConverter : " + PlatinumTools.getEntireExceptionMessage(ex));
             }
-            // Reached only after an exception, so a parse failure leaves the UI enabled.
+            // Reached only after an exception, so a parse failure leaves the UI disabled.
             return enableUI;
         }
 
