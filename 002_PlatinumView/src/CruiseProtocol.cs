@@ -121,10 +121,10 @@ namespace PlatinumView
             {
                 word = "0" + word;
             }
-            // Takes bits 4 to 1 of the code, counting from bit 7 on the left, and drops the top
-            // three bits and the lowest bit. Example: 0x8F becomes "10001111", then "0111", which
-            // is 7 and gives the generic message.
-            string rn = word.Substring(3, 4);
+            // Takes bits 3 to 0 of the code, counting from bit 7 on the left, and drops the top
+            // four bits. Example: 0x8F becomes "10001111", then "1111", which
+            // is 15 and gives the generic message.
+            string rn = word.Substring(4, 4);
             byte condition = Convert.ToByte(rn, 2);
 
             switch (condition)
