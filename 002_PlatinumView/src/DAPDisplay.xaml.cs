@@ -198,7 +198,7 @@ namespace PlatinumView
                     // Moving to an area unit needs both readings to carry one. Otherwise the
                     // cumulative value is rebuilt from the table's last accumulated DAP. The
                     // single shot cannot be recovered and becomes "N/A".
-                    if (!currentSingleshotValue.areaUnit.myID.Equals(Units.Instance.none.myID) && !currentCumulatedValue.areaUnit.myID.Equals(Units.Instance.none.myID))
+                    if (currentSingleshotValue != null && currentCumulatedValue != null && !currentSingleshotValue.areaUnit.myID.Equals(Units.Instance.none.myID) && !currentCumulatedValue.areaUnit.myID.Equals(Units.Instance.none.myID))
                     {
                         currentDAP = currentSingleshotValue.value * (myDoseUnit.myMultiplyFactor / currentSingleshotValue.doseUnit.myMultiplyFactor) * (myAreaUnit.myMultiplyFactor / currentSingleshotValue.areaUnit.myMultiplyFactor);
                         cumulDAP = currentCumulatedValue.value * (myDoseUnit.myMultiplyFactor / currentCumulatedValue.doseUnit.myMultiplyFactor) * (myAreaUnit.myMultiplyFactor / currentCumulatedValue.areaUnit.myMultiplyFactor);
