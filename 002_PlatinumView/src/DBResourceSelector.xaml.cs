@@ -139,11 +139,12 @@ namespace PlatinumView
                 throw new Exception("DBResourceSelector is unable to initialize with null collection");
             }
             Collection = collection;
-            Selectionnables = new HashSet<string>();
+            HashSet<string> selectables = new HashSet<string>();
             foreach(StringResource value in collection)
             {
-                Selectionnables.Add(value.myId);
+                selectables.Add(value.myId);
             }
+            changeSelectables(selectables);
 
         }
 
@@ -170,25 +171,25 @@ namespace PlatinumView
         {
             if (Selectionnables.Count() > 0)
             {
-                if (index == Collection.Count() - 1)
+                for (int tries = 0; tries < Collection.Count(); tries++)
                 {
-                    index = 0;
-                }
-                else
-                {
-                    index++;
-                }
-                String selectionId = Collection.ElementAt(index).myId;
-                if (Selectionnables.Contains(selectionId))
-                {
-                    if (selectionChanged != null)
+                    if (index == Collection.Count() - 1)
                     {
-                        selectionChanged(this, new StringEventArgs(selectionId));
+                        index = 0;
                     }
-                }
-                else
-                {
-                    selectNextItem(index);
+                    else
+                    {
+                        index++;
+                    }
+                    String selectionId = Collection.ElementAt(index).myId;
+                    if (Selectionnables.Contains(selectionId))
+                    {
+                        if (selectionChanged != null)
+                        {
+                            selectionChanged(this, new StringEventArgs(selectionId));
+                        }
+                        return;
+                    }
                 }
             }
         }
