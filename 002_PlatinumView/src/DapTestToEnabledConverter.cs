@@ -19,9 +19,8 @@ namespace PlatinumView
                 this.dapValues = GeneratorService.getDAPTestValues();
 
                 bool dapPresent = Boolean.Parse(values[0].ToString());
-                // A null status throws here, and the converter then returns null rather than
-                // false.
-                string dapStatus = values[1].ToString();
+                // A null status is an ordinary state and is treated as not testing.
+                string dapStatus = values[1] != null ? values[1].ToString() : null;
                 bool show = true;
 
                 if (dapPresent)
