@@ -247,9 +247,11 @@ namespace PlatinumView {
                         myService.Refresh();
                         // The service is stopped only when it is neither stopped nor stopping,
                         // because Stop throws on a service that is already stopped. A stop that is
-                        // already pending is left alone.
-                        if (myService.Status != System.ServiceProcess.ServiceControllerStatus.Stopped && myService.Status != System.ServiceProcess.ServiceControllerStatus.StopPending) {
-                            myService.Stop();
+                        // already pending is only waited for.
+                        if (myService.Status != System.ServiceProcess.ServiceControllerStatus.Stopped) {
+                            if (myService.Status != System.ServiceProcess.ServiceControllerStatus.StopPending) {
+                                myService.Stop();
+                            }
                             // Waits up to 15 seconds. If the service has not stopped by then,
                             // WaitForStatus throws and the catch below turns that into a backup
                             // failure.
@@ -263,28 +265,31 @@ namespace PlatinumView {
                     );
                     throw new Exception("Could not stop postgres service - Please backup database manually.");
                 }
-                // This runs only after the service is stopped. If the copy throws, the exception
-                // skips the restart below and the service is left stopped.
-                DirectoryInfo targetBackupDir = PlatinumTools.createDirectory(backupTargetPath);
-                DirectoryInfo sourceDbClusterDir = new DirectoryInfo(backupSourcePath);
-                PlatinumTools.copyDirectoryContent(sourceDbClusterDir, targetBackupDir);
+                // This runs only after the service is stopped. If the copy throws, the service is
+                // still restarted below before the exception is passed on.
                 try {
-                    using (System.ServiceProcess.ServiceController myService = new System.ServiceProcess.ServiceController(myApp.settings.DatabaseServiceName)) {
-                        myService.Start();
-                        // Startup gets 30 seconds, twice the stop timeout. If it is not running by
-                        // then, the application is marked as having no database before the error
-                        // is raised.
-                        myService.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, new TimeSpan(0, 0, 30));
+                    DirectoryInfo targetBackupDir = PlatinumTools.createDirectory(backupTargetPath);
+                    DirectoryInfo sourceDbClusterDir = new DirectoryInfo(backupSourcePath);
+                    PlatinumTools.copyDirectoryContent(sourceDbClusterDir, targetBackupDir);
+                } finally {
+                    try {
+                        using (System.ServiceProcess.ServiceController myService = new System.ServiceProcess.ServiceController(myApp.settings.DatabaseServiceName)) {
+                            myService.Start();
+                            // Startup gets 30 seconds, twice the stop timeout. If it is not running by
+                            // then, the application is marked as having no database before the error
+                            // is raised.
+                            myService.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, new TimeSpan(0, 0, 30));
+                        }
+                    } catch (Exception e2) {
+                        myLogs.addLogEntry(
+                            "Database backup - Could not restart postgres service : " + PlatinumTools.getEntireExceptionMessage(e2),
+                            EventTypes.error
+                        );
+                        // Tells the rest of the application the database is unavailable, since the
+                        // service state after a failed start is unknown.
+                        myApp.setDatabaseFound(false);
+                        throw new Exception("Could not start postgres service. Application is running without database now.");
                     }
-                } catch (Exception e2) {
-                    myLogs.addLogEntry(
-                        "Database backup - Could not restart postgres service : " + PlatinumTools.getEntireExceptionMessage(e2),
-                        EventTypes.error
-                    );
-                    // Tells the rest of the application the database is unavailable, since the
-                    // service state after a failed start is unknown.
-                    myApp.setDatabaseFound(false);
-                    throw new Exception("Could not start postgres service. Application is running without database now.");
                 }
             } else {
                 throw new Exception("Database cluster location '" + backupSourcePath + "' could not be found. Backup is impossible - Please check cluster directory or copy manually.");
