@@ -198,7 +198,7 @@ namespace PlatinumView
                 {
                     foreach (PlatinumDataConnection pdc in myInstances)
                     {
-                        if (!pdc.Equals(sender))
+                        if (!pdc.Equals(sender) && pdc.getConnection().State == System.Data.ConnectionState.Closed)
                             pdc.getConnection().Open();
                     }
                 }
