@@ -179,7 +179,8 @@ namespace PlatinumView
             //Show popup
             if (popupKind==4||popupKind==6)
             {
-                myApp.MainWindow.IsEnabled = false;
+                if (myApp.MainWindow != null)
+                    myApp.MainWindow.IsEnabled = false;
                 Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | ErrorWindow | View | myApp.MainWindow.IsEnabled = false");
                 this.Show();
             }
