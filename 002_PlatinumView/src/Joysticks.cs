@@ -962,8 +962,9 @@ namespace PlatinumView
         {
             // With the Synthesy board, isBuzzing is already updated by setBuzzer when this line
             // returns. With the Rennoto board it only changes later, on acknowledgment.
-            setBuzzer(!isBuzzing);
-            return !isBuzzing;
+            bool newState = !isBuzzing;
+            setBuzzer(newState);
+            return newState;
         }
 
         public void setBuzzer(bool buzz)
