@@ -75,8 +75,9 @@ namespace PlatinumView
             catch (Exception ex)
             {
                 Console.WriteLine("MAGToActiveCOnverter : " + PlatinumTools.getEntireExceptionMessage(ex));
+                magActive = false;
             }
-            // Starts as true, so any exception leaves magnification active.
+            // Starts as true, but any exception leaves magnification inactive.
             return magActive;
         }
 
