@@ -533,9 +533,9 @@ namespace PlatinumView
                         }
                     }
 
-                    // Zero timeout here: the 6 s wait above, or the earlier steps, have already
-                    // given the popup time to appear.
-                    if (newPopupDisplayQueryReceived.WaitOne(0))
+                    // After the 6 s wait above the popup has had time to appear, so a zero timeout
+                    // is enough. Otherwise the popup is given 3 s to appear.
+                    if (newPopupDisplayQueryReceived.WaitOne(hasToExecuteTubePreset ? 0 : 3000))
                     {
                         Assert.Fail("Move press was required!");
                     }
