@@ -19,7 +19,7 @@ namespace PlatinumView
         /// <summary>
         /// Flow all the objects available by this selector.
         /// </summary>
-        public static readonly DependencyProperty CollectionProperty = DependencyProperty.Register("Collection", typeof(ObservableCollection<T>), typeof(ObjectSelector<T>));
+        public static readonly DependencyProperty CollectionProperty = DependencyProperty.Register("Collection", typeof(ObservableCollection<T>), typeof(ObjectSelector<T>), new PropertyMetadata(OnCollectionPropertyChanged));
         /// <summary>
         /// Active this UI (true) or Not (false)
         /// </summary>
@@ -51,9 +51,6 @@ namespace PlatinumView
             set
             {
                 SetValue(CollectionProperty, value);
-                onPropertyChanged("Collection");
-                //Callback CollectionModified to update the graphics
-                if (CollectionModified != null) CollectionModified(this, new EventArgs());
             }
             get
             {
@@ -88,6 +85,14 @@ namespace PlatinumView
 
         private void ObjectSelectorLoaded(object sender, RoutedEventArgs e)
         {
+        }
+
+        private static void OnCollectionPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ObjectSelector<T> selector = (ObjectSelector<T>)d;
+            selector.onPropertyChanged("Collection");
+            //Callback CollectionModified to update the graphics
+            if (selector.CollectionModified != null) selector.CollectionModified(selector, new EventArgs());
         }
 
         /// <summary>
