@@ -249,10 +249,9 @@ namespace PlatinumView
         public byte[] getBytes()
         {
             int datasize;
-            // Each entry takes 1 H code byte plus m_dataSize value bytes, unless setDataSize
-            // overrides the total. Sizes other than 1 always write 3 value bytes, so a size of 2
-            // misses the count.
-            if (overweightSize == null) datasize = this.Count * (m_dataSize + 1);
+            // Each entry takes 1 H code byte plus its value bytes (1 for a size of 1, otherwise 3),
+            // unless setDataSize overrides the total.
+            if (overweightSize == null) datasize = this.Count * ((m_dataSize == 1 ? 1 : 3) + 1);
             else datasize = Convert.ToInt32(overweightSize);
             if (datasize > Byte.MaxValue - 1)
             {
