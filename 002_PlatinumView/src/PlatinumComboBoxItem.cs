@@ -33,7 +33,7 @@ namespace PlatinumView
         public object Clone()
         {
             var newObject = new object();
-            newObject = MemberwiseClone();
+            newObject = getClone();
             return newObject;
         }
 
