@@ -235,6 +235,7 @@ namespace PlatinumView
                     }
                     else
                     {
+                        bool transactionStarted = false;
                         try
                         {
                             Workstation checkExists = this.getWorkstationByID(wanted.workstation.myID);
@@ -284,6 +285,7 @@ namespace PlatinumView
                             }
 
                             startTransaction();
+                            transactionStarted = true;
 
                             // Update workstation != Update imagers
                             if (wanted.workstation.myID.geneID != oldOne.workstation.myID.geneID || wanted.workstation.myID.tableMode != oldOne.workstation.myID.tableMode)
@@ -332,6 +334,10 @@ namespace PlatinumView
                         }
                         catch (DBException)
                         {
+                            if (transactionStarted)
+                            {
+                                rollbackTransaction();
+                            }
                             throw;
                         }
                         catch (Exception e)
