@@ -113,6 +113,9 @@ namespace PlatinumView
              
             lock (sequenceCommands)
             {
+                processTimer.Elapsed -= new ElapsedEventHandler(processStepElapsed);
+                processTimer.Stop();
+                processTimer.Dispose();
                 processTimer = new PlatinumTimer();
                 processTimer.Interval = ms;
                 // Fires once per started timeout. A repeating timeout needs another
@@ -271,9 +274,9 @@ namespace PlatinumView
         /// </summary>
         public void endOfProcess()
         {
-            // Passes interruptParent = true to ExecutionEnded; the end callback receives cancelled
+            // Passes interruptParent = false to ExecutionEnded; the end callback receives cancelled
             // = false.
-            endOfProcess(true);
+            endOfProcess(false);
         }
 
         /// <summary>
@@ -319,8 +322,9 @@ namespace PlatinumView
             {
                 // Called after the lock is released, with interruptCurrentProcess as its cancelled
                 // flag.
-                whenProcessEnds(interruptCurrentProcess);
+                BoolExecute endCallback = whenProcessEnds;
                 whenProcessEnds = null;
+                endCallback(interruptCurrentProcess);
             }
 
             // Raised even when no end callback was registered for this run.
@@ -572,7 +576,7 @@ namespace PlatinumView
                     if (processTimer != null)
                     {
                         // Only the current timer is disposed; instances replaced by
-                        // startProcessTimeout are not.
+                        // startProcessTimeout are disposed there.
                         processTimer.Dispose();
                     }
                 }
