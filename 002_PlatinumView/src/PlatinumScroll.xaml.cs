@@ -281,8 +281,9 @@ namespace PlatinumView
 
                 // Count is int and MinimumScrollIndex is uint, so the subtraction is done in long
                 // and cannot wrap. With 10 entries and a height of 300 (5 fit), index 1 gives 10 >
-                // 5 and the down button shows. Index 6 gives 5 > 5, which is false, so it hides.
-                if (Collection.Count - (MinimumScrollIndex - 1) > getMaxAvailableHeight())
+                // 5 and the down button shows. Index 6 shows the top button, so only 4 fit and
+                // 5 > 4 keeps the down button shown.
+                if (Collection.Count - (MinimumScrollIndex - 1) > (MinimumScrollIndex > 1 ? Math.Truncate((this.ActualHeight - scrollHeight.Height) / 60) : getMaxAvailableHeight()))
                 {
                     downButton.Visibility = Visibility.Visible;
                 }
