@@ -230,7 +230,7 @@ namespace PlatinumView
 					if(Selectionnables==null || !Selectionnables.SetEquals(selectables)) Selectionnables=selectables;
 				}else
 				{
-					Selection=emptySelection;
+					setEmptySelection();
 				}
 
                 //dans autoselect, si on arrive pas à sélectionner on prend un élément
@@ -247,7 +247,7 @@ namespace PlatinumView
 					}
 					if(!common)
 					{
-						Selection=emptySelection;
+						setEmptySelection();
 						return ;
 					}
 				}else
@@ -287,9 +287,9 @@ namespace PlatinumView
 		private void chooseSelectable(int index)
 		{
             // Walks forward from index and wraps to 0 after the last item until it finds an id in
-            // Selectionnables. It does nothing when Selectionnables is null. Any exception, such
-            // as an out-of-range index on an empty Collection, is swallowed and leaves Selection
-            // unchanged.
+            // Selectionnables. It does nothing when Selectionnables is null or matches no item.
+            // Any exception, such as an out-of-range index on an empty Collection, is swallowed
+            // and leaves Selection unchanged.
             try
             {
                 StringResource temp = Collection.ElementAt(index);
@@ -304,9 +304,13 @@ namespace PlatinumView
 					}else 
 					{
 						//on passe à l'élément suivant
-						if(index==Collection.Count()-1) index=0;
-						else index++;
-						chooseSelectable(index);
+						int start=index;
+						do
+						{
+							if(index==Collection.Count()-1) index=0;
+							else index++;
+						}while(index!=start && !Selectionnables.Contains(Collection.ElementAt(index).myId));
+						if(index!=start) chooseSelectable(index);
 					}
 				}
 			}catch(Exception)
@@ -354,6 +358,7 @@ namespace PlatinumView
 		public void setEmptySelection()
 		{
 			Selection=emptySelection;
+			currentItemCaption.Content = Selection.myId;
 		}
 
 		private void popupOpened(object sender, EventArgs e)
