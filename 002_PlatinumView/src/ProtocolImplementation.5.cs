@@ -663,8 +663,8 @@ namespace PlatinumView
 					}
 
 					// Memorize previous buttons values to observe transitions.
-					prepLastPressed = positions.prepPressed;
-					radLastPressed = positions.radPressed;
+					prepLastPressed = myLastJogPacket.prepPressed;
+					radLastPressed = myLastJogPacket.radPressed;
 
 					int columnCurrentDown = TableTools.ToInt(false);
 					
