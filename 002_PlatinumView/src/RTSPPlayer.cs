@@ -45,6 +45,7 @@ namespace PlatinumView
         private bool usbDisconnected = true;
         private DriveDetector myUSBDevices = DriveDetector.Instance;
         private bool isZoomed;
+        private volatile bool disposed = false;
 
         public RTSPPlayer(System.Windows.Forms.Panel displayArea, bool zoomed)
         {
@@ -90,6 +91,8 @@ namespace PlatinumView
                 // came from.
                 if (disposing)
                 {
+                    disposed = true;
+
                     if (player != null)
                     {
                         player.Dispose();
@@ -145,9 +148,8 @@ namespace PlatinumView
             myLogs.addLogEntry("USB camera removed!", EventTypes.information);
             usbDisconnected = true;
 
-            // The player reference is dropped here. The recovery queued by cameraDisconnected
-            // creates a new one.
-            player = null;
+            // The recovery queued by cameraDisconnected stops and disposes the player on the
+            // dispatcher thread and creates a new one.
 
             if (NewVideoPanel != null)
             {
@@ -256,9 +258,9 @@ namespace PlatinumView
             // Stored only for getThreadsID.
             myThreadID = "" + (int)Thread.CurrentThread.ManagedThreadId;
 
-            // Runs forever. Each pass handles at most one queued state and then waits about 100
+            // Runs until disposed. Each pass handles at most one queued state and then waits about 100
             // ms, so a burst of five states takes roughly half a second to drain.
-            while (true)
+            while (!disposed)
             {
                 try
                 {
