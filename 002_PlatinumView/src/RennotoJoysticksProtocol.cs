@@ -284,6 +284,13 @@ namespace PlatinumView
             //***
             if (checkSumComputed == checkSumReceived)
             {
+                if (myAckTimer.Enabled && lastSentPacket != null
+                 && (lastSentPacket.myQueryType.Equals(JoysticksProtocol.getStatus)
+                  || lastSentPacket.myQueryType.Equals(JoysticksProtocol.getRevision)))
+                {
+                    myAckTimer.Stop();
+                }
+
                 readSuccessful();
 
                 if (lastSentPacket != null)
@@ -476,6 +483,13 @@ namespace PlatinumView
                     {
                         myAckTimer.Start();
                     }
+                }
+                else
+                {
+                    // A lost status or revision reply must not block the queue; the timer
+                    // releases it through processNextMessages.
+                    myAckTimer.Stop();
+                    myAckTimer.Start();
                 }
 
                 lastSentPacket = p;
