@@ -765,12 +765,9 @@ namespace PlatinumView {
                 PlatinumTools.saveXML(xmlDoc, path);
             }
             catch (DirectoryNotFoundException) {
-                // The folder created is always mySettingsDirectory, whatever path was passed in.
+                // The folder created is the directory of the path passed in.
                 // The call then retries with the same arguments.
-                PlatinumTools.createDirectory(mySettingsDirectory);
-                // The retry is recursive. If creating the folder does not make the path's
-                // directory exist, the next Load raises DirectoryNotFoundException again and the
-                // retry repeats.
+                PlatinumTools.createDirectory(Path.GetDirectoryName(path));
                 setParameters(parameters, path, eraseOld);
             }
         }
