@@ -12,8 +12,8 @@ namespace PlatinumView
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Errors give true, so a bad binding leaves the control enabled.
-            bool result = true;
+            // Errors give false, so a bad binding leaves the control disabled.
+            bool result = false;
             try
             {
                 bool me = false;
