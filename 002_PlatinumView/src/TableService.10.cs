@@ -586,6 +586,7 @@ namespace PlatinumView
         public void loggedAs()
         {
             updatePrepForbidden();
+            updateScopyForbidden();
         }
 
         public void stitchingCassetteExposuresAllowed(bool allowed)
