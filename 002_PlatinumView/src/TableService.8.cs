@@ -407,7 +407,7 @@ namespace PlatinumView
             {
                 bool enabled = Convert.ToBoolean(e.myParam.preparationEnabled);
 
-                if (enabled || protocolTimer == 0)
+                if (enabled || protocolTimer.GetValueOrDefault() == 0)
                 {
                     if (prepReleasedTimer.Enabled)
                     {
@@ -421,9 +421,8 @@ namespace PlatinumView
                     prepReleasedTimer = new PlatinumTimer();
                     prepReleasedTimer.AutoReset = false;
                     prepReleasedTimer.Elapsed += (s, args) => prepPressedChanged(false, enabled);
-                    // Convert.ToUInt16 on a null ProtocolTimer yields 0, which is the same path as
-                    // 0 above. A value of 0 never reaches this line, because 0 is taken by the
-                    // first branch.
+                    // A null ProtocolTimer counts as 0 and takes the first branch. A value of 0
+                    // never reaches this line, because 0 is taken by the first branch.
                     prepReleasedTimer.Interval = Convert.ToUInt16(protocolTimer);
                     prepReleasedTimer.Start();
                 }
