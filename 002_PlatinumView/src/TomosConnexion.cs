@@ -121,10 +121,8 @@ namespace PlatinumView
             }
             catch (DirectoryNotFoundException)
             {
-                // The directory created is the stored settings directory, not the folder of path;
-                // if path points elsewhere and that folder is still missing, the retry fails the
-                // same way again.
-                PlatinumTools.createDirectory(mySettingsDirectory);
+                // The directory created is the folder of path, then the save is retried.
+                PlatinumTools.createDirectory(Path.GetDirectoryName(path));
                 setParameters(parameters, path, eraseOld);
             }
         }
