@@ -114,12 +114,14 @@ namespace PlatinumView
         }
 
         /// <summary>
-        /// Unlike the other handlers, this one posts on the calling thread, not through the
-        /// dispatcher.
+        /// Like the other handlers, this one posts through the dispatcher.
         /// </summary>
         void generatorCommunicationsLost(Object sender, EventArgs e)
         {
-            this.myMainProcess.newAnswerReceived(65, true);
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Refresh(delegate()
+            {
+                this.myMainProcess.newAnswerReceived(65, true);
+            }));
         }
 
 
@@ -146,8 +148,8 @@ namespace PlatinumView
                     try
                     {
                         // Convert.ToUInt16 throws FormatException on text that is not a number and
-                        // OverflowException on values above 65535. Only FormatException is caught
-                        // below, so the range checks rethrow that type to reach the same message.
+                        // OverflowException on values above 65535. Both are caught below with the
+                        // same message, and the range checks throw FormatException to reach it.
                         UInt16 angle = Convert.ToUInt16(angleField.Text);
                         // The sweep must stay between 10° and 80°. The height above the table may
                         // be 0 but no more than 1000. At least one image is needed, because
@@ -326,6 +328,10 @@ namespace PlatinumView
                         });
                     }
                     catch (FormatException)
+                    {
+                        statusLabel.Text = "Please fill with valid values...";
+                    }
+                    catch (OverflowException)
                     {
                         statusLabel.Text = "Please fill with valid values...";
                     }
