@@ -81,6 +81,7 @@ namespace PlatinumView
 
             if (myStream != null)
             {
+                isConnecting = true;
                 myStream.Close();
                 // Waits until the port is free, so a later Bind does not fail with address in use.
                 TableTools.waitForSocketReleased(myApp.settings.belvevexIP, myApp.settings.belvevexPort);
@@ -140,6 +141,19 @@ namespace PlatinumView
 
         void WSConnectEnded(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                Console.WriteLine("WS mock exception : unable to connect - " + PlatinumTools.getEntireExceptionMessage(e.Error));
+                PlatinumTimer timerRestart = new PlatinumTimer();
+                timerRestart.Interval = 1000;
+                timerRestart.AutoReset = false;
+                timerRestart.Elapsed += (s, z) =>
+                {
+                    isConnecting = false;
+                    restartSocket();
+                };
+                timerRestart.Start();
+            }
         }
         
         private void listenTheSocket()
