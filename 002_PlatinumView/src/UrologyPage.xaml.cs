@@ -534,6 +534,11 @@ namespace PlatinumView
                 }
                 else
                 {
+                    tableWidget.BeginAnimation(TubeColumnPanel.ColumnPositionProperty, null);
+                    tableWidget.BeginAnimation(TubeColumnPanel.PivotPositionProperty, null);
+                    tableWidget.BeginAnimation(Canvas.TopProperty, null);
+                    horizontal.BeginAnimation(Line.Y1Property, null);
+                    horizontal.BeginAnimation(Line.Y2Property, null);
                     if (Convert.ToBoolean(columnRight.IsChecked))
                     {
                         tableWidget.SetCurrentValue(TubeColumnPanel.ColumnPositionProperty, 240.0);
