@@ -162,10 +162,8 @@ namespace PlatinumView
             }
             catch (DirectoryNotFoundException)
             {
-                // Creates the stored settings directory and retries once. If path lies in another
-                // missing folder, each retry fails the same way and the method keeps calling
-                // itself.
-                PlatinumTools.createDirectory(mySettingsDirectory);
+                // Creates the folder that path lies in and retries once.
+                PlatinumTools.createDirectory(Path.GetDirectoryName(path));
                 setParameters(parameters, path, eraseOld);
             }
         }
