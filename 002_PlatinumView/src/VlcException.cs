@@ -16,7 +16,7 @@ namespace PlatinumView
             message = msg;
             IntPtr err = LibVlc.libvlc_errmsg();
             // A null native pointer falls back to a generic label so Message never holds null.
-            _err = (err == IntPtr.Zero) ? "VLC Exception" : Marshal.PtrToStringAuto(err);
+            _err = (err == IntPtr.Zero) ? "VLC Exception" : Marshal.PtrToStringAnsi(err);
         }
 
         public override string Message
