@@ -602,9 +602,9 @@ namespace PlatinumView
                 }
 
                 // Disables the whole page until calibrationParametersSet re-enables it on the
-                // table's reply. If getCalibration or the send throws, this line is skipped and
-                // the page stays enabled. A selection that matches no branch still disables the
-                // page.
+                // table's reply, or socketClosed does when the link is lost. If getCalibration or
+                // the send throws, this line is skipped and the page stays enabled. A selection
+                // that matches no branch still disables the page.
                 IsEnabled = false;
             }
             catch (Exception lException)
@@ -734,6 +734,8 @@ namespace PlatinumView
                             {
                                 //We are not anymore in calibration mode
                                 myComAccessFailed = true;
+                                // No reply can arrive on a lost link, so the page is usable again.
+                                IsEnabled = true;
                             });
         }
 
