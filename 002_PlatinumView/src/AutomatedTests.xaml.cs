@@ -30,6 +30,7 @@ namespace PlatinumView
         public AutomatedTests()
         {
             this.InitializeComponent();
+            this.Closed += delegate { this.myJoysticksPage.unsubscribeEvents(); };
             // Opens on the generator debug page; e is null here, which menuClicked tolerates.
             this.menuClicked(this.GeneratorButton, null);
         }

@@ -18,11 +18,18 @@ namespace PlatinumView
     {
         InitializeComponent();
 
-        // Handlers are added on each construction and never removed, so every page instance stays
-        // subscribed to these singletons.
+        // Handlers are added on each construction and removed by unsubscribeEvents when the
+        // window holding the page closes.
         JoysticksSimulator2.Instance.SwitchJoysticksSimulationStatus += switchSimulationStatus ;
         Joysticks.Instance.COMPortChanged += comPortChanged;
         RennotoSerialCommunication.COMPortChanged += comPortChanged;
+    }
+
+    public void unsubscribeEvents()
+    {
+        JoysticksSimulator2.Instance.SwitchJoysticksSimulationStatus -= switchSimulationStatus;
+        Joysticks.Instance.COMPortChanged -= comPortChanged;
+        RennotoSerialCommunication.COMPortChanged -= comPortChanged;
     }
 
     private void comPortChanged(object o, IntEventArgs e)
