@@ -310,11 +310,16 @@ namespace PlatinumView
                     }
                     else
                     {
-                        if (index == Collection.Count() - 1)
-                            index = 0;
-                        else
-                            index++;
-                        chooseSelectable(index);
+                        int start = index;
+                        do
+                        {
+                            if (index == Collection.Count() - 1)
+                                index = 0;
+                            else
+                                index++;
+                        } while (index != start && !WorkstationID.Contains(Selectionnables, Collection.ElementAt(index).myId));
+                        if (index != start)
+                            chooseSelectable(index);
                     }
             }
             catch (Exception) { }
