@@ -35,7 +35,7 @@ namespace PlatinumView
                     result = false;
                 }
                 // Every trailing flag must parse as true; one false disables, and one bad flag
-                // gives null.
+                // gives false.
                 for (int i = 3; i < values.Count(); i++)
                 {
                     bool boolTemp = Boolean.Parse(values[i].ToString());
@@ -49,8 +49,8 @@ namespace PlatinumView
             catch (Exception e)
             {
                 Console.WriteLine("AllTrueToEnabledConverterWithPopupCheck : " + PlatinumTools.getEntireExceptionMessage(e));
-                // Null on error, where WorkstationEnabledConverter gives false.
-                return null;
+                // False on error, as WorkstationEnabledConverter gives.
+                return false;
             }
         }
 
