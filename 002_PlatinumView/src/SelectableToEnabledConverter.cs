@@ -15,7 +15,7 @@ namespace PlatinumView
         {
             try
             {
-                // Parsed before the type checks, so a bad flag returns null even when the item
+                // Parsed before the type checks, so a bad flag returns false even when the item
                 // type is one of the unknown kinds.
                 bool enabled = Boolean.Parse(values[2].ToString());
                 bool shouldBeHighlighted = false;
@@ -62,9 +62,8 @@ namespace PlatinumView
             catch (Exception e)
             {
                 Console.WriteLine("SelectableToEnabledConverter : " + PlatinumTools.getEntireExceptionMessage(e));
-                // Null, not false, is what a binding gets on error, so the target falls back to
-                // its own default.
-                return null;
+                // False on error, so the item stays disabled.
+                return false;
             }
         }
 
