@@ -9,7 +9,7 @@ namespace PlatinumView
 
         /// <summary>
         /// An empty values array gives true. A null or non-boolean value throws, and the catch
-        /// keeps whatever was decided up to then, so later values are not checked.
+        /// gives false.
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
@@ -29,6 +29,7 @@ namespace PlatinumView
             catch (Exception e)
             {
                 Console.WriteLine("AllTrueToEnabledConverter : " + PlatinumTools.getEntireExceptionMessage(e));
+                result = false;
             }
 
 
