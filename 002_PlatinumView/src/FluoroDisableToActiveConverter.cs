@@ -12,7 +12,7 @@ namespace PlatinumView
             try
             {
                 // Inputs are read as manual mode, automatic mode, pressed, in error; any missing
-                // or unparsable value keeps the result true.
+                // or unparsable value makes the result false.
                 bool manualFluoroMode = bool.Parse(values[0].ToString());
                 bool automaticFluoroMode = bool.Parse(values[1].ToString());
                 bool pressed = bool.Parse(values[2].ToString());
@@ -36,6 +36,7 @@ namespace PlatinumView
             {
 
                 Console.WriteLine("FluoroDisableToActiveConverter : " + PlatinumTools.getEntireExceptionMessage(e));
+                result = false;
             }
 
             return result;
