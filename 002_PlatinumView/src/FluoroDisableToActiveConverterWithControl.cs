@@ -43,8 +43,9 @@ namespace PlatinumView
             catch (Exception ex)
             {
                 Console.WriteLine("FluoroDisableToActiveConverterWithControl : " + PlatinumTools.getEntireExceptionMessage(ex));
+                active = false;
             }
-            // Starts as true, so a parse failure or bad cast leaves the control active.
+            // Starts as true, but a parse failure or bad cast leaves the control inactive.
             return active;
         }
 
