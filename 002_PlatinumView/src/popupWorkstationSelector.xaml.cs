@@ -198,6 +198,7 @@ namespace PlatinumView
         public void setEmptySelection()
         {
             Selection = emptySelection;
+            currentItemCaption.Content = Selection.myId;
         }
 
         /// <summary>
@@ -234,7 +235,7 @@ namespace PlatinumView
                     }
                 }
                 else
-                    this.Selection = emptySelection;
+                    setEmptySelection();
 
                 // Without autoselect, the current selection is kept only if its id is still in
                 // Collection. It is not checked against the new selectables.
@@ -251,7 +252,7 @@ namespace PlatinumView
                     }
                     if (!changed)
                     {
-                        this.Selection = emptySelection;
+                        setEmptySelection();
                     }
                 }
                 else
