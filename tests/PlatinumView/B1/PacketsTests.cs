@@ -50,5 +50,13 @@ namespace Tests.PlatinumView.B1
             Assert.Equal(new byte[] { 5, 100, 100 }, upd.Select(a => a.requiredID).OrderBy(i => i).ToArray());
             Assert.Equal(new byte?[] { null, 1, 2 }, upd.Select(a => a.data).OrderBy(d => d).ToArray());
         }
+
+        [Fact]
+        public void CruiseFailureCodesKeepTheConditionInTheLowNibble()
+        {
+            // a failure code is 0x80 plus the condition of FailureCodes; 0x8F is the generic failure
+            Assert.Equal("ROI is too large", PV.CruiseProtocol.getFailureTranslation(0x80 | PV.CruiseProtocol.FailureCodes.ADC_ROI_tooLarge));
+            Assert.Equal("Workstation received invalid parameters", PV.CruiseProtocol.getFailureTranslation(0x81));
+        }
     }
 }
