@@ -45,5 +45,17 @@ namespace Tests.PlatinumView.A2
             Assert.Equal(2560u, merged.nbPixelsTrans);
             Assert.Equal(0.139, merged.resolutionMmLong);
         }
+
+        // Saving to a file in a folder that does not exist yet (not the settings folder): the folder is made,
+        // and the missing file is reported instead of the save retrying for ever.
+        [Fact]
+        public void SavingIntoAMissingFolderMakesItAndReportsTheMissingFile()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            TomosSettings installed = TomosConnexion.getParameters(Path.Combine(dir, "tomosSettings.xml"));
+
+            Assert.Throws<FileNotFoundException>(() => new TomosConnexion().setParameters(installed, Path.Combine(folder, "tomosSettings.xml"), false));
+            Assert.True(Directory.Exists(folder));
+        }
     }
 }
