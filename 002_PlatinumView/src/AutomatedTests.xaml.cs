@@ -30,7 +30,12 @@ namespace PlatinumView
         public AutomatedTests()
         {
             this.InitializeComponent();
-            this.Closed += delegate { this.myJoysticksPage.unsubscribeEvents(); };
+            this.Closed += delegate
+            {
+                this.myJoysticksPage.unsubscribeEvents();
+                this.myGenePage.unsubscribeEvents();
+                this.myMoverPage.unsubscribeEvents();
+            };
             // Opens on the generator debug page; e is null here, which menuClicked tolerates.
             this.menuClicked(this.GeneratorButton, null);
         }

@@ -69,8 +69,8 @@ namespace PlatinumView
             // The error code boxes bind to numero_error / numero_errorL of this page.
             this.DataContext = this;
 
-            // The singleton services keep a reference to this page through these handlers, and
-            // nothing in this class unsubscribes them.
+            // The singleton services keep a reference to this page through these handlers until
+            // unsubscribeEvents is called when the window holding the page closes.
             this.myJoysticksService.BuzzingQuery += new Joysticks.BuzzingQueryHandler(isBuzzing);
 
             this.myGeneratorSimulator.COMPortChanged += new GeneratorService.COMPortChangedHandler(comPortChanged);
@@ -305,6 +305,12 @@ namespace PlatinumView
             // Preparing is checked.
             this.graphyButton.IsEnabled = false;
 
+        }
+
+        public void unsubscribeEvents()
+        {
+            this.myJoysticksService.BuzzingQuery -= new Joysticks.BuzzingQueryHandler(isBuzzing);
+            this.myGeneratorSimulator.COMPortChanged -= new GeneratorService.COMPortChangedHandler(comPortChanged);
         }
 
         private void isBuzzing(object o, BoolEventArgs e)

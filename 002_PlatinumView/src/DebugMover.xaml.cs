@@ -225,6 +225,17 @@ namespace PlatinumView
             #endregion
         }
 
+        /// <summary>
+        /// Removes the handlers added by the constructor, when the window holding the page closes.
+        /// </summary>
+        public void unsubscribeEvents()
+        {
+            TableService.Instance.PrepPressed -= prepPressedHandled;
+            TableService.Instance.ScopyPressed -= scopyPressedHandled;
+            SocketConnectionAsync.LocalEndpointBinding -= localEPChanged;
+            SocketConnectionAsync.SendingEndpoint -= sendEPChanged;
+        }
+
         #region " Event Handlers "
         /// <summary>
         /// The event can arrive from a non-UI thread, so the button state is set through the
