@@ -236,9 +236,9 @@ namespace PlatinumView
                         {
                             contextLoadingFailure();
                             
-                            if (arh != null)
+                            if (unresettableErrorHandlers != null)
                             {
-                                arh(this, new StringEventArgs("ET165 : " + myApp.myLanguageSettings.traductions.wrongUROPreset));
+                                unresettableErrorHandlers(this, new StringEventArgs("ET165 : " + myApp.myLanguageSettings.traductions.wrongUROPreset));
                             }
                         }
                         else
@@ -247,9 +247,9 @@ namespace PlatinumView
                             {
                                 contextLoadingFailure();
                                 
-                                if (arh != null)
+                                if (unresettableErrorHandlers != null)
                                 {
-                                    arh(this, new StringEventArgs("ET165: " + myApp.myLanguageSettings.traductions.wrongUROPreset));
+                                    unresettableErrorHandlers(this, new StringEventArgs("ET165: " + myApp.myLanguageSettings.traductions.wrongUROPreset));
                                 }
                             }
                             else
@@ -319,9 +319,9 @@ namespace PlatinumView
                         else
                         {
                             //The URO preset was not fit for a context - eventhandler
-                            if (arh != null)
+                            if (unresettableErrorHandlers != null)
                             {
-                                arh(this, new StringEventArgs("ET164 : " + myApp.myLanguageSettings.traductions.notInUrologyPosition));
+                                unresettableErrorHandlers(this, new StringEventArgs("ET164 : " + myApp.myLanguageSettings.traductions.notInUrologyPosition));
                             }
 
                             contextLoadingFailure();
@@ -351,9 +351,9 @@ namespace PlatinumView
                             contextLoadingFailure();
                             
                             //Urology Preset incompatible with calibration - eventhandler
-                            if (arh != null)
+                            if (unresettableErrorHandlers != null)
                             {
-                                arh(this, new StringEventArgs("ET165 : " + myApp.myLanguageSettings.traductions.wrongUROPreset));
+                                unresettableErrorHandlers(this, new StringEventArgs("ET165 : " + myApp.myLanguageSettings.traductions.wrongUROPreset));
                             }
                         }
                     });

@@ -44,8 +44,8 @@ namespace PlatinumView
                 toUse.resetProcessTimer();
                 isLoadingTableAPR = true;
 
-                if (aqx != null)
-                    aqx(this, new BoolEventArgs(true));
+                if (loadingAPRHandlers != null)
+                    loadingAPRHandlers(this, new BoolEventArgs(true));
 
                 toUse.resetPossibleAnswers();
                 toUse.addPossibleAnswer((int)msgID.MOVER_STATUS_3);
@@ -73,8 +73,8 @@ namespace PlatinumView
                 {
                     myLogs.addLogEntry("Could not load APR because of missing refresh info", EventTypes.error);
 
-                    if (aqx != null)
-                        aqx(this, new BoolEventArgs(false));
+                    if (loadingAPRHandlers != null)
+                        loadingAPRHandlers(this, new BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -144,8 +144,8 @@ namespace PlatinumView
                 {
                     myLogs.addLogEntry("Impossble to change mover status - APR process", EventTypes.error);
 
-                    if (aqx != null)
-                        aqx(this, new BoolEventArgs(false));
+                    if (loadingAPRHandlers != null)
+                        loadingAPRHandlers(this, new BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -180,8 +180,8 @@ namespace PlatinumView
                 {
                     myLogs.addLogEntry("Impossible to change mover status - APR process", EventTypes.error);
 
-                    if (aqx != null)
-                        aqx(this, new BoolEventArgs(false));
+                    if (loadingAPRHandlers != null)
+                        loadingAPRHandlers(this, new BoolEventArgs(false));
 
                     setPositionError(sender, false, withWorkspaceCorrection, toUse);
                     return;
@@ -203,8 +203,8 @@ namespace PlatinumView
                 toUse.resetProcessTimer();
                 myProtocol.simulateMoveReleased(false);
 
-                if (aqx != null)
-                    aqx(this, new BoolEventArgs(false));
+                if (loadingAPRHandlers != null)
+                    loadingAPRHandlers(this, new BoolEventArgs(false));
 
                 // If the move is rejected, the saved mode is restored first. That restore's answer
                 // then re-enters the following step, which does not see PENDING and so ends the
@@ -386,8 +386,8 @@ namespace PlatinumView
                 isLoadingTableAPR = false;
                 if (cancelled)
                 {
-                    if (aqx != null)
-                        aqx(this, new BoolEventArgs(false));
+                    if (loadingAPRHandlers != null)
+                        loadingAPRHandlers(this, new BoolEventArgs(false));
                     myProtocol.resetMoveCommands();
                     myProtocol.simulateMoveReleased(false);
                     if (WaitingForMovePressed != null)
@@ -513,8 +513,8 @@ namespace PlatinumView
             resetMoveCommands();
             isLoadingTableAPR = false;
 
-            if (arb != null) 
-                arb(this, new BoolEventArgs(inError));
+            if (socketConnexionFailedHandlers != null) 
+                socketConnexionFailedHandlers(this, new BoolEventArgs(inError));
 
             updateDRXGeneratorStatus();
             // Pressed states are cleared so that no exposure or scopy request stays latched across
@@ -534,7 +534,7 @@ namespace PlatinumView
         {
             areBELVEVEXCommunicationsClosed = true;
 
-            if (arc != null) arc(this, new BoolEventArgs(inError));
+            if (belvevexSocketConnexionFailedEventHandlers != null) belvevexSocketConnexionFailedEventHandlers(this, new BoolEventArgs(inError));
         }
 
         /// <summary>
@@ -547,7 +547,7 @@ namespace PlatinumView
             areCommunicationsClosed = true;
             areProcessCommunicationsClosed = true;
 
-            if (arm != null) arm(this, EventArgs.Empty);
+            if (socketIsOpeningHandlers != null) socketIsOpeningHandlers(this, EventArgs.Empty);
 
             updateDRXGeneratorStatus();
         }
@@ -559,7 +559,7 @@ namespace PlatinumView
         {
             areBELVEVEXCommunicationsClosed = true;
 
-            if (arn != null) arn(this, EventArgs.Empty);
+            if (belvevexSocketIsOpeningHandlers != null) belvevexSocketIsOpeningHandlers(this, EventArgs.Empty);
         }
 
         private void WSHardwareCommunicationChanged(object sender, BoolEventArgs e)
@@ -571,7 +571,7 @@ namespace PlatinumView
                 areRennotoCommunicationsClosed = true;
                 Console.WriteLine("WS process communication closed");
                 // A WS link loss raises the BELVEVEX opening event, not a WS one.
-                if (arn != null) arn(this, EventArgs.Empty);
+                if (belvevexSocketIsOpeningHandlers != null) belvevexSocketIsOpeningHandlers(this, EventArgs.Empty);
             }
         }
         /// <summary>
@@ -595,7 +595,7 @@ namespace PlatinumView
         {
             areBELVEVEXCommunicationsClosed = false;
 
-            if (are != null) are(this, EventArgs.Empty);
+            if (belvevexSocketConnexionEstablishedHandlers != null) belvevexSocketConnexionEstablishedHandlers(this, EventArgs.Empty);
         }
         #endregion
 
@@ -1034,7 +1034,7 @@ namespace PlatinumView
                 isSendingStartupSequence = false;
                 areProcessCommunicationsClosed = false;
 
-                if (ard != null) ard(this, EventArgs.Empty);
+                if (socketConnexionEstablishedHandlers != null) socketConnexionEstablishedHandlers(this, EventArgs.Empty);
 
                 updateDRXGeneratorStatus();
             }));
@@ -1049,7 +1049,7 @@ namespace PlatinumView
         private void tablePositionReached(object sender, EventArgs ca)
         {
             myProcessManager.newAnswerReceived((int)msgID.TABLE_POSITION_REACHED);
-            if (aqs != null) aqs(this, EventArgs.Empty);
+            if (tablePositionReachedHandlers != null) tablePositionReachedHandlers(this, EventArgs.Empty);
         }
 
         public void simulateMovePressed()

@@ -179,9 +179,9 @@ namespace PlatinumView
             if (this.currentMoverStatus == null || this.currentMoverStatus != Convert.ToUInt16(status.myParam))
             {
                 this.currentMoverStatus = Convert.ToUInt16(status.myParam);
-                if (arj != null)
+                if (moverStatusReceivedHandlers != null)
                 {
-                    arj(this, status);
+                    moverStatusReceivedHandlers(this, status);
                 }
             }
 
@@ -241,9 +241,9 @@ namespace PlatinumView
                 bool isWireless = this.currentImagerType == 2;
                 myRennotoProtocol.selectWirelessDetector(isWireless);
             }
-            if (ark != null)
+            if (imagerTypeReceivedHandlers != null)
             {
-                ark(this, new IntEventArgs(type));
+                imagerTypeReceivedHandlers(this, new IntEventArgs(type));
             }
         }
 
@@ -312,16 +312,16 @@ namespace PlatinumView
         {
             if (currentMoverStatus == 10)
             {
-                if (arf != null)
+                if (tableErrorHandlers != null)
                 {
-                    arf(this, new StringEventArgs("ET180 : " + myApp.myLanguageSettings.traductions.tableError180));
+                    tableErrorHandlers(this, new StringEventArgs("ET180 : " + myApp.myLanguageSettings.traductions.tableError180));
                 }
             }
             else if (currentMoverStatus == 5)
             {
-                if (arf != null)
+                if (tableErrorHandlers != null)
                 {
-                    arf(this, new StringEventArgs("ET72 : " + myApp.myLanguageSettings.traductions.tableError72));
+                    tableErrorHandlers(this, new StringEventArgs("ET72 : " + myApp.myLanguageSettings.traductions.tableError72));
                 }
             }
         }
@@ -382,9 +382,9 @@ namespace PlatinumView
                             mySocketProcessManager.resetPossibleAnswers();
                             tomoRunning = true;
                             forbidExamsPrepPressTomo(true);
-                            if (arv != null)
+                            if (tomographyExamStartedHandlers != null)
                             {
-                                arv(this, new EventArgs());
+                                tomographyExamStartedHandlers(this, new EventArgs());
                             }
                             if (currentMoverStatus == 10)
                             {
@@ -484,14 +484,14 @@ namespace PlatinumView
                             }
                         });
 
-                        // The arw event is raised before the answers are read, so listeners are
+                        // The TomographyNewExamAvailable event is raised before the answers are read, so listeners are
                         // notified whichever branch follows. Any cancel here runs
                         // getCancelTomographyExam as an inner process of this one.
                         commandsQueue.Enqueue(delegate
                         {
-                            if (arw != null)
+                            if (tomographyNewExamAvailableHandlers != null)
                             {
-                                arw(this, new EventArgs());
+                                tomographyNewExamAvailableHandlers(this, new EventArgs());
                             }
                             mySocketProcessManager.resetPossibleAnswers();
 
@@ -633,14 +633,14 @@ namespace PlatinumView
 
                         // The completion callback always clears tomoRunning and blocks prep press.
                         // A cancelled run also hides the prompt and resets the special exam on the
-                        // table, and a normal run raises aru.
+                        // table, and a normal run raises TomographyEnded.
                         mySocketProcessManager.executeCompositeCommands(commandsQueue, "startTomographyExam (Table)", delegate (Boolean cancelled)
                         {
                             tomoRunning = false;
                             forbidExamsPrepPressTomo(true);
-                            if (arw != null)
+                            if (tomographyNewExamAvailableHandlers != null)
                             {
-                                arw(this, new EventArgs());
+                                tomographyNewExamAvailableHandlers(this, new EventArgs());
                             }
                             if (cancelled)
                             {
@@ -652,9 +652,9 @@ namespace PlatinumView
                             }
                             else
                             {
-                                if (aru != null)
+                                if (tomographyEndedHandlers != null)
                                 {
-                                    aru(this, new EventArgs());
+                                    tomographyEndedHandlers(this, new EventArgs());
                                 }
                             }
                         });

@@ -676,9 +676,9 @@ namespace PlatinumView
                     if (APRLoaded == null) //not existing
                     {
                         myBELVEVEXProtocol.sendOutOfRange();
-                        if (arh != null)
+                        if (unresettableErrorHandlers != null)
                         {
-                            arh( this, new StringEventArgs( "ET163 : " + this.myApp.myLanguageSettings.traductions.wrongWSProtocolID ) );
+                            unresettableErrorHandlers( this, new StringEventArgs( "ET163 : " + this.myApp.myLanguageSettings.traductions.wrongWSProtocolID ) );
                         }
                     }
                     else if ( !this.isAlreadyInPosition( APRLoaded ) )

@@ -129,9 +129,9 @@ namespace PlatinumView
                     this.areRennotoCommunicationsClosed = false;
                     Console.WriteLine("WS process communication opened");
                     this.myLogs.addLogEntry("WS communication established (process)", 6);
-                    if (this.are != null)
+                    if (this.belvevexSocketConnexionEstablishedHandlers != null)
                     {
-                        this.are(this, new EventArgs());
+                        this.belvevexSocketConnexionEstablishedHandlers(this, new EventArgs());
                     }
                 }
                 this.myRennotoWSProcessManager.endOfProcess();
@@ -239,17 +239,17 @@ namespace PlatinumView
                     catch (Exception)
                     {
                         this.myRennotoProtocol.sendAcknowledge(1);
-                        if (this.arh != null)
+                        if (this.unresettableErrorHandlers != null)
                         {
-                            this.arh(this, new StringEventArgs("ET163 : " + this.myApp.myLanguageSettings.traductions.wrongWSProtocolID));
+                            this.unresettableErrorHandlers(this, new StringEventArgs("ET163 : " + this.myApp.myLanguageSettings.traductions.wrongWSProtocolID));
                         }
                         return;
                     }
                 }
                 this.myRennotoProtocol.sendAcknowledge(2);
-                if (this.ari != null)
+                if (this.tableWarningHandlers != null)
                 {
-                    this.ari(this, new StringEventArgs("WT125 : " + this.myApp.myLanguageSettings.traductions.tableWarning117));
+                    this.tableWarningHandlers(this, new StringEventArgs("WT125 : " + this.myApp.myLanguageSettings.traductions.tableWarning117));
                 }
             }
             catch (Exception exception3)
@@ -274,9 +274,9 @@ namespace PlatinumView
                     if (argument == null)
                     {
                         this.myRennotoProtocol.sendAcknowledge(1);
-                        if (this.arh != null)
+                        if (this.unresettableErrorHandlers != null)
                         {
-                            this.arh(this, new StringEventArgs("ET163 : " + this.myApp.myLanguageSettings.traductions.wrongWSProtocolID));
+                            this.unresettableErrorHandlers(this, new StringEventArgs("ET163 : " + this.myApp.myLanguageSettings.traductions.wrongWSProtocolID));
                         }
                     }
                     else
@@ -708,9 +708,9 @@ namespace PlatinumView
             TableInformation argument = e.myParam;
             SettingsConnexion connexion = new SettingsConnexion();
             connexion.updateTableInformation(argument.hasCompression, argument.hasLongitudinalPanel, argument.machineType, argument.TID, argument.usesConventionalGridSupport, argument.isOptima);
-            if (this.arl != null)
+            if (this.informationPacketReceivedHandlers != null)
             {
-                this.arl(this, e);
+                this.informationPacketReceivedHandlers(this, e);
             }
         }
 
@@ -862,8 +862,8 @@ namespace PlatinumView
                     {
                         metaDataToFix.CopyTo(newMetaFile, true);
                     }
-                    if (this.arh != null)
-                        this.arh(this, new StringEventArgs("ET182 : " + this.myApp.myLanguageSettings.traductions.MetadataProcessingError));
+                    if (this.unresettableErrorHandlers != null)
+                        this.unresettableErrorHandlers(this, new StringEventArgs("ET182 : " + this.myApp.myLanguageSettings.traductions.MetadataProcessingError));
                     toUse.endOfProcess(true);
                 }
             });

@@ -193,8 +193,8 @@ namespace PlatinumView
             myProcessManager.newAnswerReceived(62, true);
             // Listeners get the raw pressed flag. With no subscriber, only the state and the
             // process answer are updated.
-            if (ars != null)
-                ars(this, new BoolEventArgs(pressed));
+            if (movePressedEventHandlers != null)
+                movePressedEventHandlers(this, new BoolEventArgs(pressed));
         }
 
         #region Methods
@@ -252,8 +252,8 @@ namespace PlatinumView
                 myProcessManager.newAnswerReceived(17, true);
 
             //THE RAD BUTTON HAS BEEN RELEASED
-            else if (aqz != null)
-                aqz(this, EventArgs.Empty);
+            else if (radReleasedHandlers != null)
+                radReleasedHandlers(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -264,14 +264,14 @@ namespace PlatinumView
         public void microPressed(object sender, BoolEventArgs e)
         {
             // Routes the micro button to the LIH handler only when JoysticksBoard is 0 and
-            // customButtonFunction is 1. Every other configuration raises the ara event. The null
+            // customButtonFunction is 1. Every other configuration raises the MicroPressed event. The null
             // checks come after the equality checks, so a null setting just fails the comparison
-            // and falls to ara.
+            // and falls to MicroPressed.
             if (myApp.settings.JoysticksBoard == (ushort)0 && myApp.settings.JoysticksBoard != null && myApp.settings.customButtonFunction == (ushort)1 && myApp.settings.customButtonFunction != null)
                 lihPressed(this, e);
 
-            else if (ara != null)
-                ara(this, e);
+            else if (microPressedHandlers != null)
+                microPressedHandlers(this, e);
         }
 
         /// <summary>
@@ -396,10 +396,10 @@ namespace PlatinumView
                     //THE USER CAN CONTINUE TO USE THE TABLE
                     if (e.myParam.resettable)
                     {
-                        // A resettable error is shown to the operator through arf. The table can
+                        // A resettable error is shown to the operator through TableError. The table can
                         // still be used afterwards.
-                        if (arf != null)
-                            arf(this, new StringEventArgs(errorMessage));
+                        if (tableErrorHandlers != null)
+                            tableErrorHandlers(this, new StringEventArgs(errorMessage));
                         // Records that a table error is on screen, then refreshes the DRX
                         // generator status.
                         tableErrorDisplayed = true;
@@ -409,10 +409,10 @@ namespace PlatinumView
                     //THIS TABLE ERROR IS IMPOSSIBLE TO RESET
                     else
                     {
-                        // An error that can't be reset goes through arh, the same event used for
+                        // An error that can't be reset goes through UnresettableError, the same event used for
                         // workstation errors.
-                        if (arh != null)
-                            arh(this, new StringEventArgs(errorMessage));
+                        if (unresettableErrorHandlers != null)
+                            unresettableErrorHandlers(this, new StringEventArgs(errorMessage));
                     }
                 }
                 else
@@ -453,8 +453,8 @@ namespace PlatinumView
             // empty message.
             myLogs.addLogEntry("Workstation error thrown : " + e.myParam, 1);
 
-            if (arh != null)
-                arh(this, e);
+            if (unresettableErrorHandlers != null)
+                unresettableErrorHandlers(this, e);
         }
 
         /// <summary>
@@ -478,8 +478,8 @@ namespace PlatinumView
         {
             // Empty or null warnings are dropped without being logged.
             String warningMessage   = e.myParam;
-            if (!String.IsNullOrEmpty(warningMessage) && ari != null)
-                ari(this, e);
+            if (!String.IsNullOrEmpty(warningMessage) && tableWarningHandlers != null)
+                tableWarningHandlers(this, e);
         }
 
         /// <summary>

@@ -271,9 +271,9 @@ namespace PlatinumView
 
         private void aprSent(object sender, ObjectEventArgs<AxisPositions[]> e)
         {
-            if (aqu != null)
+            if (aprSentToTableHandlers != null)
             {
-                aqu(this, e);
+                aprSentToTableHandlers(this, e);
             }
         }
 
@@ -542,26 +542,26 @@ namespace PlatinumView
         private void imageFlipChanged(object sender, ObjectEventArgs<ImageFlips> e, bool getAnswer)
         {
             myImageFlips = e.myParam;
-            if (aro != null)
+            if (imageFlipChangedHandlers != null)
             {
-                aro(this, e);
+                imageFlipChangedHandlers(this, e);
             }
         }
 
         private void collimatorAutoMode(object sender, BoolEventArgs e, bool getAnswer)
         {
             isInCollimatorAutoMode = e.myParam;
-            if (arp != null)
+            if (collimatorAutoModeHandlers != null)
             {
-                arp(this, e);
+                collimatorAutoModeHandlers(this, e);
             }
         }
 
         private void collimatorAutoKeyMode(object sender, BoolEventArgs e)
         {
-            if (arq != null)
+            if (collimatorAutoKeyModeHandlers != null)
             {
-                arq(this, e);
+                collimatorAutoKeyModeHandlers(this, e);
             }
         }
 
@@ -579,9 +579,9 @@ namespace PlatinumView
             // ID did not change.
             myProcessManager.newAnswerReceived((byte)PlatinumTools.ProtocolMessages.COLLIMATOR_FILTER, !getAnswer);
 
-            if (changed && arr != null)
+            if (changed && collimatorFilterChangedHandlers != null)
             {
-                arr(this, new IntEventArgs(e.myParam));
+                collimatorFilterChangedHandlers(this, new IntEventArgs(e.myParam));
             }
         }
 
@@ -595,9 +595,9 @@ namespace PlatinumView
             {
                 isTableAligned = aligned;
 
-                if (aqt != null)
+                if (tableAlignedHandlers != null)
                 {
-                    aqt(this, new BoolEventArgs(aligned));
+                    tableAlignedHandlers(this, new BoolEventArgs(aligned));
                 }
 
                 myProcessManager.newAnswerReceived((byte)PlatinumTools.ProtocolMessages.TABLE_ALIGNMENT, !getAnswer);
@@ -624,9 +624,9 @@ namespace PlatinumView
         private void emergencyButtonStateReceived(object sender, BoolEventArgs e, bool getAnswer)
         {
             emergencyButtonPressed = e.myParam;
-            if (aqv != null)
+            if (emergencyButtonStateHandlers != null)
             {
-                aqv(this, new BoolEventArgs(emergencyButtonPressed));
+                emergencyButtonStateHandlers(this, new BoolEventArgs(emergencyButtonPressed));
             }
             updateDRXGeneratorStatus();
         }
@@ -658,18 +658,18 @@ namespace PlatinumView
 
         private void serviceKeyReceived(object sender, BoolEventArgs e, bool getAnswer)
         {
-            if (aqw != null)
+            if (serviceKeyHandlers != null)
             {
-                aqw(this, new BoolEventArgs(e.myParam));
+                serviceKeyHandlers(this, new BoolEventArgs(e.myParam));
             }
         }
 
         private void directModeInputReceived(object sender, BoolEventArgs e, bool getAnswer)
         {
             suspensionUsed = e.myParam;
-            if (aqy != null)
+            if (directModeInputActivatedHandlers != null)
             {
-                aqy(this, new BoolEventArgs(suspensionUsed));
+                directModeInputActivatedHandlers(this, new BoolEventArgs(suspensionUsed));
             }
         }
 
@@ -740,9 +740,9 @@ namespace PlatinumView
             {
                 // Listeners are told of the closing before the protocol closes. If the listener
                 // throws, the protocol close is skipped and only logged.
-                if (aqx != null)
+                if (loadingAPRHandlers != null)
                 {
-                    aqx(this, new BoolEventArgs(false));
+                    loadingAPRHandlers(this, new BoolEventArgs(false));
                 }
                 myProtocol.closeCommunications();
             }

@@ -5,36 +5,36 @@ namespace PlatinumView
     public partial class TableService
     {
         // Backing fields of the events below
-        private tablePositionReachedHandler aqs;
-        private tableAlignedHandler aqt;
-        private APRSentToTableHandler aqu;
-        private EmergencyButtonStateHandler aqv;
-        private ServiceKeyHandler aqw;
-        private LoadingAPRHandler aqx;
-        private DirectModeInputActivatedHandler aqy;
-        private radReleasedHandler aqz;
-        private MicroPressedHandler ara;
-        private socketConnexionFailedHandler arb;
-        private BELVEVEXSocketConnexionFailedHandler arc;
-        private socketConnexionEstablishedHandler ard;
-        private BELVEVEXSocketConnexionEstablishedHandler are;
-        private TableErrorHandler arf;
-        private UnresettableErrorHandler arh;
-        private TableWarningHandler ari;
-        private MoverStatusReceivedHandler arj;
-        private ImagerTypeReceivedHandler ark;
-        private InformationPacketReceivedHandler arl;
-        private SocketIsOpeningHandler arm;
-        private BELVEVEXSocketIsOpeningHandler arn;
-        private ImageFlipChangedHandler aro;
-        private CollimatorAutoModeHandler arp;
-        private CollimatorAutoKeyModeHandler arq;
-        private CollimatorFilterChangedHandler arr;
-        private MovePressedEventHandler ars;
+        private tablePositionReachedHandler tablePositionReachedHandlers;
+        private tableAlignedHandler tableAlignedHandlers;
+        private APRSentToTableHandler aprSentToTableHandlers;
+        private EmergencyButtonStateHandler emergencyButtonStateHandlers;
+        private ServiceKeyHandler serviceKeyHandlers;
+        private LoadingAPRHandler loadingAPRHandlers;
+        private DirectModeInputActivatedHandler directModeInputActivatedHandlers;
+        private radReleasedHandler radReleasedHandlers;
+        private MicroPressedHandler microPressedHandlers;
+        private socketConnexionFailedHandler socketConnexionFailedHandlers;
+        private BELVEVEXSocketConnexionFailedHandler belvevexSocketConnexionFailedEventHandlers;
+        private socketConnexionEstablishedHandler socketConnexionEstablishedHandlers;
+        private BELVEVEXSocketConnexionEstablishedHandler belvevexSocketConnexionEstablishedHandlers;
+        private TableErrorHandler tableErrorHandlers;
+        private UnresettableErrorHandler unresettableErrorHandlers;
+        private TableWarningHandler tableWarningHandlers;
+        private MoverStatusReceivedHandler moverStatusReceivedHandlers;
+        private ImagerTypeReceivedHandler imagerTypeReceivedHandlers;
+        private InformationPacketReceivedHandler informationPacketReceivedHandlers;
+        private SocketIsOpeningHandler socketIsOpeningHandlers;
+        private BELVEVEXSocketIsOpeningHandler belvevexSocketIsOpeningHandlers;
+        private ImageFlipChangedHandler imageFlipChangedHandlers;
+        private CollimatorAutoModeHandler collimatorAutoModeHandlers;
+        private CollimatorAutoKeyModeHandler collimatorAutoKeyModeHandlers;
+        private CollimatorFilterChangedHandler collimatorFilterChangedHandlers;
+        private MovePressedEventHandler movePressedEventHandlers;
         private GridStatusEventHandler art;
-        private TomographyEndedHandler aru;
-        private TomographyExamStartedHandler arv;
-        private TomographyNewExamAvailableHandler arw;
+        private TomographyEndedHandler tomographyEndedHandlers;
+        private TomographyExamStartedHandler tomographyExamStartedHandlers;
+        private TomographyNewExamAvailableHandler tomographyNewExamAvailableHandlers;
         /// <summary>
         /// Lock-free accessor pattern, repeated for every event below: build a new invocation list
         /// from a snapshot, then publish it with an atomic compare-and-swap. Subscribers may attach
@@ -49,13 +49,13 @@ namespace PlatinumView
                 // The field is read once before the loop, and every later read comes from
                 // CompareExchange's return value. This keeps the comparison against exactly the
                 // list the new value was built from.
-                tablePositionReachedHandler aqs = this.aqs;
+                tablePositionReachedHandler tablePositionReachedHandlers = this.tablePositionReachedHandlers;
                 do
                 {
                     // Each pass starts from the latest observed list. Delegate.Combine never
                     // changes its inputs; it builds a new invocation list, so the snapshot stays
                     // valid while the new list is built.
-                    handler = aqs;
+                    handler = tablePositionReachedHandlers;
                     // If value is null, Combine returns the snapshot unchanged and the exchange
                     // becomes a no-op. Adding the same handler twice puts it in the list twice,
                     // and it is then invoked twice per notice.
@@ -65,19 +65,19 @@ namespace PlatinumView
                     // another thread subscribed or unsubscribed in between, the returned value
                     // differs and the loop retries from that newer list, so no concurrent change
                     // is lost.
-                    aqs = System.Threading.Interlocked.CompareExchange<tablePositionReachedHandler>(ref this.aqs, handler3, handler);
+                    tablePositionReachedHandlers = System.Threading.Interlocked.CompareExchange<tablePositionReachedHandler>(ref this.tablePositionReachedHandlers, handler3, handler);
                 }
-                while (aqs != handler);
+                while (tablePositionReachedHandlers != handler);
             }
             // Unsubscribe must pass the same delegate target and method used to subscribe. A new
             // lambda with equal body does not match, and the handler would stay attached.
             remove
             {
                 tablePositionReachedHandler handler;
-                tablePositionReachedHandler aqs = this.aqs;
+                tablePositionReachedHandler tablePositionReachedHandlers = this.tablePositionReachedHandlers;
                 do
                 {
-                    handler = aqs;
+                    handler = tablePositionReachedHandlers;
                     // Delegate.Remove takes out only the last occurrence of value. If a handler
                     // was added twice, one removal leaves one copy subscribed. Removing a handler
                     // that was never added returns the snapshot unchanged. Removing the only
@@ -86,9 +86,9 @@ namespace PlatinumView
                     // Same retry rule as in add. Removal is published only if no other change
                     // happened since the snapshot, otherwise it is recomputed against the newer
                     // list.
-                    aqs = System.Threading.Interlocked.CompareExchange<tablePositionReachedHandler>(ref this.aqs, handler3, handler);
+                    tablePositionReachedHandlers = System.Threading.Interlocked.CompareExchange<tablePositionReachedHandler>(ref this.tablePositionReachedHandlers, handler3, handler);
                 }
-                while (aqs != handler);
+                while (tablePositionReachedHandlers != handler);
             }
         }
 
@@ -101,26 +101,26 @@ namespace PlatinumView
             add
             {
                 tableAlignedHandler handler;
-                tableAlignedHandler aqt = this.aqt;
+                tableAlignedHandler tableAlignedHandlers = this.tableAlignedHandlers;
                 do
                 {
-                    handler = aqt;
+                    handler = tableAlignedHandlers;
                     tableAlignedHandler handler3 = (tableAlignedHandler) Delegate.Combine(handler, value);
-                    aqt = System.Threading.Interlocked.CompareExchange<tableAlignedHandler>(ref this.aqt, handler3, handler);
+                    tableAlignedHandlers = System.Threading.Interlocked.CompareExchange<tableAlignedHandler>(ref this.tableAlignedHandlers, handler3, handler);
                 }
-                while (aqt != handler);
+                while (tableAlignedHandlers != handler);
             }
             remove
             {
                 tableAlignedHandler handler;
-                tableAlignedHandler aqt = this.aqt;
+                tableAlignedHandler tableAlignedHandlers = this.tableAlignedHandlers;
                 do
                 {
-                    handler = aqt;
+                    handler = tableAlignedHandlers;
                     tableAlignedHandler handler3 = (tableAlignedHandler) Delegate.Remove(handler, value);
-                    aqt = System.Threading.Interlocked.CompareExchange<tableAlignedHandler>(ref this.aqt, handler3, handler);
+                    tableAlignedHandlers = System.Threading.Interlocked.CompareExchange<tableAlignedHandler>(ref this.tableAlignedHandlers, handler3, handler);
                 }
-                while (aqt != handler);
+                while (tableAlignedHandlers != handler);
             }
         }
 
@@ -133,26 +133,26 @@ namespace PlatinumView
             add
             {
                 APRSentToTableHandler handler;
-                APRSentToTableHandler aqu = this.aqu;
+                APRSentToTableHandler aprSentToTableHandlers = this.aprSentToTableHandlers;
                 do
                 {
-                    handler = aqu;
+                    handler = aprSentToTableHandlers;
                     APRSentToTableHandler handler3 = (APRSentToTableHandler) Delegate.Combine(handler, value);
-                    aqu = System.Threading.Interlocked.CompareExchange<APRSentToTableHandler>(ref this.aqu, handler3, handler);
+                    aprSentToTableHandlers = System.Threading.Interlocked.CompareExchange<APRSentToTableHandler>(ref this.aprSentToTableHandlers, handler3, handler);
                 }
-                while (aqu != handler);
+                while (aprSentToTableHandlers != handler);
             }
             remove
             {
                 APRSentToTableHandler handler;
-                APRSentToTableHandler aqu = this.aqu;
+                APRSentToTableHandler aprSentToTableHandlers = this.aprSentToTableHandlers;
                 do
                 {
-                    handler = aqu;
+                    handler = aprSentToTableHandlers;
                     APRSentToTableHandler handler3 = (APRSentToTableHandler) Delegate.Remove(handler, value);
-                    aqu = System.Threading.Interlocked.CompareExchange<APRSentToTableHandler>(ref this.aqu, handler3, handler);
+                    aprSentToTableHandlers = System.Threading.Interlocked.CompareExchange<APRSentToTableHandler>(ref this.aprSentToTableHandlers, handler3, handler);
                 }
-                while (aqu != handler);
+                while (aprSentToTableHandlers != handler);
             }
         }
 
@@ -165,26 +165,26 @@ namespace PlatinumView
             add
             {
                 EmergencyButtonStateHandler handler;
-                EmergencyButtonStateHandler aqv = this.aqv;
+                EmergencyButtonStateHandler emergencyButtonStateHandlers = this.emergencyButtonStateHandlers;
                 do
                 {
-                    handler = aqv;
+                    handler = emergencyButtonStateHandlers;
                     EmergencyButtonStateHandler handler3 = (EmergencyButtonStateHandler) Delegate.Combine(handler, value);
-                    aqv = System.Threading.Interlocked.CompareExchange<EmergencyButtonStateHandler>(ref this.aqv, handler3, handler);
+                    emergencyButtonStateHandlers = System.Threading.Interlocked.CompareExchange<EmergencyButtonStateHandler>(ref this.emergencyButtonStateHandlers, handler3, handler);
                 }
-                while (aqv != handler);
+                while (emergencyButtonStateHandlers != handler);
             }
             remove
             {
                 EmergencyButtonStateHandler handler;
-                EmergencyButtonStateHandler aqv = this.aqv;
+                EmergencyButtonStateHandler emergencyButtonStateHandlers = this.emergencyButtonStateHandlers;
                 do
                 {
-                    handler = aqv;
+                    handler = emergencyButtonStateHandlers;
                     EmergencyButtonStateHandler handler3 = (EmergencyButtonStateHandler) Delegate.Remove(handler, value);
-                    aqv = System.Threading.Interlocked.CompareExchange<EmergencyButtonStateHandler>(ref this.aqv, handler3, handler);
+                    emergencyButtonStateHandlers = System.Threading.Interlocked.CompareExchange<EmergencyButtonStateHandler>(ref this.emergencyButtonStateHandlers, handler3, handler);
                 }
-                while (aqv != handler);
+                while (emergencyButtonStateHandlers != handler);
             }
         }
 
@@ -197,26 +197,26 @@ namespace PlatinumView
             add
             {
                 ServiceKeyHandler handler;
-                ServiceKeyHandler aqw = this.aqw;
+                ServiceKeyHandler serviceKeyHandlers = this.serviceKeyHandlers;
                 do
                 {
-                    handler = aqw;
+                    handler = serviceKeyHandlers;
                     ServiceKeyHandler handler3 = (ServiceKeyHandler) Delegate.Combine(handler, value);
-                    aqw = System.Threading.Interlocked.CompareExchange<ServiceKeyHandler>(ref this.aqw, handler3, handler);
+                    serviceKeyHandlers = System.Threading.Interlocked.CompareExchange<ServiceKeyHandler>(ref this.serviceKeyHandlers, handler3, handler);
                 }
-                while (aqw != handler);
+                while (serviceKeyHandlers != handler);
             }
             remove
             {
                 ServiceKeyHandler handler;
-                ServiceKeyHandler aqw = this.aqw;
+                ServiceKeyHandler serviceKeyHandlers = this.serviceKeyHandlers;
                 do
                 {
-                    handler = aqw;
+                    handler = serviceKeyHandlers;
                     ServiceKeyHandler handler3 = (ServiceKeyHandler) Delegate.Remove(handler, value);
-                    aqw = System.Threading.Interlocked.CompareExchange<ServiceKeyHandler>(ref this.aqw, handler3, handler);
+                    serviceKeyHandlers = System.Threading.Interlocked.CompareExchange<ServiceKeyHandler>(ref this.serviceKeyHandlers, handler3, handler);
                 }
-                while (aqw != handler);
+                while (serviceKeyHandlers != handler);
             }
         }
 
@@ -229,26 +229,26 @@ namespace PlatinumView
             add
             {
                 LoadingAPRHandler handler;
-                LoadingAPRHandler aqx = this.aqx;
+                LoadingAPRHandler loadingAPRHandlers = this.loadingAPRHandlers;
                 do
                 {
-                    handler = aqx;
+                    handler = loadingAPRHandlers;
                     LoadingAPRHandler handler3 = (LoadingAPRHandler) Delegate.Combine(handler, value);
-                    aqx = System.Threading.Interlocked.CompareExchange<LoadingAPRHandler>(ref this.aqx, handler3, handler);
+                    loadingAPRHandlers = System.Threading.Interlocked.CompareExchange<LoadingAPRHandler>(ref this.loadingAPRHandlers, handler3, handler);
                 }
-                while (aqx != handler);
+                while (loadingAPRHandlers != handler);
             }
             remove
             {
                 LoadingAPRHandler handler;
-                LoadingAPRHandler aqx = this.aqx;
+                LoadingAPRHandler loadingAPRHandlers = this.loadingAPRHandlers;
                 do
                 {
-                    handler = aqx;
+                    handler = loadingAPRHandlers;
                     LoadingAPRHandler handler3 = (LoadingAPRHandler) Delegate.Remove(handler, value);
-                    aqx = System.Threading.Interlocked.CompareExchange<LoadingAPRHandler>(ref this.aqx, handler3, handler);
+                    loadingAPRHandlers = System.Threading.Interlocked.CompareExchange<LoadingAPRHandler>(ref this.loadingAPRHandlers, handler3, handler);
                 }
-                while (aqx != handler);
+                while (loadingAPRHandlers != handler);
             }
         }
 
@@ -261,26 +261,26 @@ namespace PlatinumView
             add
             {
                 DirectModeInputActivatedHandler handler;
-                DirectModeInputActivatedHandler aqy = this.aqy;
+                DirectModeInputActivatedHandler directModeInputActivatedHandlers = this.directModeInputActivatedHandlers;
                 do
                 {
-                    handler = aqy;
+                    handler = directModeInputActivatedHandlers;
                     DirectModeInputActivatedHandler handler3 = (DirectModeInputActivatedHandler) Delegate.Combine(handler, value);
-                    aqy = System.Threading.Interlocked.CompareExchange<DirectModeInputActivatedHandler>(ref this.aqy, handler3, handler);
+                    directModeInputActivatedHandlers = System.Threading.Interlocked.CompareExchange<DirectModeInputActivatedHandler>(ref this.directModeInputActivatedHandlers, handler3, handler);
                 }
-                while (aqy != handler);
+                while (directModeInputActivatedHandlers != handler);
             }
             remove
             {
                 DirectModeInputActivatedHandler handler;
-                DirectModeInputActivatedHandler aqy = this.aqy;
+                DirectModeInputActivatedHandler directModeInputActivatedHandlers = this.directModeInputActivatedHandlers;
                 do
                 {
-                    handler = aqy;
+                    handler = directModeInputActivatedHandlers;
                     DirectModeInputActivatedHandler handler3 = (DirectModeInputActivatedHandler) Delegate.Remove(handler, value);
-                    aqy = System.Threading.Interlocked.CompareExchange<DirectModeInputActivatedHandler>(ref this.aqy, handler3, handler);
+                    directModeInputActivatedHandlers = System.Threading.Interlocked.CompareExchange<DirectModeInputActivatedHandler>(ref this.directModeInputActivatedHandlers, handler3, handler);
                 }
-                while (aqy != handler);
+                while (directModeInputActivatedHandlers != handler);
             }
         }
 
@@ -292,26 +292,26 @@ namespace PlatinumView
             add
             {
                 radReleasedHandler handler;
-                radReleasedHandler aqz = this.aqz;
+                radReleasedHandler radReleasedHandlers = this.radReleasedHandlers;
                 do
                 {
-                    handler = aqz;
+                    handler = radReleasedHandlers;
                     radReleasedHandler handler3 = (radReleasedHandler) Delegate.Combine(handler, value);
-                    aqz = System.Threading.Interlocked.CompareExchange<radReleasedHandler>(ref this.aqz, handler3, handler);
+                    radReleasedHandlers = System.Threading.Interlocked.CompareExchange<radReleasedHandler>(ref this.radReleasedHandlers, handler3, handler);
                 }
-                while (aqz != handler);
+                while (radReleasedHandlers != handler);
             }
             remove
             {
                 radReleasedHandler handler;
-                radReleasedHandler aqz = this.aqz;
+                radReleasedHandler radReleasedHandlers = this.radReleasedHandlers;
                 do
                 {
-                    handler = aqz;
+                    handler = radReleasedHandlers;
                     radReleasedHandler handler3 = (radReleasedHandler) Delegate.Remove(handler, value);
-                    aqz = System.Threading.Interlocked.CompareExchange<radReleasedHandler>(ref this.aqz, handler3, handler);
+                    radReleasedHandlers = System.Threading.Interlocked.CompareExchange<radReleasedHandler>(ref this.radReleasedHandlers, handler3, handler);
                 }
-                while (aqz != handler);
+                while (radReleasedHandlers != handler);
             }
         }
 
@@ -323,26 +323,26 @@ namespace PlatinumView
             add
             {
                 MicroPressedHandler handler;
-                MicroPressedHandler ara = this.ara;
+                MicroPressedHandler microPressedHandlers = this.microPressedHandlers;
                 do
                 {
-                    handler = ara;
+                    handler = microPressedHandlers;
                     MicroPressedHandler handler3 = (MicroPressedHandler) Delegate.Combine(handler, value);
-                    ara = System.Threading.Interlocked.CompareExchange<MicroPressedHandler>(ref this.ara, handler3, handler);
+                    microPressedHandlers = System.Threading.Interlocked.CompareExchange<MicroPressedHandler>(ref this.microPressedHandlers, handler3, handler);
                 }
-                while (ara != handler);
+                while (microPressedHandlers != handler);
             }
             remove
             {
                 MicroPressedHandler handler;
-                MicroPressedHandler ara = this.ara;
+                MicroPressedHandler microPressedHandlers = this.microPressedHandlers;
                 do
                 {
-                    handler = ara;
+                    handler = microPressedHandlers;
                     MicroPressedHandler handler3 = (MicroPressedHandler) Delegate.Remove(handler, value);
-                    ara = System.Threading.Interlocked.CompareExchange<MicroPressedHandler>(ref this.ara, handler3, handler);
+                    microPressedHandlers = System.Threading.Interlocked.CompareExchange<MicroPressedHandler>(ref this.microPressedHandlers, handler3, handler);
                 }
-                while (ara != handler);
+                while (microPressedHandlers != handler);
             }
         }
 
@@ -355,26 +355,26 @@ namespace PlatinumView
             add
             {
                 socketConnexionFailedHandler handler;
-                socketConnexionFailedHandler arb = this.arb;
+                socketConnexionFailedHandler socketConnexionFailedHandlers = this.socketConnexionFailedHandlers;
                 do
                 {
-                    handler = arb;
+                    handler = socketConnexionFailedHandlers;
                     socketConnexionFailedHandler handler3 = (socketConnexionFailedHandler) Delegate.Combine(handler, value);
-                    arb = System.Threading.Interlocked.CompareExchange<socketConnexionFailedHandler>(ref this.arb, handler3, handler);
+                    socketConnexionFailedHandlers = System.Threading.Interlocked.CompareExchange<socketConnexionFailedHandler>(ref this.socketConnexionFailedHandlers, handler3, handler);
                 }
-                while (arb != handler);
+                while (socketConnexionFailedHandlers != handler);
             }
             remove
             {
                 socketConnexionFailedHandler handler;
-                socketConnexionFailedHandler arb = this.arb;
+                socketConnexionFailedHandler socketConnexionFailedHandlers = this.socketConnexionFailedHandlers;
                 do
                 {
-                    handler = arb;
+                    handler = socketConnexionFailedHandlers;
                     socketConnexionFailedHandler handler3 = (socketConnexionFailedHandler) Delegate.Remove(handler, value);
-                    arb = System.Threading.Interlocked.CompareExchange<socketConnexionFailedHandler>(ref this.arb, handler3, handler);
+                    socketConnexionFailedHandlers = System.Threading.Interlocked.CompareExchange<socketConnexionFailedHandler>(ref this.socketConnexionFailedHandlers, handler3, handler);
                 }
-                while (arb != handler);
+                while (socketConnexionFailedHandlers != handler);
             }
         }
 
@@ -387,26 +387,26 @@ namespace PlatinumView
             add
             {
                 BELVEVEXSocketConnexionFailedHandler handler;
-                BELVEVEXSocketConnexionFailedHandler arc = this.arc;
+                BELVEVEXSocketConnexionFailedHandler belvevexSocketConnexionFailedEventHandlers = this.belvevexSocketConnexionFailedEventHandlers;
                 do
                 {
-                    handler = arc;
+                    handler = belvevexSocketConnexionFailedEventHandlers;
                     BELVEVEXSocketConnexionFailedHandler handler3 = (BELVEVEXSocketConnexionFailedHandler) Delegate.Combine(handler, value);
-                    arc = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionFailedHandler>(ref this.arc, handler3, handler);
+                    belvevexSocketConnexionFailedEventHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionFailedHandler>(ref this.belvevexSocketConnexionFailedEventHandlers, handler3, handler);
                 }
-                while (arc != handler);
+                while (belvevexSocketConnexionFailedEventHandlers != handler);
             }
             remove
             {
                 BELVEVEXSocketConnexionFailedHandler handler;
-                BELVEVEXSocketConnexionFailedHandler arc = this.arc;
+                BELVEVEXSocketConnexionFailedHandler belvevexSocketConnexionFailedEventHandlers = this.belvevexSocketConnexionFailedEventHandlers;
                 do
                 {
-                    handler = arc;
+                    handler = belvevexSocketConnexionFailedEventHandlers;
                     BELVEVEXSocketConnexionFailedHandler handler3 = (BELVEVEXSocketConnexionFailedHandler) Delegate.Remove(handler, value);
-                    arc = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionFailedHandler>(ref this.arc, handler3, handler);
+                    belvevexSocketConnexionFailedEventHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionFailedHandler>(ref this.belvevexSocketConnexionFailedEventHandlers, handler3, handler);
                 }
-                while (arc != handler);
+                while (belvevexSocketConnexionFailedEventHandlers != handler);
             }
         }
 
@@ -419,26 +419,26 @@ namespace PlatinumView
             add
             {
                 socketConnexionEstablishedHandler handler;
-                socketConnexionEstablishedHandler ard = this.ard;
+                socketConnexionEstablishedHandler socketConnexionEstablishedHandlers = this.socketConnexionEstablishedHandlers;
                 do
                 {
-                    handler = ard;
+                    handler = socketConnexionEstablishedHandlers;
                     socketConnexionEstablishedHandler handler3 = (socketConnexionEstablishedHandler) Delegate.Combine(handler, value);
-                    ard = System.Threading.Interlocked.CompareExchange<socketConnexionEstablishedHandler>(ref this.ard, handler3, handler);
+                    socketConnexionEstablishedHandlers = System.Threading.Interlocked.CompareExchange<socketConnexionEstablishedHandler>(ref this.socketConnexionEstablishedHandlers, handler3, handler);
                 }
-                while (ard != handler);
+                while (socketConnexionEstablishedHandlers != handler);
             }
             remove
             {
                 socketConnexionEstablishedHandler handler;
-                socketConnexionEstablishedHandler ard = this.ard;
+                socketConnexionEstablishedHandler socketConnexionEstablishedHandlers = this.socketConnexionEstablishedHandlers;
                 do
                 {
-                    handler = ard;
+                    handler = socketConnexionEstablishedHandlers;
                     socketConnexionEstablishedHandler handler3 = (socketConnexionEstablishedHandler) Delegate.Remove(handler, value);
-                    ard = System.Threading.Interlocked.CompareExchange<socketConnexionEstablishedHandler>(ref this.ard, handler3, handler);
+                    socketConnexionEstablishedHandlers = System.Threading.Interlocked.CompareExchange<socketConnexionEstablishedHandler>(ref this.socketConnexionEstablishedHandlers, handler3, handler);
                 }
-                while (ard != handler);
+                while (socketConnexionEstablishedHandlers != handler);
             }
         }
 
@@ -451,26 +451,26 @@ namespace PlatinumView
             add
             {
                 BELVEVEXSocketConnexionEstablishedHandler handler;
-                BELVEVEXSocketConnexionEstablishedHandler are = this.are;
+                BELVEVEXSocketConnexionEstablishedHandler belvevexSocketConnexionEstablishedHandlers = this.belvevexSocketConnexionEstablishedHandlers;
                 do
                 {
-                    handler = are;
+                    handler = belvevexSocketConnexionEstablishedHandlers;
                     BELVEVEXSocketConnexionEstablishedHandler handler3 = (BELVEVEXSocketConnexionEstablishedHandler) Delegate.Combine(handler, value);
-                    are = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionEstablishedHandler>(ref this.are, handler3, handler);
+                    belvevexSocketConnexionEstablishedHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionEstablishedHandler>(ref this.belvevexSocketConnexionEstablishedHandlers, handler3, handler);
                 }
-                while (are != handler);
+                while (belvevexSocketConnexionEstablishedHandlers != handler);
             }
             remove
             {
                 BELVEVEXSocketConnexionEstablishedHandler handler;
-                BELVEVEXSocketConnexionEstablishedHandler are = this.are;
+                BELVEVEXSocketConnexionEstablishedHandler belvevexSocketConnexionEstablishedHandlers = this.belvevexSocketConnexionEstablishedHandlers;
                 do
                 {
-                    handler = are;
+                    handler = belvevexSocketConnexionEstablishedHandlers;
                     BELVEVEXSocketConnexionEstablishedHandler handler3 = (BELVEVEXSocketConnexionEstablishedHandler) Delegate.Remove(handler, value);
-                    are = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionEstablishedHandler>(ref this.are, handler3, handler);
+                    belvevexSocketConnexionEstablishedHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionEstablishedHandler>(ref this.belvevexSocketConnexionEstablishedHandlers, handler3, handler);
                 }
-                while (are != handler);
+                while (belvevexSocketConnexionEstablishedHandlers != handler);
             }
         }
 
@@ -483,26 +483,26 @@ namespace PlatinumView
             add
             {
                 TableErrorHandler handler;
-                TableErrorHandler arf = this.arf;
+                TableErrorHandler tableErrorHandlers = this.tableErrorHandlers;
                 do
                 {
-                    handler = arf;
+                    handler = tableErrorHandlers;
                     TableErrorHandler handler3 = (TableErrorHandler) Delegate.Combine(handler, value);
-                    arf = System.Threading.Interlocked.CompareExchange<TableErrorHandler>(ref this.arf, handler3, handler);
+                    tableErrorHandlers = System.Threading.Interlocked.CompareExchange<TableErrorHandler>(ref this.tableErrorHandlers, handler3, handler);
                 }
-                while (arf != handler);
+                while (tableErrorHandlers != handler);
             }
             remove
             {
                 TableErrorHandler handler;
-                TableErrorHandler arf = this.arf;
+                TableErrorHandler tableErrorHandlers = this.tableErrorHandlers;
                 do
                 {
-                    handler = arf;
+                    handler = tableErrorHandlers;
                     TableErrorHandler handler3 = (TableErrorHandler) Delegate.Remove(handler, value);
-                    arf = System.Threading.Interlocked.CompareExchange<TableErrorHandler>(ref this.arf, handler3, handler);
+                    tableErrorHandlers = System.Threading.Interlocked.CompareExchange<TableErrorHandler>(ref this.tableErrorHandlers, handler3, handler);
                 }
-                while (arf != handler);
+                while (tableErrorHandlers != handler);
             }
         }
 
@@ -514,26 +514,26 @@ namespace PlatinumView
             add
             {
                 UnresettableErrorHandler handler;
-                UnresettableErrorHandler arh = this.arh;
+                UnresettableErrorHandler unresettableErrorHandlers = this.unresettableErrorHandlers;
                 do
                 {
-                    handler = arh;
+                    handler = unresettableErrorHandlers;
                     UnresettableErrorHandler handler3 = (UnresettableErrorHandler) Delegate.Combine(handler, value);
-                    arh = System.Threading.Interlocked.CompareExchange<UnresettableErrorHandler>(ref this.arh, handler3, handler);
+                    unresettableErrorHandlers = System.Threading.Interlocked.CompareExchange<UnresettableErrorHandler>(ref this.unresettableErrorHandlers, handler3, handler);
                 }
-                while (arh != handler);
+                while (unresettableErrorHandlers != handler);
             }
             remove
             {
                 UnresettableErrorHandler handler;
-                UnresettableErrorHandler arh = this.arh;
+                UnresettableErrorHandler unresettableErrorHandlers = this.unresettableErrorHandlers;
                 do
                 {
-                    handler = arh;
+                    handler = unresettableErrorHandlers;
                     UnresettableErrorHandler handler3 = (UnresettableErrorHandler) Delegate.Remove(handler, value);
-                    arh = System.Threading.Interlocked.CompareExchange<UnresettableErrorHandler>(ref this.arh, handler3, handler);
+                    unresettableErrorHandlers = System.Threading.Interlocked.CompareExchange<UnresettableErrorHandler>(ref this.unresettableErrorHandlers, handler3, handler);
                 }
-                while (arh != handler);
+                while (unresettableErrorHandlers != handler);
             }
         }
 
@@ -545,26 +545,26 @@ namespace PlatinumView
             add
             {
                 TableWarningHandler handler;
-                TableWarningHandler ari = this.ari;
+                TableWarningHandler tableWarningHandlers = this.tableWarningHandlers;
                 do
                 {
-                    handler = ari;
+                    handler = tableWarningHandlers;
                     TableWarningHandler handler3 = (TableWarningHandler) Delegate.Combine(handler, value);
-                    ari = System.Threading.Interlocked.CompareExchange<TableWarningHandler>(ref this.ari, handler3, handler);
+                    tableWarningHandlers = System.Threading.Interlocked.CompareExchange<TableWarningHandler>(ref this.tableWarningHandlers, handler3, handler);
                 }
-                while (ari != handler);
+                while (tableWarningHandlers != handler);
             }
             remove
             {
                 TableWarningHandler handler;
-                TableWarningHandler ari = this.ari;
+                TableWarningHandler tableWarningHandlers = this.tableWarningHandlers;
                 do
                 {
-                    handler = ari;
+                    handler = tableWarningHandlers;
                     TableWarningHandler handler3 = (TableWarningHandler) Delegate.Remove(handler, value);
-                    ari = System.Threading.Interlocked.CompareExchange<TableWarningHandler>(ref this.ari, handler3, handler);
+                    tableWarningHandlers = System.Threading.Interlocked.CompareExchange<TableWarningHandler>(ref this.tableWarningHandlers, handler3, handler);
                 }
-                while (ari != handler);
+                while (tableWarningHandlers != handler);
             }
         }
 
@@ -576,26 +576,26 @@ namespace PlatinumView
             add
             {
                 MoverStatusReceivedHandler handler;
-                MoverStatusReceivedHandler arj = this.arj;
+                MoverStatusReceivedHandler moverStatusReceivedHandlers = this.moverStatusReceivedHandlers;
                 do
                 {
-                    handler = arj;
+                    handler = moverStatusReceivedHandlers;
                     MoverStatusReceivedHandler handler3 = (MoverStatusReceivedHandler) Delegate.Combine(handler, value);
-                    arj = System.Threading.Interlocked.CompareExchange<MoverStatusReceivedHandler>(ref this.arj, handler3, handler);
+                    moverStatusReceivedHandlers = System.Threading.Interlocked.CompareExchange<MoverStatusReceivedHandler>(ref this.moverStatusReceivedHandlers, handler3, handler);
                 }
-                while (arj != handler);
+                while (moverStatusReceivedHandlers != handler);
             }
             remove
             {
                 MoverStatusReceivedHandler handler;
-                MoverStatusReceivedHandler arj = this.arj;
+                MoverStatusReceivedHandler moverStatusReceivedHandlers = this.moverStatusReceivedHandlers;
                 do
                 {
-                    handler = arj;
+                    handler = moverStatusReceivedHandlers;
                     MoverStatusReceivedHandler handler3 = (MoverStatusReceivedHandler) Delegate.Remove(handler, value);
-                    arj = System.Threading.Interlocked.CompareExchange<MoverStatusReceivedHandler>(ref this.arj, handler3, handler);
+                    moverStatusReceivedHandlers = System.Threading.Interlocked.CompareExchange<MoverStatusReceivedHandler>(ref this.moverStatusReceivedHandlers, handler3, handler);
                 }
-                while (arj != handler);
+                while (moverStatusReceivedHandlers != handler);
             }
         }
 
@@ -607,26 +607,26 @@ namespace PlatinumView
             add
             {
                 ImagerTypeReceivedHandler handler;
-                ImagerTypeReceivedHandler ark = this.ark;
+                ImagerTypeReceivedHandler imagerTypeReceivedHandlers = this.imagerTypeReceivedHandlers;
                 do
                 {
-                    handler = ark;
+                    handler = imagerTypeReceivedHandlers;
                     ImagerTypeReceivedHandler handler3 = (ImagerTypeReceivedHandler) Delegate.Combine(handler, value);
-                    ark = System.Threading.Interlocked.CompareExchange<ImagerTypeReceivedHandler>(ref this.ark, handler3, handler);
+                    imagerTypeReceivedHandlers = System.Threading.Interlocked.CompareExchange<ImagerTypeReceivedHandler>(ref this.imagerTypeReceivedHandlers, handler3, handler);
                 }
-                while (ark != handler);
+                while (imagerTypeReceivedHandlers != handler);
             }
             remove
             {
                 ImagerTypeReceivedHandler handler;
-                ImagerTypeReceivedHandler ark = this.ark;
+                ImagerTypeReceivedHandler imagerTypeReceivedHandlers = this.imagerTypeReceivedHandlers;
                 do
                 {
-                    handler = ark;
+                    handler = imagerTypeReceivedHandlers;
                     ImagerTypeReceivedHandler handler3 = (ImagerTypeReceivedHandler) Delegate.Remove(handler, value);
-                    ark = System.Threading.Interlocked.CompareExchange<ImagerTypeReceivedHandler>(ref this.ark, handler3, handler);
+                    imagerTypeReceivedHandlers = System.Threading.Interlocked.CompareExchange<ImagerTypeReceivedHandler>(ref this.imagerTypeReceivedHandlers, handler3, handler);
                 }
-                while (ark != handler);
+                while (imagerTypeReceivedHandlers != handler);
             }
         }
 
@@ -639,26 +639,26 @@ namespace PlatinumView
             add
             {
                 InformationPacketReceivedHandler handler;
-                InformationPacketReceivedHandler arl = this.arl;
+                InformationPacketReceivedHandler informationPacketReceivedHandlers = this.informationPacketReceivedHandlers;
                 do
                 {
-                    handler = arl;
+                    handler = informationPacketReceivedHandlers;
                     InformationPacketReceivedHandler handler3 = (InformationPacketReceivedHandler) Delegate.Combine(handler, value);
-                    arl = System.Threading.Interlocked.CompareExchange<InformationPacketReceivedHandler>(ref this.arl, handler3, handler);
+                    informationPacketReceivedHandlers = System.Threading.Interlocked.CompareExchange<InformationPacketReceivedHandler>(ref this.informationPacketReceivedHandlers, handler3, handler);
                 }
-                while (arl != handler);
+                while (informationPacketReceivedHandlers != handler);
             }
             remove
             {
                 InformationPacketReceivedHandler handler;
-                InformationPacketReceivedHandler arl = this.arl;
+                InformationPacketReceivedHandler informationPacketReceivedHandlers = this.informationPacketReceivedHandlers;
                 do
                 {
-                    handler = arl;
+                    handler = informationPacketReceivedHandlers;
                     InformationPacketReceivedHandler handler3 = (InformationPacketReceivedHandler) Delegate.Remove(handler, value);
-                    arl = System.Threading.Interlocked.CompareExchange<InformationPacketReceivedHandler>(ref this.arl, handler3, handler);
+                    informationPacketReceivedHandlers = System.Threading.Interlocked.CompareExchange<InformationPacketReceivedHandler>(ref this.informationPacketReceivedHandlers, handler3, handler);
                 }
-                while (arl != handler);
+                while (informationPacketReceivedHandlers != handler);
             }
         }
 
@@ -670,26 +670,26 @@ namespace PlatinumView
             add
             {
                 SocketIsOpeningHandler handler;
-                SocketIsOpeningHandler arm = this.arm;
+                SocketIsOpeningHandler socketIsOpeningHandlers = this.socketIsOpeningHandlers;
                 do
                 {
-                    handler = arm;
+                    handler = socketIsOpeningHandlers;
                     SocketIsOpeningHandler handler3 = (SocketIsOpeningHandler) Delegate.Combine(handler, value);
-                    arm = System.Threading.Interlocked.CompareExchange<SocketIsOpeningHandler>(ref this.arm, handler3, handler);
+                    socketIsOpeningHandlers = System.Threading.Interlocked.CompareExchange<SocketIsOpeningHandler>(ref this.socketIsOpeningHandlers, handler3, handler);
                 }
-                while (arm != handler);
+                while (socketIsOpeningHandlers != handler);
             }
             remove
             {
                 SocketIsOpeningHandler handler;
-                SocketIsOpeningHandler arm = this.arm;
+                SocketIsOpeningHandler socketIsOpeningHandlers = this.socketIsOpeningHandlers;
                 do
                 {
-                    handler = arm;
+                    handler = socketIsOpeningHandlers;
                     SocketIsOpeningHandler handler3 = (SocketIsOpeningHandler) Delegate.Remove(handler, value);
-                    arm = System.Threading.Interlocked.CompareExchange<SocketIsOpeningHandler>(ref this.arm, handler3, handler);
+                    socketIsOpeningHandlers = System.Threading.Interlocked.CompareExchange<SocketIsOpeningHandler>(ref this.socketIsOpeningHandlers, handler3, handler);
                 }
-                while (arm != handler);
+                while (socketIsOpeningHandlers != handler);
             }
         }
 
@@ -701,26 +701,26 @@ namespace PlatinumView
             add
             {
                 BELVEVEXSocketIsOpeningHandler handler;
-                BELVEVEXSocketIsOpeningHandler arn = this.arn;
+                BELVEVEXSocketIsOpeningHandler belvevexSocketIsOpeningHandlers = this.belvevexSocketIsOpeningHandlers;
                 do
                 {
-                    handler = arn;
+                    handler = belvevexSocketIsOpeningHandlers;
                     BELVEVEXSocketIsOpeningHandler handler3 = (BELVEVEXSocketIsOpeningHandler) Delegate.Combine(handler, value);
-                    arn = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketIsOpeningHandler>(ref this.arn, handler3, handler);
+                    belvevexSocketIsOpeningHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketIsOpeningHandler>(ref this.belvevexSocketIsOpeningHandlers, handler3, handler);
                 }
-                while (arn != handler);
+                while (belvevexSocketIsOpeningHandlers != handler);
             }
             remove
             {
                 BELVEVEXSocketIsOpeningHandler handler;
-                BELVEVEXSocketIsOpeningHandler arn = this.arn;
+                BELVEVEXSocketIsOpeningHandler belvevexSocketIsOpeningHandlers = this.belvevexSocketIsOpeningHandlers;
                 do
                 {
-                    handler = arn;
+                    handler = belvevexSocketIsOpeningHandlers;
                     BELVEVEXSocketIsOpeningHandler handler3 = (BELVEVEXSocketIsOpeningHandler) Delegate.Remove(handler, value);
-                    arn = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketIsOpeningHandler>(ref this.arn, handler3, handler);
+                    belvevexSocketIsOpeningHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketIsOpeningHandler>(ref this.belvevexSocketIsOpeningHandlers, handler3, handler);
                 }
-                while (arn != handler);
+                while (belvevexSocketIsOpeningHandlers != handler);
             }
         }
 
@@ -732,26 +732,26 @@ namespace PlatinumView
             add
             {
                 ImageFlipChangedHandler handler;
-                ImageFlipChangedHandler aro = this.aro;
+                ImageFlipChangedHandler imageFlipChangedHandlers = this.imageFlipChangedHandlers;
                 do
                 {
-                    handler = aro;
+                    handler = imageFlipChangedHandlers;
                     ImageFlipChangedHandler handler3 = (ImageFlipChangedHandler) Delegate.Combine(handler, value);
-                    aro = System.Threading.Interlocked.CompareExchange<ImageFlipChangedHandler>(ref this.aro, handler3, handler);
+                    imageFlipChangedHandlers = System.Threading.Interlocked.CompareExchange<ImageFlipChangedHandler>(ref this.imageFlipChangedHandlers, handler3, handler);
                 }
-                while (aro != handler);
+                while (imageFlipChangedHandlers != handler);
             }
             remove
             {
                 ImageFlipChangedHandler handler;
-                ImageFlipChangedHandler aro = this.aro;
+                ImageFlipChangedHandler imageFlipChangedHandlers = this.imageFlipChangedHandlers;
                 do
                 {
-                    handler = aro;
+                    handler = imageFlipChangedHandlers;
                     ImageFlipChangedHandler handler3 = (ImageFlipChangedHandler) Delegate.Remove(handler, value);
-                    aro = System.Threading.Interlocked.CompareExchange<ImageFlipChangedHandler>(ref this.aro, handler3, handler);
+                    imageFlipChangedHandlers = System.Threading.Interlocked.CompareExchange<ImageFlipChangedHandler>(ref this.imageFlipChangedHandlers, handler3, handler);
                 }
-                while (aro != handler);
+                while (imageFlipChangedHandlers != handler);
             }
         }
 
@@ -763,26 +763,26 @@ namespace PlatinumView
             add
             {
                 CollimatorAutoModeHandler handler;
-                CollimatorAutoModeHandler arp = this.arp;
+                CollimatorAutoModeHandler collimatorAutoModeHandlers = this.collimatorAutoModeHandlers;
                 do
                 {
-                    handler = arp;
+                    handler = collimatorAutoModeHandlers;
                     CollimatorAutoModeHandler handler3 = (CollimatorAutoModeHandler) Delegate.Combine(handler, value);
-                    arp = System.Threading.Interlocked.CompareExchange<CollimatorAutoModeHandler>(ref this.arp, handler3, handler);
+                    collimatorAutoModeHandlers = System.Threading.Interlocked.CompareExchange<CollimatorAutoModeHandler>(ref this.collimatorAutoModeHandlers, handler3, handler);
                 }
-                while (arp != handler);
+                while (collimatorAutoModeHandlers != handler);
             }
             remove
             {
                 CollimatorAutoModeHandler handler;
-                CollimatorAutoModeHandler arp = this.arp;
+                CollimatorAutoModeHandler collimatorAutoModeHandlers = this.collimatorAutoModeHandlers;
                 do
                 {
-                    handler = arp;
+                    handler = collimatorAutoModeHandlers;
                     CollimatorAutoModeHandler handler3 = (CollimatorAutoModeHandler) Delegate.Remove(handler, value);
-                    arp = System.Threading.Interlocked.CompareExchange<CollimatorAutoModeHandler>(ref this.arp, handler3, handler);
+                    collimatorAutoModeHandlers = System.Threading.Interlocked.CompareExchange<CollimatorAutoModeHandler>(ref this.collimatorAutoModeHandlers, handler3, handler);
                 }
-                while (arp != handler);
+                while (collimatorAutoModeHandlers != handler);
             }
         }
 
@@ -794,26 +794,26 @@ namespace PlatinumView
             add
             {
                 CollimatorAutoKeyModeHandler handler;
-                CollimatorAutoKeyModeHandler arq = this.arq;
+                CollimatorAutoKeyModeHandler collimatorAutoKeyModeHandlers = this.collimatorAutoKeyModeHandlers;
                 do
                 {
-                    handler = arq;
+                    handler = collimatorAutoKeyModeHandlers;
                     CollimatorAutoKeyModeHandler handler3 = (CollimatorAutoKeyModeHandler) Delegate.Combine(handler, value);
-                    arq = System.Threading.Interlocked.CompareExchange<CollimatorAutoKeyModeHandler>(ref this.arq, handler3, handler);
+                    collimatorAutoKeyModeHandlers = System.Threading.Interlocked.CompareExchange<CollimatorAutoKeyModeHandler>(ref this.collimatorAutoKeyModeHandlers, handler3, handler);
                 }
-                while (arq != handler);
+                while (collimatorAutoKeyModeHandlers != handler);
             }
             remove
             {
                 CollimatorAutoKeyModeHandler handler;
-                CollimatorAutoKeyModeHandler arq = this.arq;
+                CollimatorAutoKeyModeHandler collimatorAutoKeyModeHandlers = this.collimatorAutoKeyModeHandlers;
                 do
                 {
-                    handler = arq;
+                    handler = collimatorAutoKeyModeHandlers;
                     CollimatorAutoKeyModeHandler handler3 = (CollimatorAutoKeyModeHandler) Delegate.Remove(handler, value);
-                    arq = System.Threading.Interlocked.CompareExchange<CollimatorAutoKeyModeHandler>(ref this.arq, handler3, handler);
+                    collimatorAutoKeyModeHandlers = System.Threading.Interlocked.CompareExchange<CollimatorAutoKeyModeHandler>(ref this.collimatorAutoKeyModeHandlers, handler3, handler);
                 }
-                while (arq != handler);
+                while (collimatorAutoKeyModeHandlers != handler);
             }
         }
 
@@ -825,26 +825,26 @@ namespace PlatinumView
             add
             {
                 CollimatorFilterChangedHandler handler;
-                CollimatorFilterChangedHandler arr = this.arr;
+                CollimatorFilterChangedHandler collimatorFilterChangedHandlers = this.collimatorFilterChangedHandlers;
                 do
                 {
-                    handler = arr;
+                    handler = collimatorFilterChangedHandlers;
                     CollimatorFilterChangedHandler handler3 = (CollimatorFilterChangedHandler) Delegate.Combine(handler, value);
-                    arr = System.Threading.Interlocked.CompareExchange<CollimatorFilterChangedHandler>(ref this.arr, handler3, handler);
+                    collimatorFilterChangedHandlers = System.Threading.Interlocked.CompareExchange<CollimatorFilterChangedHandler>(ref this.collimatorFilterChangedHandlers, handler3, handler);
                 }
-                while (arr != handler);
+                while (collimatorFilterChangedHandlers != handler);
             }
             remove
             {
                 CollimatorFilterChangedHandler handler;
-                CollimatorFilterChangedHandler arr = this.arr;
+                CollimatorFilterChangedHandler collimatorFilterChangedHandlers = this.collimatorFilterChangedHandlers;
                 do
                 {
-                    handler = arr;
+                    handler = collimatorFilterChangedHandlers;
                     CollimatorFilterChangedHandler handler3 = (CollimatorFilterChangedHandler) Delegate.Remove(handler, value);
-                    arr = System.Threading.Interlocked.CompareExchange<CollimatorFilterChangedHandler>(ref this.arr, handler3, handler);
+                    collimatorFilterChangedHandlers = System.Threading.Interlocked.CompareExchange<CollimatorFilterChangedHandler>(ref this.collimatorFilterChangedHandlers, handler3, handler);
                 }
-                while (arr != handler);
+                while (collimatorFilterChangedHandlers != handler);
             }
         }
 
@@ -856,26 +856,26 @@ namespace PlatinumView
             add
             {
                 MovePressedEventHandler handler;
-                MovePressedEventHandler ars = this.ars;
+                MovePressedEventHandler movePressedEventHandlers = this.movePressedEventHandlers;
                 do
                 {
-                    handler = ars;
+                    handler = movePressedEventHandlers;
                     MovePressedEventHandler handler3 = (MovePressedEventHandler) Delegate.Combine(handler, value);
-                    ars = System.Threading.Interlocked.CompareExchange<MovePressedEventHandler>(ref this.ars, handler3, handler);
+                    movePressedEventHandlers = System.Threading.Interlocked.CompareExchange<MovePressedEventHandler>(ref this.movePressedEventHandlers, handler3, handler);
                 }
-                while (ars != handler);
+                while (movePressedEventHandlers != handler);
             }
             remove
             {
                 MovePressedEventHandler handler;
-                MovePressedEventHandler ars = this.ars;
+                MovePressedEventHandler movePressedEventHandlers = this.movePressedEventHandlers;
                 do
                 {
-                    handler = ars;
+                    handler = movePressedEventHandlers;
                     MovePressedEventHandler handler3 = (MovePressedEventHandler) Delegate.Remove(handler, value);
-                    ars = System.Threading.Interlocked.CompareExchange<MovePressedEventHandler>(ref this.ars, handler3, handler);
+                    movePressedEventHandlers = System.Threading.Interlocked.CompareExchange<MovePressedEventHandler>(ref this.movePressedEventHandlers, handler3, handler);
                 }
-                while (ars != handler);
+                while (movePressedEventHandlers != handler);
             }
         }
 
@@ -918,26 +918,26 @@ namespace PlatinumView
             add
             {
                 TomographyEndedHandler handler;
-                TomographyEndedHandler aru = this.aru;
+                TomographyEndedHandler tomographyEndedHandlers = this.tomographyEndedHandlers;
                 do
                 {
-                    handler = aru;
+                    handler = tomographyEndedHandlers;
                     TomographyEndedHandler handler3 = (TomographyEndedHandler) Delegate.Combine(handler, value);
-                    aru = System.Threading.Interlocked.CompareExchange<TomographyEndedHandler>(ref this.aru, handler3, handler);
+                    tomographyEndedHandlers = System.Threading.Interlocked.CompareExchange<TomographyEndedHandler>(ref this.tomographyEndedHandlers, handler3, handler);
                 }
-                while (aru != handler);
+                while (tomographyEndedHandlers != handler);
             }
             remove
             {
                 TomographyEndedHandler handler;
-                TomographyEndedHandler aru = this.aru;
+                TomographyEndedHandler tomographyEndedHandlers = this.tomographyEndedHandlers;
                 do
                 {
-                    handler = aru;
+                    handler = tomographyEndedHandlers;
                     TomographyEndedHandler handler3 = (TomographyEndedHandler) Delegate.Remove(handler, value);
-                    aru = System.Threading.Interlocked.CompareExchange<TomographyEndedHandler>(ref this.aru, handler3, handler);
+                    tomographyEndedHandlers = System.Threading.Interlocked.CompareExchange<TomographyEndedHandler>(ref this.tomographyEndedHandlers, handler3, handler);
                 }
-                while (aru != handler);
+                while (tomographyEndedHandlers != handler);
             }
         }
 
@@ -949,26 +949,26 @@ namespace PlatinumView
             add
             {
                 TomographyExamStartedHandler handler;
-                TomographyExamStartedHandler arv = this.arv;
+                TomographyExamStartedHandler tomographyExamStartedHandlers = this.tomographyExamStartedHandlers;
                 do
                 {
-                    handler = arv;
+                    handler = tomographyExamStartedHandlers;
                     TomographyExamStartedHandler handler3 = (TomographyExamStartedHandler) Delegate.Combine(handler, value);
-                    arv = System.Threading.Interlocked.CompareExchange<TomographyExamStartedHandler>(ref this.arv, handler3, handler);
+                    tomographyExamStartedHandlers = System.Threading.Interlocked.CompareExchange<TomographyExamStartedHandler>(ref this.tomographyExamStartedHandlers, handler3, handler);
                 }
-                while (arv != handler);
+                while (tomographyExamStartedHandlers != handler);
             }
             remove
             {
                 TomographyExamStartedHandler handler;
-                TomographyExamStartedHandler arv = this.arv;
+                TomographyExamStartedHandler tomographyExamStartedHandlers = this.tomographyExamStartedHandlers;
                 do
                 {
-                    handler = arv;
+                    handler = tomographyExamStartedHandlers;
                     TomographyExamStartedHandler handler3 = (TomographyExamStartedHandler) Delegate.Remove(handler, value);
-                    arv = System.Threading.Interlocked.CompareExchange<TomographyExamStartedHandler>(ref this.arv, handler3, handler);
+                    tomographyExamStartedHandlers = System.Threading.Interlocked.CompareExchange<TomographyExamStartedHandler>(ref this.tomographyExamStartedHandlers, handler3, handler);
                 }
-                while (arv != handler);
+                while (tomographyExamStartedHandlers != handler);
             }
         }
 
@@ -981,26 +981,26 @@ namespace PlatinumView
             add
             {
                 TomographyNewExamAvailableHandler handler;
-                TomographyNewExamAvailableHandler arw = this.arw;
+                TomographyNewExamAvailableHandler tomographyNewExamAvailableHandlers = this.tomographyNewExamAvailableHandlers;
                 do
                 {
-                    handler = arw;
+                    handler = tomographyNewExamAvailableHandlers;
                     TomographyNewExamAvailableHandler handler3 = (TomographyNewExamAvailableHandler) Delegate.Combine(handler, value);
-                    arw = System.Threading.Interlocked.CompareExchange<TomographyNewExamAvailableHandler>(ref this.arw, handler3, handler);
+                    tomographyNewExamAvailableHandlers = System.Threading.Interlocked.CompareExchange<TomographyNewExamAvailableHandler>(ref this.tomographyNewExamAvailableHandlers, handler3, handler);
                 }
-                while (arw != handler);
+                while (tomographyNewExamAvailableHandlers != handler);
             }
             remove
             {
                 TomographyNewExamAvailableHandler handler;
-                TomographyNewExamAvailableHandler arw = this.arw;
+                TomographyNewExamAvailableHandler tomographyNewExamAvailableHandlers = this.tomographyNewExamAvailableHandlers;
                 do
                 {
-                    handler = arw;
+                    handler = tomographyNewExamAvailableHandlers;
                     TomographyNewExamAvailableHandler handler3 = (TomographyNewExamAvailableHandler) Delegate.Remove(handler, value);
-                    arw = System.Threading.Interlocked.CompareExchange<TomographyNewExamAvailableHandler>(ref this.arw, handler3, handler);
+                    tomographyNewExamAvailableHandlers = System.Threading.Interlocked.CompareExchange<TomographyNewExamAvailableHandler>(ref this.tomographyNewExamAvailableHandlers, handler3, handler);
                 }
-                while (arw != handler);
+                while (tomographyNewExamAvailableHandlers != handler);
             }
         }
     }
