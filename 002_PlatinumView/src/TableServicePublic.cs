@@ -59,13 +59,13 @@ namespace PlatinumView
                     // If value is null, Combine returns the snapshot unchanged and the exchange
                     // becomes a no-op. Adding the same handler twice puts it in the list twice,
                     // and it is then invoked twice per notice.
-                    tablePositionReachedHandler handler3 = (tablePositionReachedHandler) Delegate.Combine(handler, value);
+                    tablePositionReachedHandler newList = (tablePositionReachedHandler) Delegate.Combine(handler, value);
                     // CompareExchange writes the combined list only if the field still holds the
                     // snapshot taken into handler, and it returns whatever the field held. If
                     // another thread subscribed or unsubscribed in between, the returned value
                     // differs and the loop retries from that newer list, so no concurrent change
                     // is lost.
-                    tablePositionReachedHandlers = System.Threading.Interlocked.CompareExchange<tablePositionReachedHandler>(ref this.tablePositionReachedHandlers, handler3, handler);
+                    tablePositionReachedHandlers = System.Threading.Interlocked.CompareExchange<tablePositionReachedHandler>(ref this.tablePositionReachedHandlers, newList, handler);
                 }
                 while (tablePositionReachedHandlers != handler);
             }
@@ -82,11 +82,11 @@ namespace PlatinumView
                     // was added twice, one removal leaves one copy subscribed. Removing a handler
                     // that was never added returns the snapshot unchanged. Removing the only
                     // handler yields null, so the field is null whenever there are no subscribers.
-                    tablePositionReachedHandler handler3 = (tablePositionReachedHandler) Delegate.Remove(handler, value);
+                    tablePositionReachedHandler newList = (tablePositionReachedHandler) Delegate.Remove(handler, value);
                     // Same retry rule as in add. Removal is published only if no other change
                     // happened since the snapshot, otherwise it is recomputed against the newer
                     // list.
-                    tablePositionReachedHandlers = System.Threading.Interlocked.CompareExchange<tablePositionReachedHandler>(ref this.tablePositionReachedHandlers, handler3, handler);
+                    tablePositionReachedHandlers = System.Threading.Interlocked.CompareExchange<tablePositionReachedHandler>(ref this.tablePositionReachedHandlers, newList, handler);
                 }
                 while (tablePositionReachedHandlers != handler);
             }
@@ -105,8 +105,8 @@ namespace PlatinumView
                 do
                 {
                     handler = tableAlignedHandlers;
-                    tableAlignedHandler handler3 = (tableAlignedHandler) Delegate.Combine(handler, value);
-                    tableAlignedHandlers = System.Threading.Interlocked.CompareExchange<tableAlignedHandler>(ref this.tableAlignedHandlers, handler3, handler);
+                    tableAlignedHandler newList = (tableAlignedHandler) Delegate.Combine(handler, value);
+                    tableAlignedHandlers = System.Threading.Interlocked.CompareExchange<tableAlignedHandler>(ref this.tableAlignedHandlers, newList, handler);
                 }
                 while (tableAlignedHandlers != handler);
             }
@@ -117,8 +117,8 @@ namespace PlatinumView
                 do
                 {
                     handler = tableAlignedHandlers;
-                    tableAlignedHandler handler3 = (tableAlignedHandler) Delegate.Remove(handler, value);
-                    tableAlignedHandlers = System.Threading.Interlocked.CompareExchange<tableAlignedHandler>(ref this.tableAlignedHandlers, handler3, handler);
+                    tableAlignedHandler newList = (tableAlignedHandler) Delegate.Remove(handler, value);
+                    tableAlignedHandlers = System.Threading.Interlocked.CompareExchange<tableAlignedHandler>(ref this.tableAlignedHandlers, newList, handler);
                 }
                 while (tableAlignedHandlers != handler);
             }
@@ -137,8 +137,8 @@ namespace PlatinumView
                 do
                 {
                     handler = aprSentToTableHandlers;
-                    APRSentToTableHandler handler3 = (APRSentToTableHandler) Delegate.Combine(handler, value);
-                    aprSentToTableHandlers = System.Threading.Interlocked.CompareExchange<APRSentToTableHandler>(ref this.aprSentToTableHandlers, handler3, handler);
+                    APRSentToTableHandler newList = (APRSentToTableHandler) Delegate.Combine(handler, value);
+                    aprSentToTableHandlers = System.Threading.Interlocked.CompareExchange<APRSentToTableHandler>(ref this.aprSentToTableHandlers, newList, handler);
                 }
                 while (aprSentToTableHandlers != handler);
             }
@@ -149,8 +149,8 @@ namespace PlatinumView
                 do
                 {
                     handler = aprSentToTableHandlers;
-                    APRSentToTableHandler handler3 = (APRSentToTableHandler) Delegate.Remove(handler, value);
-                    aprSentToTableHandlers = System.Threading.Interlocked.CompareExchange<APRSentToTableHandler>(ref this.aprSentToTableHandlers, handler3, handler);
+                    APRSentToTableHandler newList = (APRSentToTableHandler) Delegate.Remove(handler, value);
+                    aprSentToTableHandlers = System.Threading.Interlocked.CompareExchange<APRSentToTableHandler>(ref this.aprSentToTableHandlers, newList, handler);
                 }
                 while (aprSentToTableHandlers != handler);
             }
@@ -169,8 +169,8 @@ namespace PlatinumView
                 do
                 {
                     handler = emergencyButtonStateHandlers;
-                    EmergencyButtonStateHandler handler3 = (EmergencyButtonStateHandler) Delegate.Combine(handler, value);
-                    emergencyButtonStateHandlers = System.Threading.Interlocked.CompareExchange<EmergencyButtonStateHandler>(ref this.emergencyButtonStateHandlers, handler3, handler);
+                    EmergencyButtonStateHandler newList = (EmergencyButtonStateHandler) Delegate.Combine(handler, value);
+                    emergencyButtonStateHandlers = System.Threading.Interlocked.CompareExchange<EmergencyButtonStateHandler>(ref this.emergencyButtonStateHandlers, newList, handler);
                 }
                 while (emergencyButtonStateHandlers != handler);
             }
@@ -181,8 +181,8 @@ namespace PlatinumView
                 do
                 {
                     handler = emergencyButtonStateHandlers;
-                    EmergencyButtonStateHandler handler3 = (EmergencyButtonStateHandler) Delegate.Remove(handler, value);
-                    emergencyButtonStateHandlers = System.Threading.Interlocked.CompareExchange<EmergencyButtonStateHandler>(ref this.emergencyButtonStateHandlers, handler3, handler);
+                    EmergencyButtonStateHandler newList = (EmergencyButtonStateHandler) Delegate.Remove(handler, value);
+                    emergencyButtonStateHandlers = System.Threading.Interlocked.CompareExchange<EmergencyButtonStateHandler>(ref this.emergencyButtonStateHandlers, newList, handler);
                 }
                 while (emergencyButtonStateHandlers != handler);
             }
@@ -201,8 +201,8 @@ namespace PlatinumView
                 do
                 {
                     handler = serviceKeyHandlers;
-                    ServiceKeyHandler handler3 = (ServiceKeyHandler) Delegate.Combine(handler, value);
-                    serviceKeyHandlers = System.Threading.Interlocked.CompareExchange<ServiceKeyHandler>(ref this.serviceKeyHandlers, handler3, handler);
+                    ServiceKeyHandler newList = (ServiceKeyHandler) Delegate.Combine(handler, value);
+                    serviceKeyHandlers = System.Threading.Interlocked.CompareExchange<ServiceKeyHandler>(ref this.serviceKeyHandlers, newList, handler);
                 }
                 while (serviceKeyHandlers != handler);
             }
@@ -213,8 +213,8 @@ namespace PlatinumView
                 do
                 {
                     handler = serviceKeyHandlers;
-                    ServiceKeyHandler handler3 = (ServiceKeyHandler) Delegate.Remove(handler, value);
-                    serviceKeyHandlers = System.Threading.Interlocked.CompareExchange<ServiceKeyHandler>(ref this.serviceKeyHandlers, handler3, handler);
+                    ServiceKeyHandler newList = (ServiceKeyHandler) Delegate.Remove(handler, value);
+                    serviceKeyHandlers = System.Threading.Interlocked.CompareExchange<ServiceKeyHandler>(ref this.serviceKeyHandlers, newList, handler);
                 }
                 while (serviceKeyHandlers != handler);
             }
@@ -233,8 +233,8 @@ namespace PlatinumView
                 do
                 {
                     handler = loadingAPRHandlers;
-                    LoadingAPRHandler handler3 = (LoadingAPRHandler) Delegate.Combine(handler, value);
-                    loadingAPRHandlers = System.Threading.Interlocked.CompareExchange<LoadingAPRHandler>(ref this.loadingAPRHandlers, handler3, handler);
+                    LoadingAPRHandler newList = (LoadingAPRHandler) Delegate.Combine(handler, value);
+                    loadingAPRHandlers = System.Threading.Interlocked.CompareExchange<LoadingAPRHandler>(ref this.loadingAPRHandlers, newList, handler);
                 }
                 while (loadingAPRHandlers != handler);
             }
@@ -245,8 +245,8 @@ namespace PlatinumView
                 do
                 {
                     handler = loadingAPRHandlers;
-                    LoadingAPRHandler handler3 = (LoadingAPRHandler) Delegate.Remove(handler, value);
-                    loadingAPRHandlers = System.Threading.Interlocked.CompareExchange<LoadingAPRHandler>(ref this.loadingAPRHandlers, handler3, handler);
+                    LoadingAPRHandler newList = (LoadingAPRHandler) Delegate.Remove(handler, value);
+                    loadingAPRHandlers = System.Threading.Interlocked.CompareExchange<LoadingAPRHandler>(ref this.loadingAPRHandlers, newList, handler);
                 }
                 while (loadingAPRHandlers != handler);
             }
@@ -265,8 +265,8 @@ namespace PlatinumView
                 do
                 {
                     handler = directModeInputActivatedHandlers;
-                    DirectModeInputActivatedHandler handler3 = (DirectModeInputActivatedHandler) Delegate.Combine(handler, value);
-                    directModeInputActivatedHandlers = System.Threading.Interlocked.CompareExchange<DirectModeInputActivatedHandler>(ref this.directModeInputActivatedHandlers, handler3, handler);
+                    DirectModeInputActivatedHandler newList = (DirectModeInputActivatedHandler) Delegate.Combine(handler, value);
+                    directModeInputActivatedHandlers = System.Threading.Interlocked.CompareExchange<DirectModeInputActivatedHandler>(ref this.directModeInputActivatedHandlers, newList, handler);
                 }
                 while (directModeInputActivatedHandlers != handler);
             }
@@ -277,8 +277,8 @@ namespace PlatinumView
                 do
                 {
                     handler = directModeInputActivatedHandlers;
-                    DirectModeInputActivatedHandler handler3 = (DirectModeInputActivatedHandler) Delegate.Remove(handler, value);
-                    directModeInputActivatedHandlers = System.Threading.Interlocked.CompareExchange<DirectModeInputActivatedHandler>(ref this.directModeInputActivatedHandlers, handler3, handler);
+                    DirectModeInputActivatedHandler newList = (DirectModeInputActivatedHandler) Delegate.Remove(handler, value);
+                    directModeInputActivatedHandlers = System.Threading.Interlocked.CompareExchange<DirectModeInputActivatedHandler>(ref this.directModeInputActivatedHandlers, newList, handler);
                 }
                 while (directModeInputActivatedHandlers != handler);
             }
@@ -296,8 +296,8 @@ namespace PlatinumView
                 do
                 {
                     handler = radReleasedHandlers;
-                    radReleasedHandler handler3 = (radReleasedHandler) Delegate.Combine(handler, value);
-                    radReleasedHandlers = System.Threading.Interlocked.CompareExchange<radReleasedHandler>(ref this.radReleasedHandlers, handler3, handler);
+                    radReleasedHandler newList = (radReleasedHandler) Delegate.Combine(handler, value);
+                    radReleasedHandlers = System.Threading.Interlocked.CompareExchange<radReleasedHandler>(ref this.radReleasedHandlers, newList, handler);
                 }
                 while (radReleasedHandlers != handler);
             }
@@ -308,8 +308,8 @@ namespace PlatinumView
                 do
                 {
                     handler = radReleasedHandlers;
-                    radReleasedHandler handler3 = (radReleasedHandler) Delegate.Remove(handler, value);
-                    radReleasedHandlers = System.Threading.Interlocked.CompareExchange<radReleasedHandler>(ref this.radReleasedHandlers, handler3, handler);
+                    radReleasedHandler newList = (radReleasedHandler) Delegate.Remove(handler, value);
+                    radReleasedHandlers = System.Threading.Interlocked.CompareExchange<radReleasedHandler>(ref this.radReleasedHandlers, newList, handler);
                 }
                 while (radReleasedHandlers != handler);
             }
@@ -327,8 +327,8 @@ namespace PlatinumView
                 do
                 {
                     handler = microPressedHandlers;
-                    MicroPressedHandler handler3 = (MicroPressedHandler) Delegate.Combine(handler, value);
-                    microPressedHandlers = System.Threading.Interlocked.CompareExchange<MicroPressedHandler>(ref this.microPressedHandlers, handler3, handler);
+                    MicroPressedHandler newList = (MicroPressedHandler) Delegate.Combine(handler, value);
+                    microPressedHandlers = System.Threading.Interlocked.CompareExchange<MicroPressedHandler>(ref this.microPressedHandlers, newList, handler);
                 }
                 while (microPressedHandlers != handler);
             }
@@ -339,8 +339,8 @@ namespace PlatinumView
                 do
                 {
                     handler = microPressedHandlers;
-                    MicroPressedHandler handler3 = (MicroPressedHandler) Delegate.Remove(handler, value);
-                    microPressedHandlers = System.Threading.Interlocked.CompareExchange<MicroPressedHandler>(ref this.microPressedHandlers, handler3, handler);
+                    MicroPressedHandler newList = (MicroPressedHandler) Delegate.Remove(handler, value);
+                    microPressedHandlers = System.Threading.Interlocked.CompareExchange<MicroPressedHandler>(ref this.microPressedHandlers, newList, handler);
                 }
                 while (microPressedHandlers != handler);
             }
@@ -359,8 +359,8 @@ namespace PlatinumView
                 do
                 {
                     handler = socketConnexionFailedHandlers;
-                    socketConnexionFailedHandler handler3 = (socketConnexionFailedHandler) Delegate.Combine(handler, value);
-                    socketConnexionFailedHandlers = System.Threading.Interlocked.CompareExchange<socketConnexionFailedHandler>(ref this.socketConnexionFailedHandlers, handler3, handler);
+                    socketConnexionFailedHandler newList = (socketConnexionFailedHandler) Delegate.Combine(handler, value);
+                    socketConnexionFailedHandlers = System.Threading.Interlocked.CompareExchange<socketConnexionFailedHandler>(ref this.socketConnexionFailedHandlers, newList, handler);
                 }
                 while (socketConnexionFailedHandlers != handler);
             }
@@ -371,8 +371,8 @@ namespace PlatinumView
                 do
                 {
                     handler = socketConnexionFailedHandlers;
-                    socketConnexionFailedHandler handler3 = (socketConnexionFailedHandler) Delegate.Remove(handler, value);
-                    socketConnexionFailedHandlers = System.Threading.Interlocked.CompareExchange<socketConnexionFailedHandler>(ref this.socketConnexionFailedHandlers, handler3, handler);
+                    socketConnexionFailedHandler newList = (socketConnexionFailedHandler) Delegate.Remove(handler, value);
+                    socketConnexionFailedHandlers = System.Threading.Interlocked.CompareExchange<socketConnexionFailedHandler>(ref this.socketConnexionFailedHandlers, newList, handler);
                 }
                 while (socketConnexionFailedHandlers != handler);
             }
@@ -391,8 +391,8 @@ namespace PlatinumView
                 do
                 {
                     handler = belvevexSocketConnexionFailedEventHandlers;
-                    BELVEVEXSocketConnexionFailedHandler handler3 = (BELVEVEXSocketConnexionFailedHandler) Delegate.Combine(handler, value);
-                    belvevexSocketConnexionFailedEventHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionFailedHandler>(ref this.belvevexSocketConnexionFailedEventHandlers, handler3, handler);
+                    BELVEVEXSocketConnexionFailedHandler newList = (BELVEVEXSocketConnexionFailedHandler) Delegate.Combine(handler, value);
+                    belvevexSocketConnexionFailedEventHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionFailedHandler>(ref this.belvevexSocketConnexionFailedEventHandlers, newList, handler);
                 }
                 while (belvevexSocketConnexionFailedEventHandlers != handler);
             }
@@ -403,8 +403,8 @@ namespace PlatinumView
                 do
                 {
                     handler = belvevexSocketConnexionFailedEventHandlers;
-                    BELVEVEXSocketConnexionFailedHandler handler3 = (BELVEVEXSocketConnexionFailedHandler) Delegate.Remove(handler, value);
-                    belvevexSocketConnexionFailedEventHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionFailedHandler>(ref this.belvevexSocketConnexionFailedEventHandlers, handler3, handler);
+                    BELVEVEXSocketConnexionFailedHandler newList = (BELVEVEXSocketConnexionFailedHandler) Delegate.Remove(handler, value);
+                    belvevexSocketConnexionFailedEventHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionFailedHandler>(ref this.belvevexSocketConnexionFailedEventHandlers, newList, handler);
                 }
                 while (belvevexSocketConnexionFailedEventHandlers != handler);
             }
@@ -423,8 +423,8 @@ namespace PlatinumView
                 do
                 {
                     handler = socketConnexionEstablishedHandlers;
-                    socketConnexionEstablishedHandler handler3 = (socketConnexionEstablishedHandler) Delegate.Combine(handler, value);
-                    socketConnexionEstablishedHandlers = System.Threading.Interlocked.CompareExchange<socketConnexionEstablishedHandler>(ref this.socketConnexionEstablishedHandlers, handler3, handler);
+                    socketConnexionEstablishedHandler newList = (socketConnexionEstablishedHandler) Delegate.Combine(handler, value);
+                    socketConnexionEstablishedHandlers = System.Threading.Interlocked.CompareExchange<socketConnexionEstablishedHandler>(ref this.socketConnexionEstablishedHandlers, newList, handler);
                 }
                 while (socketConnexionEstablishedHandlers != handler);
             }
@@ -435,8 +435,8 @@ namespace PlatinumView
                 do
                 {
                     handler = socketConnexionEstablishedHandlers;
-                    socketConnexionEstablishedHandler handler3 = (socketConnexionEstablishedHandler) Delegate.Remove(handler, value);
-                    socketConnexionEstablishedHandlers = System.Threading.Interlocked.CompareExchange<socketConnexionEstablishedHandler>(ref this.socketConnexionEstablishedHandlers, handler3, handler);
+                    socketConnexionEstablishedHandler newList = (socketConnexionEstablishedHandler) Delegate.Remove(handler, value);
+                    socketConnexionEstablishedHandlers = System.Threading.Interlocked.CompareExchange<socketConnexionEstablishedHandler>(ref this.socketConnexionEstablishedHandlers, newList, handler);
                 }
                 while (socketConnexionEstablishedHandlers != handler);
             }
@@ -455,8 +455,8 @@ namespace PlatinumView
                 do
                 {
                     handler = belvevexSocketConnexionEstablishedHandlers;
-                    BELVEVEXSocketConnexionEstablishedHandler handler3 = (BELVEVEXSocketConnexionEstablishedHandler) Delegate.Combine(handler, value);
-                    belvevexSocketConnexionEstablishedHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionEstablishedHandler>(ref this.belvevexSocketConnexionEstablishedHandlers, handler3, handler);
+                    BELVEVEXSocketConnexionEstablishedHandler newList = (BELVEVEXSocketConnexionEstablishedHandler) Delegate.Combine(handler, value);
+                    belvevexSocketConnexionEstablishedHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionEstablishedHandler>(ref this.belvevexSocketConnexionEstablishedHandlers, newList, handler);
                 }
                 while (belvevexSocketConnexionEstablishedHandlers != handler);
             }
@@ -467,8 +467,8 @@ namespace PlatinumView
                 do
                 {
                     handler = belvevexSocketConnexionEstablishedHandlers;
-                    BELVEVEXSocketConnexionEstablishedHandler handler3 = (BELVEVEXSocketConnexionEstablishedHandler) Delegate.Remove(handler, value);
-                    belvevexSocketConnexionEstablishedHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionEstablishedHandler>(ref this.belvevexSocketConnexionEstablishedHandlers, handler3, handler);
+                    BELVEVEXSocketConnexionEstablishedHandler newList = (BELVEVEXSocketConnexionEstablishedHandler) Delegate.Remove(handler, value);
+                    belvevexSocketConnexionEstablishedHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketConnexionEstablishedHandler>(ref this.belvevexSocketConnexionEstablishedHandlers, newList, handler);
                 }
                 while (belvevexSocketConnexionEstablishedHandlers != handler);
             }
@@ -487,8 +487,8 @@ namespace PlatinumView
                 do
                 {
                     handler = tableErrorHandlers;
-                    TableErrorHandler handler3 = (TableErrorHandler) Delegate.Combine(handler, value);
-                    tableErrorHandlers = System.Threading.Interlocked.CompareExchange<TableErrorHandler>(ref this.tableErrorHandlers, handler3, handler);
+                    TableErrorHandler newList = (TableErrorHandler) Delegate.Combine(handler, value);
+                    tableErrorHandlers = System.Threading.Interlocked.CompareExchange<TableErrorHandler>(ref this.tableErrorHandlers, newList, handler);
                 }
                 while (tableErrorHandlers != handler);
             }
@@ -499,8 +499,8 @@ namespace PlatinumView
                 do
                 {
                     handler = tableErrorHandlers;
-                    TableErrorHandler handler3 = (TableErrorHandler) Delegate.Remove(handler, value);
-                    tableErrorHandlers = System.Threading.Interlocked.CompareExchange<TableErrorHandler>(ref this.tableErrorHandlers, handler3, handler);
+                    TableErrorHandler newList = (TableErrorHandler) Delegate.Remove(handler, value);
+                    tableErrorHandlers = System.Threading.Interlocked.CompareExchange<TableErrorHandler>(ref this.tableErrorHandlers, newList, handler);
                 }
                 while (tableErrorHandlers != handler);
             }
@@ -518,8 +518,8 @@ namespace PlatinumView
                 do
                 {
                     handler = unresettableErrorHandlers;
-                    UnresettableErrorHandler handler3 = (UnresettableErrorHandler) Delegate.Combine(handler, value);
-                    unresettableErrorHandlers = System.Threading.Interlocked.CompareExchange<UnresettableErrorHandler>(ref this.unresettableErrorHandlers, handler3, handler);
+                    UnresettableErrorHandler newList = (UnresettableErrorHandler) Delegate.Combine(handler, value);
+                    unresettableErrorHandlers = System.Threading.Interlocked.CompareExchange<UnresettableErrorHandler>(ref this.unresettableErrorHandlers, newList, handler);
                 }
                 while (unresettableErrorHandlers != handler);
             }
@@ -530,8 +530,8 @@ namespace PlatinumView
                 do
                 {
                     handler = unresettableErrorHandlers;
-                    UnresettableErrorHandler handler3 = (UnresettableErrorHandler) Delegate.Remove(handler, value);
-                    unresettableErrorHandlers = System.Threading.Interlocked.CompareExchange<UnresettableErrorHandler>(ref this.unresettableErrorHandlers, handler3, handler);
+                    UnresettableErrorHandler newList = (UnresettableErrorHandler) Delegate.Remove(handler, value);
+                    unresettableErrorHandlers = System.Threading.Interlocked.CompareExchange<UnresettableErrorHandler>(ref this.unresettableErrorHandlers, newList, handler);
                 }
                 while (unresettableErrorHandlers != handler);
             }
@@ -549,8 +549,8 @@ namespace PlatinumView
                 do
                 {
                     handler = tableWarningHandlers;
-                    TableWarningHandler handler3 = (TableWarningHandler) Delegate.Combine(handler, value);
-                    tableWarningHandlers = System.Threading.Interlocked.CompareExchange<TableWarningHandler>(ref this.tableWarningHandlers, handler3, handler);
+                    TableWarningHandler newList = (TableWarningHandler) Delegate.Combine(handler, value);
+                    tableWarningHandlers = System.Threading.Interlocked.CompareExchange<TableWarningHandler>(ref this.tableWarningHandlers, newList, handler);
                 }
                 while (tableWarningHandlers != handler);
             }
@@ -561,8 +561,8 @@ namespace PlatinumView
                 do
                 {
                     handler = tableWarningHandlers;
-                    TableWarningHandler handler3 = (TableWarningHandler) Delegate.Remove(handler, value);
-                    tableWarningHandlers = System.Threading.Interlocked.CompareExchange<TableWarningHandler>(ref this.tableWarningHandlers, handler3, handler);
+                    TableWarningHandler newList = (TableWarningHandler) Delegate.Remove(handler, value);
+                    tableWarningHandlers = System.Threading.Interlocked.CompareExchange<TableWarningHandler>(ref this.tableWarningHandlers, newList, handler);
                 }
                 while (tableWarningHandlers != handler);
             }
@@ -580,8 +580,8 @@ namespace PlatinumView
                 do
                 {
                     handler = moverStatusReceivedHandlers;
-                    MoverStatusReceivedHandler handler3 = (MoverStatusReceivedHandler) Delegate.Combine(handler, value);
-                    moverStatusReceivedHandlers = System.Threading.Interlocked.CompareExchange<MoverStatusReceivedHandler>(ref this.moverStatusReceivedHandlers, handler3, handler);
+                    MoverStatusReceivedHandler newList = (MoverStatusReceivedHandler) Delegate.Combine(handler, value);
+                    moverStatusReceivedHandlers = System.Threading.Interlocked.CompareExchange<MoverStatusReceivedHandler>(ref this.moverStatusReceivedHandlers, newList, handler);
                 }
                 while (moverStatusReceivedHandlers != handler);
             }
@@ -592,8 +592,8 @@ namespace PlatinumView
                 do
                 {
                     handler = moverStatusReceivedHandlers;
-                    MoverStatusReceivedHandler handler3 = (MoverStatusReceivedHandler) Delegate.Remove(handler, value);
-                    moverStatusReceivedHandlers = System.Threading.Interlocked.CompareExchange<MoverStatusReceivedHandler>(ref this.moverStatusReceivedHandlers, handler3, handler);
+                    MoverStatusReceivedHandler newList = (MoverStatusReceivedHandler) Delegate.Remove(handler, value);
+                    moverStatusReceivedHandlers = System.Threading.Interlocked.CompareExchange<MoverStatusReceivedHandler>(ref this.moverStatusReceivedHandlers, newList, handler);
                 }
                 while (moverStatusReceivedHandlers != handler);
             }
@@ -611,8 +611,8 @@ namespace PlatinumView
                 do
                 {
                     handler = imagerTypeReceivedHandlers;
-                    ImagerTypeReceivedHandler handler3 = (ImagerTypeReceivedHandler) Delegate.Combine(handler, value);
-                    imagerTypeReceivedHandlers = System.Threading.Interlocked.CompareExchange<ImagerTypeReceivedHandler>(ref this.imagerTypeReceivedHandlers, handler3, handler);
+                    ImagerTypeReceivedHandler newList = (ImagerTypeReceivedHandler) Delegate.Combine(handler, value);
+                    imagerTypeReceivedHandlers = System.Threading.Interlocked.CompareExchange<ImagerTypeReceivedHandler>(ref this.imagerTypeReceivedHandlers, newList, handler);
                 }
                 while (imagerTypeReceivedHandlers != handler);
             }
@@ -623,8 +623,8 @@ namespace PlatinumView
                 do
                 {
                     handler = imagerTypeReceivedHandlers;
-                    ImagerTypeReceivedHandler handler3 = (ImagerTypeReceivedHandler) Delegate.Remove(handler, value);
-                    imagerTypeReceivedHandlers = System.Threading.Interlocked.CompareExchange<ImagerTypeReceivedHandler>(ref this.imagerTypeReceivedHandlers, handler3, handler);
+                    ImagerTypeReceivedHandler newList = (ImagerTypeReceivedHandler) Delegate.Remove(handler, value);
+                    imagerTypeReceivedHandlers = System.Threading.Interlocked.CompareExchange<ImagerTypeReceivedHandler>(ref this.imagerTypeReceivedHandlers, newList, handler);
                 }
                 while (imagerTypeReceivedHandlers != handler);
             }
@@ -643,8 +643,8 @@ namespace PlatinumView
                 do
                 {
                     handler = informationPacketReceivedHandlers;
-                    InformationPacketReceivedHandler handler3 = (InformationPacketReceivedHandler) Delegate.Combine(handler, value);
-                    informationPacketReceivedHandlers = System.Threading.Interlocked.CompareExchange<InformationPacketReceivedHandler>(ref this.informationPacketReceivedHandlers, handler3, handler);
+                    InformationPacketReceivedHandler newList = (InformationPacketReceivedHandler) Delegate.Combine(handler, value);
+                    informationPacketReceivedHandlers = System.Threading.Interlocked.CompareExchange<InformationPacketReceivedHandler>(ref this.informationPacketReceivedHandlers, newList, handler);
                 }
                 while (informationPacketReceivedHandlers != handler);
             }
@@ -655,8 +655,8 @@ namespace PlatinumView
                 do
                 {
                     handler = informationPacketReceivedHandlers;
-                    InformationPacketReceivedHandler handler3 = (InformationPacketReceivedHandler) Delegate.Remove(handler, value);
-                    informationPacketReceivedHandlers = System.Threading.Interlocked.CompareExchange<InformationPacketReceivedHandler>(ref this.informationPacketReceivedHandlers, handler3, handler);
+                    InformationPacketReceivedHandler newList = (InformationPacketReceivedHandler) Delegate.Remove(handler, value);
+                    informationPacketReceivedHandlers = System.Threading.Interlocked.CompareExchange<InformationPacketReceivedHandler>(ref this.informationPacketReceivedHandlers, newList, handler);
                 }
                 while (informationPacketReceivedHandlers != handler);
             }
@@ -674,8 +674,8 @@ namespace PlatinumView
                 do
                 {
                     handler = socketIsOpeningHandlers;
-                    SocketIsOpeningHandler handler3 = (SocketIsOpeningHandler) Delegate.Combine(handler, value);
-                    socketIsOpeningHandlers = System.Threading.Interlocked.CompareExchange<SocketIsOpeningHandler>(ref this.socketIsOpeningHandlers, handler3, handler);
+                    SocketIsOpeningHandler newList = (SocketIsOpeningHandler) Delegate.Combine(handler, value);
+                    socketIsOpeningHandlers = System.Threading.Interlocked.CompareExchange<SocketIsOpeningHandler>(ref this.socketIsOpeningHandlers, newList, handler);
                 }
                 while (socketIsOpeningHandlers != handler);
             }
@@ -686,8 +686,8 @@ namespace PlatinumView
                 do
                 {
                     handler = socketIsOpeningHandlers;
-                    SocketIsOpeningHandler handler3 = (SocketIsOpeningHandler) Delegate.Remove(handler, value);
-                    socketIsOpeningHandlers = System.Threading.Interlocked.CompareExchange<SocketIsOpeningHandler>(ref this.socketIsOpeningHandlers, handler3, handler);
+                    SocketIsOpeningHandler newList = (SocketIsOpeningHandler) Delegate.Remove(handler, value);
+                    socketIsOpeningHandlers = System.Threading.Interlocked.CompareExchange<SocketIsOpeningHandler>(ref this.socketIsOpeningHandlers, newList, handler);
                 }
                 while (socketIsOpeningHandlers != handler);
             }
@@ -705,8 +705,8 @@ namespace PlatinumView
                 do
                 {
                     handler = belvevexSocketIsOpeningHandlers;
-                    BELVEVEXSocketIsOpeningHandler handler3 = (BELVEVEXSocketIsOpeningHandler) Delegate.Combine(handler, value);
-                    belvevexSocketIsOpeningHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketIsOpeningHandler>(ref this.belvevexSocketIsOpeningHandlers, handler3, handler);
+                    BELVEVEXSocketIsOpeningHandler newList = (BELVEVEXSocketIsOpeningHandler) Delegate.Combine(handler, value);
+                    belvevexSocketIsOpeningHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketIsOpeningHandler>(ref this.belvevexSocketIsOpeningHandlers, newList, handler);
                 }
                 while (belvevexSocketIsOpeningHandlers != handler);
             }
@@ -717,8 +717,8 @@ namespace PlatinumView
                 do
                 {
                     handler = belvevexSocketIsOpeningHandlers;
-                    BELVEVEXSocketIsOpeningHandler handler3 = (BELVEVEXSocketIsOpeningHandler) Delegate.Remove(handler, value);
-                    belvevexSocketIsOpeningHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketIsOpeningHandler>(ref this.belvevexSocketIsOpeningHandlers, handler3, handler);
+                    BELVEVEXSocketIsOpeningHandler newList = (BELVEVEXSocketIsOpeningHandler) Delegate.Remove(handler, value);
+                    belvevexSocketIsOpeningHandlers = System.Threading.Interlocked.CompareExchange<BELVEVEXSocketIsOpeningHandler>(ref this.belvevexSocketIsOpeningHandlers, newList, handler);
                 }
                 while (belvevexSocketIsOpeningHandlers != handler);
             }
@@ -736,8 +736,8 @@ namespace PlatinumView
                 do
                 {
                     handler = imageFlipChangedHandlers;
-                    ImageFlipChangedHandler handler3 = (ImageFlipChangedHandler) Delegate.Combine(handler, value);
-                    imageFlipChangedHandlers = System.Threading.Interlocked.CompareExchange<ImageFlipChangedHandler>(ref this.imageFlipChangedHandlers, handler3, handler);
+                    ImageFlipChangedHandler newList = (ImageFlipChangedHandler) Delegate.Combine(handler, value);
+                    imageFlipChangedHandlers = System.Threading.Interlocked.CompareExchange<ImageFlipChangedHandler>(ref this.imageFlipChangedHandlers, newList, handler);
                 }
                 while (imageFlipChangedHandlers != handler);
             }
@@ -748,8 +748,8 @@ namespace PlatinumView
                 do
                 {
                     handler = imageFlipChangedHandlers;
-                    ImageFlipChangedHandler handler3 = (ImageFlipChangedHandler) Delegate.Remove(handler, value);
-                    imageFlipChangedHandlers = System.Threading.Interlocked.CompareExchange<ImageFlipChangedHandler>(ref this.imageFlipChangedHandlers, handler3, handler);
+                    ImageFlipChangedHandler newList = (ImageFlipChangedHandler) Delegate.Remove(handler, value);
+                    imageFlipChangedHandlers = System.Threading.Interlocked.CompareExchange<ImageFlipChangedHandler>(ref this.imageFlipChangedHandlers, newList, handler);
                 }
                 while (imageFlipChangedHandlers != handler);
             }
@@ -767,8 +767,8 @@ namespace PlatinumView
                 do
                 {
                     handler = collimatorAutoModeHandlers;
-                    CollimatorAutoModeHandler handler3 = (CollimatorAutoModeHandler) Delegate.Combine(handler, value);
-                    collimatorAutoModeHandlers = System.Threading.Interlocked.CompareExchange<CollimatorAutoModeHandler>(ref this.collimatorAutoModeHandlers, handler3, handler);
+                    CollimatorAutoModeHandler newList = (CollimatorAutoModeHandler) Delegate.Combine(handler, value);
+                    collimatorAutoModeHandlers = System.Threading.Interlocked.CompareExchange<CollimatorAutoModeHandler>(ref this.collimatorAutoModeHandlers, newList, handler);
                 }
                 while (collimatorAutoModeHandlers != handler);
             }
@@ -779,8 +779,8 @@ namespace PlatinumView
                 do
                 {
                     handler = collimatorAutoModeHandlers;
-                    CollimatorAutoModeHandler handler3 = (CollimatorAutoModeHandler) Delegate.Remove(handler, value);
-                    collimatorAutoModeHandlers = System.Threading.Interlocked.CompareExchange<CollimatorAutoModeHandler>(ref this.collimatorAutoModeHandlers, handler3, handler);
+                    CollimatorAutoModeHandler newList = (CollimatorAutoModeHandler) Delegate.Remove(handler, value);
+                    collimatorAutoModeHandlers = System.Threading.Interlocked.CompareExchange<CollimatorAutoModeHandler>(ref this.collimatorAutoModeHandlers, newList, handler);
                 }
                 while (collimatorAutoModeHandlers != handler);
             }
@@ -798,8 +798,8 @@ namespace PlatinumView
                 do
                 {
                     handler = collimatorAutoKeyModeHandlers;
-                    CollimatorAutoKeyModeHandler handler3 = (CollimatorAutoKeyModeHandler) Delegate.Combine(handler, value);
-                    collimatorAutoKeyModeHandlers = System.Threading.Interlocked.CompareExchange<CollimatorAutoKeyModeHandler>(ref this.collimatorAutoKeyModeHandlers, handler3, handler);
+                    CollimatorAutoKeyModeHandler newList = (CollimatorAutoKeyModeHandler) Delegate.Combine(handler, value);
+                    collimatorAutoKeyModeHandlers = System.Threading.Interlocked.CompareExchange<CollimatorAutoKeyModeHandler>(ref this.collimatorAutoKeyModeHandlers, newList, handler);
                 }
                 while (collimatorAutoKeyModeHandlers != handler);
             }
@@ -810,8 +810,8 @@ namespace PlatinumView
                 do
                 {
                     handler = collimatorAutoKeyModeHandlers;
-                    CollimatorAutoKeyModeHandler handler3 = (CollimatorAutoKeyModeHandler) Delegate.Remove(handler, value);
-                    collimatorAutoKeyModeHandlers = System.Threading.Interlocked.CompareExchange<CollimatorAutoKeyModeHandler>(ref this.collimatorAutoKeyModeHandlers, handler3, handler);
+                    CollimatorAutoKeyModeHandler newList = (CollimatorAutoKeyModeHandler) Delegate.Remove(handler, value);
+                    collimatorAutoKeyModeHandlers = System.Threading.Interlocked.CompareExchange<CollimatorAutoKeyModeHandler>(ref this.collimatorAutoKeyModeHandlers, newList, handler);
                 }
                 while (collimatorAutoKeyModeHandlers != handler);
             }
@@ -829,8 +829,8 @@ namespace PlatinumView
                 do
                 {
                     handler = collimatorFilterChangedHandlers;
-                    CollimatorFilterChangedHandler handler3 = (CollimatorFilterChangedHandler) Delegate.Combine(handler, value);
-                    collimatorFilterChangedHandlers = System.Threading.Interlocked.CompareExchange<CollimatorFilterChangedHandler>(ref this.collimatorFilterChangedHandlers, handler3, handler);
+                    CollimatorFilterChangedHandler newList = (CollimatorFilterChangedHandler) Delegate.Combine(handler, value);
+                    collimatorFilterChangedHandlers = System.Threading.Interlocked.CompareExchange<CollimatorFilterChangedHandler>(ref this.collimatorFilterChangedHandlers, newList, handler);
                 }
                 while (collimatorFilterChangedHandlers != handler);
             }
@@ -841,8 +841,8 @@ namespace PlatinumView
                 do
                 {
                     handler = collimatorFilterChangedHandlers;
-                    CollimatorFilterChangedHandler handler3 = (CollimatorFilterChangedHandler) Delegate.Remove(handler, value);
-                    collimatorFilterChangedHandlers = System.Threading.Interlocked.CompareExchange<CollimatorFilterChangedHandler>(ref this.collimatorFilterChangedHandlers, handler3, handler);
+                    CollimatorFilterChangedHandler newList = (CollimatorFilterChangedHandler) Delegate.Remove(handler, value);
+                    collimatorFilterChangedHandlers = System.Threading.Interlocked.CompareExchange<CollimatorFilterChangedHandler>(ref this.collimatorFilterChangedHandlers, newList, handler);
                 }
                 while (collimatorFilterChangedHandlers != handler);
             }
@@ -860,8 +860,8 @@ namespace PlatinumView
                 do
                 {
                     handler = movePressedEventHandlers;
-                    MovePressedEventHandler handler3 = (MovePressedEventHandler) Delegate.Combine(handler, value);
-                    movePressedEventHandlers = System.Threading.Interlocked.CompareExchange<MovePressedEventHandler>(ref this.movePressedEventHandlers, handler3, handler);
+                    MovePressedEventHandler newList = (MovePressedEventHandler) Delegate.Combine(handler, value);
+                    movePressedEventHandlers = System.Threading.Interlocked.CompareExchange<MovePressedEventHandler>(ref this.movePressedEventHandlers, newList, handler);
                 }
                 while (movePressedEventHandlers != handler);
             }
@@ -872,8 +872,8 @@ namespace PlatinumView
                 do
                 {
                     handler = movePressedEventHandlers;
-                    MovePressedEventHandler handler3 = (MovePressedEventHandler) Delegate.Remove(handler, value);
-                    movePressedEventHandlers = System.Threading.Interlocked.CompareExchange<MovePressedEventHandler>(ref this.movePressedEventHandlers, handler3, handler);
+                    MovePressedEventHandler newList = (MovePressedEventHandler) Delegate.Remove(handler, value);
+                    movePressedEventHandlers = System.Threading.Interlocked.CompareExchange<MovePressedEventHandler>(ref this.movePressedEventHandlers, newList, handler);
                 }
                 while (movePressedEventHandlers != handler);
             }
@@ -891,8 +891,8 @@ namespace PlatinumView
                 do
                 {
                     handler = art;
-                    GridStatusEventHandler handler3 = (GridStatusEventHandler) Delegate.Combine(handler, value);
-                    art = System.Threading.Interlocked.CompareExchange<GridStatusEventHandler>(ref this.art, handler3, handler);
+                    GridStatusEventHandler newList = (GridStatusEventHandler) Delegate.Combine(handler, value);
+                    art = System.Threading.Interlocked.CompareExchange<GridStatusEventHandler>(ref this.art, newList, handler);
                 }
                 while (art != handler);
             }
@@ -903,8 +903,8 @@ namespace PlatinumView
                 do
                 {
                     handler = art;
-                    GridStatusEventHandler handler3 = (GridStatusEventHandler) Delegate.Remove(handler, value);
-                    art = System.Threading.Interlocked.CompareExchange<GridStatusEventHandler>(ref this.art, handler3, handler);
+                    GridStatusEventHandler newList = (GridStatusEventHandler) Delegate.Remove(handler, value);
+                    art = System.Threading.Interlocked.CompareExchange<GridStatusEventHandler>(ref this.art, newList, handler);
                 }
                 while (art != handler);
             }
@@ -922,8 +922,8 @@ namespace PlatinumView
                 do
                 {
                     handler = tomographyEndedHandlers;
-                    TomographyEndedHandler handler3 = (TomographyEndedHandler) Delegate.Combine(handler, value);
-                    tomographyEndedHandlers = System.Threading.Interlocked.CompareExchange<TomographyEndedHandler>(ref this.tomographyEndedHandlers, handler3, handler);
+                    TomographyEndedHandler newList = (TomographyEndedHandler) Delegate.Combine(handler, value);
+                    tomographyEndedHandlers = System.Threading.Interlocked.CompareExchange<TomographyEndedHandler>(ref this.tomographyEndedHandlers, newList, handler);
                 }
                 while (tomographyEndedHandlers != handler);
             }
@@ -934,8 +934,8 @@ namespace PlatinumView
                 do
                 {
                     handler = tomographyEndedHandlers;
-                    TomographyEndedHandler handler3 = (TomographyEndedHandler) Delegate.Remove(handler, value);
-                    tomographyEndedHandlers = System.Threading.Interlocked.CompareExchange<TomographyEndedHandler>(ref this.tomographyEndedHandlers, handler3, handler);
+                    TomographyEndedHandler newList = (TomographyEndedHandler) Delegate.Remove(handler, value);
+                    tomographyEndedHandlers = System.Threading.Interlocked.CompareExchange<TomographyEndedHandler>(ref this.tomographyEndedHandlers, newList, handler);
                 }
                 while (tomographyEndedHandlers != handler);
             }
@@ -953,8 +953,8 @@ namespace PlatinumView
                 do
                 {
                     handler = tomographyExamStartedHandlers;
-                    TomographyExamStartedHandler handler3 = (TomographyExamStartedHandler) Delegate.Combine(handler, value);
-                    tomographyExamStartedHandlers = System.Threading.Interlocked.CompareExchange<TomographyExamStartedHandler>(ref this.tomographyExamStartedHandlers, handler3, handler);
+                    TomographyExamStartedHandler newList = (TomographyExamStartedHandler) Delegate.Combine(handler, value);
+                    tomographyExamStartedHandlers = System.Threading.Interlocked.CompareExchange<TomographyExamStartedHandler>(ref this.tomographyExamStartedHandlers, newList, handler);
                 }
                 while (tomographyExamStartedHandlers != handler);
             }
@@ -965,8 +965,8 @@ namespace PlatinumView
                 do
                 {
                     handler = tomographyExamStartedHandlers;
-                    TomographyExamStartedHandler handler3 = (TomographyExamStartedHandler) Delegate.Remove(handler, value);
-                    tomographyExamStartedHandlers = System.Threading.Interlocked.CompareExchange<TomographyExamStartedHandler>(ref this.tomographyExamStartedHandlers, handler3, handler);
+                    TomographyExamStartedHandler newList = (TomographyExamStartedHandler) Delegate.Remove(handler, value);
+                    tomographyExamStartedHandlers = System.Threading.Interlocked.CompareExchange<TomographyExamStartedHandler>(ref this.tomographyExamStartedHandlers, newList, handler);
                 }
                 while (tomographyExamStartedHandlers != handler);
             }
@@ -985,8 +985,8 @@ namespace PlatinumView
                 do
                 {
                     handler = tomographyNewExamAvailableHandlers;
-                    TomographyNewExamAvailableHandler handler3 = (TomographyNewExamAvailableHandler) Delegate.Combine(handler, value);
-                    tomographyNewExamAvailableHandlers = System.Threading.Interlocked.CompareExchange<TomographyNewExamAvailableHandler>(ref this.tomographyNewExamAvailableHandlers, handler3, handler);
+                    TomographyNewExamAvailableHandler newList = (TomographyNewExamAvailableHandler) Delegate.Combine(handler, value);
+                    tomographyNewExamAvailableHandlers = System.Threading.Interlocked.CompareExchange<TomographyNewExamAvailableHandler>(ref this.tomographyNewExamAvailableHandlers, newList, handler);
                 }
                 while (tomographyNewExamAvailableHandlers != handler);
             }
@@ -997,8 +997,8 @@ namespace PlatinumView
                 do
                 {
                     handler = tomographyNewExamAvailableHandlers;
-                    TomographyNewExamAvailableHandler handler3 = (TomographyNewExamAvailableHandler) Delegate.Remove(handler, value);
-                    tomographyNewExamAvailableHandlers = System.Threading.Interlocked.CompareExchange<TomographyNewExamAvailableHandler>(ref this.tomographyNewExamAvailableHandlers, handler3, handler);
+                    TomographyNewExamAvailableHandler newList = (TomographyNewExamAvailableHandler) Delegate.Remove(handler, value);
+                    tomographyNewExamAvailableHandlers = System.Threading.Interlocked.CompareExchange<TomographyNewExamAvailableHandler>(ref this.tomographyNewExamAvailableHandlers, newList, handler);
                 }
                 while (tomographyNewExamAvailableHandlers != handler);
             }
