@@ -24,9 +24,9 @@ namespace PlatinumView
                 this.SetModified(this, new EventArgs()); 
         }
 
-        public void Remove(T toAdd)
+        public void Remove(T toRemove)
         {
-            base.Remove(toAdd);
+            base.Remove(toRemove);
             if(SetModified != null)
                this.SetModified(this, new EventArgs()); 
         }
