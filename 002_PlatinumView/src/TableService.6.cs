@@ -342,51 +342,51 @@ namespace PlatinumView
         /// </summary>
         public bool isAlreadyInPosition(TableConfiguration tc)
         {
-            bool flag = true;
+            bool inPosition = true;
             if (tc.column.HasValue && !isInSamePosition(this.myLastTablePositions.Column, new UnitValue(Convert.ToDouble(tc.column), Units.Instance.mm)))
             {
-                flag = false;
+                inPosition = false;
             }
             if (tc.lifterValue.HasValue && !isInSamePosition(this.myLastTablePositions.lifter, new UnitValue(Convert.ToDouble(tc.lifterValue), Units.Instance.mm)))
             {
-                flag = false;
+                inPosition = false;
             }
             if (tc.panelHF.HasValue && !isInSamePosition(this.myLastTablePositions.panelHF, new UnitValue(Convert.ToDouble(tc.panelHF), Units.Instance.mm)))
             {
-                flag = false;
+                inPosition = false;
             }
             if (tc.focal.HasValue && !isInSamePosition(this.myLastTablePositions.focal, new UnitValue(Convert.ToDouble(tc.focal), Units.Instance.mm)))
             {
-                flag = false;
+                inPosition = false;
             }
             if (tc.tube.HasValue && !isInSamePosition(this.myLastTablePositions.tube, new UnitValue(Convert.ToDouble(tc.tube), Units.Instance.degrees)))
             {
-                flag = false;
+                inPosition = false;
             }
             if (tc.tiltingValue.HasValue && !isInSamePosition(this.myLastTablePositions.tilting, new UnitValue(Convert.ToDouble(tc.tiltingValue), Units.Instance.degrees)))
             {
-                flag = false;
+                inPosition = false;
             }
             if (tc.panelIO.HasValue && !isInSamePosition(this.myLastTablePositions.panelIO, new UnitValue(Convert.ToDouble(tc.panelIO), Units.Instance.mm)))
             {
-                flag = false;
+                inPosition = false;
             }
             if (tc.transversalCollimator.HasValue && !isInSamePosition(this.myLastTablePositions.ColCross, new UnitValue(Convert.ToDouble(tc.transversalCollimator), Units.Instance.mm)))
             {
-                flag = false;
+                inPosition = false;
             }
             if (tc.longitudinalCollimator.HasValue && !isInSamePosition(this.myLastTablePositions.ColLong, new UnitValue(Convert.ToDouble(tc.longitudinalCollimator), Units.Instance.mm)))
             {
-                flag = false;
+                inPosition = false;
             }
             // Alignment only counts when it is known. A direct-mode request needs the table not
             // aligned, and a non-direct request needs it aligned. Any other combination means the
             // table is not in place.
             if (this.isTableAligned.HasValue && ((!tc.directMode && !Convert.ToBoolean(this.isTableAligned)) || (tc.directMode && Convert.ToBoolean(this.isTableAligned))))
             {
-                flag = false;
+                inPosition = false;
             }
-            return flag;
+            return inPosition;
         }
 
         public bool isTableActive()
