@@ -316,19 +316,19 @@ namespace PlatinumView
         {
             if (a.unit.myCathegory == b.unit.myCathegory)
             {
-                double num;
-                double num2;
+                double valueA;
+                double valueB;
                 if (a.unit.myCathegory == 1)
                 {
-                    num = PlatinumTools.ConvertToUnit(a, Units.Instance._01degrees, 1);
-                    num2 = PlatinumTools.ConvertToUnit(b, Units.Instance._01degrees, 1);
+                    valueA = PlatinumTools.ConvertToUnit(a, Units.Instance._01degrees, 1);
+                    valueB = PlatinumTools.ConvertToUnit(b, Units.Instance._01degrees, 1);
                 }
                 else
                 {
-                    num = PlatinumTools.ConvertToUnit(a, Units.Instance.cm, 1);
-                    num2 = PlatinumTools.ConvertToUnit(b, Units.Instance.cm, 1);
+                    valueA = PlatinumTools.ConvertToUnit(a, Units.Instance.cm, 1);
+                    valueB = PlatinumTools.ConvertToUnit(b, Units.Instance.cm, 1);
                 }
-                double num3 = Math.Abs((double) (num - num2));
+                double num3 = Math.Abs((double) (valueA - valueB));
                 return (num3 < 1.0);
             }
             return false;
