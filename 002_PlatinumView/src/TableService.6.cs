@@ -328,8 +328,7 @@ namespace PlatinumView
                     valueA = PlatinumTools.ConvertToUnit(a, Units.Instance.cm, 1);
                     valueB = PlatinumTools.ConvertToUnit(b, Units.Instance.cm, 1);
                 }
-                double num3 = Math.Abs((double) (valueA - valueB));
-                return (num3 < 1.0);
+                return (Math.Abs(valueA - valueB) < 1.0);
             }
             return false;
         }
