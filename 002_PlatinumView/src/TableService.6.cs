@@ -252,10 +252,10 @@ namespace PlatinumView
                     this.tableWarningHandlers(this, new StringEventArgs("WT125 : " + this.myApp.myLanguageSettings.traductions.tableWarning117));
                 }
             }
-            catch (Exception exception3)
+            catch (Exception ex)
             {
                 this.myRennotoProtocol.sendAcknowledge(2);
-                this.myLogs.addLogEntry("Unknown WS set position error - " + PlatinumTools.getEntireExceptionMessage(exception3), 1);
+                this.myLogs.addLogEntry("Unknown WS set position error - " + PlatinumTools.getEntireExceptionMessage(ex), 1);
             }
         }
 
@@ -299,10 +299,10 @@ namespace PlatinumView
                     this.myRennotoProtocol.sendAcknowledge(2);
                 }
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
                 this.myRennotoProtocol.sendAcknowledge(2);
-                this.myLogs.addLogEntry("Unknown WS set position error - " + PlatinumTools.getEntireExceptionMessage(exception2), 1);
+                this.myLogs.addLogEntry("Unknown WS set position error - " + PlatinumTools.getEntireExceptionMessage(ex), 1);
             }
         }
 
