@@ -54,10 +54,10 @@ namespace PlatinumView
     {
         public readonly bool myParam;
 
-        public BoolEventArgs(bool num)
+        public BoolEventArgs(bool param)
             : base()
         {
-            myParam = num;
+            myParam = param;
         }
     }
 
@@ -82,10 +82,10 @@ namespace PlatinumView
     {
         public readonly CommandsPosition myParam;
 
-        public CommandsPositionEventArgs(CommandsPosition num)
+        public CommandsPositionEventArgs(CommandsPosition param)
             : base()
         {
-            myParam = num;
+            myParam = param;
         }
     }
 
@@ -104,10 +104,10 @@ namespace PlatinumView
     public class StringEventArgs : RoutedEventArgs
     {
         public readonly string myParam;
-        public StringEventArgs(string num)
+        public StringEventArgs(string param)
             : base()
         {
-            myParam = num;
+            myParam = param;
         }
     }
 
