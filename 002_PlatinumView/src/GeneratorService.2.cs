@@ -45,7 +45,7 @@ namespace PlatinumView{
                 // A missing or unreadable file, or a missing parameter, leaves hmiWaitsForDAPData
                 // at its prior value; a null from getXMLBoolParameter converts to false, so DAP
                 // waiting is off unless the file says true.
-                hmiWaitsForDAPData = (Boolean)Convert.ToBoolean(DAPIsEnabled);
+                hmiWaitsForDAPData = Convert.ToBoolean(DAPIsEnabled);
             } catch (Exception ) {
                 //Use default values
             }
