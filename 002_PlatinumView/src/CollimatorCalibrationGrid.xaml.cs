@@ -138,11 +138,11 @@ namespace PlatinumView
              
             Binding speednBinding = BindingOperations.GetBinding(SpeedManual, TextBox.TextProperty);
             speednBinding.ValidationRules.Clear();
-            speednBinding.ValidationRules.Add(new CustomValidationRule((int)500, (int)7000));
+            speednBinding.ValidationRules.Add(new CustomValidationRule(500, 7000));
 
             Binding speedaBinding = BindingOperations.GetBinding(SpeedAuto, TextBox.TextProperty);
             speedaBinding.ValidationRules.Clear();
-            speedaBinding.ValidationRules.Add(new CustomValidationRule((int)500, (int)7000));
+            speedaBinding.ValidationRules.Add(new CustomValidationRule(500, 7000));
         }
 
         /// <summary>
