@@ -783,9 +783,9 @@ namespace PlatinumView
                 {
                     this.sendBELVEVEXGridStatus(Convert.ToBoolean(gridInserted));
                 }
-                if (this.art != null)
+                if (this.gridStatusEventHandlers != null)
                 {
-                    this.art(this, e);
+                    this.gridStatusEventHandlers(this, e);
                 }
             }
         }

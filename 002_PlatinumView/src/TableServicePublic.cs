@@ -31,7 +31,7 @@ namespace PlatinumView
         private CollimatorAutoKeyModeHandler collimatorAutoKeyModeHandlers;
         private CollimatorFilterChangedHandler collimatorFilterChangedHandlers;
         private MovePressedEventHandler movePressedEventHandlers;
-        private GridStatusEventHandler art;
+        private GridStatusEventHandler gridStatusEventHandlers;
         private TomographyEndedHandler tomographyEndedHandlers;
         private TomographyExamStartedHandler tomographyExamStartedHandlers;
         private TomographyNewExamAvailableHandler tomographyNewExamAvailableHandlers;
@@ -887,26 +887,26 @@ namespace PlatinumView
             add
             {
                 GridStatusEventHandler handler;
-                GridStatusEventHandler art = this.art;
+                GridStatusEventHandler gridStatusEventHandlers = this.gridStatusEventHandlers;
                 do
                 {
-                    handler = art;
+                    handler = gridStatusEventHandlers;
                     GridStatusEventHandler newList = (GridStatusEventHandler) Delegate.Combine(handler, value);
-                    art = System.Threading.Interlocked.CompareExchange<GridStatusEventHandler>(ref this.art, newList, handler);
+                    gridStatusEventHandlers = System.Threading.Interlocked.CompareExchange<GridStatusEventHandler>(ref this.gridStatusEventHandlers, newList, handler);
                 }
-                while (art != handler);
+                while (gridStatusEventHandlers != handler);
             }
             remove
             {
                 GridStatusEventHandler handler;
-                GridStatusEventHandler art = this.art;
+                GridStatusEventHandler gridStatusEventHandlers = this.gridStatusEventHandlers;
                 do
                 {
-                    handler = art;
+                    handler = gridStatusEventHandlers;
                     GridStatusEventHandler newList = (GridStatusEventHandler) Delegate.Remove(handler, value);
-                    art = System.Threading.Interlocked.CompareExchange<GridStatusEventHandler>(ref this.art, newList, handler);
+                    gridStatusEventHandlers = System.Threading.Interlocked.CompareExchange<GridStatusEventHandler>(ref this.gridStatusEventHandlers, newList, handler);
                 }
-                while (art != handler);
+                while (gridStatusEventHandlers != handler);
             }
         }
 
