@@ -52,7 +52,7 @@ namespace PlatinumView
     }
 
     /// <summary>
-    /// Answers of the context loading processes (TableService.10). The "Loaded" answers are the
+    /// Answers of the context loading processes (TableService.ContextLoading.cs). The "Loaded" answers are the
     /// mover status answers of the status each table mode asks for (as TableService.isInThisMode
     /// pairs them).
     /// </summary>
