@@ -117,7 +117,7 @@ namespace PlatinumView
         #region Internal PlatinumView Events
         /// <summary>
         /// Events of the generator service; their delegates (sender, args) are declared in
-        /// GeneratorService.8.cs.
+        /// GeneratorService.DelegatesAndSetters.cs.
         /// </summary>
         public event GeneratorIsInErrorHandler GeneratorIsInError;
         public event GeneratorEnglishErrorHandler GeneratorEnglishError;
