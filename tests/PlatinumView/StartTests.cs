@@ -4,7 +4,7 @@ using PlatinumView;
 using Xunit;
 using Assert = Xunit.Assert;
 
-namespace Tests.PlatinumView.A
+namespace Tests.PlatinumView
 {
     public class StartTests
     {

@@ -3,7 +3,7 @@ using PlatinumView;
 using Xunit;
 using Assert = Xunit.Assert;
 
-namespace Tests.PlatinumView.B2
+namespace Tests.PlatinumView
 {
     /// <summary>
     /// Units of the table link: the catalogue (Units) and the conversion the pages and the table

@@ -2,7 +2,7 @@ using Xunit;
 using Assert = Xunit.Assert;
 using WSForwardingInfos = PlatinumView.WSForwardingInfos;
 
-namespace Tests.PlatinumView.E
+namespace Tests.PlatinumView
 {
     /// <summary>
     /// The workstation subscription flags go to the other console through the service proxy type and come back

@@ -6,7 +6,7 @@ using PlatinumView;
 using Xunit;
 using Assert = Xunit.Assert;
 
-namespace Tests.PlatinumView.A
+namespace Tests.PlatinumView
 {
     // The settings.xml shipped with PlatinumView, read with the tag reader SettingsConnexion uses.
     public class ShippedSettingsTests

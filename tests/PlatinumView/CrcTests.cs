@@ -3,7 +3,7 @@ using CRC = PlatinumView.CRC;
 using InitialCrcValue = PlatinumView.InitialCrcValue;
 using Xunit;
 
-namespace Tests.PlatinumView.B1
+namespace Tests.PlatinumView
 {
     // CRC-16 (poly 0x1021) that frames the joystick board packets (RennotoJoysticksProtocol, JoysticksSimulator2).
     public class CrcTests

@@ -8,7 +8,7 @@ using Assert = Xunit.Assert;
 using PV = PlatinumView;
 using Proxy = PlatinumView.OtherConsoleServiceClient;
 
-namespace Tests.PlatinumView.E
+namespace Tests.PlatinumView
 {
     /// <summary>
     /// The other console's end of the link: answers as a console would, records what it receives

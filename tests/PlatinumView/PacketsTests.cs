@@ -3,7 +3,7 @@ using System.Linq;
 using PV = PlatinumView;
 using Xunit;
 
-namespace Tests.PlatinumView.B1
+namespace Tests.PlatinumView
 {
     // Mover frame values as SetPacket writes them and the decoders read them (TableTools), and the
     // answers TableService's processes wait for. (SetPacket/GetPacket/SetWSPacket.getBytes name Logs,

@@ -3,7 +3,7 @@ using PlatinumView;
 using Xunit;
 using Assert = Xunit.Assert;
 
-namespace Tests.PlatinumView.A
+namespace Tests.PlatinumView
 {
     // The worker with a start deadline the services run their steps on
     public class WorkersTests

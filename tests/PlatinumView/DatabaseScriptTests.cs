@@ -10,7 +10,7 @@ using Npgsql;
 using PlatinumIDs = PlatinumView.PlatinumIDs;
 using Xunit;
 
-namespace Tests.PlatinumView.D
+namespace Tests.PlatinumView
 {
     /// <summary>
     /// A throw-away PostgreSQL cluster on 127.0.0.1 (free port, temporary folder) holding one

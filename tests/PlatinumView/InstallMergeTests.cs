@@ -4,11 +4,10 @@ using System.IO;
 using System.Threading;
 using System.Xml;
 using PlatinumView;
-using Tests.PlatinumView.A;
 using Xunit;
 using Assert = Xunit.Assert;
 
-namespace Tests.PlatinumView.A2
+namespace Tests.PlatinumView
 {
     // App.updateSettingsFileAfterInstall merges install_tomosSettings.xml into tomosSettings.xml before OnStartup
     // loads any settings: the merge adds the keys the file lacks, keeps the others, and reloads nothing.

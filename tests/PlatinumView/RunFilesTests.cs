@@ -5,7 +5,7 @@ using PlatinumView;
 using Xunit;
 using Assert = Xunit.Assert;
 
-namespace Tests.PlatinumView.A
+namespace Tests.PlatinumView
 {
     // The tests run from a shadow copy of PlatinumView: its run-time files are put next to it there
     static class RunFolder

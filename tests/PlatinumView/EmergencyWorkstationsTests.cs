@@ -8,7 +8,7 @@ using PlatinumView;
 using Xunit;
 using Assert = Xunit.Assert;
 
-namespace Tests.PlatinumView.A
+namespace Tests.PlatinumView
 {
     // emergencyWorkstations2.xml: rewritten from the database (App.reloadDatabase), read back at start
     public class EmergencyWorkstationsTests

@@ -4,7 +4,7 @@ using ThreeAxisJoysticksCalibration = PlatinumView.ThreeAxisJoysticksCalibration
 using TwoAxisJoysticksCalibration = PlatinumView.TwoAxisJoysticksCalibration;
 using Xunit;
 
-namespace Tests.PlatinumView.C
+namespace Tests.PlatinumView
 {
     // Joystick calibration to percent through the LUT (Joysticks.buildLUT ranges: Rennoto 3..240 centred on 122,
     // Synthesy 0..1023 centred on 512).
