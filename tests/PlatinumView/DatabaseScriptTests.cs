@@ -30,7 +30,7 @@ namespace Tests.PlatinumView
                 .FirstOrDefault(d => File.Exists(d + "/initdb") && File.Exists(d + "/pg_ctl") && File.Exists(d + "/postgres"));
             if (binaries == null)
                 return;
-            folder = Path.Combine(Path.GetTempPath(), "platinumD-" + Guid.NewGuid().ToString("N"));
+            folder = Path.Combine(Path.GetTempPath(), "platinumDatabase-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
