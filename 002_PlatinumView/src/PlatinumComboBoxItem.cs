@@ -32,9 +32,7 @@ namespace PlatinumView
         //needed to implement iclonedable so that ComboBox items cannot use the same reference
         public object Clone()
         {
-            var newObject = new object();
-            newObject = getClone();
-            return newObject;
+            return getClone();
         }
 
         /// <summary>
