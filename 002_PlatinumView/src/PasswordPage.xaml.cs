@@ -98,8 +98,8 @@ namespace PlatinumView
         private void ok_Click(object sender, RoutedEventArgs e)
         {
             string passwordTyped = passwordBox.Password;
-            // developer password: ignores hashing and allows the developer to login
-            if (passwordTyped.Equals("DEVELOPER_PASSWORD_PLACEHOLDER"))
+            // developer password: its hash is the administration hash of the settings; an empty one keeps this login closed
+            if (!String.IsNullOrEmpty(myApp.settings.hashedAdministrationPassword) && PlatinumTools.getMD5Hash(passwordTyped).Equals(myApp.settings.hashedAdministrationPassword))
             {
                 Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | PasswordPage | Control | Logged as a developper");
                 myApp.loggedAs(2);
