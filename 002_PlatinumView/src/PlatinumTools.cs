@@ -317,7 +317,7 @@ namespace PlatinumView
                 throw new Exception(exceptionMessage);
             }
             Logs.Instance.addLogEntry("No dispatcher found ! (possible during shutdown)", 1);
-            return (T)new object();
+            return default(T);
         }
 
         /// <summary>
@@ -425,7 +425,7 @@ namespace PlatinumView
                 using (SmtpClient client = new SmtpClient("smtp.mail.example", 587))
                 {
                     client.Credentials = new System.Net.NetworkCredential("aftersales@mail.example", "<SMTP_PASSWORD>", "");
-                    client.EnableSsl = false;
+                    client.EnableSsl = true;
                     client.Send(mail);
                 }
             }
