@@ -419,12 +419,13 @@ namespace PlatinumView {
         }
 
         /// <summary>
-        /// Start and Stop make the same joystick-manager call. The start flag only decides which
-        /// controls are locked. While a test runs, navigation, exit, logout and the generator
+        /// Start reopens the Synthesy board with the test driver, Stop reopens the joysticks with the normal
+        /// one. While a test runs, navigation, exit, logout and the generator
         /// actions are disabled, and Stop stays available.
         /// </summary>
         private void startTest(bool start) {
-            myJoysticksManager.startParasiteTest();
+            if (start) myJoysticksManager.startParasiteTest();
+            else myJoysticksManager.restartCommunications();
             tableCalibrationButton.IsEnabled = !start;
             joystickCalibrationButton.IsEnabled = !start;
             tests.IsEnabled = !start;
