@@ -228,6 +228,7 @@ namespace PlatinumView
         {
             if (e.Error != null)
             {
+                isConnecting = false;
                 myLogs.addLogEntry("Failed to create BELVEVEX socket - " + e.Error.Message, 1);
                 if (myApp.BELVEVEXSocketVerboseMessages)
                     Console.WriteLine("Failed to create BELVEVEX socket - " + e.Error.Message, 1);
