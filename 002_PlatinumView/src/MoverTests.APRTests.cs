@@ -75,6 +75,9 @@ namespace PlatinumView
                             toSend[0] = 128;
                             toSend[1] = 0x01;
                             toSend[2] = 0x08;
+                            // Reset just before the cancellation so that only a status sent after it
+                            // satisfies the 1000 ms wait.
+                            statusReceived.Reset();
                             MoverMock.Instance.SendToPlatinumView(toSend);
                         }
 
@@ -91,9 +94,6 @@ namespace PlatinumView
                             }
                         }
 
-                        // Reset just before waiting so that only a status sent after the
-                        // cancellation satisfies the 1000 ms wait.
-                        statusReceived.Reset();
                         if (!statusReceived.WaitOne(1000))
                         {
                             Assert.Fail("No status reset received?!");
@@ -187,6 +187,7 @@ namespace PlatinumView
                             // Leaves the popup displayed for 1000 ms before the operator
                             // cancellation.
                             Thread.Sleep(1000);
+                            statusReceived.Reset();
                             PlatinumViewTestsInterface.cancelMoveQuery();
                             
                         }
@@ -203,7 +204,6 @@ namespace PlatinumView
                             }
                         }
 
-                        statusReceived.Reset();
                         if (!statusReceived.WaitOne(1000))
                         {
                             Assert.Fail("No status reset received?!");
@@ -657,14 +657,14 @@ namespace PlatinumView
                         }
 
                         Logs.Instance.writeTrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | Set position received, sending error and turning off lazy behavior...");
+                        // Reset before the error ack so that only the status sent in reaction to it
+                        // is checked.
+                        statusReceived.Reset();
                         // An ack of 0xff is sent in answer to the set position instead of letting
                         // the move complete, then laziness is removed.
                         MoverMock.Instance.sendAck(0xff);
                         MoverMock.Instance.setLazy(false);
 
-                        // Reset after the error ack so that only the status sent in reaction to it
-                        // is checked.
-                        statusReceived.Reset();
                         if (!statusReceived.WaitOne(2000))
                         {
                             Assert.Fail("Initial status not restored!");
