@@ -23,7 +23,7 @@ namespace PlatinumView
             {
                 // The checks run in order, so codes 35 and 2 never reach the axis conversion
                 // below. Any other code must be known to fromGetCollimatorPositionsToIHM, or the
-                // loop throws and the remaining items are dropped.
+                // loop throws: the remaining items are dropped and no position is sent.
                 if (currentData.GetHCode() == 35)
                 {
                     int tempMode = currentData.GetField();
@@ -47,13 +47,12 @@ namespace PlatinumView
                     // happens here. A code with no unit case is tagged as boolean.
                     AxisPositions tempoAxisPosition = new AxisPositions(Convert.ToDouble(currentData.GetField()), fromGetCollimatorPositionsToProtocolUnit(currentData.GetHCode()), fromGetCollimatorPositionsToIHM(currentData.GetHCode()));
                     toSend.Add(tempoAxisPosition);
-                    // The event is raised inside the loop, once for each position item, and each
-                    // time it carries the set as it stands so far. With three positions, listeners
-                    // see sets of 1, 2 and then 3 items, all the same HashSet instance.
-                    if (GetCollimatorPositionsReceivedEvent != null)
-                        GetCollimatorPositionsReceivedEvent(this, new HashSetArgs<AxisPositions>(toSend), true);
                 }
             }
+            // The positions event is raised once, after the loop, with every position item of the
+            // message.
+            if (GetCollimatorPositionsReceivedEvent != null)
+                GetCollimatorPositionsReceivedEvent(this, new HashSetArgs<AxisPositions>(toSend), true);
         }
 
         #region conversionFunctions
