@@ -969,6 +969,14 @@ namespace PlatinumView
                         }
                     }
                 }
+                // No setting for the selected patient type: the step only moves the table, as an
+                // APR step does, and no generator protocol is loaded.
+                if (aprKv == null)
+                {
+                    myTableManager.setTableAPR(table, null, null, null, null, false);
+                    myScroll.selectItem(o);
+                    return genesLoaded;
+                }
                 aprKv.mag = myConn.nominalMagID;
                 aprKv.tableAPRid = null;
                 //Display loaded step
