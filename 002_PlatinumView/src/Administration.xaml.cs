@@ -419,9 +419,9 @@ namespace PlatinumView {
         }
 
         /// <summary>
-        /// Start reopens the Synthesy board with the test driver, Stop reopens the joysticks with the normal
-        /// one. While a test runs, navigation, exit, logout and the generator
-        /// actions are disabled, and Stop stays available.
+        /// Start reopens the Synthesy board with the test driver, Stop reopens the joysticks with
+        /// the normal one. While a test runs, navigation, exit, logout and the generator actions
+        /// are disabled, and Stop stays available.
         /// </summary>
         private void startTest(bool start) {
             if (start) myJoysticksManager.startParasiteTest();

@@ -98,16 +98,15 @@ namespace PlatinumView
         private void ok_Click(object sender, RoutedEventArgs e)
         {
             string passwordTyped = passwordBox.Password;
+            string hashedPasswordTyped = PlatinumTools.getMD5Hash(passwordTyped);
             // developer password: its hash is the administration hash of the settings; an empty one keeps this login closed
-            if (!String.IsNullOrEmpty(myApp.settings.hashedAdministrationPassword) && PlatinumTools.getMD5Hash(passwordTyped).Equals(myApp.settings.hashedAdministrationPassword))
+            if (!String.IsNullOrEmpty(myApp.settings.hashedAdministrationPassword) && hashedPasswordTyped.Equals(myApp.settings.hashedAdministrationPassword))
             {
                 Logs.Instance.writeUITrace(DateTime.Now.ToString("HH:mm:ss.fff") + " | PasswordPage | Control | Logged as a developper");
                 myApp.loggedAs(2);
                 myMainWindow.ShowAdminFrame();
                 return;
             }
-
-            string hashedPasswordTyped = PlatinumTools.getMD5Hash(passwordTyped);
 
             string actualPassword = null;
 
