@@ -979,9 +979,9 @@ foreach (FluoroModesID mode in geneb)
             // changed, or no fluoroscopy parameters have arrived yet.
             if (this.lastSystemParameters != null)
             {
-                // updates.Mode is null when the generator code is unmapped, and Equals then
-                // throws.
-                if (this.lastFluoroParameters == null || updates.Mode.Equals(this.lastFluoroParameters.Mode) == false)
+                // updates.Mode is null when the generator code is unmapped; it then differs
+                // from a known last mode.
+                if (this.lastFluoroParameters == null || Equals(updates.Mode, this.lastFluoroParameters.Mode) == false)
                 {
                     string newWSID = this.lastSystemParameters.Workstation;
                     this.selectGoodTable(newWSID , FluoroParams.Mode+"");

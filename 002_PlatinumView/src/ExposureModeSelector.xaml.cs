@@ -83,7 +83,7 @@ namespace PlatinumView
                 Selectionnables = selectables;
                 // This happens only the first time. A later set keeps the current Selection even
                 // if it is no longer selectable.
-                if (this.Selection.Equals(emptySelection) && Collection.Count() > 0)
+                if (this.Selection.Equals(emptySelection) && Collection.Any(selectables.Contains))
                 {
                     this.chooseSelectable(0);
                 }
@@ -115,7 +115,8 @@ namespace PlatinumView
 
         private void exposureClicked(object sender, RoutedEventArgs e)
         {
-            selectNextItem(myIndex);
+            if (Collection.Any(Selectionnables.Contains))
+                selectNextItem(myIndex);
         }
 
         /// <summary>

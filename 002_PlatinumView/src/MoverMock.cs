@@ -1836,7 +1836,7 @@ namespace PlatinumView
                                         // 0 bit means the input is active. For example, 0xFA gives
                                         // "11111010": bit 0 is 0, so preparation output is
                                         // enabled, and bit 2 is 0, so scopy is enabled.
-                                        string inputBits = Convert.ToString(direction, 2);
+                                        string inputBits = Convert.ToString(moveValue[0], 2);
                                         while (inputBits.Count() < 8)
                                             inputBits = "1" + inputBits;
 

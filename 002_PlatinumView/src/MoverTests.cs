@@ -1391,9 +1391,9 @@ namespace PlatinumView
 									// Lazy mode is set just before OK, so the alignment-release
 									// command can be answered by hand with a nack.
 									MoverMock.Instance.setLazy(true);
+									alignmentReleased.Reset();
 									PlatinumViewTestsInterface.OKPopup();
 								}
-								alignmentReleased.Reset();
 								if (!alignmentReleased.WaitOne(3000))
 								{
 									Assert.Fail("Alignment release not sent!");

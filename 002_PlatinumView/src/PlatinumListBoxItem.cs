@@ -43,7 +43,7 @@ namespace PlatinumView
         {
             object cloned = new object();
 
-            cloned = this.MemberwiseClone();
+            cloned = new PlatinumListBoxItem { AttachedObject = this.AttachedObject, Content = this.Content };
 
             return cloned;
         }

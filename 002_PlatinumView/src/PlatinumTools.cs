@@ -522,7 +522,7 @@ namespace PlatinumView
             string[] directories = Directory.GetDirectories(path);
             foreach (string directory in directories)
             {
-                deleteDirectoryRecursively(directory);
+                deleteDirectoryRecursively(directory, filesExceptions);
             }
 
             string[] files = Directory.GetFiles(path);
@@ -1277,7 +1277,7 @@ namespace PlatinumView
                 double wholeButOne = result - truncResult;
                 result = wholeButOne * divisor;
                 result = Math.Round(result, 5);
-                if (originalResult < 0)
+                if (originalResult < 0 && result != 0.0)
                 {
                     result += divisor;
                 }
@@ -1623,19 +1623,19 @@ namespace PlatinumView
             //Step 3 - Compare the list of references in the second collection with the
             // one saved in the dictionary.
             //If the object is found, decrement its occurrence number. If not, return false
-            T tempItem;
+            int tempIndex;
             foreach (T item in bar)
             {
-                tempItem = keys.Find(delegate(T listKey)
+                tempIndex = keys.FindIndex(delegate(T listKey)
                 {
                     return listKey.Equals(item);
                 });
 
                 //If an item is found in the Dictionary/List structures, decrement its
                 //number of occurence
-                if (tempItem != null)
+                if (tempIndex >= 0)
                 {
-                    dict[tempItem]--;
+                    dict[keys[tempIndex]]--;
                 }
                 //If an object present in the second collection is not referenced
                 //by the dictionary, the collections are not equal

@@ -717,8 +717,9 @@ namespace PlatinumView
         }
 
         /// <summary>
-        /// Nothing is sent when the tube is vertical and the column has not moved. Otherwise the
-        /// tube is realigned, returning to the last stitching column when one is known.
+        /// Nothing is sent when the tube is vertical, the axes are aligned and the column has not
+        /// moved. Otherwise the tube is realigned, returning to the last stitching column when one
+        /// is known.
         /// </summary>
         private void setStitchingVerticalAlignment()
         {
@@ -726,13 +727,13 @@ namespace PlatinumView
             TablePositions tp = myTableManager.getCurrentTablePositions();
             //Cas particulier du mode Collimator automatique, où l'axe de la colonne peut ne pas bouger (colonne = 0 alors que le tube est à 90°).
             //Il faut donc que l'appel retour ne prenne dans ce cas pas le critère colonne (comme après manipulation dans la page)
-            if ((isTubeVertical() == false) && lastColumnPosition == null)
-            {//Tube pas vertical, dernière position colonne inconnue --> aligne axes + retour position colonne (null)
+            if ((isTubeVertical() == false || !myTableManager.areAxisAligned()) && lastColumnPosition == null)
+            {//Tube pas vertical ou axes pas alignés, dernière position colonne inconnue --> aligne axes + retour position colonne (null)
                  myTableManager.setVerticalAlignment();
             }
             else if ((lastColumnPosition != null && tp.Column.axisPosition != lastColumnPosition.axisPosition) ||
-                (lastColumnPosition != null && isTubeVertical() == false)) //Rétablit la dernière position colonne, si critère position colonne utilisé
-            {//Dernière position colonne connue, ce critère est utilsé uniquement pour le retour à la dernière position (colonne déplacée ou tube pas vertical)
+                (lastColumnPosition != null && (isTubeVertical() == false || !myTableManager.areAxisAligned()))) //Rétablit la dernière position colonne, si critère position colonne utilisé
+            {//Dernière position colonne connue, ce critère est utilsé uniquement pour le retour à la dernière position (colonne déplacée, tube pas vertical ou axes pas alignés)
                 myTableManager.setVerticalAlignment(lastColumnPosition);
             }
         }
